@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+using Mirror;
+
+/// <summary>
+/// Server-only bin: a grabbable rigidbody resting inside for more than 0.1 s of continuous contact
+/// is destroyed.
+/// </summary>
+public class TrashCan : MonoBehaviour
+{
+    /// <summary>
+    /// Rebuilt each frame by OnTriggerStay and cleared at the end of Update.
+    /// </summary>
+    private List<GameObject> intersectingObjects = new List<GameObject>();
+    private List<GameObject> trashableObjects = new List<GameObject>();
+    private List<GameObject> canceledObjects = new List<GameObject>();
+    /// <summary>
+    /// Objects without Selectable are cached so the lookup is not repeated every frame.
+    /// </summary>
+    private List<GameObject> notSelectableObjects = new List<GameObject>();
+    private Dictionary<GameObject, float> intersectionTimes = new Dictionary<GameObject, float>();
+
+    private void Update()
+    {
+        if (!NetworkServer.active)
+            return;
+
+        trashableObjects.Clear();
+        foreach (var obj in intersectingObjects)
+        {
+            if (notSelectableObjects.Contains(obj))
+                continue;
+            if (ObjectGrabber.carriedObject == obj)
+                continue;
+            if (HandGrabber.IsGrabbed(obj) || NetworkPlayer.IsGrabbed(obj))
+                continue;
+            if (obj.GetComponent<Selectable>(out var selectable))
+            {
+                if (selectable.CanGrab)
+                {
+                    trashableObjects.Add(obj);
+                    // Time accumulates only while the object is untouched and grabbable; any frame
+                    // it is not, its entry is dropped below and the count restarts.
+                    intersectionTimes[obj] = (intersectionTimes.ContainsKey(obj) ? intersectionTimes[obj] : 0f) + Time.deltaTime;
+                }
+            }
+            else
+            {
+                notSelectableObjects.Add(obj);
+            }
+        }
+
+        canceledObjects.Clear();
+        foreach (var pair in intersectionTimes)
+        {
+            if (!trashableObjects.Contains(pair.Key))
+            {
+                canceledObjects.Add(pair.Key);
+            }
+        }
+
+        // Removal is done after the loop because a dictionary cannot be changed while it is being
+        // enumerated.
+        foreach(var canceledObject in canceledObjects)
+        {
+            intersectionTimes.Remove(canceledObject);
+        }
+
+        foreach (var pair in intersectionTimes)
+        {
+            if (pair.Value > 0.1f)
+            {
+                ObjectDestroyer.Destroy(pair.Key, transform.position);
+            }
+        }
+        intersectingObjects.Clear();
+    }
+
+    void OnTriggerStay(Collider other)
+    {
+        if (!NetworkServer.active)
+            return;
+
+        // Kinematic or rigidbody-less colliders are ignored; several colliders of one body add it
+        // once.
+        if (other.attachedRigidbody?.isKinematic == false && !intersectingObjects.Contains(other.attachedRigidbody.gameObject))
+        {
+            intersectingObjects.Add(other.attachedRigidbody.gameObject);
+        }
+    }
+}
