@@ -1,0 +1,93 @@
+// Stand-in for UnityEngine.Bounds: an axis-aligned box given by its center and extents (half its size).
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Bounds : IEquatable<Bounds>
+	{
+		public Vector3 center;
+		public Vector3 extents;
+
+		public Bounds (Vector3 center, Vector3 size)
+		{
+			this.center = center;
+			extents = size * 0.5f;
+		}
+
+		public Vector3 size
+		{
+			get { return extents * 2f; }
+			set { extents = value * 0.5f; }
+		}
+
+		public Vector3 min
+		{
+			get { return center - extents; }
+			set { SetMinMax(value, max); }
+		}
+
+		public Vector3 max
+		{
+			get { return center + extents; }
+			set { SetMinMax(min, value); }
+		}
+
+		public void SetMinMax (Vector3 min, Vector3 max)
+		{
+			extents = (max - min) * 0.5f;
+			center = min + extents;
+		}
+
+		// Grows the box to hold the point.
+		public void Encapsulate (Vector3 point)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			SetMinMax(
+				new Vector3(Math.Min(lo.x, point.x), Math.Min(lo.y, point.y), Math.Min(lo.z, point.z)),
+				new Vector3(Math.Max(hi.x, point.x), Math.Max(hi.y, point.y), Math.Max(hi.z, point.z)));
+		}
+
+		// Grows the box to hold the other box.
+		public void Encapsulate (Bounds bounds)
+		{
+			Encapsulate(bounds.center - bounds.extents);
+			Encapsulate(bounds.center + bounds.extents);
+		}
+
+		// Adds amount to the size along every axis.
+		public void Expand (float amount)
+		{
+			amount *= 0.5f;
+			extents += new Vector3(amount, amount, amount);
+		}
+
+		public void Expand (Vector3 amount)
+		{
+			extents += amount * 0.5f;
+		}
+
+		// True when the point is inside the box or on its faces.
+		public bool Contains (Vector3 point)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			return point.x >= lo.x && point.x <= hi.x
+				&& point.y >= lo.y && point.y <= hi.y
+				&& point.z >= lo.z && point.z <= hi.z;
+		}
+
+		public static bool operator == (Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
+		public static bool operator != (Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
+
+		public bool Equals (Bounds other) { return center.Equals(other.center) && extents.Equals(other.extents); }
+		public override bool Equals (object other) { return other is Bounds b && Equals(b); }
+		public override int GetHashCode () { return HashCode.Combine(center, extents); }
+
+		public override string ToString ()
+		{
+			return "Center: " + center.ToString() + ", Extents: " + extents.ToString();
+		}
+	}
+}

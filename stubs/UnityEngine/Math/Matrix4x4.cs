@@ -1,0 +1,218 @@
+// Stand-in for UnityEngine.Matrix4x4: a 4x4 transform matrix (column vectors, mRC = row R, column C) for the Transform hierarchy.
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public struct Matrix4x4
+	{
+		public float m00, m10, m20, m30;
+		public float m01, m11, m21, m31;
+		public float m02, m12, m22, m32;
+		public float m03, m13, m23, m33;
+
+		public static Matrix4x4 identity
+		{
+			get
+			{
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = 1f;
+				m.m11 = 1f;
+				m.m22 = 1f;
+				m.m33 = 1f;
+				return m;
+			}
+		}
+
+		public float this[int row, int column]
+		{
+			get
+			{
+				switch (row + column * 4)
+				{
+					case 0: return m00;
+					case 1: return m10;
+					case 2: return m20;
+					case 3: return m30;
+					case 4: return m01;
+					case 5: return m11;
+					case 6: return m21;
+					case 7: return m31;
+					case 8: return m02;
+					case 9: return m12;
+					case 10: return m22;
+					case 11: return m32;
+					case 12: return m03;
+					case 13: return m13;
+					case 14: return m23;
+					case 15: return m33;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+			set
+			{
+				switch (row + column * 4)
+				{
+					case 0: m00 = value; break;
+					case 1: m10 = value; break;
+					case 2: m20 = value; break;
+					case 3: m30 = value; break;
+					case 4: m01 = value; break;
+					case 5: m11 = value; break;
+					case 6: m21 = value; break;
+					case 7: m31 = value; break;
+					case 8: m02 = value; break;
+					case 9: m12 = value; break;
+					case 10: m22 = value; break;
+					case 11: m32 = value; break;
+					case 12: m03 = value; break;
+					case 13: m13 = value; break;
+					case 14: m23 = value; break;
+					case 15: m33 = value; break;
+					default: throw new IndexOutOfRangeException("Invalid matrix index!");
+				}
+			}
+		}
+
+		public Vector4 GetColumn (int index)
+		{
+			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
+		}
+
+		// Translation, rotation and scale: scales first, then rotates, then moves.
+		public static Matrix4x4 TRS (Vector3 pos, Quaternion q, Vector3 s)
+		{
+			Vector3 right = q * new Vector3(s.x, 0f, 0f);
+			Vector3 up = q * new Vector3(0f, s.y, 0f);
+			Vector3 forward = q * new Vector3(0f, 0f, s.z);
+			Matrix4x4 m = new Matrix4x4();
+			m.m00 = right.x;
+			m.m10 = right.y;
+			m.m20 = right.z;
+			m.m01 = up.x;
+			m.m11 = up.y;
+			m.m21 = up.z;
+			m.m02 = forward.x;
+			m.m12 = forward.y;
+			m.m22 = forward.z;
+			m.m03 = pos.x;
+			m.m13 = pos.y;
+			m.m23 = pos.z;
+			m.m33 = 1f;
+			return m;
+		}
+
+		public static Matrix4x4 operator * (Matrix4x4 lhs, Matrix4x4 rhs)
+		{
+			Matrix4x4 m = new Matrix4x4();
+			for (int r = 0; r < 4; r++)
+			{
+				for (int c = 0; c < 4; c++)
+				{
+					m[r, c] = lhs[r, 0] * rhs[0, c] + lhs[r, 1] * rhs[1, c] + lhs[r, 2] * rhs[2, c] + lhs[r, 3] * rhs[3, c];
+				}
+			}
+			return m;
+		}
+
+		// A point, with the projective divide.
+		public Vector3 MultiplyPoint (Vector3 point)
+		{
+			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
+			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
+			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
+			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
+			w = 1f / w;
+			return new Vector3(x * w, y * w, z * w);
+		}
+
+		// A point through an affine matrix (no projective divide).
+		public Vector3 MultiplyPoint3x4 (Vector3 point)
+		{
+			return new Vector3(
+				m00 * point.x + m01 * point.y + m02 * point.z + m03,
+				m10 * point.x + m11 * point.y + m12 * point.z + m13,
+				m20 * point.x + m21 * point.y + m22 * point.z + m23);
+		}
+
+		// A direction: rotation and scale, no translation.
+		public Vector3 MultiplyVector (Vector3 vector)
+		{
+			return new Vector3(
+				m00 * vector.x + m01 * vector.y + m02 * vector.z,
+				m10 * vector.x + m11 * vector.y + m12 * vector.z,
+				m20 * vector.x + m21 * vector.y + m22 * vector.z);
+		}
+
+		// The inverse by Gauss-Jordan elimination; a singular matrix gives the zero matrix.
+		public Matrix4x4 inverse
+		{
+			get
+			{
+				double[,] a = new double[4, 8];
+				for (int r = 0; r < 4; r++)
+				{
+					for (int c = 0; c < 4; c++)
+					{
+						a[r, c] = this[r, c];
+					}
+					a[r, 4 + r] = 1.0;
+				}
+				for (int col = 0; col < 4; col++)
+				{
+					int pivot = col;
+					for (int r = col + 1; r < 4; r++)
+					{
+						if (Math.Abs(a[r, col]) > Math.Abs(a[pivot, col]))
+						{
+							pivot = r;
+						}
+					}
+					if (Math.Abs(a[pivot, col]) < 1e-12)
+					{
+						return new Matrix4x4();
+					}
+					if (pivot != col)
+					{
+						for (int c = 0; c < 8; c++)
+						{
+							double t = a[col, c];
+							a[col, c] = a[pivot, c];
+							a[pivot, c] = t;
+						}
+					}
+					double p = a[col, col];
+					for (int c = 0; c < 8; c++)
+					{
+						a[col, c] /= p;
+					}
+					for (int r = 0; r < 4; r++)
+					{
+						if (r == col)
+						{
+							continue;
+						}
+						double f = a[r, col];
+						if (f == 0.0)
+						{
+							continue;
+						}
+						for (int c = 0; c < 8; c++)
+						{
+							a[r, c] -= f * a[col, c];
+						}
+					}
+				}
+				Matrix4x4 m = new Matrix4x4();
+				for (int r = 0; r < 4; r++)
+				{
+					for (int c = 0; c < 4; c++)
+					{
+						m[r, c] = (float)a[r, 4 + c];
+					}
+				}
+				return m;
+			}
+		}
+	}
+}
