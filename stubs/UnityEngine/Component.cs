@@ -1,0 +1,127 @@
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour (the Unity engine is not on this
+// machine): components forward to their GameObject; enabled state and coroutines as in Unity, with
+// the lifecycle messages (Awake, OnEnable, Start, Update, ...) called by StandIn.Engine.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public partial class Component : Object
+	{
+		internal GameObject m_GameObject;
+		internal bool m_Awoken;
+
+		public GameObject gameObject { get { return m_GameObject; } }
+
+		public Transform transform { get { return m_GameObject?.transform; } }
+
+		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+
+		public bool CompareTag (string tag) { return m_GameObject.CompareTag(tag); }
+
+		public T GetComponent<T> () { return m_GameObject.GetComponent<T>(); }
+
+		public Component GetComponent (Type type) { return m_GameObject.GetComponent(type); }
+
+		public bool TryGetComponent<T> (out T component) { return m_GameObject.TryGetComponent(out component); }
+
+		public T[] GetComponents<T> () { return m_GameObject.GetComponents<T>(); }
+
+		public Component[] GetComponents (Type type) { return m_GameObject.GetComponents(type); }
+
+		public T GetComponentInChildren<T> () { return m_GameObject.GetComponentInChildren<T>(); }
+
+		public T GetComponentInChildren<T> (bool includeInactive) { return m_GameObject.GetComponentInChildren<T>(includeInactive); }
+
+		public T[] GetComponentsInChildren<T> () { return m_GameObject.GetComponentsInChildren<T>(); }
+
+		public T[] GetComponentsInChildren<T> (bool includeInactive) { return m_GameObject.GetComponentsInChildren<T>(includeInactive); }
+
+		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
+
+		public T GetComponentInParent<T> () { return m_GameObject.GetComponentInParent<T>(); }
+
+		public T[] GetComponentsInParent<T> (bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
+
+		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			m_GameObject.SendMessage(methodName, value, options);
+		}
+
+		public void BroadcastMessage (string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			m_GameObject.BroadcastMessage(methodName, parameter, options);
+		}
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool m_Enabled = true;
+
+		public bool enabled
+		{
+			get { return m_Enabled; }
+			set
+			{
+				if (m_Enabled == value) return;
+				m_Enabled = value;
+				Engine.OnEnabledChanged(this);
+			}
+		}
+
+		public bool isActiveAndEnabled { get { return m_Enabled && !m_Destroyed && m_GameObject != null && m_GameObject.activeInHierarchy; } }
+	}
+
+	public class MonoBehaviour : Behaviour
+	{
+		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
+
+		public bool useGUILayout { get; set; } = true;
+
+		public Coroutine StartCoroutine (IEnumerator routine)
+		{
+			if (routine == null) throw new NullReferenceException("routine is null");
+			if (!isActiveAndEnabled && !(m_GameObject != null && m_GameObject.activeInHierarchy))
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
+				return null;
+			}
+			return Coroutines.Start(this, routine, null);
+		}
+
+		public Coroutine StartCoroutine (string methodName) { return StartCoroutine(methodName, null); }
+
+		public Coroutine StartCoroutine (string methodName, object value)
+		{
+			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName, value);
+			if (routine == null) return null;
+			if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
+			return Coroutines.Start(this, routine, methodName);
+		}
+
+		public void StopCoroutine (Coroutine routine) { Coroutines.Stop(this, c => c == routine); }
+
+		public void StopCoroutine (IEnumerator routine) { Coroutines.Stop(this, c => c.m_Root == routine); }
+
+		public void StopCoroutine (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == methodName); }
+
+		public void StopAllCoroutines () { Coroutines.Stop(this, c => true); }
+
+		public void Invoke (string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
+
+		public void InvokeRepeating (string methodName, float time, float repeatRate)
+		{
+			Coroutines.Start(this, Engine.InvokeLater(this, methodName, time, repeatRate), "Invoke:" + methodName);
+		}
+
+		public void CancelInvoke () { Coroutines.Stop(this, c => c.m_MethodName != null && c.m_MethodName.StartsWith("Invoke:")); }
+
+		public void CancelInvoke (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == "Invoke:" + methodName); }
+
+		public bool IsInvoking (string methodName) { return m_Coroutines.Exists(c => c.m_MethodName == "Invoke:" + methodName); }
+
+		public static void print (object message) { Debug.Log(message); }
+	}
+}

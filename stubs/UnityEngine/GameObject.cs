@@ -1,0 +1,267 @@
+// Stand-in for UnityEngine.GameObject (the Unity engine is not on this machine): active state,
+// components, layers and tags, messages and Find, with the lifecycle run by StandIn.Engine.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+
+namespace UnityEngine
+{
+	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
+
+	public sealed partial class GameObject : Object
+	{
+		internal readonly List<Component> m_Components = new List<Component>();
+		internal Transform m_Transform;
+		internal bool m_ActiveSelf = true;
+		internal bool m_IsAsset;
+		internal bool m_DontDestroyOnLoad;
+		internal int m_Scene;
+
+		public GameObject () : this("New Game Object") { }
+
+		public GameObject (string name) : this(name, Engine.creatingAssets) { }
+
+		public GameObject (string name, params Type[] components) : this(name, Engine.creatingAssets)
+		{
+			foreach (Type type in components) AddComponent(type);
+		}
+
+		internal GameObject (string name, bool asset)
+		{
+			this.name = name;
+			m_IsAsset = asset;
+			m_Scene = Engine.sceneGeneration;
+			m_Transform = new Transform();
+			m_Transform.m_GameObject = this;
+			m_Components.Add(m_Transform);
+			Engine.Register(this);
+		}
+
+		public Transform transform { get { return m_Transform; } }
+
+		public GameObject gameObject { get { return this; } }
+
+		public int layer { get; set; }
+
+		public string tag { get; set; } = "Untagged";
+
+		public bool isStatic { get; set; }
+
+		public Scene scene { get { return new Scene(m_DontDestroyOnLoad ? -1 : 0); } }
+
+		public bool activeSelf { get { return m_ActiveSelf; } }
+
+		public bool activeInHierarchy
+		{
+			get
+			{
+				if (m_Destroyed || !m_ActiveSelf) return false;
+				Transform parent = m_Transform.parent;
+				return parent == null || parent.gameObject.activeInHierarchy;
+			}
+		}
+
+		public bool CompareTag (string tag) { return this.tag == tag; }
+
+		public void SetActive (bool value)
+		{
+			if (m_ActiveSelf == value) return;
+			bool wasActive = activeInHierarchy;
+			m_ActiveSelf = value;
+			bool isActive = activeInHierarchy;
+			if (!wasActive && isActive) Engine.OnHierarchyActivated(this);
+			else if (wasActive && !isActive) Engine.OnHierarchyDeactivated(this);
+		}
+
+		public T AddComponent<T> () where T : Component
+		{
+			return (T)AddComponent(typeof(T));
+		}
+
+		public Component AddComponent (Type componentType)
+		{
+			return Engine.AddComponent(this, componentType);
+		}
+
+		public T GetComponent<T> () { return (T)(object)GetComponent(typeof(T)); }
+
+		public Component GetComponent (Type type)
+		{
+			foreach (Component c in m_Components)
+				if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
+			return null;
+		}
+
+		public Component GetComponent (string type)
+		{
+			foreach (Component c in m_Components)
+				if (!c.m_Destroyed && c.GetType().Name == type) return c;
+			return null;
+		}
+
+		public bool TryGetComponent<T> (out T component)
+		{
+			component = GetComponent<T>();
+			return component != null;
+		}
+
+		public T[] GetComponents<T> () { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
+
+		public Component[] GetComponents (Type type)
+		{
+			return m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
+		}
+
+		public void GetComponents<T> (List<T> results)
+		{
+			results.Clear();
+			results.AddRange(GetComponents<T>());
+		}
+
+		public T GetComponentInChildren<T> () { return GetComponentInChildren<T>(false); }
+
+		public T GetComponentInChildren<T> (bool includeInactive)
+		{
+			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
+		}
+
+		public Component GetComponentInChildren (Type type) { return GetComponentInChildren(type, false); }
+
+		public Component GetComponentInChildren (Type type, bool includeInactive)
+		{
+			return ComponentsInChildren(type, includeInactive).FirstOrDefault();
+		}
+
+		public T[] GetComponentsInChildren<T> () { return GetComponentsInChildren<T>(false); }
+
+		public T[] GetComponentsInChildren<T> (bool includeInactive)
+		{
+			return ComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+		}
+
+		public Component[] GetComponentsInChildren (Type type, bool includeInactive = false)
+		{
+			return ComponentsInChildren(type, includeInactive).ToArray();
+		}
+
+		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result)
+		{
+			result.Clear();
+			result.AddRange(GetComponentsInChildren<T>(includeInactive));
+		}
+
+		public void GetComponentsInChildren<T> (List<T> result) { GetComponentsInChildren(false, result); }
+
+		internal IEnumerable<Component> ComponentsInChildren (Type type, bool includeInactive)
+		{
+			if (!includeInactive && !activeInHierarchy) yield break;
+			foreach (Component c in GetComponents(type)) yield return c;
+			foreach (Transform child in m_Transform.m_Children.ToArray())
+				foreach (Component c in child.gameObject.ComponentsInChildren(type, includeInactive))
+					yield return c;
+		}
+
+		public T GetComponentInParent<T> () { return GetComponentInParent<T>(false); }
+
+		public T GetComponentInParent<T> (bool includeInactive)
+		{
+			return (T)(object)GetComponentsInParent(typeof(T), includeInactive).FirstOrDefault();
+		}
+
+		public Component GetComponentInParent (Type type)
+		{
+			return GetComponentsInParent(type, false).FirstOrDefault();
+		}
+
+		public T[] GetComponentsInParent<T> (bool includeInactive = false)
+		{
+			return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
+		}
+
+		public Component[] GetComponentsInParent (Type type, bool includeInactive = false)
+		{
+			var result = new List<Component>();
+			for (Transform t = m_Transform; t != null; t = t.parent)
+				if (includeInactive || t.gameObject.activeInHierarchy)
+					result.AddRange(t.gameObject.GetComponents(type));
+			return result.ToArray();
+		}
+
+		public void SendMessage (string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage (string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
+
+		public void SendMessage (string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+
+		public void SendMessage (string methodName, object value, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (Component c in m_Components.ToArray())
+				if (c is MonoBehaviour mb && !c.m_Destroyed)
+					received |= Engine.InvokeMessage(mb, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+		}
+
+		public void BroadcastMessage (string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
+
+		public void BroadcastMessage (string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
+
+		public void BroadcastMessage (string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
+
+		public void BroadcastMessage (string methodName, object parameter, SendMessageOptions options)
+		{
+			bool received = false;
+			foreach (Component c in ComponentsInChildren(typeof(MonoBehaviour), false).ToArray())
+				received |= Engine.InvokeMessage((MonoBehaviour)c, methodName, parameter);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+		}
+
+		public void SendMessageUpwards (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			bool received = false;
+			for (Transform t = m_Transform; t != null; t = t.parent)
+				foreach (Component c in t.gameObject.m_Components.ToArray())
+					if (c is MonoBehaviour mb && !c.m_Destroyed)
+						received |= Engine.InvokeMessage(mb, methodName, value);
+			if (!received && options == SendMessageOptions.RequireReceiver)
+				Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+		}
+
+		// Finds an active scene object by name, or by path "a/b/c" from a root.
+		public static GameObject Find (string name)
+		{
+			foreach (GameObject go in Engine.SceneObjects())
+			{
+				if (go.m_Transform.parent != null || !go.activeInHierarchy) continue;
+				if (go.name == name) return go;
+				if (name.Contains("/"))
+				{
+					string[] parts = name.Split(new[] { '/' }, 2);
+					if (go.name == parts[0])
+					{
+						Transform found = go.m_Transform.Find(parts[1]);
+						if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
+					}
+				}
+			}
+			if (name.Contains("/")) return null;
+			foreach (GameObject go in Engine.SceneObjects())
+				if (go.name == name && go.activeInHierarchy) return go;
+			return null;
+		}
+
+		public static GameObject FindWithTag (string tag)
+		{
+			return Engine.SceneObjects().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);
+		}
+
+		public static GameObject[] FindGameObjectsWithTag (string tag)
+		{
+			return Engine.SceneObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray();
+		}
+	}
+}

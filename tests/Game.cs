@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MelreRa.Tests
+{
+	// Starts the game as the start (example/) does, in a temporary working folder, and runs frames.
+	public sealed class Game : IDisposable
+	{
+		readonly string m_PreviousFolder = Directory.GetCurrentDirectory();
+		public readonly string folder = Path.Combine(Path.GetTempPath(), "melrera-test-" + Guid.NewGuid().ToString("N"));
+
+		public Game ()
+		{
+			Directory.CreateDirectory(folder);
+			Directory.SetCurrentDirectory(folder);
+			Engine.Reset();
+			Example.Boot.Start();
+			Frames(1);
+		}
+
+		public static void Frames (int count)
+		{
+			for (int i = 0; i < count; i++) Engine.Frame();
+		}
+
+		// Runs frames until the condition holds; false after the given real seconds.
+		public static bool FramesUntil (Func<bool> condition, float seconds = 5f)
+		{
+			float end = Time.realtimeSinceStartup + seconds;
+			while (!condition())
+			{
+				if (Time.realtimeSinceStartup > end) return false;
+				Engine.Frame();
+				System.Threading.Thread.Sleep(1);
+			}
+			return true;
+		}
+
+		public void Dispose ()
+		{
+			Engine.Reset();
+			Directory.SetCurrentDirectory(m_PreviousFolder);
+			try { Directory.Delete(folder, true); }
+			catch (IOException) { }
+		}
+	}
+}
