@@ -2,9 +2,9 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// COMMIT, PROGRESS and CANCEL are matched by receivers through FingerGestureMessage.Validate.
+/// The action a gesture asks of its receiver, matched through FingerGestureMessage.Validate.
 /// </summary>
-public enum GestureActionType { COMMIT, PROGRESS, CANCEL }
+public enum GestureActionType { TogglePower, PowerOn, PowerOff, Reset, ToggleOpen, Open, Close, Remove, Insert, VolumeUp, VolumeDown }
 
 /// <summary>
 /// Trigger-volume button pressed by moving a finger along direction; it sends OnGestureMessage up

@@ -81,7 +81,7 @@ public class GameSystem : NetworkBehaviour {
             if (_controlledSystem && _controlledSystem.retroarch) _controlledSystem.retroarch.InputEnabled = false;
             if (value == null && _controlledSystem != null) {
                 if (!PlayerVRSetup.VREnabled) {
-                    if (_controlledSystem.HasMouseInput || _controlledSystem.HasLightgun) PlayerController.SetLockedCursor();
+                    if (_controlledSystem.HasMouseInput || _controlledSystem.HasLightgun) PlayerController.SetLockedCursor(false, false, true);
                 }
                 if (PlayerVRSetup.VREnabled) {
                     PlayerController.SetLockedCursor(false, false, true);
@@ -167,7 +167,7 @@ public class GameSystem : NetworkBehaviour {
         embeddedScreenController = this.GetComponent<ScreenController>();
         var sockets = GetComponentsInChildren<Socket>();
         foreach (var socket in sockets) {
-            if (socket.socketType == Socket.SocketTypes.EmulatedSystemTV && socket.isFemale) {
+            if (socket.socketType == Socket.SocketType.Media && socket.isFemale) {
                 GameSocket = socket;
                 socket.gameSystem = this;
             }
@@ -175,7 +175,7 @@ public class GameSystem : NetworkBehaviour {
 
         cableSockets = GetComponentsInChildren<CableSocket>();
         foreach (var socket in cableSockets) {
-            if (socket.isSystem && socket.socketType == CableSocket.SocketTypes.a_v) {
+            if (socket.isSystem && socket.socketType == CableSocket.SocketType.AV) {
                 avCableSocket = socket;
                 break;
             }
@@ -312,7 +312,7 @@ public class GameSystem : NetworkBehaviour {
         // A system whose embedded screen is free and that has no screen falls back to the embedded
         // one. Any A/V cable still plugged into its non-system socket is pulled out first.
         if (embeddedScreenController != null && embeddedScreenController.connectedGameSystem == null && Screen == null) {
-            base.GetComponentsInChildren<CableSocket>().FirstOrDefault(socket => socket.socketType == CableSocket.SocketTypes.a_v && !socket.isSystem && socket.plug.HasCable)?.plug.ManualDisconnect();
+            base.GetComponentsInChildren<CableSocket>().FirstOrDefault(socket => socket.socketType == CableSocket.SocketType.AV && !socket.isSystem && socket.plug.HasCable)?.plug.ManualDisconnect();
             Screen = gameObject;
         }
         
@@ -411,7 +411,7 @@ public class GameSystem : NetworkBehaviour {
     private void ManualConnectScreenCable() {
         if (Screen != null && Screen != gameObject &&
             avCableSocket != null && !avCableSocket.plug.HasCable) {
-            avCableSocket.ManualConnect(Screen.GetComponentsInChildren<CableSocket>().FirstOrDefault(socket => socket.socketType == CableSocket.SocketTypes.a_v && !socket.isSystem));
+            avCableSocket.ManualConnect(Screen.GetComponentsInChildren<CableSocket>().FirstOrDefault(socket => socket.socketType == CableSocket.SocketType.AV && !socket.isSystem));
         }
     }
 

@@ -6,7 +6,7 @@ public class InteractableUIController : MonoBehaviour
 {
 	public void SetInteractable(bool interactable)
 	{
-		foreach (Selectable selectable in this.selectables)
+		foreach (UnityEngine.UI.Selectable selectable in this.selectables)
 		{
 			selectable.interactable = interactable;
 		}
@@ -26,7 +26,7 @@ public class InteractableUIController : MonoBehaviour
 		}
 	}
 
-	public List<Selectable> selectables = new List<Selectable>();
+	public List<UnityEngine.UI.Selectable> selectables = new List<UnityEngine.UI.Selectable>();
 
 	public List<Text> texts = new List<Text>();
 

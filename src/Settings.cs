@@ -5,10 +5,7 @@ using System.Globalization;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Emu.Input;
 using MelreRa.InputManager;
-using MelreRa.Networking;
-using MelreRa.Utilities;
 using Dissonance.Audio.Playback;
 using Mirror;
 

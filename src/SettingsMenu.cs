@@ -1,7 +1,6 @@
 using System;
 using MelreRa;
 using Mirror;
-using Nest.Util;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -291,7 +290,7 @@ private void Start()
         if (season.interactable != NetworkServer.active) {
             // altHandPhysics is locked for guests only in VR. Outside VR it is swapped for null,
             // and the loop skips it.
-            foreach (var o in new Selectable[]{season, randomEvents, gameSpawner, objectSpawner, hideClock, lightUnderDoor, hideBaseboard,  PlayerVRSetup.VREnabled ? altHandPhysics : null}) {
+            foreach (var o in new UnityEngine.UI.Selectable[]{season, randomEvents, gameSpawner, objectSpawner, hideClock, lightUnderDoor, hideBaseboard,  PlayerVRSetup.VREnabled ? altHandPhysics : null}) {
                 if (o == null)
                     continue;
                 SetInteractable(o, NetworkServer.active);
@@ -312,7 +311,7 @@ private void Start()
     /// Besides setting the flag, this forwards the state to an InteractableUIController when the
     /// control has one.
     /// </summary>
-    public static void SetInteractable(Selectable selectable, bool interactable) {
+    public static void SetInteractable(UnityEngine.UI.Selectable selectable, bool interactable) {
         selectable.interactable = interactable;
         var controller = selectable.GetComponent<InteractableUIController>();
         if (controller)
@@ -656,7 +655,7 @@ private void Start()
     }
 
     private void SetViveTouchMode() {
-        Settings.ViveTouchMode = (InputManager.ViveTouchMode)viveTouchMode.value;
+        Settings.ViveTouchMode = (MelreRa.InputManager.ViveTouchMode)viveTouchMode.value;
     }
 
     private void SetStartMouseLocked() {
