@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine.AudioSource, AudioClip and AudioListener (the Unity engine is not on this
+// machine): they keep their settings; a source counts as playing from Play until Stop, and nothing
+// is heard.
+using System;
+
+namespace UnityEngine
+{
+	public sealed class AudioClip : Object
+	{
+	}
+
+	public class AudioSource : Behaviour
+	{
+		[NonSerialized] bool m_Playing;
+
+		public AudioClip clip { get; set; }
+
+		public float volume { get; set; } = 1f;
+
+		public float pitch { get; set; } = 1f;
+
+		public bool playOnAwake { get; set; } = true;
+
+		public float spatialBlend { get; set; }
+
+		public float minDistance { get; set; } = 1f;
+
+		public bool isPlaying { get { return m_Playing; } }
+
+		public void Play () { m_Playing = true; }
+
+		public void Stop () { m_Playing = false; }
+
+		public void PlayOneShot (AudioClip clip) { }
+	}
+
+	public class AudioListener : Behaviour
+	{
+		public static float volume { get; set; } = 1f;
+	}
+}

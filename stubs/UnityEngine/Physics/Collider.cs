@@ -1,0 +1,105 @@
+// Stand-in for UnityEngine.Collider and its shapes (Box, Sphere, Capsule, Mesh) and PhysicMaterial
+// (the Unity engine is not on this machine): the shapes keep their settings, and bounds is the
+// world-space box around the shape as the transform places it. Nothing collides: no collision or
+// trigger message is ever sent.
+namespace UnityEngine
+{
+	public class PhysicMaterial : Object
+	{
+	}
+
+	public class Collider : Component
+	{
+		public bool enabled { get; set; } = true;
+
+		public bool isTrigger { get; set; }
+
+		public PhysicMaterial sharedMaterial { get; set; }
+
+		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
+
+		// Empty for a disabled collider or an inactive object, as in Unity.
+		public Bounds bounds
+		{
+			get
+			{
+				if (!enabled || gameObject == null || !gameObject.activeInHierarchy) return new Bounds();
+				return WorldBounds();
+			}
+		}
+
+		internal virtual Bounds WorldBounds () { return new Bounds(transform.position, Vector3.zero); }
+
+		// The world box around a local box: its eight corners through the transform.
+		internal Bounds LocalBoxToWorld (Vector3 center, Vector3 size)
+		{
+			Matrix4x4 m = transform.localToWorldMatrix;
+			Vector3 e = size * 0.5f;
+			var result = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
+			for (int i = 0; i < 8; i++)
+			{
+				var corner = new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
+				result.Encapsulate(m.MultiplyPoint3x4(center + corner));
+			}
+			return result;
+		}
+
+		internal static float MaxAbs (float a, float b) { return Mathf.Max(Mathf.Abs(a), Mathf.Abs(b)); }
+	}
+
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+
+		public Vector3 size { get; set; } = Vector3.one;
+
+		internal override Bounds WorldBounds () { return LocalBoxToWorld(center, size); }
+	}
+
+	public class SphereCollider : Collider
+	{
+		public Vector3 center { get; set; }
+
+		public float radius { get; set; } = 0.5f;
+
+		// A sphere stays a sphere, scaled by the largest axis of the object's scale.
+		internal override Bounds WorldBounds ()
+		{
+			Vector3 s = transform.lossyScale;
+			float r = radius * Mathf.Max(MaxAbs(s.x, s.y), Mathf.Abs(s.z));
+			return new Bounds(transform.TransformPoint(center), Vector3.one * (2f * r));
+		}
+	}
+
+	public class CapsuleCollider : Collider
+	{
+		public Vector3 center { get; set; }
+
+		public float radius { get; set; } = 0.5f;
+
+		public float height { get; set; } = 2f;
+
+		// The axis the capsule runs along: 0 = X, 1 = Y, 2 = Z.
+		public int direction { get; set; } = 1;
+
+		// The two end spheres, with the radius scaled by the larger of the two cross axes.
+		internal override Bounds WorldBounds ()
+		{
+			Vector3 s = transform.lossyScale;
+			Vector3 axis = direction == 0 ? Vector3.right : direction == 2 ? Vector3.forward : Vector3.up;
+			float crossScale = direction == 0 ? MaxAbs(s.y, s.z) : direction == 2 ? MaxAbs(s.x, s.y) : MaxAbs(s.x, s.z);
+			float r = radius * crossScale;
+			float half = Mathf.Max(height * 0.5f - radius, 0f);
+			var result = new Bounds(transform.TransformPoint(center + axis * half), Vector3.one * (2f * r));
+			result.Encapsulate(new Bounds(transform.TransformPoint(center - axis * half), Vector3.one * (2f * r)));
+			return result;
+		}
+	}
+
+	// The mesh and the bounds from it are in Primitive.cs, with the other parts that use the
+	// render stand-in's types.
+	public partial class MeshCollider : Collider
+	{
+		public bool convex { get; set; }
+	}
+}
