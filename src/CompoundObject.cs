@@ -125,7 +125,7 @@ public class CompoundObject : NetworkBehaviour
                 }
                 else
                 {
-                    flexList[i].Networkfrozen = true;
+                    flexList[i].frozen = true;
                 }
             }
         }

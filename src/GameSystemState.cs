@@ -402,7 +402,7 @@ public class GameSystemState : NetworkBehaviour
 		{
 			if (on)
 			{
-				gameSystem.NetworkportIndex = portIndex;
+				gameSystem.portIndex = portIndex;
 			}
 			InternalPower(on);
 		}

@@ -498,12 +498,12 @@ public class InventoryItem : MonoBehaviour
             {
                 compoundObject.prefab = prefab;
                 // Compound objects revert to their prefab when released.
-                compoundObject.NetworkreplaceMode = CompoundObject.ReplaceMode.OnRelease;
+                compoundObject.replaceMode = CompoundObject.ReplaceMode.OnRelease;
             }
 
             if (!string.IsNullOrEmpty(medium) && instance.GetComponent<GenericSystem>() && instance.GetComponent(out GameSystem gameSystem))
             {
-                gameSystem.NetworksystemName = medium;
+                gameSystem.systemName = medium;
             }
             
             instance.transform.SetParent(null);

@@ -48,18 +48,18 @@ public class NetworkSpawner : NetworkBehaviour
         if (spawnItem.GetComponent<CompoundObject>(out var compound))
         {
             compound.prefab = assetPrefab;
-            compound.NetworkreplaceMode = CompoundObject.ReplaceMode.OnRelease;
+            compound.replaceMode = CompoundObject.ReplaceMode.OnRelease;
         }
 
         if (!string.IsNullOrEmpty(textData))
         {
             if (spawnItem.GetComponent<GameMedium>(out var gameMedium))
             {
-                gameMedium.Networkpath = textData;
+                gameMedium.path = textData;
             }
             else if (spawnItem.GetComponent<GenericSystem>() && spawnItem.GetComponent<GameSystem>(out var gameSystem))
             {
-                gameSystem.NetworksystemName = textData;
+                gameSystem.systemName = textData;
             }
         }
 
@@ -79,8 +79,8 @@ public class NetworkSpawner : NetworkBehaviour
     public void CmdSpawnNetworkCable(int index, float hue, NetworkIdentity id)
     {
         var networkCable = Instantiate(NetworkCable.Prefab).GetComponent<NetworkCable>();
-        networkCable.Networkindex = index;
-        networkCable.Networkhue = hue;
+        networkCable.index = index;
+        networkCable.hue = hue;
         NetworkServer.Spawn(networkCable.gameObject, id.connectionToClient);
     }
 

@@ -114,7 +114,7 @@ public class RandomSystemSpawner : NetworkBehaviour {
                 system.SetStartingGame(item);
             }
             if (system.GetComponent<GenericSystem>()) {
-                system.NetworksystemName = medium.Key;
+                system.systemName = medium.Key;
             }
             if (connectedScreen != null && system.HasAvCableSocket) {
                 system.Screen = connectedScreen;

@@ -1,0 +1,27 @@
+// Stand-in for Dissonance's Mirror integration (MirrorIgnorance; not on this machine): the voice
+// network component and the player component. The voice network carries nothing here, so
+// reconnecting does nothing.
+using Mirror;
+using UnityEngine;
+
+namespace Dissonance.Integrations.MirrorIgnorance
+{
+	public class MirrorIgnoranceCommsNetwork : MonoBehaviour
+	{
+		public static MirrorIgnoranceCommsNetwork Instance { get; private set; }
+
+		void Awake ()
+		{
+			Instance = this;
+		}
+
+		// Restarts the voice session over the current connection.
+		public static void Reconnect () { }
+	}
+
+	public class MirrorIgnorancePlayer : NetworkBehaviour
+	{
+		// Has every player rejoin the voice session.
+		public static void ReconnectVoices () { }
+	}
+}

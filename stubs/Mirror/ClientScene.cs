@@ -1,0 +1,95 @@
+// Stand-in for Mirror's ClientScene (Mirror is not on this machine; see NetworkServer.cs): the
+// client's ready state, its player and the prefabs registered for spawning. The host's client
+// asks the server in the same process; a client connecting to an address has no server to ask.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Mirror
+{
+	public delegate GameObject SpawnDelegate (Vector3 position, Guid assetId);
+
+	public delegate void UnSpawnDelegate (GameObject spawned);
+
+	public static class ClientScene
+	{
+		static readonly Dictionary<Guid, SpawnDelegate> s_SpawnHandlers = new Dictionary<Guid, SpawnDelegate>();
+		static readonly Dictionary<Guid, UnSpawnDelegate> s_UnspawnHandlers = new Dictionary<Guid, UnSpawnDelegate>();
+
+		// Prefabs registered without handlers, by assetId.
+		public static readonly Dictionary<Guid, GameObject> prefabs = new Dictionary<Guid, GameObject>();
+
+		public static bool ready { get; private set; }
+
+		public static NetworkIdentity localPlayer { get; private set; }
+
+		internal static void SetLocalPlayer (NetworkIdentity identity) { localPlayer = identity; }
+
+		public static bool Ready (NetworkConnection conn)
+		{
+			if (ready)
+			{
+				Debug.LogError("A connection has already been set as ready. There can only be one.");
+				return false;
+			}
+			if (conn == null)
+			{
+				Debug.LogError("Ready() called with invalid connection object: conn=null");
+				return false;
+			}
+			ready = true;
+			conn.isReady = true;
+			if (conn == NetworkServer.localConnection) NetworkServer.SetClientReady(conn);
+			return true;
+		}
+
+		// The host's client asks its server for its player (NetworkManager.OnServerAddPlayer).
+		public static bool AddPlayer (NetworkConnection conn)
+		{
+			if (!ready)
+			{
+				Debug.LogError("Must call AddPlayer() with a connection the first time to become ready.");
+				return false;
+			}
+			if (conn == null || conn != NetworkServer.localConnection || NetworkManager.singleton == null) return false;
+			NetworkManager.singleton.OnServerAddPlayer(conn);
+			return true;
+		}
+
+		public static void RegisterPrefab (GameObject prefab)
+		{
+			NetworkIdentity identity = PrefabIdentity(prefab);
+			if (identity != null) prefabs[identity.EnsureAssetId()] = prefab;
+		}
+
+		public static void RegisterPrefab (GameObject prefab, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
+		{
+			NetworkIdentity identity = PrefabIdentity(prefab);
+			if (identity == null) return;
+			Guid assetId = identity.EnsureAssetId();
+			s_SpawnHandlers[assetId] = spawnHandler;
+			s_UnspawnHandlers[assetId] = unspawnHandler;
+		}
+
+		static NetworkIdentity PrefabIdentity (GameObject prefab)
+		{
+			if (prefab == null)
+			{
+				Debug.LogError("Could not register prefab because it was null");
+				return null;
+			}
+			NetworkIdentity identity = prefab.GetComponent<NetworkIdentity>();
+			if (identity == null) Debug.LogError("Could not register '" + prefab.name + "' since it contains no NetworkIdentity component");
+			return identity;
+		}
+
+		internal static void Shutdown ()
+		{
+			ready = false;
+			localPlayer = null;
+			prefabs.Clear();
+			s_SpawnHandlers.Clear();
+			s_UnspawnHandlers.Clear();
+		}
+	}
+}
