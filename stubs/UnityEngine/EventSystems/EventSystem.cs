@@ -1,0 +1,125 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem and BaseInputModule (the Unity engine is not on
+// this machine). EventSystem.current is the first enabled event system; it keeps the selected
+// object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
+// it lets the first input module on its object that should be active Process, as Unity does; no
+// pointer or keyboard device feeds a module here.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+	public class EventSystem : UIBehaviour
+	{
+		static readonly List<EventSystem> s_EventSystems = new List<EventSystem>();
+
+		[NonSerialized] GameObject m_CurrentSelected;
+		[NonSerialized] bool m_SelectionGuard;
+		[NonSerialized] BaseInputModule m_CurrentInputModule;
+
+		public static EventSystem current
+		{
+			get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; }
+			set
+			{
+				int index = s_EventSystems.IndexOf(value);
+				if (index < 0) return;
+				s_EventSystems.RemoveAt(index);
+				s_EventSystems.Insert(0, value);
+			}
+		}
+
+		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
+
+		public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
+
+		public bool alreadySelecting { get { return m_SelectionGuard; } }
+
+		public void SetSelectedGameObject (GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
+
+		public void SetSelectedGameObject (GameObject selected, BaseEventData pointer)
+		{
+			if (m_SelectionGuard)
+			{
+				Debug.LogError("Attempting to select " + selected + " while already selecting an object.");
+				return;
+			}
+			m_SelectionGuard = true;
+			try
+			{
+				if (selected == m_CurrentSelected) return;
+				Send<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(pointer));
+				m_CurrentSelected = selected;
+				Send<ISelectHandler>(m_CurrentSelected, h => h.OnSelect(pointer));
+			}
+			finally { m_SelectionGuard = false; }
+		}
+
+		// Calls each active handler of the type on the object; an exception is logged, as Unity does.
+		internal static void Send<T> (GameObject target, Action<T> call) where T : IEventSystemHandler
+		{
+			if (target == null || !target.activeInHierarchy) return;
+			foreach (T handler in target.GetComponents<T>())
+			{
+				if (handler is Behaviour b && !b.isActiveAndEnabled) continue;
+				try { call(handler); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
+		}
+
+		protected override void OnEnable ()
+		{
+			base.OnEnable();
+			s_EventSystems.Add(this);
+		}
+
+		protected override void OnDisable ()
+		{
+			if (m_CurrentInputModule != null)
+			{
+				m_CurrentInputModule.DeactivateModule();
+				m_CurrentInputModule = null;
+			}
+			s_EventSystems.Remove(this);
+			base.OnDisable();
+		}
+
+		protected virtual void Update ()
+		{
+			if (current != this) return;
+			BaseInputModule[] modules = GetComponents<BaseInputModule>();
+			foreach (BaseInputModule module in modules)
+				if (module.IsActive()) module.UpdateModule();
+			foreach (BaseInputModule module in modules)
+			{
+				if (!module.IsActive() || !module.IsModuleSupported() || !module.ShouldActivateModule()) continue;
+				if (module != m_CurrentInputModule)
+				{
+					m_CurrentInputModule?.DeactivateModule();
+					m_CurrentInputModule = module;
+					module.ActivateModule();
+					return;
+				}
+				break;
+			}
+			if (m_CurrentInputModule != null && m_CurrentInputModule.IsActive()) m_CurrentInputModule.Process();
+		}
+	}
+
+	[RequireComponent(typeof(EventSystem))]
+	public abstract class BaseInputModule : UIBehaviour
+	{
+		protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
+
+		public abstract void Process ();
+
+		public virtual void UpdateModule () { }
+
+		public virtual bool IsModuleSupported () { return true; }
+
+		public virtual bool ShouldActivateModule () { return enabled && gameObject.activeInHierarchy; }
+
+		public virtual void ActivateModule () { }
+
+		public virtual void DeactivateModule () { }
+	}
+}

@@ -1,0 +1,189 @@
+// Stand-in for UnityEngine.UI.ScrollRect and GridLayoutGroup (the Unity engine is not on this
+// machine). ScrollRect moves its content by the drags and scrolls it is sent and works out the
+// normalized position from the content's and the viewport's rects, as Unity does; the content is
+// kept inside the viewport at once (Unity's elastic overshoot and inertia, which animate over
+// frames, are left out). GridLayoutGroup keeps its cell size and spacing; no layout pass runs.
+using System;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[RequireComponent(typeof(RectTransform))]
+	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+	{
+		[SerializeField] RectTransform m_Content;
+		[SerializeField] RectTransform m_Viewport;
+		[SerializeField] bool m_Horizontal = true;
+		[SerializeField] bool m_Vertical = true;
+		[SerializeField] float m_ScrollSensitivity = 1f;
+		[NonSerialized] Vector2 m_PointerStartLocalCursor;
+		[NonSerialized] Vector2 m_ContentStartPosition;
+		[NonSerialized] bool m_Dragging;
+
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+
+		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
+
+		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
+
+		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
+
+		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
+
+		RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
+
+		// 0 at the bottom, 1 at the top.
+		public float verticalNormalizedPosition
+		{
+			get { return GetNormalizedPosition(1); }
+			set { SetNormalizedPosition(value, 1); }
+		}
+
+		public float horizontalNormalizedPosition
+		{
+			get { return GetNormalizedPosition(0); }
+			set { SetNormalizedPosition(value, 0); }
+		}
+
+		// The view's and the content's extents in the view's space; content smaller than the view
+		// counts as view-sized, placed by its pivot, as Unity does.
+		void Bounds (out Vector2 viewMin, out Vector2 viewMax, out Vector2 contentMin, out Vector2 contentMax)
+		{
+			Rect view = viewRect.rect;
+			viewMin = new Vector2(view.xMin, view.yMin);
+			viewMax = new Vector2(view.xMax, view.yMax);
+			contentMin = contentMax = Vector2.zero;
+			if (m_Content == null) return;
+			var corners = new Vector3[4];
+			m_Content.GetWorldCorners(corners);
+			contentMin = contentMax = viewRect.InverseTransformPoint(corners[0]);
+			foreach (Vector3 corner in corners)
+			{
+				Vector3 p = viewRect.InverseTransformPoint(corner);
+				contentMin = new Vector2(Mathf.Min(contentMin.x, p.x), Mathf.Min(contentMin.y, p.y));
+				contentMax = new Vector2(Mathf.Max(contentMax.x, p.x), Mathf.Max(contentMax.y, p.y));
+			}
+			Vector2 excess = (viewMax - viewMin) - (contentMax - contentMin);
+			Vector2 pivot = m_Content.pivot;
+			if (excess.x > 0f)
+			{
+				contentMin.x -= excess.x * pivot.x;
+				contentMax.x += excess.x * (1f - pivot.x);
+			}
+			if (excess.y > 0f)
+			{
+				contentMin.y -= excess.y * pivot.y;
+				contentMax.y += excess.y * (1f - pivot.y);
+			}
+		}
+
+		static float Axis (Vector2 v, int axis) { return axis == 0 ? v.x : v.y; }
+
+		float GetNormalizedPosition (int axis)
+		{
+			Bounds(out Vector2 viewMin, out Vector2 viewMax, out Vector2 contentMin, out Vector2 contentMax);
+			float hidden = Axis(contentMax - contentMin, axis) - Axis(viewMax - viewMin, axis);
+			if (hidden <= 1e-4f) return Axis(viewMin, axis) > Axis(contentMin, axis) ? 1f : 0f;
+			return (Axis(viewMin, axis) - Axis(contentMin, axis)) / hidden;
+		}
+
+		void SetNormalizedPosition (float value, int axis)
+		{
+			if (m_Content == null) return;
+			Bounds(out Vector2 viewMin, out Vector2 viewMax, out Vector2 contentMin, out Vector2 contentMax);
+			float hidden = Axis(contentMax - contentMin, axis) - Axis(viewMax - viewMin, axis);
+			float contentMinPosition = Axis(viewMin, axis) - value * hidden;
+			Vector3 local = m_Content.localPosition;
+			float newPosition = local[axis] + contentMinPosition - Axis(contentMin, axis);
+			if (Mathf.Abs(local[axis] - newPosition) <= 0.01f) return;
+			local[axis] = newPosition;
+			m_Content.localPosition = local;
+		}
+
+		// How far the content, moved by delta, must go back to stay over the view.
+		Vector2 CalculateOffset (Vector2 delta)
+		{
+			Bounds(out Vector2 viewMin, out Vector2 viewMax, out Vector2 min, out Vector2 max);
+			Vector2 offset = Vector2.zero;
+			min += delta;
+			max += delta;
+			if (m_Horizontal)
+			{
+				if (min.x > viewMin.x) offset.x = viewMin.x - min.x;
+				else if (max.x < viewMax.x) offset.x = viewMax.x - max.x;
+			}
+			if (m_Vertical)
+			{
+				if (max.y < viewMax.y) offset.y = viewMax.y - max.y;
+				else if (min.y > viewMin.y) offset.y = viewMin.y - min.y;
+			}
+			return offset;
+		}
+
+		void SetContentAnchoredPosition (Vector2 position)
+		{
+			Vector2 current = m_Content.anchoredPosition;
+			if (!m_Horizontal) position.x = current.x;
+			if (!m_Vertical) position.y = current.y;
+			position += CalculateOffset(position - current);
+			if (position != current) m_Content.anchoredPosition = position;
+		}
+
+		public virtual void OnBeginDrag (PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) return;
+			RectTransformUtility.ScreenPointToLocalPoint(viewRect, eventData.position, eventData.m_PressEventCamera, out m_PointerStartLocalCursor);
+			m_ContentStartPosition = m_Content.anchoredPosition;
+			m_Dragging = true;
+		}
+
+		public virtual void OnDrag (PointerEventData eventData)
+		{
+			if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
+			if (!RectTransformUtility.ScreenPointToLocalPoint(viewRect, eventData.position, eventData.m_PressEventCamera, out Vector2 localCursor)) return;
+			SetContentAnchoredPosition(m_ContentStartPosition + localCursor - m_PointerStartLocalCursor);
+		}
+
+		public virtual void OnEndDrag (PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			m_Dragging = false;
+		}
+
+		public virtual void OnScroll (PointerEventData data)
+		{
+			if (!IsActive() || m_Content == null) return;
+			Vector2 delta = data.scrollDelta;
+			// Scrolling down gives a negative y; moving the content up is positive.
+			delta.y *= -1f;
+			if (m_Vertical && !m_Horizontal)
+			{
+				if (Mathf.Abs(delta.x) > Mathf.Abs(delta.y)) delta.y = delta.x;
+				delta.x = 0f;
+			}
+			if (m_Horizontal && !m_Vertical)
+			{
+				if (Mathf.Abs(delta.y) > Mathf.Abs(delta.x)) delta.x = delta.y;
+				delta.y = 0f;
+			}
+			SetContentAnchoredPosition(m_Content.anchoredPosition + delta * m_ScrollSensitivity);
+		}
+
+		protected override void OnDisable ()
+		{
+			m_Dragging = false;
+			base.OnDisable();
+		}
+	}
+
+	[RequireComponent(typeof(RectTransform))]
+	public class GridLayoutGroup : UIBehaviour
+	{
+		[SerializeField] Vector2 m_CellSize = new Vector2(100f, 100f);
+		[SerializeField] Vector2 m_Spacing = Vector2.zero;
+
+		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
+
+		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+	}
+}

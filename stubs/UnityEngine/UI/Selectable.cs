@@ -1,0 +1,221 @@
+// Stand-in for the controls of Unity's UI (UnityEngine.UI; the Unity engine is not on this
+// machine): Selectable, Button, Toggle and Slider keep their values and fire their events as Unity
+// does: setting Toggle.isOn or Slider.value (clamped to minValue..maxValue, rounded with
+// wholeNumbers) to a new value invokes onValueChanged, the WithoutNotify setters don't;
+// onClick.Invoke() runs the listeners, and a click (OnPointerClick/OnSubmit) on an active,
+// interactable button invokes it. Colours are kept; no transition is drawn.
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[Serializable]
+	public struct ColorBlock
+	{
+		[SerializeField] Color m_NormalColor;
+		[SerializeField] Color m_HighlightedColor;
+		[SerializeField] Color m_PressedColor;
+		[SerializeField] Color m_SelectedColor;
+		[SerializeField] Color m_DisabledColor;
+		[SerializeField] float m_ColorMultiplier;
+		[SerializeField] float m_FadeDuration;
+
+		public Color normalColor { get { return m_NormalColor; } set { m_NormalColor = value; } }
+		public Color highlightedColor { get { return m_HighlightedColor; } set { m_HighlightedColor = value; } }
+		public Color pressedColor { get { return m_PressedColor; } set { m_PressedColor = value; } }
+		public Color selectedColor { get { return m_SelectedColor; } set { m_SelectedColor = value; } }
+		public Color disabledColor { get { return m_DisabledColor; } set { m_DisabledColor = value; } }
+		public float colorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }
+		public float fadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
+
+		public static ColorBlock defaultColorBlock
+		{
+			get
+			{
+				return new ColorBlock
+				{
+					m_NormalColor = new Color32(255, 255, 255, 255),
+					m_HighlightedColor = new Color32(245, 245, 245, 255),
+					m_PressedColor = new Color32(200, 200, 200, 255),
+					m_SelectedColor = new Color32(245, 245, 245, 255),
+					m_DisabledColor = new Color32(200, 200, 200, 128),
+					m_ColorMultiplier = 1f,
+					m_FadeDuration = 0.1f
+				};
+			}
+		}
+	}
+
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler,
+		IPointerExitHandler, ISelectHandler, IDeselectHandler
+	{
+		[SerializeField] bool m_Interactable = true;
+		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
+
+		public bool interactable
+		{
+			get { return m_Interactable; }
+			set
+			{
+				if (m_Interactable == value) return;
+				m_Interactable = value;
+				EventSystem system = EventSystem.current;
+				if (!value && system != null && system.currentSelectedGameObject == gameObject) system.SetSelectedGameObject(null);
+			}
+		}
+
+		public ColorBlock colors
+		{
+			get { return m_Colors; }
+			set { m_Colors = value; }
+		}
+
+		// Interactable, and not made otherwise by an enabled CanvasGroup above it.
+		public virtual bool IsInteractable ()
+		{
+			if (!m_Interactable) return false;
+			for (Transform t = transform; t != null; t = t.parent)
+				foreach (CanvasGroup group in t.GetComponents<CanvasGroup>())
+					if (group.enabled && !group.interactable) return false;
+			return true;
+		}
+
+		public virtual void OnPointerDown (PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
+		}
+
+		public virtual void OnPointerUp (PointerEventData eventData) { }
+
+		public virtual void OnPointerEnter (PointerEventData eventData) { }
+
+		public virtual void OnPointerExit (PointerEventData eventData) { }
+
+		public virtual void OnSelect (BaseEventData eventData) { }
+
+		public virtual void OnDeselect (BaseEventData eventData) { }
+	}
+
+	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent { }
+
+		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick
+		{
+			get { return m_OnClick; }
+			set { m_OnClick = value; }
+		}
+
+		void Press ()
+		{
+			if (!IsActive() || !IsInteractable()) return;
+			m_OnClick.Invoke();
+		}
+
+		public virtual void OnPointerClick (PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			Press();
+		}
+
+		public virtual void OnSubmit (BaseEventData eventData) { Press(); }
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool> { }
+
+		[SerializeField] bool m_IsOn;
+
+		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set { Set(value, true); }
+		}
+
+		public void SetIsOnWithoutNotify (bool value) { Set(value, false); }
+
+		void Set (bool value, bool sendCallback)
+		{
+			if (m_IsOn == value) return;
+			m_IsOn = value;
+			if (sendCallback) onValueChanged.Invoke(m_IsOn);
+		}
+
+		void InternalToggle ()
+		{
+			if (!IsActive() || !IsInteractable()) return;
+			isOn = !isOn;
+		}
+
+		public virtual void OnPointerClick (PointerEventData eventData)
+		{
+			if (eventData.button != PointerEventData.InputButton.Left) return;
+			InternalToggle();
+		}
+
+		public virtual void OnSubmit (BaseEventData eventData) { InternalToggle(); }
+	}
+
+	public class Slider : Selectable
+	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> { }
+
+		[SerializeField] float m_MinValue;
+		[SerializeField] float m_MaxValue = 1f;
+		[SerializeField] bool m_WholeNumbers;
+		[SerializeField] protected float m_Value;
+		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public SliderEvent onValueChanged
+		{
+			get { return m_OnValueChanged; }
+			set { m_OnValueChanged = value; }
+		}
+
+		// Changing a bound or wholeNumbers clamps the value again (and reports a change), as in Unity.
+		public float minValue
+		{
+			get { return m_MinValue; }
+			set { if (m_MinValue != value) { m_MinValue = value; Set(m_Value); } }
+		}
+
+		public float maxValue
+		{
+			get { return m_MaxValue; }
+			set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } }
+		}
+
+		public bool wholeNumbers
+		{
+			get { return m_WholeNumbers; }
+			set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value); } }
+		}
+
+		public virtual float value
+		{
+			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+			set { Set(value); }
+		}
+
+		public virtual void SetValueWithoutNotify (float input) { Set(input, false); }
+
+		protected virtual void Set (float input, bool sendCallback = true)
+		{
+			float num = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+			if (m_WholeNumbers) num = Mathf.Round(num);
+			if (m_Value == num) return;
+			m_Value = num;
+			if (sendCallback) m_OnValueChanged.Invoke(num);
+		}
+	}
+}
