@@ -1,6 +1,6 @@
 // Part of the stand-in for Unity's UI (the Unity engine is not on this machine): the members that
 // need types other stand-ins declare (Camera and Texture from the rendering stand-in, Event and
-// KeyCode from the input stand-in). Stubs.csproj leaves this file out until those types are in.
+// KeyCode from the input stand-in).
 namespace UnityEngine.EventSystems
 {
 	public partial class PointerEventData
