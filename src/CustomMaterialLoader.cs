@@ -21,8 +21,8 @@ public class CustomMaterialLoader : MonoBehaviour
         yield return LoadImage(source, (texture, uv) =>
         {
             material.mainTexture = texture;
-            material.mainTextureScale = new Vector2(uv.x, uv.y);
-            material.mainTextureOffset = new Vector2(uv.z, uv.w);
+            material.SetTextureScale("_MainTex", new Vector2(uv.x, uv.y));
+            material.SetTextureOffset("_MainTex", new Vector2(uv.z, uv.w));
         });
         yield return LoadImage(source + "_normal", (texture, uv) =>
         {

@@ -152,6 +152,6 @@ public static class Extensions
 
     private static float Loop(float angle)
     {
-        return Mathf.Repeat(angle + 180f, 360f) - 180f;
+        return angle - 360f * Mathf.FloorToInt((angle + 180f) / 360f);
     }
 }

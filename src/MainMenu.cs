@@ -89,7 +89,7 @@ public class MainMenu : MonoBehaviour
             // Looking straight up or down: the menu goes where the top of the head points.
             direction = new Vector3(head.up.x, 0f, head.up.z);
         }
-        direction.Normalize();
+        direction = direction.normalized;
         float distance = (MIN_DISTANCE + Settings.MenuDistance) * PlayerVRSetup.PlayerScale;
         container.transform.position = head.position + direction * distance;
         container.transform.rotation = Quaternion.LookRotation(direction);

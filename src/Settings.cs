@@ -932,7 +932,7 @@ public class Settings : MonoBehaviour
 	{
 		// Creates the folder next to the data path. SettingsPath resolves "Saved Data" against the
 		// current directory, which may not be the same place.
-		Directory.CreateDirectory(Application.dataPath + "\\..\\Saved Data");
+		Directory.CreateDirectory(Application.dataPath + "/../Saved Data");
 		try
 		{
 			// Touch file to try checking for read only

@@ -58,13 +58,13 @@ public static class TimeManager
             if (time < 0f)
             {
                 float saved = Settings.Time;
-                time = saved >= 0f ? Mathf.Repeat(saved, 1f) : SystemTime;
+                time = saved >= 0f ? saved - Mathf.FloorToInt(saved) : SystemTime;
             }
             return time;
         }
         set
         {
-            time = Mathf.Repeat(value, 1f);
+            time = value - Mathf.FloorToInt(value);
             Settings.Time = time;
         }
     }

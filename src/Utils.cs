@@ -168,16 +168,17 @@ public static class Utils
     /// </summary>
     public static Vector3 RotationDelta(Quaternion from, Quaternion to)
     {
-        (to * Quaternion.Inverse(from)).ToAngleAxis(out float angle, out Vector3 axis);
-        if (angle > 180f)
-        {
-            angle -= 360f;
-        }
-        if (Mathf.Approximately(angle, 0f) || float.IsNaN(axis.x) || float.IsInfinity(axis.x))
+        Quaternion delta = to * Quaternion.Inverse(from);
+        // q and -q are the same rotation; w >= 0 is the shorter way round (at most 180 degrees).
+        float sign = delta.w < 0f ? -1f : 1f;
+        var axis = new Vector3(delta.x, delta.y, delta.z) * sign;
+        float sin = axis.magnitude;
+        if (sin < 1e-7f)
         {
             return Vector3.zero;
         }
-        return axis * angle;
+        float angle = 2f * Mathf.Atan2(sin, delta.w * sign) * 180f / Mathf.PI;
+        return axis / sin * angle;
     }
 
     /// <summary>

@@ -41,6 +41,8 @@ namespace UnityEngine
 
 		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result) { m_GameObject.GetComponentsInChildren(includeInactive, result); }
 
+		public void GetComponentsInChildren<T> (List<T> result) { m_GameObject.GetComponentsInChildren(result); }
+
 		public T GetComponentInParent<T> () { return m_GameObject.GetComponentInParent<T>(); }
 
 		public T[] GetComponentsInParent<T> (bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
@@ -53,6 +55,11 @@ namespace UnityEngine
 		public void BroadcastMessage (string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			m_GameObject.BroadcastMessage(methodName, parameter, options);
+		}
+
+		public void SendMessageUpwards (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		{
+			m_GameObject.SendMessageUpwards(methodName, value, options);
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem and BaseInputModule (the Unity engine is not on
+// Stand-in for UnityEngine.EventSystems.EventSystem and the input modules (the Unity engine is not on
 // this machine). EventSystem.current is the first enabled event system; it keeps the selected
 // object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
 // it lets the first input module on its object that should be active Process, as Unity does; no
@@ -121,5 +121,40 @@ namespace UnityEngine.EventSystems
 		public virtual void ActivateModule () { }
 
 		public virtual void DeactivateModule () { }
+
+		// The input the module reads instead of Input, when set.
+		public BaseInput inputOverride { get; set; }
+	}
+
+	// The module's view of Input; a module may put a subclass in its place (inputOverride).
+	public class BaseInput : UIBehaviour
+	{
+		public virtual Vector2 mousePosition { get { return Input.mousePosition; } }
+
+		public virtual bool GetMouseButtonDown (int button) { return Input.GetMouseButtonDown(button); }
+
+		public virtual bool GetMouseButtonUp (int button) { return Input.GetMouseButtonUp(button); }
+
+		public virtual bool GetMouseButton (int button) { return Input.GetMouseButton(button); }
+	}
+
+	public abstract class PointerInputModule : BaseInputModule
+	{
+		public const int kMouseLeftId = -1;
+
+		protected readonly Dictionary<int, PointerEventData> m_PointerData = new Dictionary<int, PointerEventData>();
+
+		protected PointerEventData GetLastPointerEventData (int id)
+		{
+			m_PointerData.TryGetValue(id, out PointerEventData data);
+			return data;
+		}
+	}
+
+	// Unity's mouse and keyboard module. No UI is drawn here, so no raycaster finds anything under
+	// a pointer and it sends no pointer event.
+	public class StandaloneInputModule : PointerInputModule
+	{
+		public override void Process () { }
 	}
 }

@@ -52,6 +52,16 @@ namespace UnityEngine
 			}
 		}
 
+		// The pixel a point projects to through this perspective camera; z is its depth in front.
+		public Vector3 WorldToScreenPoint (Vector3 position)
+		{
+			Vector3 p = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			float width = targetTexture != null ? targetTexture.width : Screen.width;
+			float height = targetTexture != null ? targetTexture.height : Screen.height;
+			float pixelsPerUnit = height * 0.5f / Mathf.Tan(fieldOfView * 0.5f * Mathf.PI / 180f);
+			return new Vector3(width * 0.5f + p.x / p.z * pixelsPerUnit, height * 0.5f + p.y / p.z * pixelsPerUnit, p.z);
+		}
+
 		// Nothing is drawn; the callbacks run as for a real render.
 		public void Render ()
 		{

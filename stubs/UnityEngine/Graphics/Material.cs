@@ -179,6 +179,12 @@ namespace UnityEngine
 			return m_Values.vectors.TryGetValue(id, out Vector4 st) ? st : new Vector4(1f, 1f, 0f, 0f);
 		}
 
+		public void SetTextureScale (string name, Vector2 value)
+		{
+			Vector4 st = TextureST(name);
+			m_Values.vectors[Shader.PropertyToID(name + "_ST")] = new Vector4(value.x, value.y, st.z, st.w);
+		}
+
 		public void SetTextureOffset (string name, Vector2 value)
 		{
 			Vector4 st = TextureST(name);

@@ -9,6 +9,7 @@ namespace UnityEngine
 		Vector3[] m_Vertices = new Vector3[0];
 		Vector3[] m_Normals = new Vector3[0];
 		Vector2[] m_UV = new Vector2[0];
+		int[] m_Triangles = new int[0];
 		Bounds m_Bounds;
 
 		public Mesh () { }
@@ -37,6 +38,13 @@ namespace UnityEngine
 		{
 			get { return (Vector2[])m_UV.Clone(); }
 			set { m_UV = value == null ? new Vector2[0] : (Vector2[])value.Clone(); }
+		}
+
+		// Three vertex indices per triangle.
+		public int[] triangles
+		{
+			get { return (int[])m_Triangles.Clone(); }
+			set { m_Triangles = value == null ? new int[0] : (int[])value.Clone(); }
 		}
 
 		public Bounds bounds { get { return m_Bounds; } set { m_Bounds = value; } }
