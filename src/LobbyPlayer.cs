@@ -14,6 +14,8 @@ public class LobbyPlayer : MonoBehaviour
 
     private void Update()
     {
+        // The template row never has a player; a row whose player object is gone goes too.
+        if (ReferenceEquals(networkPlayer, null)) return;
         if (!networkPlayer)
         {
             Destroy(gameObject);

@@ -7,6 +7,28 @@ namespace MelreRa.Tests
 {
 	public class CoreTests
 	{
+		// While a reflection probe renders, the emitters' lights are off; afterwards each light is
+		// as its emitter last asked, even when that changed in between.
+		[Fact]
+		public void EmitterLightsAreOffForAProbeRenderAndRestoredAfter ()
+		{
+			using (new Game())
+			{
+				var flashlight = new GameObject("Flashlight", typeof(Mirror.NetworkIdentity), typeof(Light), typeof(Flashlight)).GetComponent<Flashlight>();
+				Light light = flashlight.GetComponent<Light>();
+				flashlight.SetLightEnabled(true);
+				LightEmitter.SaveAndDisableLights();
+				Assert.False(light.enabled);
+				LightEmitter.RestoreLights();
+				Assert.True(light.enabled);
+
+				LightEmitter.SaveAndDisableLights();
+				flashlight.SetLightEnabled(false);
+				LightEmitter.RestoreLights();
+				Assert.False(light.enabled);
+			}
+		}
+
 		// The emulator's panning command is written with "." decimals whatever the culture.
 		[Fact]
 		public void PanningValuesAreWrittenWithPointDecimals ()
