@@ -40,12 +40,15 @@ namespace UnityEngine
 	public class Animator : Behaviour
 	{
 		[NonSerialized] readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
+		[NonSerialized] readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
 		public void SetBool (int id, bool value) { m_Bools[id] = value; }
 
 		public bool GetBool (int id) { return m_Bools.TryGetValue(id, out bool value) && value; }
+
+		public void SetFloat (int id, float value) { m_Floats[id] = value; }
 
 		// A trigger is a bool that a transition would reset; none runs, so it stays set.
 		public void SetTrigger (int id) { m_Bools[id] = true; }
