@@ -84,7 +84,7 @@ public class RemoteCoreManager : NetworkBehaviour
                 string hostCrc;
                 if (RemoteCoreManager.Instance.coreCrcMap.TryGetValue(coreName, out hostCrc) && !string.IsNullOrEmpty(hostCrc) && crc == hostCrc)
                 {
-                    corePath = "cores\\" + coreName + ".dll";
+                    corePath = "cores/" + coreName + ".dll";
                     isDone = true;
                     yield break;
                 }
@@ -231,10 +231,10 @@ public class RemoteCoreManager : NetworkBehaviour
         RemoteCoreManager.Instance = this;
         if (string.IsNullOrEmpty(localCacheDir))
         {
-            string dataPath = Path.GetFullPath("Saved Data\\Cache");
-            localCacheDir = dataPath + "\\Local\\";
-            remoteCacheDir = dataPath + "\\Remote\\";
-            coresDir = Path.GetFullPath("Retroarch\\cores\\");
+            string dataPath = Path.GetFullPath("Saved Data/Cache");
+            localCacheDir = dataPath + "/Local/";
+            remoteCacheDir = dataPath + "/Remote/";
+            coresDir = Path.GetFullPath("Retroarch/cores/");
             crcWhitelistPath = localCacheDir + "corecrc.txt";
         }
     }
@@ -476,7 +476,7 @@ public class RemoteCoreManager : NetworkBehaviour
         if (string.IsNullOrEmpty(retroarchCrc))
         {
             retroarchCrc = "Loading";
-            string path = Path.GetFullPath(@"Retroarch\retroarch.exe");
+            string path = Path.GetFullPath("Retroarch/retroarch.exe");
             if (File.Exists(path))
             {
                 CRCChecker crcChecker = new CRCChecker(path);

@@ -14,10 +14,13 @@ namespace MelreRa.Tests
 		readonly string m_PreviousFolder = Directory.GetCurrentDirectory();
 		public readonly string folder = Path.Combine(Path.GetTempPath(), "melrera-test-" + Guid.NewGuid().ToString("N"));
 
-		public Game ()
+		// prepare gets the working folder before the game starts, to put files there (a library,
+		// settings) that the start reads.
+		public Game (Action<string> prepare = null)
 		{
 			Directory.CreateDirectory(folder);
 			Directory.SetCurrentDirectory(folder);
+			prepare?.Invoke(folder);
 			Engine.Reset();
 			Example.Boot.Start();
 			Frames(1);
