@@ -5,10 +5,7 @@ using System.Globalization;
 using System.Threading;
 using UnityEngine;
 using UnityEngine.Rendering;
-using Emu.Input;
 using MelreRa.InputManager;
-using MelreRa.Networking;
-using MelreRa.Utilities;
 using Dissonance.Audio.Playback;
 using Mirror;
 
@@ -935,7 +932,7 @@ public class Settings : MonoBehaviour
 	{
 		// Creates the folder next to the data path. SettingsPath resolves "Saved Data" against the
 		// current directory, which may not be the same place.
-		Directory.CreateDirectory(Application.dataPath + "\\..\\Saved Data");
+		Directory.CreateDirectory(Application.dataPath + "/../Saved Data");
 		try
 		{
 			// Touch file to try checking for read only
