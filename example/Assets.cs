@@ -1,4 +1,8 @@
+using Dissonance;
+using Dissonance.Integrations.MirrorIgnorance;
+using Mirror;
 using UnityEngine;
+using UnityEngine.Audio;
 using UnityEngine.StandIn;
 
 namespace Example
@@ -8,11 +12,18 @@ namespace Example
 	public static class Assets
 	{
 		public static ScriptableObject[] databases;
+		public static GameObject player;
 
 		public static void Build ()
 		{
 			var inventory = ScriptableObject.CreateInstance<InventoryDatabase>();
 			inventory.name = "InventoryDatabase";
+			inventory.Objects.Add(Item("Box"));
+			inventory.Objects.Add(Item("Ball"));
+			var systems = ScriptableObject.CreateInstance<SystemDatabase>();
+			systems.name = "SystemDatabase";
+			var media = ScriptableObject.CreateInstance<MediumDatabase>();
+			media.name = "MediumDatabase";
 			var layers = ScriptableObject.CreateInstance<LayerDatabase>();
 			layers.name = "LayerDatabase";
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
@@ -22,7 +33,21 @@ namespace Example
 			tvCurves.name = "TVCurves";
 			Engine.FillSerializedFields(tvCurves);
 			Resources.Register("Curves/TVCurves", tvCurves);
-			databases = new ScriptableObject[] { inventory, layers, curves };
+			databases = new ScriptableObject[] { inventory, systems, media, layers, curves };
+
+			// The networked player: its registry entry, spawner and voice.
+			player = Engine.CreatePrefab("Player", typeof(NetworkIdentity), typeof(NetworkPlayer), typeof(NetworkSpawner),
+				typeof(MirrorIgnorancePlayer), typeof(VoiceBroadcastTrigger));
+			GameObject cable = Engine.CreatePrefab("NetworkCable", typeof(NetworkIdentity), typeof(NetworkCable));
+			Engine.FillSerializedFields(cable.GetComponent<NetworkCable>());
+			Resources.Register("Prefabs/NetworkCable", cable);
+			Resources.Register("Audio Mixers/AudioMixer", new AudioMixer { name = "AudioMixer" });
+		}
+
+		// A loose room object the inventory spawns: a networked rigid body.
+		static GameObject Item (string name)
+		{
+			return Engine.CreatePrefab(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable));
 		}
 	}
 }

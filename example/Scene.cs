@@ -1,5 +1,7 @@
+using Mirror.LiteNetLib4Mirror;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -10,6 +12,51 @@ namespace Example
 		public static void Build ()
 		{
 			Spawn<DatabasesContainer>("DatabasesContainer").databases = Assets.databases;
+			BuildNetworkManager();
+			BuildPlayerRig();
+			BuildNetplayMenu();
+			Spawn<GameManager>("GameManager");
+		}
+
+		// The network manager with its transport and the player prefab; it keeps itself across
+		// scene loads, so the copy each reload builds removes itself.
+		static void BuildNetworkManager ()
+		{
+			var go = new GameObject("NetworkManager");
+			go.SetActive(false);
+			go.AddComponent<LiteNetLib4MirrorTransport>();
+			go.AddComponent<NetworkManager>().playerPrefab = Assets.player;
+			go.SetActive(true);
+		}
+
+		// The local player's rig (desktop camera) with its head group: the shadow, the nose and the
+		// clown nose.
+		static void BuildPlayerRig ()
+		{
+			var go = new GameObject("PlayerRig");
+			go.SetActive(false);
+			PlayerVRSetup setup = go.AddComponent<PlayerVRSetup>();
+			Engine.FillSerializedFields(setup);
+			Transform head = go.transform.Find("headGroup");
+			new GameObject("HeadShadow").transform.SetParent(head, false);
+			Transform nose = new GameObject("Nose", typeof(MeshRenderer)).transform;
+			nose.SetParent(head, false);
+			new GameObject("Clown", typeof(MeshRenderer)).transform.SetParent(nose, false);
+			go.SetActive(true);
+		}
+
+		// The netplay page of the menu, where the network log is shown; its buttons have labels
+		// and the voice settings panel starts closed.
+		static void BuildNetplayMenu ()
+		{
+			var go = new GameObject("NetplayMenu");
+			go.SetActive(false);
+			NetplayMenu menu = go.AddComponent<NetplayMenu>();
+			Engine.FillSerializedFields(menu);
+			foreach (Button button in go.GetComponentsInChildren<Button>(true))
+				new GameObject("Text", typeof(Text)).transform.SetParent(button.transform, false);
+			go.transform.Find("voiceSettingsPanel").gameObject.SetActive(false);
+			go.SetActive(true);
 		}
 
 		// A scene object with one component whose serialized references get blank objects,

@@ -133,9 +133,9 @@ public class NetworkCable : NetworkBehaviour
 
                 for (int i = 0; i < lineRenderer.positionCount; i++)
                 {
-                    // t runs from 0 up to (n-1)/n, e.g. 0, 0.25, 0.5, 0.75 for 4 points, so the
-                    // last point stops short of t = 1.
-                    lineRenderer.SetPosition(i, GetPathPoint((float)i / lineRenderer.positionCount));
+                    // t runs from 0 to 1, e.g. 0, 1/3, 2/3, 1 for 4 points, so the last point
+                    // reaches the far plug.
+                    lineRenderer.SetPosition(i, GetPathPoint((float)i / Mathf.Max(1, lineRenderer.positionCount - 1)));
                 }
             }
         }

@@ -58,7 +58,7 @@ public class NetworkManager : Mirror.NetworkManager
     {
         // Shutdown happens only if this instance still has the server running. Listening is
         // cleared so no other path tries to stop hosting again.
-        if ( Transport.activeTransport.ServerActive() )
+        if ( Instance == this && Transport.activeTransport.ServerActive() )
         {
             Listening = false;
             WebServer.ServerStop();
@@ -275,6 +275,17 @@ public class NetworkManager : Mirror.NetworkManager
     {
         prefab = null;
         return customPrefabs.TryGetValue(assetId, out prefab) && prefab != null;
+    }
+
+    /// <summary>
+    /// Any prefab registered in OnClientConnect: the compound and custom ones, then the plain ones
+    /// registered without spawn handlers.
+    /// </summary>
+    public static bool GetPrefab (Guid assetId, out GameObject prefab)
+    {
+        return GetCompoundPrefab(assetId, out prefab)
+            || GetCustomPrefab(assetId, out prefab)
+            || (ClientScene.prefabs.TryGetValue(assetId, out prefab) && prefab != null);
     }
 
     /// <summary>

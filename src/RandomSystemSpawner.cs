@@ -107,7 +107,7 @@ public class RandomSystemSpawner : NetworkBehaviour {
         if (system) {
             var system = Instantiate(SystemDatabase.FindCompatibleSystems(medium.Key)[0].Prefab).GetComponent<GameSystem>();
             var systemSelectable = system.GetComponent<Selectable>();
-            if (gameCount >= 0) {
+            if (gameCount >= 0 && medium.Value.Count > 0) {
                 var item = medium.Value.Last();
                 medium.Value.Remove(item);
                 if (medium.Value.Count <= 0) { games.Remove(medium.Key); }

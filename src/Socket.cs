@@ -397,8 +397,8 @@ public class Socket : MonoBehaviour
         medium.parent = base.transform;
         Destroy(mediumAnchor.gameObject);
 
-        // Collider clones are made only when there is no system or HasSpindle returns null.
-        if (gameSystem?.SystemState.HasSpindle == null)
+        // Collider clones are made only when there is no system or it has no spindle.
+        if (gameSystem?.SystemState.HasSpindle != true)
         {
             // Clones prevent collision issues with snapped socket
             attachedColliderCopy = new GameObject("attached_colliders").transform;

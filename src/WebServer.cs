@@ -201,9 +201,10 @@ public class WebServer
                     extraHtml = "Command received: " + WebUtility.HtmlEncode(path) + "<br/><br/>";
                     if (path.StartsWith("save") || path.StartsWith("qsave"))
                     {
-                        // A save also takes a screenshot, giving it 800 ms before the common wait.
-                        HeadlessManager.RemoteCmd("screenshot");
+                        // A save also takes a screenshot. RemoteCmd holds one command, so it is
+                        // queued 800 ms later, once the save has been taken.
                         Thread.Sleep(800);
+                        HeadlessManager.RemoteCmd("screenshot");
                     }
 
                     // Commands that change the room or players wait 1200 ms before rendering; all

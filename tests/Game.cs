@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -47,6 +49,11 @@ namespace MelreRa.Tests
 		public void Dispose ()
 		{
 			Engine.Reset();
+			// The game's statics outlive a game here: the settings file's path is kept from the first
+			// read, and the inventory's prefabs by name from the first start. The next game finds its
+			// own.
+			typeof(Settings).GetField("_settingsPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			((IDictionary)typeof(InventoryDatabase).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			Directory.SetCurrentDirectory(m_PreviousFolder);
 			try { Directory.Delete(folder, true); }
 			catch (IOException) { }

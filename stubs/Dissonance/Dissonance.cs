@@ -23,10 +23,21 @@ namespace Dissonance
 		{
 			Instance = this;
 		}
+
+		// The state of a player in the voice session by its id; null, as no one is in it here.
+		public VoicePlayerState FindPlayer (string playerId)
+		{
+			if (playerId == null) throw new ArgumentNullException(nameof(playerId));
+			return null;
+		}
 	}
 
 	// A player in the voice session.
-	public abstract class VoicePlayerState { }
+	public abstract class VoicePlayerState
+	{
+		// The loudness of the player's voice, 0 when silent.
+		public abstract float Amplitude { get; }
+	}
 
 	public class VoiceBroadcastTrigger : MonoBehaviour
 	{

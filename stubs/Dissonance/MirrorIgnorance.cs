@@ -21,6 +21,9 @@ namespace Dissonance.Integrations.MirrorIgnorance
 
 	public class MirrorIgnorancePlayer : NetworkBehaviour
 	{
+		// The player's id in the voice session, known once it has joined it (never, here).
+		public string PlayerId { get; private set; }
+
 		// Has every player rejoin the voice session.
 		public static void ReconnectVoices () { }
 	}

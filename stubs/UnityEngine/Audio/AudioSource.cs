@@ -32,6 +32,20 @@ namespace UnityEngine
 		public void Stop () { m_Playing = false; }
 
 		public void PlayOneShot (AudioClip clip) { }
+
+		// Plays the clip from a temporary "One shot audio" object at the position, removed once the
+		// clip is over (clips have no length here, so at the end of the frame).
+		public static void PlayClipAtPoint (AudioClip clip, Vector3 position, float volume)
+		{
+			var go = new GameObject("One shot audio");
+			go.transform.position = position;
+			AudioSource source = go.AddComponent<AudioSource>();
+			source.clip = clip;
+			source.volume = volume;
+			source.spatialBlend = 1f;
+			source.Play();
+			Object.Destroy(go);
+		}
 	}
 
 	public class AudioListener : Behaviour

@@ -269,6 +269,26 @@ namespace UnityEngine
 			CheckReadable();
 			return ImageCodec.Encode(Level(0), m_Width, m_Height, false, 100);
 		}
+
+		public byte[] EncodeToJPG () { return EncodeToJPG(75); }
+
+		public byte[] EncodeToJPG (int quality)
+		{
+			CheckReadable();
+			return ImageCodec.Encode(Level(0), m_Width, m_Height, true, quality);
+		}
+
+		// Replaces the texture with a decoded PNG or JPG, taking its size (one mip level, as
+		// ImageConversion.LoadImage gives); false and unchanged when the bytes are not an image.
+		public bool LoadImage (byte[] data)
+		{
+			if (!ImageCodec.Decode(data, out Color32[] pixels, out int width, out int height)) return false;
+			m_Width = width;
+			m_Height = height;
+			m_MipCount = 1;
+			m_Pixels = new[] { pixels };
+			return true;
+		}
 	}
 
 	public sealed class Texture2DArray : Texture
