@@ -15,6 +15,10 @@ namespace Example
 			BuildNetworkManager();
 			BuildPlayerRig();
 			BuildNetplayMenu();
+			BuildMainMenu();
+			Spawn<VRInputModule>("EventSystem");
+			Spawn<FanController>("FanController");
+			Spawn<LightUnderDoorController>("LightUnderDoorController");
 			Spawn<GameManager>("GameManager");
 		}
 
@@ -56,6 +60,20 @@ namespace Example
 			foreach (Button button in go.GetComponentsInChildren<Button>(true))
 				new GameObject("Text", typeof(Text)).transform.SetParent(button.transform, false);
 			go.transform.Find("voiceSettingsPanel").gameObject.SetActive(false);
+			go.SetActive(true);
+		}
+
+		// The menu root (its pages hidden until the menu is toggled); the netplay tab is a button
+		// with a title, as TabButton needs.
+		static void BuildMainMenu ()
+		{
+			var go = new GameObject("MainMenu");
+			go.SetActive(false);
+			MainMenu menu = go.AddComponent<MainMenu>();
+			Engine.FillSerializedFields(menu);
+			GameObject tab = go.transform.Find("netplayTab").gameObject;
+			tab.AddComponent<Button>();
+			tab.AddComponent<TMPro.TextMeshProUGUI>();
 			go.SetActive(true);
 		}
 

@@ -1,5 +1,9 @@
+using System;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 using System.Text;
+using Mirror;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +11,87 @@ namespace MelreRa.Tests
 {
 	public class CoreTests
 	{
+		// Settings keeps the file it read at the first start in the process; a test game starts in
+		// a folder of its own, so Settings is made to find and read that folder's file again.
+		static Game StartWithSettings (string settings = null)
+		{
+			return new Game(folder =>
+			{
+				Directory.CreateDirectory(Path.Combine(folder, "Saved Data"));
+				if (settings != null) File.WriteAllText(Path.Combine(folder, "Saved Data", "settings.ini"), settings);
+				foreach (string field in new[] { "_settingsPath", "inited" })
+					typeof(Settings).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			});
+		}
+
+		// The clock starts at the saved time of day, flows and is kept; in real-time mode it
+		// follows the system clock in the set time zone.
+		[Fact]
+		public void ClockStartsAtItsSavedTimeAndFollowsTheSystemClockInRealTime ()
+		{
+			using (StartWithSettings("use_system_clock = \"false\"\r\ntime = \"0.75\""))
+			{
+				Assert.False(TimeManager.RealTime);
+				Assert.Equal(new TimeSpan(18, 0, 0), TimeManager.TimeSpan);
+
+				TimeManager.FlowTime(-1f);
+				Assert.True(TimeManager.Time < 0.75f);
+				Assert.Equal(TimeManager.Time, Settings.ParseFloat(Settings.ReadKey("time")));
+
+				TimeManager.RealTime = true;
+				Assert.Equal("true", Settings.ReadKey("use_system_clock"));
+				Assert.Equal(DateTime.Now.TimeOfDay.TotalDays, TimeManager.Time, 0.001);
+				Settings.TimeZone = 0f;
+				try
+				{
+					Assert.Equal(DateTime.UtcNow.TimeOfDay.TotalDays, TimeManager.Time, 0.001);
+				}
+				finally
+				{
+					Settings.TimeZone = -99f;
+				}
+			}
+		}
+
+		// The season set in one game is the season the next start reads.
+		[Fact]
+		public void SeasonIsKeptForTheNextStart ()
+		{
+			string settings;
+			using (StartWithSettings())
+			{
+				SeasonManager.SetSeason(3);
+				Assert.Equal(3, SeasonManager.SavedSeason);
+				settings = File.ReadAllText(Path.Combine("Saved Data", "settings.ini"));
+			}
+			using (StartWithSettings(settings))
+			{
+				Assert.Equal(3, SeasonManager.SavedSeason);
+			}
+		}
+
+		// A room reload rebuilds the scene's objects, keeps those kept with DontDestroyOnLoad (a
+		// delayed action on the coroutine runner still fires) and the game hosts again.
+		[Fact]
+		public void RoomReloadKeepsDontDestroyOnLoadObjectsAndHostsAgain ()
+		{
+			using (new Game())
+			{
+				Game.Frames(2);
+				Assert.True(NetworkServer.active);
+				FanController fan = FanController.Instance;
+				bool fired = false;
+				CoroutineManager.Instance.Invoke(() => fired = true, 0.2f);
+
+				NetworkManager.Instance.StopHost();
+				Game.Frames(3);
+				Assert.True(fan == null);
+				Assert.NotNull(FanController.Instance);
+				Assert.True(NetworkServer.active);
+				Assert.True(Game.FramesUntil(() => fired));
+			}
+		}
+
 		// While a reflection probe renders, the emitters' lights are off; afterwards each light is
 		// as its emitter last asked, even when that changed in between.
 		[Fact]
