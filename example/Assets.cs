@@ -24,6 +24,13 @@ namespace Example
 			systems.name = "SystemDatabase";
 			var media = ScriptableObject.CreateInstance<MediumDatabase>();
 			media.name = "MediumDatabase";
+			// Every medium falls back to the "Generic" entry: a cartridge with the GameMedium that
+			// GamesManager.GetMedium sets up; every system to a "Generic" console.
+			GameObject cartridge = Engine.CreatePrefab("Generic_Cartridge", typeof(NetworkIdentity), typeof(GameMedium));
+			media._mediumDataList.Add(new MediumData { name = "Generic", Medium = "Generic", medium_overridden = true, Prefab = cartridge, prefab_overridden = true });
+			GameObject console = Engine.CreatePrefab("Generic_System", typeof(NetworkIdentity), typeof(GameSystem));
+			console.GetComponent<GameSystem>().systemName = "Generic";
+			systems._systemDataList.Add(new SystemData { name = "Generic", System = "Generic", system_overridden = true, Prefab = console, prefab_overridden = true });
 			var layers = ScriptableObject.CreateInstance<LayerDatabase>();
 			layers.name = "LayerDatabase";
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
