@@ -158,7 +158,9 @@ public class HeadlessManager : MonoBehaviour
 			return;
 		}
 
-		ConsoleKeyInfo input = Console.ReadKey();
+		// The key is not echoed (the engine's runtime doesn't echo it either): RedrawInputLine draws
+		// the input line.
+		ConsoleKeyInfo input = Console.ReadKey(true);
 
 		if (input.Key == ConsoleKey.Enter) {
 			ClearLine();
@@ -603,9 +605,9 @@ public class HeadlessManager : MonoBehaviour
 	static void ClearLine() {
 		Console.CursorLeft = 0;
 		Console.Write(new string(' ', Console.BufferWidth));
-		if (!isWine) {
-			// Outside Wine, writing a full buffer width wraps to the next line, so the cursor is
-			// moved back up to the cleared line.
+		if (!isWine && Console.CursorLeft == 0) {
+			// On a Windows console, writing a full buffer width wraps to the next line, so the
+			// cursor is moved back up to the cleared line; a Unix terminal keeps it on the line.
 			Console.CursorTop = Console.CursorTop - 1;
 		}
 		Console.CursorLeft = 0;

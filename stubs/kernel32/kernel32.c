@@ -1,10 +1,16 @@
 /* Stand-in for the Windows console calls of kernel32 that HeadlessManager imports (Windows is not
  * this machine). Built by example/Example.csproj into libkernel32.so and kernel32.dll.so, the names
  * .NET probes for [DllImport("kernel32")] and [DllImport("kernel32.dll")]. The console calls
- * succeed, GetStdHandle(-11) gives standard output's file descriptor, and GetModuleHandle and
- * GetProcAddress find nothing, so the game sees no Wine. */
+ * succeed, GetStdHandle gives the standard streams' file descriptors, and GetModuleHandle and
+ * GetProcAddress find nothing, so the game sees no Wine.
+ * One difference: when standard output is a terminal, GetStdHandle(-11) answers
+ * INVALID_HANDLE_VALUE. On Windows the game writes to the console through that handle and reads the
+ * cursor back from the console; here the cursor is known only to the .NET runtime's own console
+ * writer, which a raw descriptor would bypass, so the game keeps that writer (it logs that the
+ * output was not redirected) and its prompt is drawn where the cursor really is. */
 #include <stdint.h>
 #include <stdio.h>
+#include <unistd.h>
 
 #define STD_INPUT_HANDLE (-10)
 #define STD_OUTPUT_HANDLE (-11)
@@ -21,7 +27,7 @@ intptr_t GetStdHandle (int32_t std_handle)
 	switch (std_handle)
 	{
 		case STD_INPUT_HANDLE: return 0;
-		case STD_OUTPUT_HANDLE: return 1;
+		case STD_OUTPUT_HANDLE: return isatty(1) ? -1 : 1;
 		case STD_ERROR_HANDLE: return 2;
 		default: return -1;
 	}
