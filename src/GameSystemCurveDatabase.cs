@@ -34,9 +34,8 @@ public class GameSystemCurveDatabase : ScriptableObject
 
     public static AnimationCurve FindCurve(string name)
     {
-        // First throws when no curve matches, so the null branch below only covers a null entry in
-        // the array.
-        var item = Instance.curves.First(item => item.name == name);
+        // An unknown name gives null, as does a null entry in the array.
+        var item = Instance.curves.FirstOrDefault(item => item.name == name);
         return item == null? null: item.animationCurve;
     }
 

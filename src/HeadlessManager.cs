@@ -65,7 +65,7 @@ public class HeadlessManager : MonoBehaviour
 
 		WebServer.restartWaitTime = isWine ? 70 : 1;
 
-		hasScreenshot = File.Exists("Saved Data\\Cache\\Local\\server_screenshot.jpg");
+		hasScreenshot = File.Exists("Saved Data/Cache/Local/server_screenshot.jpg");
 
 		SetTitle("MelreRa Server " + GameManager.MELRERA_VERSION);
 
@@ -648,7 +648,7 @@ public class HeadlessManager : MonoBehaviour
 		try {
 			if (string.IsNullOrEmpty(logFilePath)) {
 				// The session header is written once per process, on the first entry.
-				logFilePath = Path.GetFullPath("Saved Data\\headless_log.txt");
+				logFilePath = Path.GetFullPath("Saved Data/headless_log.txt");
 				File.AppendAllText(logFilePath, "\n\n------------------------------------\n------------------------------------\n[ " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ]\n\nStarting MelreRa Headless Server.\r\nDebug error messages are expected (but harmless) from running this with completely disabled graphics.\r\n\r\n");
 			}
 			File.AppendAllText(logFilePath, text + "\r\n");

@@ -691,7 +691,7 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 		// released once blitted into the next. The caller receives the last temporary texture and
 		// must release it. Example: 640 wide gives 320, 160, 80, 40, 20.
 		screenRT[rtLayer] = RenderTexture.GetTemporary(Texture.width / 2, Texture.height / 2, 0, RenderTextureFormat.ARGB32);
-		while (rtLayer < screenRT.Length && screenRT[rtLayer].width > 20)
+		while (rtLayer < screenRT.Length - 1 && screenRT[rtLayer].width > 20)
 		{
 			rtLayer++;
 			screenRT[rtLayer] = RenderTexture.GetTemporary(screenRT[rtLayer - 1].width / 2, screenRT[rtLayer - 1].height / 2, 0, RenderTextureFormat.ARGB32);

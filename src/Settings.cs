@@ -392,7 +392,7 @@ public class Settings : MonoBehaviour
 		set
 		{
 			_instantaneousAcceleration = value;
-			WriteKey("instantaneous_acceleration", value.ToString().ToLower());
+			WriteKey(VRSetting("instantaneous_acceleration"), value.ToString().ToLower());
 		}
 	}
 	private static bool _smoothRotation = false;
