@@ -20,6 +20,17 @@ namespace Example
 			Spawn<FanController>("FanController");
 			Spawn<LightUnderDoorController>("LightUnderDoorController");
 			Spawn<GameManager>("GameManager");
+			Spawn<RemoteCoreManager>("RemoteCoreManager");
+			Spawn<RemoteTextureManager>("RemoteTextureManager");
+			Spawn<SaveMenu>("SaveMenu");
+			Spawn<SettingsMenu>("SettingsMenu");
+			Spawn<InventoryMenu>("InventoryMenu");
+			Spawn<GraphicSettingsManager>("GraphicSettingsManager");
+			Spawn<ThumbnailCamera>("ThumbnailCamera");
+			Spawn<ReflectionProbeManager>("ReflectionProbeManager");
+			Spawn<NightLightsManager>("NightLightsManager");
+			Spawn<SkyManager>("SkyManager");
+			Spawn<Clock>("Clock");
 		}
 
 		// The network manager with its transport and the player prefab; it keeps itself across
