@@ -33,6 +33,8 @@ public class GameManager : MonoBehaviour
     public static void ReloadLevel(bool loadLevel)
     {
         GameManager.loadLevel = loadLevel;
+        // The new room's inventory menu builds its buttons again when first shown.
+        InventoryMenu.ReloadInventory();
         SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
     }
 
