@@ -1,9 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Dissonance;
 using Dissonance.Integrations.MirrorIgnorance;
 using Mirror;
+using Obi;
+using TMPro;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 namespace Example
 {
@@ -20,16 +26,21 @@ namespace Example
 			inventory.name = "InventoryDatabase";
 			inventory.Objects.Add(Item("Box"));
 			inventory.Objects.Add(Item("Ball"));
+			inventory.Screens.Add(Television());
 			var systems = ScriptableObject.CreateInstance<SystemDatabase>();
 			systems.name = "SystemDatabase";
 			var media = ScriptableObject.CreateInstance<MediumDatabase>();
 			media.name = "MediumDatabase";
 			// Every medium falls back to the "Generic" entry: a cartridge with the GameMedium that
 			// GamesManager.GetMedium sets up; every system to a "Generic" console.
-			GameObject cartridge = Engine.CreatePrefab("Generic_Cartridge", typeof(NetworkIdentity), typeof(GameMedium));
+			// The cartridge shows its medium's name on its Generic_Label (GenericMedia).
+			GameObject cartridge = Engine.CreatePrefab("Generic_Cartridge", typeof(NetworkIdentity), typeof(GameMedium), typeof(GenericMedia));
+			Child(cartridge, "Generic_Label", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Blank("Label");
 			media._mediumDataList.Add(new MediumData { name = "Generic", Medium = "Generic", medium_overridden = true, Prefab = cartridge, prefab_overridden = true });
-			GameObject console = Engine.CreatePrefab("Generic_System", typeof(NetworkIdentity), typeof(GameSystem));
-			console.GetComponent<GameSystem>().systemName = "Generic";
+			// The console: a grabbable body with its A/V output socket.
+			GameObject console = Item("Generic_System");
+			console.AddComponent<GameSystem>().systemName = "Generic";
+			Socket(console, CableSocket.SocketType.AV, true);
 			systems._systemDataList.Add(new SystemData { name = "Generic", System = "Generic", system_overridden = true, Prefab = console, prefab_overridden = true });
 			var layers = ScriptableObject.CreateInstance<LayerDatabase>();
 			layers.name = "LayerDatabase";
@@ -49,6 +60,108 @@ namespace Example
 			Engine.FillSerializedFields(cable.GetComponent<NetworkCable>());
 			Resources.Register("Prefabs/NetworkCable", cable);
 			Resources.Register("Audio Mixers/AudioMixer", new AudioMixer { name = "AudioMixer" });
+			BuildResources();
+		}
+
+		// The other Resources.Load paths: blank placeholders with the components and children the
+		// code looks up on them.
+		static void BuildResources ()
+		{
+			// Cables: the rope (Cable), its solver, the plug a socket holds, and the plug hints.
+			Resources.Register("Cable", Engine.CreatePrefab("Cable", typeof(Cable), typeof(ObiRope), typeof(ObiCurve),
+				typeof(ObiRopeCursor), typeof(ObiRopeExtrudedRenderer), typeof(MeshRenderer)));
+			Resources.Register("CableContainer", Engine.CreatePrefab("CableContainer", typeof(ObiSolver)));
+			GameObject plug = Engine.CreatePrefab("CablePlug", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HandGrabbable), typeof(CablePlug));
+			plug.GetComponent<Rigidbody>().isKinematic = true;
+			plug.GetComponent<CapsuleCollider>().isTrigger = true;
+			plug.AddComponent<LineRenderer>().sharedMaterial = Blank("CableHint");
+			Resources.Register("CablePlug", plug);
+			foreach (string hint in new[] { "PlugHintMale", "PlugHintFemale" })
+				Resources.Register(hint, Engine.CreatePrefab(hint, typeof(MeshRenderer)));
+
+			// Screens: the volume overlay, the screen's two lights (screen, then ambient), the bezel
+			// light, the screen material and the pictures shown without a signal.
+			GameObject overlay = Engine.CreatePrefab("ScreenOverlayRenderer", typeof(ScreenOverlayRenderer));
+			Engine.FillSerializedFields(overlay.GetComponent<ScreenOverlayRenderer>());
+			Resources.Register("Prefabs/ScreenOverlayRenderer", overlay);
+			GameObject screenLight = Engine.CreatePrefab("screen_light", typeof(Light));
+			Child(screenLight, "ambient_light", typeof(Light));
+			Resources.Register("Prefabs/screen_light", screenLight);
+			GameObject bezelLight = Engine.CreatePrefab("bezel_light", typeof(Light), typeof(BezelLight));
+			bezelLight.GetComponent<BezelLight>().light = bezelLight.GetComponent<Light>();
+			Resources.Register("Prefabs/bezel_light", bezelLight);
+			Resources.Register("Materials/Screen", Blank("Screen"));
+			foreach (string texture in new[] { "dark_gray", "tv_noise", "loading_media", "Pixels/TV_SlotMask", "Pixels/Monitor_ShadowMask", "Pixels/LCD" })
+				Resources.Register("Textures/" + texture, new Texture2D(16, 16) { name = texture.Substring(texture.LastIndexOf('/') + 1) });
+
+			// Labels: the manager's camera and its two text renderers (a canvas with a background and
+			// a title).
+			GameObject labels = Engine.CreatePrefab("LabelTextRendererManager", typeof(LabelTextRendererManager));
+			Set(labels.GetComponent<LabelTextRendererManager>(), "camera", Child(labels, "camera", typeof(Camera)).GetComponent<Camera>());
+			Set(labels.GetComponent<LabelTextRendererManager>(), "genericSystem", LabelText("GenericSystemLabel"));
+			Set(labels.GetComponent<LabelTextRendererManager>(), "genericCart", LabelText("GenericCartLabel"));
+			Resources.Register("LabelTextRenderers/LabelTextRendererManager", labels);
+
+			Resources.Register("Animations/GameSystemState/GameSystemAnimator", new RuntimeAnimatorController { name = "GameSystemAnimator" });
+			Resources.Register("Physic Materials/No Bounce", new PhysicMaterial { name = "No Bounce" });
+		}
+
+		// A TV (InventoryDatabase Screens): a grabbable body with its screen (a quad the screen
+		// material goes on), its bezel, its power light and its A/V input socket.
+		static GameObject Television ()
+		{
+			GameObject tv = Item("TV");
+			ScreenController screen = tv.AddComponent<ScreenController>();
+			GameObject mesh = Child(tv, "screen_mesh", typeof(MeshFilter), typeof(MeshRenderer));
+			mesh.GetComponent<MeshFilter>().sharedMesh = new Mesh
+			{
+				name = "screen",
+				vertices = new[] { new Vector3(-0.2f, 0.15f, 0f), new Vector3(0.2f, 0.15f, 0f), new Vector3(-0.2f, -0.15f, 0f), new Vector3(0.2f, -0.15f, 0f) },
+				normals = new[] { Vector3.back, Vector3.back, Vector3.back, Vector3.back },
+				uv = new[] { Vector2.up, Vector2.one, Vector2.zero, Vector2.right },
+				triangles = new[] { 0, 1, 2, 2, 1, 3 },
+			};
+			Child(tv, "bezel_mesh", typeof(MeshFilter), typeof(MeshRenderer));
+			screen.powerIndicatorObject = Child(tv, "power_light");
+			Socket(tv, CableSocket.SocketType.AV, false);
+			return tv;
+		}
+
+		// A cable socket child: on a system (its output) or on a screen (its input, any system).
+		static void Socket (GameObject owner, CableSocket.SocketType type, bool isSystem)
+		{
+			CableSocket socket = Child(owner, type + "_socket", typeof(CableSocket)).GetComponent<CableSocket>();
+			socket.socketType = type;
+			socket.isSystem = isSystem;
+			socket.systemName = isSystem ? null : "*";
+		}
+
+		// A label text renderer prefab: a canvas-sized object with a background and one title.
+		static LabelTextRenderer LabelText (string name)
+		{
+			GameObject go = Engine.CreatePrefab(name, typeof(RectTransform), typeof(Image), typeof(LabelTextRenderer));
+			LabelTextRenderer renderer = go.GetComponent<LabelTextRenderer>();
+			renderer.background = go.GetComponent<Image>();
+			renderer.titles = new List<TextMeshProUGUI> { Child(go, "title", typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>() };
+			return renderer;
+		}
+
+		static GameObject Child (GameObject parent, string name, params Type[] components)
+		{
+			GameObject go = Engine.CreatePrefab(name, components);
+			go.transform.SetParent(parent.transform, false);
+			return go;
+		}
+
+		static Material Blank (string name)
+		{
+			return new Material(Shader.Find("Standard")) { name = name };
+		}
+
+		// A private serialized reference, as the prefab file would hold it.
+		static void Set (object target, string field, object value)
+		{
+			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 
 		// A loose room object the inventory spawns: a networked rigid body.

@@ -65,7 +65,7 @@ public class HeadlessManager : MonoBehaviour
 
 		WebServer.restartWaitTime = isWine ? 70 : 1;
 
-		hasScreenshot = File.Exists("Saved Data\\Cache\\Local\\server_screenshot.jpg");
+		hasScreenshot = File.Exists("Saved Data/Cache/Local/server_screenshot.jpg");
 
 		SetTitle("MelreRa Server " + GameManager.MELRERA_VERSION);
 

@@ -524,19 +524,17 @@ public class RemoteCoreManager : NetworkBehaviour
 
     public class CRCChecker
     {
-        private static DamienG.Security.Cryptography.Crc32 crc32;
         public bool isDone = false, isError = false;
         public string result;
         public CRCChecker(string path)
         {
-            CRCChecker.crc32 = CRCChecker.crc32 ?? new DamienG.Security.Cryptography.Crc32();
             if (File.Exists(path))
             {
                 new System.Threading.Thread(() => {
                     try
                     {
                         byte[] data = File.ReadAllBytes(path);
-                        byte[] hash = CRCChecker.crc32.ComputeHash(data);
+                        byte[] hash = new DamienG.Security.Cryptography.Crc32().ComputeHash(data);
                         result = DamienG.Security.Cryptography.Crc32.FormatCRC32Result(hash);
                     }
                     catch (Exception e)

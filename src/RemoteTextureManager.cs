@@ -33,8 +33,8 @@ public class RemoteTextureManager : NetworkBehaviour
         if (string.IsNullOrEmpty(localCacheDir))
         {
             string savepath = Path.GetFullPath("Saved Data/Cache");
-            localCacheDir = savepath + "\\Local\\";
-            remoteCacheDir = savepath + "\\Remote\\";
+            localCacheDir = savepath + "/Local/";
+            remoteCacheDir = savepath + "/Remote/";
             if (Settings.ClearCache)
             {
                 if (Directory.Exists(Path.GetDirectoryName(localCacheDir)))
@@ -126,7 +126,7 @@ public class RemoteTextureManager : NetworkBehaviour
             }
         }
         
-        string settingsPath = Path.ChangeExtension(source, ".txt");
+        string settingsPath = Path.ChangeExtension(source.Replace('\\', '/'), ".txt");
         if (!textureSettingsMap.ContainsKey(source) && File.Exists(settingsPath))
         {
             Vector4 settings = new Vector4(1, 1, 0, 0);

@@ -1,0 +1,193 @@
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using Mirror;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelreRa.Tests
+{
+	public class RoomTests
+	{
+		static T Spawn<T> (GameObject prefab) where T : Component
+		{
+			GameObject go = Object.Instantiate(prefab);
+			NetworkServer.Spawn(go);
+			return go.GetComponent<T>();
+		}
+
+		static GameSystem Console () { return Spawn<GameSystem>(SystemDatabase.FindCompatibleSystems("NES")[0].Prefab); }
+
+		static void Hold (KeyCode key, int frames)
+		{
+			InputState.SetKey(key, true);
+			Game.Frames(frames);
+			InputState.SetKey(key, false);
+			Game.Frames(1);
+		}
+
+		// The volume keys change a selected TV's volume by 0.01 a frame within 0 to 2, only while
+		// it is on; the volume overlay shows the new value.
+		[Fact]
+		public void TvPowersOnAndOffAndTakesVolumeKeysOnlyWhileOn ()
+		{
+			using (new Game())
+			{
+				ScreenController tv = Spawn<ScreenController>(InventoryDatabase.GetPrefab("TV"));
+				// Changes in the first seconds after a room loads show no overlay.
+				Assert.True(Game.FramesUntil(() => !NetworkPlayer.JustLoadedLevel));
+				SelectableManager.SelectedObject = tv.gameObject;
+				try
+				{
+					tv.TVToggle(true);
+					Game.Frames(1);
+					Assert.True(tv.tvOn && tv.powerIndicatorObject.activeSelf);
+					Hold(KeyCode.UpArrow, 10);
+					Assert.Equal(1.1f, tv.volume, 3);
+					Hold(KeyCode.UpArrow, 120);
+					Assert.Equal(2f, tv.volume);
+					Hold(KeyCode.DownArrow, 50);
+					Assert.Equal(1.5f, tv.volume, 3);
+					Transform overlay = ScreenOverlayRenderer.Instance.transform;
+					Assert.Equal("75", overlay.Find("volumeTextLeft").GetComponent<Text>().text + overlay.Find("volumeTextRight").GetComponent<Text>().text);
+					Assert.True(tv.screenMaterial.IsKeywordEnabled("OVERLAY_MODE"));
+
+					tv.TVToggle(false);
+					Game.Frames(1);
+					Assert.False(tv.tvOn || tv.powerIndicatorObject.activeSelf);
+					Hold(KeyCode.DownArrow, 10);
+					Assert.Equal(1.5f, tv.volume, 3);
+				}
+				finally
+				{
+					SelectableManager.SelectedObject = null;
+				}
+			}
+		}
+
+		// Plugging the console's A/V cable into a TV makes the TV the console's screen; plugging a
+		// second console into that TV unplugs the first (one cable per socket), and pulling the
+		// cable at the TV leaves both without.
+		[Fact]
+		public void AvCableConnectsAConsoleToATv ()
+		{
+			using (new Game())
+			{
+				GameSystem first = Console(), second = Console();
+				ScreenController tv = Spawn<ScreenController>(InventoryDatabase.GetPrefab("TV"));
+				CableSocket input = tv.GetComponentInChildren<CableSocket>();
+				Game.Frames(1);
+
+				NetworkPlayer.ConnectPlug(first.GetComponentInChildren<CableSocket>().plug, input.plug, true);
+				Game.Frames(1);
+				Assert.Same(tv.gameObject, first.Screen);
+				Assert.Same(first, tv.connectedGameSystem);
+				Assert.Same(first.Retroarch, tv.retroarch);
+				Assert.Same(first.gameObject, input.ConnectedObject);
+
+				NetworkPlayer.ConnectPlug(second.GetComponentInChildren<CableSocket>().plug, input.plug, true);
+				Game.Frames(1);
+				Assert.True(first.Screen == null && !first.GetComponentInChildren<CableSocket>().plug.HasCable);
+				Assert.Same(tv.gameObject, second.Screen);
+				Assert.Same(second, tv.connectedGameSystem);
+
+				NetworkPlayer.ConnectPlug(input.plug, null, false);
+				Game.Frames(1);
+				Assert.True(second.Screen == null && tv.connectedGameSystem == null && tv.retroarch == null);
+				Assert.False(input.plug.HasCable);
+			}
+		}
+
+		static GameMedium Cartridge ()
+		{
+			Assert.True(Game.FramesUntil(() => GamesManager.IsReady));
+			GameMedium medium = GamesManager.GetMedium("Games/NES/Alpha.nes");
+			NetworkServer.Spawn(medium.gameObject);
+			return medium;
+		}
+
+		static void WriteGame (string folder)
+		{
+			Directory.CreateDirectory("Games/NES");
+			File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+			// The label renderers kept from an earlier game in this process are gone with it.
+			((IDictionary)typeof(LabelTextRendererManager).GetField("renderers", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		}
+
+		// A cartridge's medium name is rendered into the label texture array and shown on its
+		// Generic_Label through a label material.
+		[Fact]
+		public void MediumLabelIsRenderedIntoTheLabelArray ()
+		{
+			using (new Game(WriteGame))
+			{
+				Renderer label = Cartridge().transform.Find("Generic_Label").GetComponent<Renderer>();
+				Assert.True(Game.FramesUntil(() => LabelData.CheckLabel("medium: NES", label, 512)));
+				Assert.True(label.gameObject.activeSelf);
+				Assert.Equal("MelreRa/Label Metallic", label.sharedMaterial.shader.name);
+				Assert.IsType<Texture2DArray>(label.sharedMaterial.GetTexture("_TextureArray"));
+				Assert.Equal("NES", LabelTextRendererManager.Instance.GetComponentInChildren<LabelTextRenderer>(true).titles[0].text);
+			}
+		}
+
+		// The headless server renders no labels: the label is shown as it is, without the label
+		// manager or material.
+		[Fact]
+		public void HeadlessServerShowsLabelsWithoutRenderingThem ()
+		{
+			string[] commandLine = Engine.commandLine;
+			Engine.commandLine = new[] { "game", "-batchmode" };
+			try
+			{
+				using (new Game(WriteGame))
+				{
+					Renderer label = Cartridge().transform.Find("Generic_Label").GetComponent<Renderer>();
+					Game.Frames(3);
+					Assert.True(label.gameObject.activeSelf);
+					Assert.Equal("Label", label.sharedMaterial.name);
+					Assert.Null(Object.FindObjectOfType<LabelTextRendererManager>());
+				}
+			}
+			finally
+			{
+				Engine.commandLine = commandLine;
+			}
+		}
+
+		// An item resting in the trash can is shrunk away and unspawned, but not while the player
+		// carries it.
+		[Fact]
+		public void ItemLeftInTheTrashCanIsDestroyed ()
+		{
+			using (new Game())
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				var trash = new GameObject("TrashCan", typeof(BoxCollider), typeof(TrashCan)).GetComponent<TrashCan>();
+				Rigidbody box = Spawn<Rigidbody>(InventoryDatabase.GetPrefab("Box"));
+				uint netId = box.GetComponent<NetworkIdentity>().netId;
+				// The physics engine reports the box inside the can's trigger every step.
+				Collider collider = box.GetComponent<Collider>();
+				bool Inside ()
+				{
+					if (collider != null) Engine.InvokeMessage(trash, "OnTriggerStay", collider);
+					return box == null;
+				}
+
+				ObjectGrabber.carriedObject = box.gameObject;
+				try
+				{
+					Assert.False(Game.FramesUntil(Inside, 0.3f));
+					Assert.Null(box.GetComponent<ObjectDestroyer>());
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+				Assert.True(Game.FramesUntil(Inside, 2f));
+				Assert.False(NetworkIdentity.spawned.ContainsKey(netId));
+			}
+		}
+	}
+}
