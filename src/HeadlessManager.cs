@@ -154,7 +154,8 @@ public class HeadlessManager : MonoBehaviour
 			return;
 		}
 
-		if (!Console.KeyAvailable) {
+		// With input redirected (no console to read keys from) KeyAvailable throws, every frame.
+		if (Console.IsInputRedirected || !Console.KeyAvailable) {
 			return;
 		}
 
@@ -648,7 +649,7 @@ public class HeadlessManager : MonoBehaviour
 		try {
 			if (string.IsNullOrEmpty(logFilePath)) {
 				// The session header is written once per process, on the first entry.
-				logFilePath = Path.GetFullPath("Saved Data\\headless_log.txt");
+				logFilePath = Path.GetFullPath("Saved Data/headless_log.txt");
 				File.AppendAllText(logFilePath, "\n\n------------------------------------\n------------------------------------\n[ " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " ]\n\nStarting MelreRa Headless Server.\r\nDebug error messages are expected (but harmless) from running this with completely disabled graphics.\r\n\r\n");
 			}
 			File.AppendAllText(logFilePath, text + "\r\n");
