@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using Mirror;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelreRa.Tests
+{
+	// The game started with a settings.ini of its own (the web server on a free port) and, headless,
+	// with -batchmode as the dedicated server is started. Settings, the web server's folders and the
+	// headless log keep what they found at the first start in the process, so they are made to find
+	// this folder; afterwards the next game reads its own settings again.
+	sealed class HostedGame : IDisposable
+	{
+		public readonly int port;
+		readonly Game m_Game;
+		readonly string[] m_CommandLine = Engine.commandLine;
+		readonly HttpClient m_Http;
+
+		public HostedGame (string settings = "", bool headless = false)
+		{
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			m_Http = new HttpClient(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri("http://127.0.0.1:" + port), Timeout = TimeSpan.FromSeconds(5) };
+			if (headless) Engine.commandLine = new[] { "game", "-batchmode" };
+			try
+			{
+				m_Game = new Game(folder =>
+				{
+					Directory.CreateDirectory("Saved Data");
+					File.WriteAllText("Saved Data/settings.ini", settings + "\r\nserver_port = \"" + port + "\"");
+					Clear(typeof(Settings), "_settingsPath", "inited");
+					Clear(typeof(WebServer), "moduleManager");
+					Clear(typeof(HeadlessManager), "logFilePath");
+				});
+				if (!headless) return;
+				// The room's address comes from a public address service; the dedicated server's
+				// banner waits for it. The tests don't wait for the network: the address is there
+				// as a finished look-up leaves it.
+				NetplayMenu.roomAddress = "127.0.0.1:" + port;
+				// The dedicated server writes to standard output through a handle it owns; its writer
+				// is kept so that no finalizer closes this process's standard output after the game.
+				s_HeadlessWriters.Add(Console.Out);
+				// It takes commands once it hosts.
+				Assert.True(Game.FramesUntil(() => Transport.activeTransport.ServerActive()));
+			}
+			catch
+			{
+				Dispose();
+				throw;
+			}
+		}
+
+		static readonly List<TextWriter> s_HeadlessWriters = new List<TextWriter>();
+
+		static void Clear (Type type, params string[] fields)
+		{
+			foreach (string field in fields)
+				type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
+
+		// The server answers from its own threads; the game runs its frames meanwhile.
+		public HttpResponseMessage Get (string path, string range = null)
+		{
+			var request = new HttpRequestMessage(HttpMethod.Get, path);
+			if (range != null) request.Headers.Add("Range", range);
+			Task<HttpResponseMessage> answer = m_Http.SendAsync(request);
+			Game.FramesUntil(() => answer.IsCompleted);
+			return answer.GetAwaiter().GetResult();
+		}
+
+		public static byte[] Body (HttpResponseMessage response)
+		{
+			return response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
+		}
+
+		public static string Text (HttpResponseMessage response)
+		{
+			return Encoding.UTF8.GetString(Body(response));
+		}
+
+		public void Dispose ()
+		{
+			m_Http.Dispose();
+			m_Game?.Dispose();
+			Engine.commandLine = m_CommandLine;
+			Clear(typeof(Settings), "inited");
+			// The headless manager's log handler is removed only by its quit command.
+			MethodInfo handleLog = typeof(HeadlessManager).GetMethod("HandleLog", BindingFlags.NonPublic | BindingFlags.Static);
+			Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), handleLog);
+		}
+	}
+
+	public class NetworkTests
+	{
+		static T MenuControl<T> (string name) where T : Component
+		{
+			return NetplayMenu.Instance.transform.Find(name).GetComponent<T>();
+		}
+
+		// The menu's Host button turns listening on (the transport and the web server) and off; a
+		// remote player is dropped when hosting stops, the host keeps its own player.
+		[Fact]
+		public void HostButtonStartsAndStopsListeningAndStoppingDropsRemotePlayers ()
+		{
+			using (var server = new HostedGame())
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				MenuControl<Button>("host").onClick.Invoke();
+				Assert.True(NetworkManager.Listening && Transport.activeTransport.ServerActive());
+				Assert.Equal(264, (int)server.Get("/handshake").StatusCode);
+
+				var connection = new NetworkConnection(1, "10.0.0.1");
+				GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
+				NetworkServer.AddPlayerForConnection(connection, guest);
+				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
+				Assert.Equal(2, NetworkPlayer.PlayersCount);
+
+				MenuControl<Button>("host").onClick.Invoke();
+				Assert.True(Game.FramesUntil(() => !Transport.activeTransport.ServerActive()));
+				Assert.False(NetworkManager.Listening);
+				Assert.True(guest == null);
+				Assert.True(NetworkPlayer.HostPlayer != null);
+				Assert.Throws<HttpRequestException>(() => server.Get("/handshake"));
+			}
+		}
+
+		// A room code made from an address and typed (in any case, with its port) in the connect
+		// field connects to that address; a mistyped code is not decoded into some other address.
+		[Fact]
+		public void TypedRoomCodeConnectsToTheAddressItWasMadeFrom ()
+		{
+			using (new HostedGame())
+			{
+				string code = NetplayMenu.IpToCode("203.0.113.45");
+				Assert.Matches("^[AEIOUBCDFGLMPSTY]{8}$", code);
+				MenuControl<InputField>("connectAddress").text = code.ToLower() + ":4711";
+				MenuControl<Button>("connect").onClick.Invoke();
+				Assert.True(Game.FramesUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
+				Assert.Equal("203.0.113.45", NetworkManager.Address);
+				Assert.Equal(4711, NetworkManager.Port);
+				Assert.Equal(code.Substring(0, 7) + "X", NetplayMenu.CodeToIp(code.Substring(0, 7) + "X"));
+			}
+		}
+
+		// The nickname typed in the netplay menu is written to settings.ini and is the player's name
+		// at the next start.
+		[Fact]
+		public void NicknameIsWrittenToSettingsAndReadByTheNextStart ()
+		{
+			string settings;
+			using (new HostedGame())
+			{
+				MenuControl<InputField>("nickname").onEndEdit.Invoke("Mel");
+				settings = File.ReadAllText("Saved Data/settings.ini");
+				Assert.Matches(new Regex("^name = \"Mel\"\r?$", RegexOptions.Multiline), settings);
+			}
+			using (new HostedGame(settings))
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				Assert.Equal("Mel", MenuControl<InputField>("nickname").text);
+				Assert.Equal("Mel", NetworkPlayer.HostPlayer.playerName);
+			}
+		}
+
+		// A cable's SyncVar hook recolours its line when the hue changes; the second key's hue wraps
+		// past 1.
+		[Fact]
+		public void CableHueHookRecoloursItsLine ()
+		{
+			using (new Game())
+			{
+				NetworkCable cable = UnityEngine.Object.Instantiate(NetworkCable.Prefab).GetComponent<NetworkCable>();
+				NetworkServer.Spawn(cable.gameObject);
+				Game.Frames(1);
+				cable.hue = 0.95f;
+				Game.Frames(1);
+				GradientColorKey[] keys = cable.GetComponentInChildren<LineRenderer>().colorGradient.colorKeys;
+				Assert.True(keys[0].color == Color.HSVToRGB(0.95f, 0.88f, 0.25f));
+				Assert.True(keys[1].color == Color.HSVToRGB(0.05f, 0.88f, 0.25f));
+			}
+		}
+	}
+}
