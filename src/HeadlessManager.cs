@@ -154,7 +154,8 @@ public class HeadlessManager : MonoBehaviour
 			return;
 		}
 
-		if (!Console.KeyAvailable) {
+		// With input redirected (no console to read keys from) KeyAvailable throws, every frame.
+		if (Console.IsInputRedirected || !Console.KeyAvailable) {
 			return;
 		}
 
