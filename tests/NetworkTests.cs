@@ -50,9 +50,6 @@ namespace MelreRa.Tests
 				// banner waits for it. The tests don't wait for the network: the address is there
 				// as a finished look-up leaves it.
 				NetplayMenu.roomAddress = "127.0.0.1:" + port;
-				// The dedicated server writes to standard output through a handle it owns; its writer
-				// is kept so that no finalizer closes this process's standard output after the game.
-				s_HeadlessWriters.Add(Console.Out);
 				// It takes commands once it hosts.
 				Assert.True(Game.FramesUntil(() => Transport.activeTransport.ServerActive()));
 			}
@@ -62,8 +59,6 @@ namespace MelreRa.Tests
 				throw;
 			}
 		}
-
-		static readonly List<TextWriter> s_HeadlessWriters = new List<TextWriter>();
 
 		static void Clear (Type type, params string[] fields)
 		{

@@ -1,8 +1,9 @@
 /* Stand-in for the Windows console calls of kernel32 that HeadlessManager imports (Windows is not
  * this machine). Built by example/Example.csproj into libkernel32.so and kernel32.dll.so, the names
  * .NET probes for [DllImport("kernel32")] and [DllImport("kernel32.dll")]. The console calls
- * succeed, GetStdHandle gives the standard streams' file descriptors, and GetModuleHandle and
- * GetProcAddress find nothing, so the game sees no Wine.
+ * succeed, GetStdHandle gives the standard streams' file descriptors (standard output's as a
+ * duplicate: the game wraps it in a handle it owns, whose finalizer must not close the process's own
+ * standard output), and GetModuleHandle and GetProcAddress find nothing, so the game sees no Wine.
  * One difference: when standard output is a terminal, GetStdHandle(-11) answers
  * INVALID_HANDLE_VALUE. On Windows the game writes to the console through that handle and reads the
  * cursor back from the console; here the cursor is known only to the .NET runtime's own console
@@ -27,7 +28,7 @@ intptr_t GetStdHandle (int32_t std_handle)
 	switch (std_handle)
 	{
 		case STD_INPUT_HANDLE: return 0;
-		case STD_OUTPUT_HANDLE: return isatty(1) ? -1 : 1;
+		case STD_OUTPUT_HANDLE: return isatty(1) ? -1 : dup(1);
 		case STD_ERROR_HANDLE: return 2;
 		default: return -1;
 	}
