@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -53,6 +54,12 @@ public class NetworkPlayer : NetworkBehaviour
     [SyncVar(hook = nameof(OnHueChanged))] public float hue = -1f;
     [SyncVar] bool isHeadless;
     [SyncVar] Vector3 scale = Vector3.one;
+    /// <summary>
+    /// The CRCs of this player's game library, sent by its client once the scan is done, so that
+    /// every side compares its games with the other players' (GamesManager).
+    /// </summary>
+    readonly SyncListString library = new SyncListString();
+    bool libraryChanged;
 
     /// <summary>
     /// Known on the server only: the joining device's id and the connection's address.
@@ -92,6 +99,7 @@ public class NetworkPlayer : NetworkBehaviour
         // connection.
         DontDestroyOnLoad(gameObject);
         voicePlayer = GetComponent<MirrorIgnorancePlayer>();
+        library.Callback += (op, index, oldItem, newItem) => libraryChanged = true;
     }
 
     public override void OnStartClient()
@@ -106,6 +114,25 @@ public class NetworkPlayer : NetworkBehaviour
         ShowHead(false);
         CmdJoin(Settings.PlayerName, Settings.PlayerHue, SystemInfo.deviceUniqueIdentifier, NetworkManager.Password, GameManager.isHeadless);
         VoiceManager.Init();
+        StartCoroutine(SendLibrary());
+    }
+
+    IEnumerator SendLibrary()
+    {
+        while (!GamesManager.IsReady)
+        {
+            yield return null;
+        }
+        CmdSetLibrary(GamesManager.LibraryCrcs.ToArray());
+    }
+
+    [Command]
+    public void CmdSetLibrary(string[] crcs)
+    {
+        foreach (string crc in crcs)
+        {
+            library.Add(crc);
+        }
     }
 
     /// <summary>
@@ -224,6 +251,7 @@ public class NetworkPlayer : NetworkBehaviour
         if (playerIndex >= 0 && Players.TryGetValue(playerIndex, out NetworkPlayer registered) && registered == this)
         {
             Players.Remove(playerIndex);
+            GamesManager.SetPlayerLibrary(playerIndex, null);
         }
         if (Instance == this)
         {
@@ -291,6 +319,16 @@ public class NetworkPlayer : NetworkBehaviour
         VoicePlayerState voice = voicePlayer != null && !string.IsNullOrEmpty(voicePlayer.PlayerId) && DissonanceComms.Instance != null ?
             DissonanceComms.Instance.FindPlayer(voicePlayer.PlayerId) : null;
         voiceAmplitude = voice != null ? voice.Amplitude : 0f;
+
+        // Another player's library, once it and the player's index are known here.
+        if (libraryChanged && playerIndex >= 0)
+        {
+            libraryChanged = false;
+            if (!isLocalPlayer)
+            {
+                GamesManager.SetPlayerLibrary(playerIndex, library);
+            }
+        }
 
         if (isLocalPlayer && PlayerVRSetup.Instance != null)
         {

@@ -92,6 +92,30 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A joined player's library is compared with this one's, and forgotten when the player
+		// leaves; the host's own player is not counted as a peer.
+		[Fact]
+		public void JoinedPlayersLibraryIsComparedWithOurs ()
+		{
+			using (new Game(folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/a.nes", "123456789");
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null && GamesManager.IsReady));
+				NetworkPlayer guest = Join(1, "Guest", "device-guest");
+				guest.CmdSetLibrary(new[] { "CBF43926|crc", "00000001|crc" });
+				Game.Frames(1);
+				Assert.Equal(1, GamesManager.PlayerMatchingGamesCount(1));
+				Assert.Equal(2, GamesManager.PlayersWithGame("CBF43926"));
+
+				guest.connectionToClient.Disconnect();
+				Assert.True(Game.FramesUntil(() => guest == null));
+				Assert.Equal(1, GamesManager.PlayersWithGame("CBF43926"));
+			}
+		}
+
 		[Fact]
 		public void NetworkLogReachesOnlyThePlayersItNames ()
 		{

@@ -1,10 +1,11 @@
 // Stand-in for Mirror's synchronized list (Mirror is not on this machine): the list's contents,
 // and Callback raised on each change as Mirror raises it.
+using System.Collections;
 using System.Collections.Generic;
 
 namespace Mirror
 {
-	public class SyncList<T>
+	public class SyncList<T> : IEnumerable<T>
 	{
 		public enum Operation : byte { OP_ADD, OP_CLEAR, OP_INSERT, OP_REMOVEAT, OP_SET }
 
@@ -30,6 +31,10 @@ namespace Mirror
 		}
 
 		public bool Contains (T item) { return m_Items.Contains(item); }
+
+		public IEnumerator<T> GetEnumerator () { return m_Items.GetEnumerator(); }
+
+		IEnumerator IEnumerable.GetEnumerator () { return GetEnumerator(); }
 	}
 
 	public class SyncListInt : SyncList<int> { }
