@@ -11,6 +11,11 @@ namespace Mirror
 	{
 		[NonSerialized] NetworkIdentity m_Identity;
 
+		public NetworkBehaviour ()
+		{
+			SyncVarHooks.Watch(this);
+		}
+
 		public NetworkIdentity netIdentity
 		{
 			get

@@ -27,7 +27,6 @@ namespace Mirror
 		{
 			connection = new NetworkConnection(0, address);
 			active = true;
-			SyncVarHooks.Watch();
 			Transport transport = Transport.activeTransport;
 			if (transport == null)
 			{

@@ -44,11 +44,6 @@ namespace Mirror
 			SceneManager.sceneLoaded += (scene, mode) => OnSceneLoaded();
 		}
 
-		void Awake ()
-		{
-			SyncVarHooks.Watch();
-		}
-
 		// Re-reads the object's NetworkBehaviours (needed after adding one at run time).
 		public void CreateNetworkBehavioursCache ()
 		{

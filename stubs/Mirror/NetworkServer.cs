@@ -27,7 +27,6 @@ namespace Mirror
 		internal static void Listen ()
 		{
 			active = true;
-			SyncVarHooks.Watch();
 			SpawnObjects();
 		}
 

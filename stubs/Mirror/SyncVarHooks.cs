@@ -1,7 +1,9 @@
 // Stands in for the SyncVar setters that Mirror's weaver would generate (not here): once a frame,
 // after LateUpdate, the [SyncVar] fields that name a hook are compared, on every live
 // NetworkBehaviour, with the value seen the frame before, and the hook is called with (old, new)
-// when it changed. The first sight of a behaviour only records its values.
+// when it changed. The first sight of a behaviour only records its values. A behaviour is watched
+// from its construction when its type has such fields (looked up once per type), so the compare
+// visits only those behaviours.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -14,27 +16,42 @@ namespace Mirror
 	{
 		const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		static readonly Dictionary<Type, (FieldInfo field, MethodInfo hook)[]> s_Hooked = new Dictionary<Type, (FieldInfo, MethodInfo)[]>();
-		static Dictionary<NetworkBehaviour, object[]> s_Seen = new Dictionary<NetworkBehaviour, object[]>(ReferenceEqualityComparer.Instance);
-
-		internal static void Watch ()
+		sealed class Watched
 		{
+			public NetworkBehaviour behaviour;
+			public (FieldInfo field, MethodInfo hook)[] hooked;
+			// The values at the last compare; null until then.
+			public object[] last;
+		}
+
+		static readonly Dictionary<Type, (FieldInfo, MethodInfo)[]> s_Hooked = new Dictionary<Type, (FieldInfo, MethodInfo)[]>();
+		static readonly List<Watched> s_Watched = new List<Watched>();
+
+		// Called as each NetworkBehaviour is made (Engine.Reset drops the compare, so it is added
+		// again with the next watched behaviour).
+		internal static void Watch (NetworkBehaviour behaviour)
+		{
+			(FieldInfo, MethodInfo)[] hooked = Hooked(behaviour.GetType());
+			if (hooked.Length == 0) return;
+			s_Watched.Add(new Watched { behaviour = behaviour, hooked = hooked });
 			Engine.afterLateUpdate -= Compare;
 			Engine.afterLateUpdate += Compare;
 		}
 
 		static void Compare ()
 		{
-			var seen = new Dictionary<NetworkBehaviour, object[]>(ReferenceEqualityComparer.Instance);
-			foreach (UnityEngine.Object found in Engine.FindObjects(typeof(NetworkBehaviour), true))
+			// Behaviours made by a hook are first seen next frame.
+			for (int n = 0, count = s_Watched.Count; n < count; n++)
 			{
-				var behaviour = (NetworkBehaviour)found;
-				(FieldInfo field, MethodInfo hook)[] hooked = Hooked(behaviour.GetType());
-				if (hooked.Length == 0 || behaviour.gameObject.m_IsAsset) continue;
+				Watched watched = s_Watched[n];
+				NetworkBehaviour behaviour = watched.behaviour;
+				if (behaviour == null || behaviour.gameObject == null || behaviour.gameObject.m_IsAsset) continue;
+				(FieldInfo field, MethodInfo hook)[] hooked = watched.hooked;
 				var values = new object[hooked.Length];
 				for (int i = 0; i < hooked.Length; i++) values[i] = hooked[i].field.GetValue(behaviour);
-				seen[behaviour] = values;
-				if (!s_Seen.TryGetValue(behaviour, out object[] last)) continue;
+				object[] last = watched.last;
+				watched.last = values;
+				if (last == null) continue;
 				for (int i = 0; i < hooked.Length; i++)
 				{
 					if (Equals(last[i], values[i])) continue;
@@ -42,7 +59,7 @@ namespace Mirror
 					catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
 				}
 			}
-			s_Seen = seen;
+			s_Watched.RemoveAll(watched => watched.behaviour == null);
 		}
 
 		static (FieldInfo, MethodInfo)[] Hooked (Type type)
