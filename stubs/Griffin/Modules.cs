@@ -22,11 +22,9 @@ namespace Griffin.WebServer.Modules
 	{
 		public AsyncModuleResult(IHttpContext context, ModuleResult result)
 		{
-			Context = context;
 			Result = result;
 		}
 
-		public IHttpContext Context { get; }
 		public ModuleResult Result { get; }
 	}
 

@@ -13,9 +13,6 @@ namespace Mirror
 
 	public static class ClientScene
 	{
-		static readonly Dictionary<Guid, SpawnDelegate> s_SpawnHandlers = new Dictionary<Guid, SpawnDelegate>();
-		static readonly Dictionary<Guid, UnSpawnDelegate> s_UnspawnHandlers = new Dictionary<Guid, UnSpawnDelegate>();
-
 		// Prefabs registered without handlers, by assetId.
 		public static readonly Dictionary<Guid, GameObject> prefabs = new Dictionary<Guid, GameObject>();
 
@@ -62,13 +59,11 @@ namespace Mirror
 			if (identity != null) prefabs[identity.EnsureAssetId()] = prefab;
 		}
 
+		// The handlers would make and remove the prefab's instances for spawn messages from a
+		// server; no message comes through the stand-in, so they are never called and not kept.
 		public static void RegisterPrefab (GameObject prefab, SpawnDelegate spawnHandler, UnSpawnDelegate unspawnHandler)
 		{
-			NetworkIdentity identity = PrefabIdentity(prefab);
-			if (identity == null) return;
-			Guid assetId = identity.EnsureAssetId();
-			s_SpawnHandlers[assetId] = spawnHandler;
-			s_UnspawnHandlers[assetId] = unspawnHandler;
+			PrefabIdentity(prefab);
 		}
 
 		static NetworkIdentity PrefabIdentity (GameObject prefab)
@@ -88,8 +83,6 @@ namespace Mirror
 			ready = false;
 			localPlayer = null;
 			prefabs.Clear();
-			s_SpawnHandlers.Clear();
-			s_UnspawnHandlers.Clear();
 		}
 	}
 }

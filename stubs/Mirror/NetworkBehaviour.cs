@@ -25,13 +25,9 @@ namespace Mirror
 			}
 		}
 
-		public uint netId { get { return netIdentity != null ? netIdentity.netId : 0; } }
-
 		public bool isServer { get { return netIdentity != null && netIdentity.isServer; } }
 
-		public bool isClient { get { return netIdentity != null && netIdentity.isClient; } }
-
-		public bool isClientOnly { get { return isClient && !isServer; } }
+		public bool isClientOnly { get { return netIdentity != null && netIdentity.isClient && !netIdentity.isServer; } }
 
 		public bool isLocalPlayer { get { return netIdentity != null && netIdentity.isLocalPlayer; } }
 
