@@ -56,7 +56,7 @@ namespace Mirror
 		public static void RegisterPrefab (GameObject prefab)
 		{
 			NetworkIdentity identity = PrefabIdentity(prefab);
-			if (identity != null) prefabs[identity.EnsureAssetId()] = prefab;
+			if (identity != null) prefabs[identity.assetId] = prefab;
 		}
 
 		// The handlers would make and remove the prefab's instances for spawn messages from a
@@ -74,7 +74,16 @@ namespace Mirror
 				return null;
 			}
 			NetworkIdentity identity = prefab.GetComponent<NetworkIdentity>();
-			if (identity == null) Debug.LogError("Could not register '" + prefab.name + "' since it contains no NetworkIdentity component");
+			if (identity == null)
+			{
+				Debug.LogError("Could not register '" + prefab.name + "' since it contains no NetworkIdentity component");
+				return null;
+			}
+			if (identity.assetId == Guid.Empty)
+			{
+				Debug.LogError("Could not register '" + prefab.name + "': it has no assetId, as it is neither a prefab nor made from one");
+				return null;
+			}
 			return identity;
 		}
 

@@ -50,12 +50,6 @@ namespace Mirror
 			m_Behaviours = GetComponents<NetworkBehaviour>();
 		}
 
-		internal Guid EnsureAssetId ()
-		{
-			if (assetId == Guid.Empty) m_AssetId = Guid.NewGuid();
-			return m_AssetId;
-		}
-
 		// Calls a start callback on each of the object's NetworkBehaviours; an exception in one is
 		// logged and the others still run.
 		internal void Notify (Action<NetworkBehaviour> callback)
