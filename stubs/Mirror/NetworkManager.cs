@@ -24,13 +24,11 @@ namespace Mirror
 		{
 			singleton = this;
 			if (dontDestroyOnLoad) DontDestroyOnLoad(gameObject);
-			UseTransport();
+			if (transport == null) transport = GetComponent<Transport>();
+			if (transport != null) Transport.activeTransport = transport;
 		}
 
-		public virtual void Start ()
-		{
-			UseTransport();
-		}
+		public virtual void Start () { }
 
 		public virtual void OnDestroy ()
 		{
@@ -44,12 +42,6 @@ namespace Mirror
 		{
 			if (NetworkClient.isConnected) StopClient();
 			if (NetworkServer.active) StopServer();
-		}
-
-		void UseTransport ()
-		{
-			if (transport == null) transport = GetComponent<Transport>();
-			if (transport != null && singleton == this) Transport.activeTransport = transport;
 		}
 
 		public void StartHost ()
