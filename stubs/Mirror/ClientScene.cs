@@ -18,9 +18,7 @@ namespace Mirror
 
 		public static bool ready { get; private set; }
 
-		public static NetworkIdentity localPlayer { get; private set; }
-
-		internal static void SetLocalPlayer (NetworkIdentity identity) { localPlayer = identity; }
+		public static NetworkIdentity localPlayer { get; internal set; }
 
 		public static bool Ready (NetworkConnection conn)
 		{

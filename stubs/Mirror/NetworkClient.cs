@@ -14,12 +14,12 @@ namespace Mirror
 
 		public static bool isLocalClient { get; private set; }
 
-		public static NetworkConnection connection { get; private set; }
+		internal static NetworkConnection connection { get; private set; }
 
 		internal static void ConnectHost ()
 		{
 			connection = new NetworkConnection(0, "localhost");
-			NetworkServer.SetLocalConnection(connection);
+			NetworkServer.localConnection = connection;
 			active = isConnected = isLocalClient = true;
 		}
 

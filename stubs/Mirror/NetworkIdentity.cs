@@ -23,9 +23,10 @@ namespace Mirror
 		[NonSerialized] internal bool sceneObject;
 
 		[field: NonSerialized] public uint netId { get; internal set; }
-		[field: NonSerialized] public bool isServer { get; internal set; }
-		[field: NonSerialized] public bool isClient { get; internal set; }
-		[field: NonSerialized] public bool hasAuthority { get; internal set; }
+		// Read by the object's NetworkBehaviours.
+		[field: NonSerialized] internal bool isServer { get; set; }
+		[field: NonSerialized] internal bool isClient { get; set; }
+		[field: NonSerialized] internal bool hasAuthority { get; set; }
 		[field: NonSerialized] public NetworkConnection connectionToClient { get; internal set; }
 
 		public bool isLocalPlayer { get { return ClientScene.localPlayer == this; } }

@@ -22,17 +22,12 @@ namespace Mirror
 		public static bool active { get; private set; }
 
 		// The host's connection (the host's client uses the same one).
-		public static NetworkConnection localConnection { get; private set; }
+		internal static NetworkConnection localConnection { get; set; }
 
 		internal static void Listen ()
 		{
 			active = true;
 			SpawnObjects();
-		}
-
-		internal static void SetLocalConnection (NetworkConnection conn)
-		{
-			localConnection = conn;
 		}
 
 		// Spawns the scene's objects that aren't spawned yet.
@@ -96,7 +91,7 @@ namespace Mirror
 			conn.identity = identity;
 			if (conn == localConnection)
 			{
-				ClientScene.SetLocalPlayer(identity);
+				ClientScene.localPlayer = identity;
 			}
 			else
 			{
