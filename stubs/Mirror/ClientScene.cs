@@ -34,7 +34,7 @@ namespace Mirror
 			}
 			ready = true;
 			conn.isReady = true;
-			if (conn == NetworkServer.localConnection) NetworkServer.SetClientReady(conn);
+			if (conn == NetworkServer.localConnection) NetworkServer.OnHostClientReady();
 			return true;
 		}
 

@@ -103,10 +103,8 @@ namespace Mirror
 		}
 
 		// The host's client became ready: it gets every spawned object.
-		internal static void SetClientReady (NetworkConnection conn)
+		internal static void OnHostClientReady ()
 		{
-			conn.isReady = true;
-			if (conn != localConnection) return;
 			foreach (NetworkIdentity identity in NetworkIdentity.spawned.Values.ToArray())
 				StartOnHostClient(identity);
 		}
