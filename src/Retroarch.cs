@@ -45,8 +45,9 @@ public class Retroarch : MonoBehaviour
     public bool HasLightgunGame => game != null && game.lightgun > 0;
 
     /// <summary>
-    /// True once the emulator has been stopped for longer than ra_tolerance seconds, or when a
-    /// launch has not brought it up within ra_ttl seconds. Reset by the next Open.
+    /// True once the emulator has been stopped for longer than ra_tolerance seconds
+    /// (Settings.RATolerance), or when a launch has not brought it up within ra_ttl seconds
+    /// (Settings.RATTL). Reset by the next Open.
     /// </summary>
     public bool HasStoppedAfterTolerance
     {
@@ -54,10 +55,10 @@ public class Retroarch : MonoBehaviour
         {
             if (launching)
             {
-                return Time.realtimeSinceStartup - openTime > ttl;
+                return Time.realtimeSinceStartup - openTime > Settings.RATTL;
             }
             // A process that has just ended is counted once Update has released it.
-            return hasRun && process == null && Time.realtimeSinceStartup - stopTime > tolerance;
+            return hasRun && process == null && Time.realtimeSinceStartup - stopTime > Settings.RATolerance;
         }
     }
 
@@ -90,8 +91,6 @@ public class Retroarch : MonoBehaviour
     private bool hostModeAtLaunch;
     private float openTime;
     private float stopTime;
-    private float ttl = 30f;
-    private float tolerance = 3f;
     private bool debug;
     private double videoClockBase;
     private float videoClockStart;
@@ -179,8 +178,6 @@ public class Retroarch : MonoBehaviour
             return;
         }
 
-        ttl = Settings.ParseFloat(Settings.ReadKey("ra_ttl"), 30f, 0f);
-        tolerance = Settings.ParseFloat(Settings.ReadKey("ra_tolerance"), 3f, 0f);
         debug = Settings.HasDebugMode(Settings.DebugMode.Retroarch);
         launching = true;
         hasRun = false;
