@@ -211,7 +211,7 @@ public class Retroarch : MonoBehaviour
                 Failed("the core " + launched.core + " could not be had from the host");
                 yield break;
             }
-            core = remoteCore.corePath.Replace('\\', '/');
+            core = remoteCore.corePath;
         }
         else if (!File.Exists(Path.Combine(Folder, core)))
         {
