@@ -599,23 +599,15 @@ public class HandGrabber : MonoBehaviour
 
 	/// <summary>
 	/// The angular velocity (radians per second) that turns from one rotation to the other in the
-	/// given time, the short way round.
+	/// given time, the short way round: Utils.RotationDelta (degrees) over the time.
 	/// </summary>
 	private static Vector3 AngularVelocity(Quaternion from, Quaternion to, float deltaTime)
 	{
-		Quaternion delta = to * Quaternion.Inverse(from);
-		if (delta.w < 0f)
-		{
-			delta = new Quaternion(-delta.x, -delta.y, -delta.z, -delta.w);
-		}
-		Vector3 axis = new Vector3(delta.x, delta.y, delta.z);
-		float sinHalfAngle = axis.magnitude;
-		if (sinHalfAngle < 1e-6f || deltaTime <= 0f)
+		if (deltaTime <= 0f)
 		{
 			return Vector3.zero;
 		}
-		float angle = 2f * Mathf.Atan2(sinHalfAngle, delta.w);
-		return axis / sinHalfAngle * (angle / deltaTime);
+		return Utils.RotationDelta(from, to) * (Mathf.PI / 180f / deltaTime);
 	}
 
 	private static float MaxComponent(Vector3 vector)
