@@ -145,7 +145,8 @@ public class HandGrabber : MonoBehaviour
 		Collider grabPoint = grabbable.GrabPoints[0];
 		Rigidbody body = (grabPoint.attachedRigidbody != null) ? grabPoint.attachedRigidbody : item.GetComponent<Rigidbody>();
 		Bounds bounds = Utils.GetRendererBounds(item);
-		Vector3 centre = (bounds.size != Vector3.zero) ? bounds.center : (item.transform.position - assetOffset * HandGrabber.MaxComponent(item.transform.lossyScale));
+		Vector3 scale = item.transform.lossyScale;
+		Vector3 centre = (bounds.size != Vector3.zero) ? bounds.center : (item.transform.position - assetOffset * Mathf.Max(scale.x, scale.y, scale.z));
 		if (handGrabber.grabbedObject != null)
 		{
 			handGrabber.Release(false);
@@ -608,10 +609,5 @@ public class HandGrabber : MonoBehaviour
 			return Vector3.zero;
 		}
 		return Utils.RotationDelta(from, to) * (Mathf.PI / 180f / deltaTime);
-	}
-
-	private static float MaxComponent(Vector3 vector)
-	{
-		return Mathf.Max(vector.x, Mathf.Max(vector.y, vector.z));
 	}
 }
