@@ -55,7 +55,7 @@ public class LevelSerializer : MonoBehaviour
 
     /// <summary>
     /// A cable joins socket socketA of objects[objectA] to socket socketB of objects[objectB]; a
-    /// socket is numbered in its object's GetComponentsInChildren order.
+    /// socket is numbered as NetworkPlayer.PackSocket numbers it.
     /// </summary>
     [Serializable]
     class CableData
@@ -335,10 +335,10 @@ public class LevelSerializer : MonoBehaviour
                 CablePlug plug = sockets[socketA].plug;
                 CablePlug other = plug != null && plug.isPlugged && plug.HasCable ? plug.OtherPlug : null;
                 if (other == null || !other.isPlugged || other.socket == null) continue;
-                int b = objects.IndexOf(other.socket.ownerObject);
-                int socketB = b >= 0 ? Array.IndexOf(objects[b].GetComponentsInChildren<CableSocket>(true), other.socket) : -1;
+                (GameObject ownerB, int socketB) = NetworkPlayer.PackSocket(other.socket);
+                int b = objects.IndexOf(ownerB);
                 // Each cable is seen from both ends; it is kept from the lower one.
-                if (socketB < 0 || b < a || (b == a && socketB <= socketA)) continue;
+                if (b < 0 || socketB < 0 || b < a || (b == a && socketB <= socketA)) continue;
                 cables.Add(new CableData { objectA = a, socketA = socketA, objectB = b, socketB = socketB });
             }
         }
@@ -388,9 +388,7 @@ public class LevelSerializer : MonoBehaviour
 
     static CableSocket FindSocket(List<GameObject> objects, int index, int socket)
     {
-        if (index < 0 || index >= objects.Count || objects[index] == null) return null;
-        CableSocket[] sockets = objects[index].GetComponentsInChildren<CableSocket>(true);
-        return socket >= 0 && socket < sockets.Length ? sockets[socket] : null;
+        return index >= 0 && index < objects.Count ? NetworkPlayer.FindSocket(objects[index], socket) : null;
     }
 
     /// <summary>

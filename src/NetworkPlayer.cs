@@ -541,7 +541,11 @@ public class NetworkPlayer : NetworkBehaviour
         Instance.CmdConnectPlug(ownerA, socketA, ownerB, socketB, connect, skipLocal);
     }
 
-    static (GameObject, int) PackSocket(CableSocket socket)
+    /// <summary>
+    /// A socket is known by its owner and its index among the owner's sockets (inactive ones
+    /// included), on every peer and in a saved room; FindSocket finds it again.
+    /// </summary>
+    public static (GameObject, int) PackSocket(CableSocket socket)
     {
         GameObject owner = socket.ownerObject;
         return (owner, Array.IndexOf(owner.GetComponentsInChildren<CableSocket>(true), socket));
@@ -579,7 +583,7 @@ public class NetworkPlayer : NetworkBehaviour
         }
     }
 
-    static CableSocket FindSocket(GameObject owner, int index)
+    public static CableSocket FindSocket(GameObject owner, int index)
     {
         if (owner == null || index < 0) return null;
         CableSocket[] sockets = owner.GetComponentsInChildren<CableSocket>(true);
