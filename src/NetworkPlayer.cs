@@ -746,12 +746,11 @@ public class NetworkPlayer : NetworkBehaviour
         {
             ObjectGrabber.Instance.Release();
         }
+        HandGrabbable grabbable = target.GetComponent<HandGrabbable>();
         foreach (HandGrabber grabber in HandGrabber.HandGrabbers)
         {
-            if (grabber != null && grabber.GrabbedObject != null && grabber.GrabbedObject.gameObject == target)
-            {
-                grabber.ForceGrabEnd(grabber.GrabbedObject);
-            }
+            // A hand that doesn't hold it is left alone.
+            if (grabber != null) grabber.ForceGrabEnd(grabbable);
         }
     }
 
