@@ -43,7 +43,7 @@ public static class GamesManager
     /// <summary>
     /// The CRCs (8 hex digits) of the local library, for NetworkPlayer to send to the server.
     /// </summary>
-    public static IEnumerable<string> LibraryCrcs => library.crcs.ToArray();
+    public static string[] LibraryCrcs => library.crcs.ToArray();
 
     [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
     private static void Init()

@@ -123,7 +123,7 @@ public class NetworkPlayer : NetworkBehaviour
         {
             yield return null;
         }
-        CmdSetLibrary(GamesManager.LibraryCrcs.ToArray());
+        CmdSetLibrary(GamesManager.LibraryCrcs);
     }
 
     [Command]
