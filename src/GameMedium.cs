@@ -31,7 +31,8 @@ public class GameMedium : NetworkBehaviour
     /// </summary>
     private static int lastDelayedLabelFrame = -1;
 
-    private int LabelResolution => 256 << Mathf.Clamp(Settings.LabelTextureQuality, 0, 2);
+    // Settings.LabelTextureQuality is 0, 1 or 2: 256, 512 or 1024.
+    private int LabelResolution => 256 << Settings.LabelTextureQuality;
 
     private void Update()
     {
