@@ -64,7 +64,7 @@ public class WebInterface
         if (NetworkPlayer.Players.Count > 1)
         {
             html.AppendLine("<table border=\"1\" cellspacing=\"1\" cellpadding=\"3\"><tbody><tr><th style=\"padding: 0.2em 0.8em;\">Player Name</th><th style=\"padding: 0.2em 0.8em;\">Matching Games</th><th colspan=\"2\"></th></tr>");
-            foreach (int i in NetworkPlayer.Players.Keys.Where(key => key > 0).OrderBy(key => key).ToList())
+            foreach (int i in NetworkPlayer.Players.Keys.Where(key => key > 0).OrderBy(key => key))
             {
                 html.AppendLine(WriteRow(WebUtility.HtmlEncode(NetworkPlayer.Players[i].playerName), GamesManager.PlayerMatchingGamesCount(i), WriteButton("Kick", $"kick {i}"), WriteButton("Ban", $"ban {i}")));
             }
