@@ -158,8 +158,8 @@ namespace Example
 			return new Material(Shader.Find("Standard")) { name = name };
 		}
 
-		// A private serialized reference, as the prefab file would hold it.
-		static void Set (object target, string field, object value)
+		// A private serialized reference, as a prefab or scene file holds it.
+		public static void Set (object target, string field, object value)
 		{
 			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}

@@ -1,4 +1,3 @@
-using System.Reflection;
 using Mirror.LiteNetLib4Mirror;
 using TMPro;
 using UnityEngine;
@@ -223,7 +222,7 @@ namespace Example
 			var go = new GameObject("FanController");
 			go.SetActive(false);
 			FanController fan = go.AddComponent<FanController>();
-			Set(fan, "lights", new[] { Child<Light>(go.transform, "Light") });
+			Assets.Set(fan, "lights", new[] { Child<Light>(go.transform, "Light") });
 			Engine.FillSerializedFields(fan);
 			go.SetActive(true);
 			return fan;
@@ -237,8 +236,8 @@ namespace Example
 			var go = new GameObject("Clock");
 			go.SetActive(false);
 			Clock clock = go.AddComponent<Clock>();
-			Set(clock, "skyManager", sky);
-			Set(clock, "fanController", fan);
+			Assets.Set(clock, "skyManager", sky);
+			Assets.Set(clock, "fanController", fan);
 			Engine.FillSerializedFields(clock);
 			Transform face = go.transform.Find("container");
 			var material = new Material(Shader.Find("Standard")) { name = "Clock" };
@@ -337,12 +336,6 @@ namespace Example
 		{
 			slider.minValue = min;
 			slider.maxValue = max;
-		}
-
-		// A private serialized reference, as the scene file sets it.
-		static void Set (object target, string field, object value)
-		{
-			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
 	}
 }
