@@ -50,12 +50,6 @@ namespace MelreRa.Tests
 				Assert.Equal(-1f, beta.aspect);
 				Assert.Equal("fceumm_libretro", GamesManager.ReadKey("Games/NES/Alpha.txt", "CORE"));
 				Assert.Null(GamesManager.ReadKey("Games/NES/Alpha.txt", "mouse"));
-
-				// A peer with Alpha only: Alpha is shared by both players and sorts first.
-				GamesManager.SetPlayerLibrary(1, new[] { "CBF43926" });
-				Assert.Equal(2, GamesManager.PlayersWithGame("CBF43926"));
-				Assert.Equal(1, GamesManager.PlayerMatchingGamesCount(1));
-				Assert.True(GamesManager.GetCrcDesyncState(alpha.crc) < GamesManager.GetCrcDesyncState(beta.crc));
 			}
 		}
 

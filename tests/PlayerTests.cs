@@ -92,8 +92,9 @@ namespace MelreRa.Tests
 			}
 		}
 
-		// A joined player's library is compared with this one's, and forgotten when the player
-		// leaves; the host's own player is not counted as a peer.
+		// A joined player's library is compared with this one's (a game both have sorts before one
+		// only this one has), and forgotten when the player leaves; the host's own player is not
+		// counted as a peer.
 		[Fact]
 		public void JoinedPlayersLibraryIsComparedWithOurs ()
 		{
@@ -101,6 +102,7 @@ namespace MelreRa.Tests
 			{
 				Directory.CreateDirectory("Games/NES");
 				File.WriteAllText("Games/NES/a.nes", "123456789");
+				File.WriteAllText("Games/NES/b.nes", "beta");
 			}))
 			{
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null && GamesManager.IsReady));
@@ -109,6 +111,8 @@ namespace MelreRa.Tests
 				Game.Frames(1);
 				Assert.Equal(1, GamesManager.PlayerMatchingGamesCount(1));
 				Assert.Equal(2, GamesManager.PlayersWithGame("CBF43926"));
+				global::Game[] games = GamesManager.FindGamesOfMedium("NES").ToArray();
+				Assert.True(GamesManager.GetCrcDesyncState(games[0].crc) < GamesManager.GetCrcDesyncState(games[1].crc));
 
 				guest.connectionToClient.Disconnect();
 				Assert.True(Game.FramesUntil(() => guest == null));
