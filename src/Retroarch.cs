@@ -397,6 +397,11 @@ public class Retroarch : MonoBehaviour
     /// </summary>
     public void SendCommand(string command, bool vrcmd = true, bool log = false)
     {
+        // The VIDEO commands (NetworkVideo's, given without the prefix) move the video clock.
+        if (isRunning && command.StartsWith("VIDEO ", StringComparison.Ordinal))
+        {
+            TrackVideo(command);
+        }
         Send(vrcmd ? "VRCMD " + command : command, log);
     }
 
@@ -419,7 +424,6 @@ public class Retroarch : MonoBehaviour
         {
             return;
         }
-        TrackVideo(text);
         Send(commandSocket, text);
         if (log || debug)
         {
@@ -442,12 +446,8 @@ public class Retroarch : MonoBehaviour
 
     private void TrackVideo(string text)
     {
-        if (text.StartsWith("VRCMD "))
-        {
-            text = text.Substring(6);
-        }
         string[] parts = text.Split(' ');
-        if (parts.Length != 3 || parts[0] != "VIDEO" || !double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+        if (parts.Length != 3 || !double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
         {
             return;
         }
