@@ -123,7 +123,7 @@ public class NetworkPlayer : NetworkBehaviour
         {
             yield return null;
         }
-        CmdSetLibrary(GamesManager.LibraryCrcs.ToArray());
+        CmdSetLibrary(GamesManager.LibraryCrcs);
     }
 
     [Command]
@@ -541,7 +541,11 @@ public class NetworkPlayer : NetworkBehaviour
         Instance.CmdConnectPlug(ownerA, socketA, ownerB, socketB, connect, skipLocal);
     }
 
-    static (GameObject, int) PackSocket(CableSocket socket)
+    /// <summary>
+    /// A socket is known by its owner and its index among the owner's sockets (inactive ones
+    /// included), on every peer and in a saved room; FindSocket finds it again.
+    /// </summary>
+    public static (GameObject, int) PackSocket(CableSocket socket)
     {
         GameObject owner = socket.ownerObject;
         return (owner, Array.IndexOf(owner.GetComponentsInChildren<CableSocket>(true), socket));
@@ -579,7 +583,7 @@ public class NetworkPlayer : NetworkBehaviour
         }
     }
 
-    static CableSocket FindSocket(GameObject owner, int index)
+    public static CableSocket FindSocket(GameObject owner, int index)
     {
         if (owner == null || index < 0) return null;
         CableSocket[] sockets = owner.GetComponentsInChildren<CableSocket>(true);
@@ -742,12 +746,11 @@ public class NetworkPlayer : NetworkBehaviour
         {
             ObjectGrabber.Instance.Release();
         }
+        HandGrabbable grabbable = target.GetComponent<HandGrabbable>();
         foreach (HandGrabber grabber in HandGrabber.HandGrabbers)
         {
-            if (grabber != null && grabber.GrabbedObject != null && grabber.GrabbedObject.gameObject == target)
-            {
-                grabber.ForceGrabEnd(grabber.GrabbedObject);
-            }
+            // A hand that doesn't hold it is left alone.
+            if (grabber != null) grabber.ForceGrabEnd(grabbable);
         }
     }
 
