@@ -9,8 +9,11 @@ namespace UnityEngine
 		internal static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 		internal static float s_LevelLoadTime;
 
-		public static float time { get; internal set; }
-		public static float deltaTime { get; internal set; }
+		static float s_Time, s_DeltaTime;
+
+		// Read inside FixedUpdate, time and deltaTime are the fixed step's, as Unity documents.
+		public static float time { get { return inFixedTimeStep ? fixedTime : s_Time; } internal set { s_Time = value; } }
+		public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : s_DeltaTime; } internal set { s_DeltaTime = value; } }
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedTime { get; internal set; }
