@@ -21,6 +21,7 @@ namespace UnityEngine.StandIn
 
 		static readonly List<GameObject> s_GameObjects = new List<GameObject>();
 		static readonly List<Object> s_Assets = new List<Object>();
+		// The scene's behaviours, those the frame loop calls; a prefab's never run.
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
 		static readonly HashSet<MonoBehaviour> s_Started = new HashSet<MonoBehaviour>();
 		static readonly HashSet<Behaviour> s_EnableCalled = new HashSet<Behaviour>();
@@ -122,7 +123,7 @@ namespace UnityEngine.StandIn
 			var component = (Component)Activator.CreateInstance(type, true);
 			component.m_GameObject = go;
 			go.m_Components.Add(component);
-			if (component is MonoBehaviour mb) s_Behaviours.Add(mb);
+			if (component is MonoBehaviour mb && !go.m_IsAsset) s_Behaviours.Add(mb);
 			if (!go.m_IsAsset && go.activeInHierarchy) Wake(component);
 			return component;
 		}
@@ -387,7 +388,7 @@ namespace UnityEngine.StandIn
 					copy = (Component)Activator.CreateInstance(c.GetType(), true);
 					copy.m_GameObject = go;
 					go.m_Components.Add(copy);
-					if (copy is MonoBehaviour mb) s_Behaviours.Add(mb);
+					if (copy is MonoBehaviour mb && !go.m_IsAsset) s_Behaviours.Add(mb);
 				}
 				if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
 				map[c] = copy;
@@ -570,7 +571,7 @@ namespace UnityEngine.StandIn
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 			{
-				if (mb.m_Destroyed || mb.m_GameObject.m_IsAsset || !mb.m_Awoken || s_Started.Contains(mb) || !mb.isActiveAndEnabled) continue;
+				if (mb.m_Destroyed || !mb.m_Awoken || s_Started.Contains(mb) || !mb.isActiveAndEnabled) continue;
 				s_Started.Add(mb);
 				InvokeMessage(mb, "Start", null);
 			}
@@ -579,7 +580,7 @@ namespace UnityEngine.StandIn
 		static void Call (string message)
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-				if (!mb.m_Destroyed && s_Started.Contains(mb) && mb.isActiveAndEnabled && !mb.m_GameObject.m_IsAsset)
+				if (!mb.m_Destroyed && s_Started.Contains(mb) && mb.isActiveAndEnabled)
 					InvokeMessage(mb, message, null);
 		}
 
@@ -689,7 +690,7 @@ namespace UnityEngine.StandIn
 		public static void Shutdown ()
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-				if (!mb.m_Destroyed && !mb.m_GameObject.m_IsAsset && mb.m_GameObject.activeInHierarchy)
+				if (!mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
 					InvokeMessage(mb, "OnApplicationQuit", null);
 			foreach (GameObject go in SceneObjects())
 				if (go.m_Transform.parent == null) DestroyNow(go);
