@@ -66,6 +66,7 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		internal bool m_Enabled = true;
+		internal bool m_EnableCalled;
 
 		public bool enabled
 		{
@@ -84,6 +85,7 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
+		internal bool m_Started;
 
 		public bool useGUILayout { get; set; } = true;
 

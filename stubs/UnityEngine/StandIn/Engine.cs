@@ -23,8 +23,6 @@ namespace UnityEngine.StandIn
 		static readonly List<Object> s_Assets = new List<Object>();
 		// The scene's behaviours, those the frame loop calls; a prefab's never run.
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-		static readonly HashSet<MonoBehaviour> s_Started = new HashSet<MonoBehaviour>();
-		static readonly HashSet<Behaviour> s_EnableCalled = new HashSet<Behaviour>();
 		static readonly List<Object> s_DestroyQueue = new List<Object>();
 		static readonly List<(Object obj, float time)> s_TimedDestroys = new List<(Object, float)>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
@@ -160,12 +158,16 @@ namespace UnityEngine.StandIn
 				if (c is MonoBehaviour) InvokeMessage(c, "Awake", null);
 			}
 			if (c.m_Destroyed || !(c is Behaviour b) || !b.m_Enabled || !c.m_GameObject.activeInHierarchy) return;
-			if (s_EnableCalled.Add(b) && b is MonoBehaviour) InvokeMessage(b, "OnEnable", null);
+			if (b.m_EnableCalled) return;
+			b.m_EnableCalled = true;
+			if (b is MonoBehaviour) InvokeMessage(b, "OnEnable", null);
 		}
 
 		static void Disable (Behaviour b)
 		{
-			if (s_EnableCalled.Remove(b) && b is MonoBehaviour) InvokeMessage(b, "OnDisable", null);
+			if (!b.m_EnableCalled) return;
+			b.m_EnableCalled = false;
+			if (b is MonoBehaviour) InvokeMessage(b, "OnDisable", null);
 		}
 
 		internal static void OnHierarchyActivated (GameObject go)
@@ -331,12 +333,7 @@ namespace UnityEngine.StandIn
 			go.OnDestroyedInternal();
 		}
 
-		static void Forget (MonoBehaviour mb)
-		{
-			s_Behaviours.Remove(mb);
-			s_Started.Remove(mb);
-			s_EnableCalled.Remove(mb);
-		}
+		static void Forget (MonoBehaviour mb) { s_Behaviours.Remove(mb); }
 
 		static void ProcessDestroyQueue ()
 		{
@@ -571,8 +568,8 @@ namespace UnityEngine.StandIn
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 			{
-				if (mb.m_Destroyed || !mb.m_Awoken || s_Started.Contains(mb) || !mb.isActiveAndEnabled) continue;
-				s_Started.Add(mb);
+				if (mb.m_Destroyed || !mb.m_Awoken || mb.m_Started || !mb.isActiveAndEnabled) continue;
+				mb.m_Started = true;
 				InvokeMessage(mb, "Start", null);
 			}
 		}
@@ -580,7 +577,7 @@ namespace UnityEngine.StandIn
 		static void Call (string message)
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-				if (!mb.m_Destroyed && s_Started.Contains(mb) && mb.isActiveAndEnabled)
+				if (!mb.m_Destroyed && mb.m_Started && mb.isActiveAndEnabled)
 					InvokeMessage(mb, message, null);
 		}
 
@@ -708,8 +705,6 @@ namespace UnityEngine.StandIn
 			s_GameObjects.Clear();
 			s_Assets.Clear();
 			s_Behaviours.Clear();
-			s_Started.Clear();
-			s_EnableCalled.Clear();
 			Coroutines.Clear();
 			s_PendingSceneLoad = null;
 			quitRequested = false;
