@@ -17,9 +17,7 @@ namespace UnityEngine
 		{
 			var so = (ScriptableObject)Activator.CreateInstance(type, true);
 			so.name = "";
-			Engine.RegisterAsset(so);
-			Engine.InvokeMessage(so, "Awake", null);
-			Engine.InvokeMessage(so, "OnEnable", null);
+			Engine.LoadAsset(so);
 			return so;
 		}
 	}

@@ -80,7 +80,13 @@ namespace UnityEngine.StandIn
 
 		internal static void Register (GameObject go) { s_GameObjects.Add(go); }
 
-		internal static void RegisterAsset (Object asset) { s_Assets.Add(asset); }
+		// A new ScriptableObject is a loaded asset: found by FindObjectsOfTypeAll, sent Awake and OnEnable.
+		internal static void LoadAsset (ScriptableObject asset)
+		{
+			s_Assets.Add(asset);
+			InvokeMessage(asset, "Awake", null);
+			InvokeMessage(asset, "OnEnable", null);
+		}
 
 		internal static IEnumerable<GameObject> SceneObjects ()
 		{
@@ -118,11 +124,18 @@ namespace UnityEngine.StandIn
 			foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
 				if (require.m_Type0 != null && go.GetComponent(require.m_Type0) == null && !require.m_Type0.IsAbstract)
 					AddComponent(go, require.m_Type0);
+			Component component = Attach(go, type);
+			if (!go.m_IsAsset && go.activeInHierarchy) Wake(component);
+			return component;
+		}
+
+		// A new component of the type on the object, known to the frame loop, not yet awake.
+		static Component Attach (GameObject go, Type type)
+		{
 			var component = (Component)Activator.CreateInstance(type, true);
 			component.m_GameObject = go;
 			go.m_Components.Add(component);
 			if (component is MonoBehaviour mb && !go.m_IsAsset) s_Behaviours.Add(mb);
-			if (!go.m_IsAsset && go.activeInHierarchy) Wake(component);
 			return component;
 		}
 
@@ -380,13 +393,7 @@ namespace UnityEngine.StandIn
 					go.m_Transform.localRotation = t.localRotation;
 					go.m_Transform.localScale = t.localScale;
 				}
-				else
-				{
-					copy = (Component)Activator.CreateInstance(c.GetType(), true);
-					copy.m_GameObject = go;
-					go.m_Components.Add(copy);
-					if (copy is MonoBehaviour mb && !go.m_IsAsset) s_Behaviours.Add(mb);
-				}
+				else copy = Attach(go, c.GetType());
 				if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
 				map[c] = copy;
 				clones.Add((c, copy));
@@ -402,19 +409,19 @@ namespace UnityEngine.StandIn
 
 		internal static Object CloneAsset (Object original)
 		{
-			Type type = original.GetType();
-			Object copy = type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
-				? (Object)Activator.CreateInstance(type, true)
-				: (Object)RuntimeHelpers.GetUninitializedObject(type);
+			var copy = (Object)NewInstance(original.GetType());
 			CopyFields(original, copy, new Dictionary<Object, Object>());
 			copy.m_InstanceID = Object.NextInstanceID();
-			if (copy is ScriptableObject)
-			{
-				RegisterAsset(copy);
-				InvokeMessage(copy, "Awake", null);
-				InvokeMessage(copy, "OnEnable", null);
-			}
+			if (copy is ScriptableObject asset) LoadAsset(asset);
 			return copy;
+		}
+
+		// An object of the type through its parameterless constructor, or uninitialized where it has none.
+		static object NewInstance (Type type)
+		{
+			return type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true)
+				: RuntimeHelpers.GetUninitializedObject(type);
 		}
 
 		static bool IsStandInType (Type type) { return type.Assembly == typeof(Engine).Assembly; }
@@ -478,12 +485,10 @@ namespace UnityEngine.StandIn
 				foreach (object item in (IList)value) list.Add(CloneValue(item, map, all, depth + 1));
 				return list;
 			}
-			if (type.IsSerializable || type.GetCustomAttribute<SerializableAttribute>() != null)
+			if (Serializable(type))
 			{
 				if (type.Namespace != null && type.Namespace.StartsWith("System")) return CopyCollection(value);
-				object copy = type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
-					? Activator.CreateInstance(type, true)
-					: RuntimeHelpers.GetUninitializedObject(type);
+				object copy = NewInstance(type);
 				CopyFields(value, copy, map);
 				return copy;
 			}
