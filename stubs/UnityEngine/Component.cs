@@ -8,7 +8,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public partial class Component : Object
+	public class Component : Object
 	{
 		internal GameObject m_GameObject;
 		internal bool m_Awoken;

@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.GameObject (the Unity engine is not on this machine): active state,
 // components, layers and tags, messages and Find, with the lifecycle run by StandIn.Engine.
+// CreatePrimitive makes a new object with a MeshFilter, a MeshRenderer with a Standard material and
+// the primitive's collider at Unity's default size (the built-in meshes are not here: the
+// MeshFilter is left without a mesh).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,7 +13,9 @@ namespace UnityEngine
 {
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
 
-	public sealed partial class GameObject : Object
+	public enum PrimitiveType { Sphere = 0, Capsule = 1, Cylinder = 2, Cube = 3, Plane = 4, Quad = 5 }
+
+	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> m_Components = new List<Component>();
 		internal Transform m_Transform;
@@ -262,6 +267,30 @@ namespace UnityEngine
 		public static GameObject[] FindGameObjectsWithTag (string tag)
 		{
 			return Engine.SceneObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray();
+		}
+
+		public static GameObject CreatePrimitive (PrimitiveType type)
+		{
+			var go = new GameObject(type.ToString());
+			go.AddComponent<MeshFilter>();
+			go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+			switch (type)
+			{
+				case PrimitiveType.Sphere:
+					go.AddComponent<SphereCollider>();
+					break;
+				case PrimitiveType.Capsule:
+				case PrimitiveType.Cylinder:
+					go.AddComponent<CapsuleCollider>();
+					break;
+				case PrimitiveType.Cube:
+					go.AddComponent<BoxCollider>();
+					break;
+				default:
+					go.AddComponent<MeshCollider>();
+					break;
+			}
+			return go;
 		}
 	}
 }

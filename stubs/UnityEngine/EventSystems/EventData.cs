@@ -20,15 +20,14 @@ namespace UnityEngine.EventSystems
 		public BaseEventData (EventSystem eventSystem) { m_EventSystem = eventSystem; }
 	}
 
-	// The camera part (pressEventCamera) is in Pending/ForeignTypes.cs.
-	public partial class PointerEventData : BaseEventData
+	public class PointerEventData : BaseEventData
 	{
 		public enum InputButton { Left = 0, Right = 1, Middle = 2 }
 
-		// The press camera, kept as an Object here so that this file needs no Camera.
-		internal Object m_PressEventCamera;
-
 		public PointerEventData (EventSystem eventSystem) : base(eventSystem) { }
+
+		// Set by the input module that sends the event (Unity reads it from the press raycast).
+		public Camera pressEventCamera { get; set; }
 
 		public Vector2 position { get; set; }
 

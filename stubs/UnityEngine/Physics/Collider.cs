@@ -96,10 +96,18 @@ namespace UnityEngine
 		}
 	}
 
-	// The mesh and the bounds from it are in Primitive.cs, with the other parts that use the
-	// render stand-in's types.
-	public partial class MeshCollider : Collider
+	// Its bounds are its mesh's bounds placed by the transform.
+	public class MeshCollider : Collider
 	{
 		public bool convex { get; set; }
+
+		public Mesh sharedMesh { get; set; }
+
+		internal override Bounds WorldBounds ()
+		{
+			if (sharedMesh == null) return base.WorldBounds();
+			Bounds local = sharedMesh.bounds;
+			return LocalBoxToWorld(local.center, local.size);
+		}
 	}
 }

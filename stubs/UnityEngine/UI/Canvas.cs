@@ -5,9 +5,8 @@ namespace UnityEngine
 {
 	public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
 
-	// worldCamera is in UI/Pending/ForeignTypes.cs.
 	[RequireComponent(typeof(RectTransform))]
-	public sealed partial class Canvas : Behaviour
+	public sealed class Canvas : Behaviour
 	{
 		public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
 

@@ -65,11 +65,15 @@ namespace UnityEngine.UI
 		}
 	}
 
-	// The texture property is in Pending/ForeignTypes.cs.
-	public partial class RawImage : MaskableGraphic
+	public class RawImage : MaskableGraphic
 	{
-		// The texture, kept as an Object here so that this file needs no Texture.
-		[SerializeField] Object m_Texture;
+		[SerializeField] Texture m_Texture;
+
+		public Texture texture
+		{
+			get { return m_Texture; }
+			set { m_Texture = value; }
+		}
 	}
 
 	// No font is loaded, so where a text's size matters it is estimated plainly: a glyph is half the

@@ -3,15 +3,15 @@
 // shows the text in textComponent. Selecting the field (EventSystem selection, a click, or
 // ActivateInputField) focuses it at the next LateUpdate with all text selected; losing the
 // selection or being disabled ends the edit and invokes onEndEdit, as in Unity. No font is needed
-// here. ProcessEvent (typing, Backspace, Delete, arrows, Home, End, Ctrl+A) is in
-// Pending/ForeignTypes.cs; no keyboard device types into it by itself.
+// here. ProcessEvent takes typing, Backspace, Delete, arrows, Home, End and Ctrl+A; no keyboard
+// device types into it by itself.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public partial class InputField : Selectable, IPointerClickHandler
+	public class InputField : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
@@ -154,7 +154,7 @@ namespace UnityEngine.UI
 			base.OnPointerDown(eventData);
 			// A press on a focused field places the caret; the first press keeps the select-all.
 			if (hadFocusBefore && m_TextComponent != null
-				&& RectTransformUtility.ScreenPointToLocalPoint(m_TextComponent.rectTransform, eventData.position, eventData.m_PressEventCamera, out Vector2 local))
+				&& RectTransformUtility.ScreenPointToLocalPointInRectangle(m_TextComponent.rectTransform, eventData.position, eventData.pressEventCamera, out Vector2 local))
 				m_CaretPosition = m_CaretSelectPosition = GetCharacterIndexFromPosition(local) + m_DrawStart;
 			UpdateLabel();
 			eventData.Use();
@@ -174,6 +174,38 @@ namespace UnityEngine.UI
 			float x = pos.x - m_TextComponent.rectTransform.rect.xMin;
 			int index = Mathf.RoundToInt(x / TextEstimate.Advance(m_TextComponent.fontSize));
 			return Mathf.Clamp(index, 0, m_Text.Length - m_DrawStart);
+		}
+
+		// One key press, as Unity's InputField handles it (Return, Escape and Tab end nothing here:
+		// ProcessEvent ignores the end of the edit, as in Unity).
+		public void ProcessEvent (Event e)
+		{
+			bool shift = e.shift;
+			switch (e.keyCode)
+			{
+				case KeyCode.Backspace: Backspace(); return;
+				case KeyCode.Delete: ForwardSpace(); return;
+				case KeyCode.Home: MoveTo(0, shift); return;
+				case KeyCode.End: MoveTo(m_Text.Length, shift); return;
+				case KeyCode.LeftArrow:
+					if (hasSelection && !shift) MoveTo(Mathf.Min(m_CaretPosition, m_CaretSelectPosition), false);
+					else MoveTo(m_CaretSelectPosition - 1, shift);
+					return;
+				case KeyCode.RightArrow:
+					if (hasSelection && !shift) MoveTo(Mathf.Max(m_CaretPosition, m_CaretSelectPosition), false);
+					else MoveTo(m_CaretSelectPosition + 1, shift);
+					return;
+				case KeyCode.A:
+					if (e.control) { SelectAll(); return; }
+					break;
+				case KeyCode.Escape: m_WasCanceled = true; return;
+				case KeyCode.Return:
+				case KeyCode.KeypadEnter:
+					return;
+			}
+			char c = e.character;
+			if (c == '\t' || c == '\r' || c == '\n' || c == 0 || c == 127) return;
+			Insert(c);
 		}
 
 		// ---- editing, as the keys of ProcessEvent do it ----

@@ -105,13 +105,12 @@ namespace UnityEngine
 		}
 	}
 
-	// The overload that takes a camera is in UI/Pending/ForeignTypes.cs.
-	public static partial class RectTransformUtility
+	public static class RectTransformUtility
 	{
 		// With no camera (a screen space overlay canvas) the screen point is a point of the canvas's
 		// plane, so it is carried along the view direction onto the rect's plane. Through a camera
 		// nothing is projected here (no camera renders), so the answer is false.
-		internal static bool ScreenPointToLocalPoint (RectTransform rect, Vector2 screenPoint, Object cam, out Vector2 localPoint)
+		public static bool ScreenPointToLocalPointInRectangle (RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
 		{
 			localPoint = Vector2.zero;
 			if (cam != null) return false;

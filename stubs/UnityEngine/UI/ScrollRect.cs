@@ -132,7 +132,7 @@ namespace UnityEngine.UI
 		public virtual void OnBeginDrag (PointerEventData eventData)
 		{
 			if (eventData.button != PointerEventData.InputButton.Left || !IsActive() || m_Content == null) return;
-			RectTransformUtility.ScreenPointToLocalPoint(viewRect, eventData.position, eventData.m_PressEventCamera, out m_PointerStartLocalCursor);
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out m_PointerStartLocalCursor);
 			m_ContentStartPosition = m_Content.anchoredPosition;
 			m_Dragging = true;
 		}
@@ -140,7 +140,7 @@ namespace UnityEngine.UI
 		public virtual void OnDrag (PointerEventData eventData)
 		{
 			if (!m_Dragging || eventData.button != PointerEventData.InputButton.Left || !IsActive()) return;
-			if (!RectTransformUtility.ScreenPointToLocalPoint(viewRect, eventData.position, eventData.m_PressEventCamera, out Vector2 localCursor)) return;
+			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(viewRect, eventData.position, eventData.pressEventCamera, out Vector2 localCursor)) return;
 			SetContentAnchoredPosition(m_ContentStartPosition + localCursor - m_PointerStartLocalCursor);
 		}
 
