@@ -74,19 +74,7 @@ namespace UnityEngine
 		internal Bounds MeshBounds (Mesh mesh)
 		{
 			if (mesh == null) return new Bounds(transform.position, Vector3.zero);
-			return Transformed(mesh.bounds, transform.localToWorldMatrix);
-		}
-
-		internal static Bounds Transformed (Bounds local, Matrix4x4 matrix)
-		{
-			Vector3 min = local.min, max = local.max;
-			var result = new Bounds(matrix.MultiplyPoint3x4(min), Vector3.zero);
-			for (int i = 1; i < 8; i++)
-			{
-				var corner = new Vector3((i & 1) != 0 ? max.x : min.x, (i & 2) != 0 ? max.y : min.y, (i & 4) != 0 ? max.z : min.z);
-				result.Encapsulate(matrix.MultiplyPoint3x4(corner));
-			}
-			return result;
+			return mesh.bounds.Transformed(transform.localToWorldMatrix);
 		}
 	}
 

@@ -56,6 +56,19 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
+		// The box around this one as the matrix places it: its eight corners carried through.
+		internal Bounds Transformed (Matrix4x4 matrix)
+		{
+			Vector3 lo = min;
+			Vector3 hi = max;
+			var result = new Bounds(matrix.MultiplyPoint3x4(lo), Vector3.zero);
+			for (int i = 1; i < 8; i++)
+			{
+				result.Encapsulate(matrix.MultiplyPoint3x4(new Vector3((i & 1) != 0 ? hi.x : lo.x, (i & 2) != 0 ? hi.y : lo.y, (i & 4) != 0 ? hi.z : lo.z)));
+			}
+			return result;
+		}
+
 		// Adds amount to the size along every axis.
 		public void Expand (float amount)
 		{

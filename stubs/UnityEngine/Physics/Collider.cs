@@ -30,20 +30,6 @@ namespace UnityEngine
 
 		internal virtual Bounds WorldBounds () { return new Bounds(transform.position, Vector3.zero); }
 
-		// The world box around a local box: its eight corners through the transform.
-		internal Bounds LocalBoxToWorld (Vector3 center, Vector3 size)
-		{
-			Matrix4x4 m = transform.localToWorldMatrix;
-			Vector3 e = size * 0.5f;
-			var result = new Bounds(m.MultiplyPoint3x4(center), Vector3.zero);
-			for (int i = 0; i < 8; i++)
-			{
-				var corner = new Vector3((i & 1) == 0 ? -e.x : e.x, (i & 2) == 0 ? -e.y : e.y, (i & 4) == 0 ? -e.z : e.z);
-				result.Encapsulate(m.MultiplyPoint3x4(center + corner));
-			}
-			return result;
-		}
-
 		internal static float MaxAbs (float a, float b) { return Mathf.Max(Mathf.Abs(a), Mathf.Abs(b)); }
 	}
 
@@ -53,7 +39,7 @@ namespace UnityEngine
 
 		public Vector3 size { get; set; } = Vector3.one;
 
-		internal override Bounds WorldBounds () { return LocalBoxToWorld(center, size); }
+		internal override Bounds WorldBounds () { return new Bounds(center, size).Transformed(transform.localToWorldMatrix); }
 	}
 
 	public class SphereCollider : Collider
@@ -106,8 +92,7 @@ namespace UnityEngine
 		internal override Bounds WorldBounds ()
 		{
 			if (sharedMesh == null) return base.WorldBounds();
-			Bounds local = sharedMesh.bounds;
-			return LocalBoxToWorld(local.center, local.size);
+			return sharedMesh.bounds.Transformed(transform.localToWorldMatrix);
 		}
 	}
 }
