@@ -149,8 +149,8 @@ namespace UnityEngine.UI
 		public override void OnPointerDown (PointerEventData eventData)
 		{
 			if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left) return;
-			EventSystem.current?.SetSelectedGameObject(gameObject, eventData);
 			bool hadFocusBefore = m_AllowInput;
+			// Selects the field (selecting only asks for focus at the next LateUpdate).
 			base.OnPointerDown(eventData);
 			// A press on a focused field places the caret; the first press keeps the select-all.
 			if (hadFocusBefore && m_TextComponent != null
