@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine.Camera (the Unity engine is not on this machine): draws nothing, keeps
 // its settings and command buffers. Each frame, after LateUpdate, every enabled camera "renders" as
-// in Unity's player loop: the static onPreCull and onPostRender callbacks run for it (and so they
-// do for Render()).
+// in Unity's player loop (StandIn.Engine.Frame calls RenderCameras): the static onPreCull and
+// onPostRender callbacks run for it (and so they do for Render()).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
-using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -17,12 +16,6 @@ namespace UnityEngine
 		public static CameraCallback onPostRender;
 
 		[NonSerialized] Dictionary<CameraEvent, List<CommandBuffer>> m_CommandBuffers = new Dictionary<CameraEvent, List<CommandBuffer>>();
-
-		public Camera ()
-		{
-			Engine.afterLateUpdate -= RenderCameras;
-			Engine.afterLateUpdate += RenderCameras;
-		}
 
 		// The first enabled camera tagged "MainCamera".
 		public static Camera main
@@ -81,7 +74,7 @@ namespace UnityEngine
 			if (m_CommandBuffers.TryGetValue(evt, out List<CommandBuffer> list)) list.Remove(buffer);
 		}
 
-		static void RenderCameras ()
+		internal static void RenderCameras ()
 		{
 			if (onPreCull == null && onPostRender == null) return;
 			foreach (Camera camera in FindObjectsOfType<Camera>())

@@ -586,8 +586,8 @@ namespace UnityEngine.StandIn
 					InvokeMessage(mb, message, null);
 		}
 
-		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the end of frame,
-		// the destroys, and a pending scene load.
+		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the cameras'
+		// render callbacks, the end of frame, the destroys, and a pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -638,6 +638,7 @@ namespace UnityEngine.StandIn
 			Call("LateUpdate");
 			try { afterLateUpdate?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
+			Camera.RenderCameras();
 			ProcessDestroyQueue();
 			inEndOfFrame = true;
 			Coroutines.Resume(typeof(WaitForEndOfFrame));
