@@ -17,19 +17,13 @@ namespace UnityEngine
 
 		public Transform transform { get { return m_GameObject?.transform; } }
 
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-
 		public bool CompareTag (string tag) { return m_GameObject.CompareTag(tag); }
 
 		public T GetComponent<T> () { return m_GameObject.GetComponent<T>(); }
 
-		public Component GetComponent (Type type) { return m_GameObject.GetComponent(type); }
-
 		public bool TryGetComponent<T> (out T component) { return m_GameObject.TryGetComponent(out component); }
 
 		public T[] GetComponents<T> () { return m_GameObject.GetComponents<T>(); }
-
-		public Component[] GetComponents (Type type) { return m_GameObject.GetComponents(type); }
 
 		public T GetComponentInChildren<T> () { return m_GameObject.GetComponentInChildren<T>(); }
 
@@ -44,18 +38,6 @@ namespace UnityEngine
 		public void GetComponentsInChildren<T> (List<T> result) { m_GameObject.GetComponentsInChildren(result); }
 
 		public T GetComponentInParent<T> () { return m_GameObject.GetComponentInParent<T>(); }
-
-		public T[] GetComponentsInParent<T> (bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
-
-		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.SendMessage(methodName, value, options);
-		}
-
-		public void BroadcastMessage (string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter, options);
-		}
 
 		public void SendMessageUpwards (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
@@ -87,8 +69,6 @@ namespace UnityEngine
 		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
 		internal bool m_Started;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine (IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
@@ -112,25 +92,8 @@ namespace UnityEngine
 
 		public void StopCoroutine (Coroutine routine) { Coroutines.Stop(this, c => c == routine); }
 
-		public void StopCoroutine (IEnumerator routine) { Coroutines.Stop(this, c => c.m_Root == routine); }
-
 		public void StopCoroutine (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == methodName); }
 
 		public void StopAllCoroutines () { Coroutines.Stop(this, c => true); }
-
-		public void Invoke (string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-
-		public void InvokeRepeating (string methodName, float time, float repeatRate)
-		{
-			Coroutines.Start(this, Engine.InvokeLater(this, methodName, time, repeatRate), "Invoke:" + methodName);
-		}
-
-		public void CancelInvoke () { Coroutines.Stop(this, c => c.m_MethodName != null && c.m_MethodName.StartsWith("Invoke:")); }
-
-		public void CancelInvoke (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == "Invoke:" + methodName); }
-
-		public bool IsInvoking (string methodName) { return m_Coroutines.Exists(c => c.m_MethodName == "Invoke:" + methodName); }
-
-		public static void print (object message) { Debug.Log(message); }
 	}
 }

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -12,7 +11,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour m_Owner;
-		internal IEnumerator m_Root;
 		internal string m_MethodName;
 		internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
 		internal bool m_Done;
@@ -75,28 +73,10 @@ namespace UnityEngine
 
 	public class AsyncOperation : YieldInstruction
 	{
-		bool m_IsDone;
-		Action<AsyncOperation> m_Completed;
+		public bool isDone { get; private set; }
 
-		public virtual bool isDone { get { return m_IsDone; } }
-		public virtual float progress { get { return isDone ? 1f : 0f; } }
-		public bool allowSceneActivation { get; set; } = true;
-		public int priority { get; set; }
-
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
-
-		// Marks the operation done and raises completed (on the main thread, from the frame loop).
-		protected internal void SetDone ()
-		{
-			m_IsDone = true;
-			Action<AsyncOperation> handlers = m_Completed;
-			m_Completed = null;
-			handlers?.Invoke(this);
-		}
+		// Marks the operation done (on the main thread, from the frame loop).
+		protected internal void SetDone () { isDone = true; }
 	}
 }
 
@@ -111,7 +91,7 @@ namespace UnityEngine.StandIn
 
 		internal static Coroutine Start (MonoBehaviour owner, IEnumerator routine, string methodName)
 		{
-			var c = new Coroutine { m_Owner = owner, m_Root = routine, m_MethodName = methodName };
+			var c = new Coroutine { m_Owner = owner, m_MethodName = methodName };
 			c.m_Stack.Push(routine);
 			owner.m_Coroutines.Add(c);
 			s_Running.Add(c);

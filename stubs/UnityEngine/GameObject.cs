@@ -1,12 +1,11 @@
 // Stand-in for UnityEngine.GameObject (the Unity engine is not on this machine): active state,
-// components, layers and tags, messages and Find, with the lifecycle run by StandIn.Engine.
+// components, layers and tags, messages, with the lifecycle run by StandIn.Engine.
 // CreatePrimitive makes a new object with a MeshFilter, a MeshRenderer with a Standard material and
 // the primitive's collider at Unity's default size (the built-in meshes are not here: the
 // MeshFilter is left without a mesh).
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -22,7 +21,6 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		internal bool m_IsAsset;
 		internal bool m_DontDestroyOnLoad;
-		internal int m_Scene;
 
 		public GameObject () : this("New Game Object") { }
 
@@ -37,7 +35,6 @@ namespace UnityEngine
 		{
 			this.name = name;
 			m_IsAsset = asset;
-			m_Scene = Engine.sceneGeneration;
 			m_Transform = new Transform();
 			m_Transform.m_GameObject = this;
 			m_Components.Add(m_Transform);
@@ -51,10 +48,6 @@ namespace UnityEngine
 		public int layer { get; set; }
 
 		public string tag { get; set; } = "Untagged";
-
-		public bool isStatic { get; set; }
-
-		public Scene scene { get { return new Scene(m_DontDestroyOnLoad ? -1 : 0); } }
 
 		public bool activeSelf { get { return m_ActiveSelf; } }
 
@@ -99,13 +92,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public Component GetComponent (string type)
-		{
-			foreach (Component c in m_Components)
-				if (!c.m_Destroyed && c.GetType().Name == type) return c;
-			return null;
-		}
-
 		public bool TryGetComponent<T> (out T component)
 		{
 			component = GetComponent<T>();
@@ -119,24 +105,11 @@ namespace UnityEngine
 			return m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
 		}
 
-		public void GetComponents<T> (List<T> results)
-		{
-			results.Clear();
-			results.AddRange(GetComponents<T>());
-		}
-
 		public T GetComponentInChildren<T> () { return GetComponentInChildren<T>(false); }
 
 		public T GetComponentInChildren<T> (bool includeInactive)
 		{
-			return (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		}
-
-		public Component GetComponentInChildren (Type type) { return GetComponentInChildren(type, false); }
-
-		public Component GetComponentInChildren (Type type, bool includeInactive)
-		{
-			return ComponentsInChildren(type, includeInactive).FirstOrDefault();
+			return (T)(object)ComponentsInChildren(typeof(T), includeInactive).FirstOrDefault();
 		}
 
 		public T[] GetComponentsInChildren<T> () { return GetComponentsInChildren<T>(false); }
@@ -144,11 +117,6 @@ namespace UnityEngine
 		public T[] GetComponentsInChildren<T> (bool includeInactive)
 		{
 			return ComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
-		}
-
-		public Component[] GetComponentsInChildren (Type type, bool includeInactive = false)
-		{
-			return ComponentsInChildren(type, includeInactive).ToArray();
 		}
 
 		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result)
@@ -168,53 +136,13 @@ namespace UnityEngine
 					yield return c;
 		}
 
-		public T GetComponentInParent<T> () { return GetComponentInParent<T>(false); }
-
-		public T GetComponentInParent<T> (bool includeInactive)
+		// The first on this object or a parent, active ones only.
+		public T GetComponentInParent<T> ()
 		{
-			return (T)(object)GetComponentsInParent(typeof(T), includeInactive).FirstOrDefault();
-		}
-
-		public Component GetComponentInParent (Type type)
-		{
-			return GetComponentsInParent(type, false).FirstOrDefault();
-		}
-
-		public T[] GetComponentsInParent<T> (bool includeInactive = false)
-		{
-			return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray();
-		}
-
-		public Component[] GetComponentsInParent (Type type, bool includeInactive = false)
-		{
-			var result = new List<Component>();
 			for (Transform t = m_Transform; t != null; t = t.parent)
-				if (includeInactive || t.gameObject.activeInHierarchy)
-					result.AddRange(t.gameObject.GetComponents(type));
-			return result.ToArray();
+				if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent(typeof(T)) is Component c) return (T)(object)c;
+			return default;
 		}
-
-		public void SendMessage (string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage (string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-
-		public void SendMessage (string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void SendMessage (string methodName, object value, SendMessageOptions options)
-		{
-			bool received = false;
-			foreach (Component c in m_Components.ToArray())
-				if (c is MonoBehaviour mb && !c.m_Destroyed)
-					received |= Engine.InvokeMessage(mb, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void BroadcastMessage (string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage (string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-
-		public void BroadcastMessage (string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		public void BroadcastMessage (string methodName, object parameter, SendMessageOptions options)
 		{
@@ -234,39 +162,6 @@ namespace UnityEngine
 						received |= Engine.InvokeMessage(mb, methodName, value);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-		}
-
-		// Finds an active scene object by name, or by path "a/b/c" from a root.
-		public static GameObject Find (string name)
-		{
-			foreach (GameObject go in Engine.SceneObjects())
-			{
-				if (go.m_Transform.parent != null || !go.activeInHierarchy) continue;
-				if (go.name == name) return go;
-				if (name.Contains("/"))
-				{
-					string[] parts = name.Split(new[] { '/' }, 2);
-					if (go.name == parts[0])
-					{
-						Transform found = go.m_Transform.Find(parts[1]);
-						if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
-					}
-				}
-			}
-			if (name.Contains("/")) return null;
-			foreach (GameObject go in Engine.SceneObjects())
-				if (go.name == name && go.activeInHierarchy) return go;
-			return null;
-		}
-
-		public static GameObject FindWithTag (string tag)
-		{
-			return Engine.SceneObjects().FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);
-		}
-
-		public static GameObject[] FindGameObjectsWithTag (string tag)
-		{
-			return Engine.SceneObjects().Where(go => go.activeInHierarchy && go.tag == tag).ToArray();
 		}
 
 		public static GameObject CreatePrimitive (PrimitiveType type)

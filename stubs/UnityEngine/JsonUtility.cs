@@ -61,14 +61,5 @@ namespace UnityEngine
 			if (string.IsNullOrEmpty(json)) return null;
 			return JsonSerializer.Deserialize(json, type, s_Compact);
 		}
-
-		public static void FromJsonOverwrite (string json, object objectToOverwrite)
-		{
-			object read = FromJson(json, objectToOverwrite.GetType());
-			for (Type t = objectToOverwrite.GetType(); t != null && t != typeof(object); t = t.BaseType)
-				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					if (!field.IsNotSerialized && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null) && !typeof(Object).IsAssignableFrom(field.FieldType))
-						field.SetValue(objectToOverwrite, field.GetValue(read));
-		}
 	}
 }

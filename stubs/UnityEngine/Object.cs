@@ -2,10 +2,8 @@
 // "destroyed equals null" rule, Destroy at the end of the frame, Instantiate cloning a hierarchy,
 // DontDestroyOnLoad and the Find functions over the live objects.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -70,17 +68,13 @@ namespace UnityEngine
 		// Called when the object is destroyed for good (after OnDestroy for components).
 		internal virtual void OnDestroyedInternal () { }
 
-		public static void Destroy (Object obj) { Destroy(obj, 0f); }
-
-		public static void Destroy (Object obj, float t)
+		public static void Destroy (Object obj)
 		{
 			if (IsNull(obj)) return;
-			Engine.QueueDestroy(obj, t);
+			Engine.QueueDestroy(obj);
 		}
 
-		public static void DestroyImmediate (Object obj) { DestroyImmediate(obj, false); }
-
-		public static void DestroyImmediate (Object obj, bool allowDestroyingAssets)
+		public static void DestroyImmediate (Object obj)
 		{
 			if (IsNull(obj)) return;
 			Engine.DestroyNow(obj);
@@ -94,58 +88,29 @@ namespace UnityEngine
 		}
 
 		// Clones: a GameObject with its hierarchy and components, a Component (its GameObject is
-		// cloned and the matching component returned), or another object field by field.
+		// cloned and the matching component returned), or another object field by field. Given a
+		// parent, the clone keeps the original's local position there.
 		public static T Instantiate<T> (T original) where T : Object
 		{
-			return (T)Instantiate((Object)original);
+			return (T)Clone(original, null, null, null);
 		}
 
 		public static T Instantiate<T> (T original, Transform parent) where T : Object
 		{
-			return (T)Instantiate((Object)original, parent, false);
-		}
-
-		public static T Instantiate<T> (T original, Transform parent, bool worldPositionStays) where T : Object
-		{
-			return (T)Instantiate((Object)original, parent, worldPositionStays);
+			return (T)Clone(original, parent, null, null);
 		}
 
 		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation) where T : Object
 		{
-			return (T)Instantiate((Object)original, position, rotation);
+			return (T)Clone(original, null, position, rotation);
 		}
 
 		public static T Instantiate<T> (T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
 		{
-			return (T)Instantiate((Object)original, position, rotation, parent);
+			return (T)Clone(original, parent, position, rotation);
 		}
 
-		public static Object Instantiate (Object original)
-		{
-			return Clone(original, null, true, null, null);
-		}
-
-		public static Object Instantiate (Object original, Transform parent)
-		{
-			return Clone(original, parent, false, null, null);
-		}
-
-		public static Object Instantiate (Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			return Clone(original, parent, instantiateInWorldSpace, null, null);
-		}
-
-		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation)
-		{
-			return Clone(original, null, true, position, rotation);
-		}
-
-		public static Object Instantiate (Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			return Clone(original, parent, true, position, rotation);
-		}
-
-		static Object Clone (Object original, Transform parent, bool worldPositionStays, Vector3? position, Quaternion? rotation)
+		static Object Clone (Object original, Transform parent, Vector3? position, Quaternion? rotation)
 		{
 			if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject sourceGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -161,15 +126,7 @@ namespace UnityEngine
 			clone.name = sourceGo.name + "(Clone)";
 			Transform t = clone.transform;
 			Transform source = sourceGo.transform;
-			if (parent != null)
-			{
-				t.SetParent(parent, false);
-				if (worldPositionStays && position == null)
-				{
-					t.position = source.position;
-					t.rotation = source.rotation;
-				}
-			}
+			if (parent != null) t.SetParent(parent, false);
 			else
 			{
 				t.localPosition = source.position;
@@ -183,24 +140,12 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T> () where T : Object
 		{
-			return (T)FindObjectOfType(typeof(T));
-		}
-
-		public static Object FindObjectOfType (Type type)
-		{
-			return Engine.FindObjects(type, false).FirstOrDefault();
+			return (T)Engine.FindObjects(typeof(T), false).FirstOrDefault();
 		}
 
 		public static T[] FindObjectsOfType<T> () where T : Object
 		{
 			return Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
 		}
-
-		public static Object[] FindObjectsOfType (Type type)
-		{
-			return Engine.FindObjects(type, false).ToArray();
-		}
-
-		internal string m_NameField { get { return m_Name; } set { m_Name = value ?? ""; } }
 	}
 }

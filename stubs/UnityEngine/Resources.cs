@@ -33,9 +33,5 @@ namespace UnityEngine
 		{
 			return Engine.FindObjects(typeof(T), true).Cast<T>().ToArray();
 		}
-
-		public static Object[] FindObjectsOfTypeAll (Type type) { return Engine.FindObjects(type, true).ToArray(); }
-
-		public static AsyncOperation UnloadUnusedAssets () { return Engine.DoneOperation(); }
 	}
 }

@@ -57,34 +57,16 @@ namespace UnityEngine
 			set { localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value; }
 		}
 
-		public Vector3 eulerAngles
-		{
-			get { return rotation.eulerAngles; }
-			set { rotation = Quaternion.Euler(value); }
-		}
-
 		public Vector3 lossyScale
 		{
 			get { return m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale); }
 		}
 
-		public Vector3 forward
-		{
-			get { return rotation * Vector3.forward; }
-			set { rotation = Quaternion.LookRotation(value); }
-		}
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
-		public Vector3 right
-		{
-			get { return rotation * Vector3.right; }
-			set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
-		}
+		public Vector3 right { get { return rotation * Vector3.right; } }
 
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-		}
+		public Vector3 up { get { return rotation * Vector3.up; } }
 
 		public Matrix4x4 localToWorldMatrix
 		{
@@ -154,23 +136,6 @@ namespace UnityEngine
 
 		public int GetSiblingIndex () { return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
 
-		public void SetSiblingIndex (int index)
-		{
-			if (m_Parent == null) return;
-			List<Transform> siblings = m_Parent.m_Children;
-			siblings.Remove(this);
-			siblings.Insert(Mathf.Clamp(index, 0, siblings.Count), this);
-		}
-
-		public void SetAsFirstSibling () { SetSiblingIndex(0); }
-
-		public void SetAsLastSibling () { SetSiblingIndex(int.MaxValue); }
-
-		public void DetachChildren ()
-		{
-			foreach (Transform child in m_Children.ToArray()) child.SetParent(null, true);
-		}
-
 		public bool IsChildOf (Transform parent)
 		{
 			for (Transform t = this; t != null; t = t.m_Parent)
@@ -194,13 +159,9 @@ namespace UnityEngine
 			return current;
 		}
 
-		public Transform FindChild (string n) { return Find(n); }
-
 		public IEnumerator GetEnumerator () { return m_Children.ToArray().GetEnumerator(); }
 
 		public Vector3 TransformPoint (Vector3 p) { return localToWorldMatrix.MultiplyPoint3x4(p); }
-
-		public Vector3 TransformPoint (float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
 		public Vector3 InverseTransformPoint (Vector3 p) { return worldToLocalMatrix.MultiplyPoint3x4(p); }
 
@@ -208,11 +169,7 @@ namespace UnityEngine
 
 		public Vector3 InverseTransformDirection (Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
-		public Vector3 TransformVector (Vector3 v) { return localToWorldMatrix.MultiplyVector(v); }
-
 		public Vector3 InverseTransformVector (Vector3 v) { return worldToLocalMatrix.MultiplyVector(v); }
-
-		public void Translate (Vector3 translation) { Translate(translation, Space.Self); }
 
 		public void Translate (Vector3 translation, Space relativeTo)
 		{
@@ -220,13 +177,6 @@ namespace UnityEngine
 		}
 
 		public void Translate (float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-
-		public void Translate (Vector3 translation, Transform relativeTo)
-		{
-			position += relativeTo == null ? translation : relativeTo.TransformDirection(translation);
-		}
-
-		public void Rotate (Vector3 eulers) { Rotate(eulers, Space.Self); }
 
 		public void Rotate (Vector3 eulers, Space relativeTo)
 		{
@@ -249,10 +199,6 @@ namespace UnityEngine
 			position = point + q * (position - point);
 			rotation = q * rotation;
 		}
-
-		public void LookAt (Transform target) { LookAt(target.position, Vector3.up); }
-
-		public void LookAt (Transform target, Vector3 worldUp) { LookAt(target.position, worldUp); }
 
 		public void LookAt (Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 

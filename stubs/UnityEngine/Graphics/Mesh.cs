@@ -1,7 +1,5 @@
 // Stand-in for UnityEngine.Mesh (the Unity engine is not on this machine): keeps its vertex data
 // (copies in and out, as Unity's properties give) and computes its bounds from the vertices.
-using System;
-
 namespace UnityEngine
 {
 	public sealed class Mesh : Object

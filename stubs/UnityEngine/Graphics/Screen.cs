@@ -2,8 +2,6 @@
 // Unity engine is not on this machine). There is no display: the stand-in reports a 1920x1080
 // 60 Hz desktop and a window that starts at Unity's default player size (1024x768, windowed);
 // SetResolution and fullScreen change what it reports. The copy buffer is kept in memory.
-using System;
-
 namespace UnityEngine
 {
 	public enum FullScreenMode { ExclusiveFullScreen = 0, FullScreenWindow = 1, MaximizedWindow = 2, Windowed = 3 }

@@ -24,7 +24,6 @@ namespace UnityEngine.StandIn
 		// The scene's behaviours, those the frame loop calls; a prefab's never run.
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
 		static readonly List<Object> s_DestroyQueue = new List<Object>();
-		static readonly List<(Object obj, float time)> s_TimedDestroys = new List<(Object, float)>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Queue<Action> s_MainThreadQueue = new Queue<Action>();
 		static AsyncOperation s_PendingSceneLoad;
@@ -40,10 +39,8 @@ namespace UnityEngine.StandIn
 		// Called once a frame after LateUpdate (the networking stand-in compares its SyncVars there).
 		public static event Action afterLateUpdate;
 
-		public static bool quitRequested { get; private set; }
-		public static int exitCode { get; private set; }
+		static bool s_QuitRequested;
 		internal static bool inEndOfFrame;
-		internal static int sceneGeneration;
 
 		// While true, new GameObjects are assets (prefabs): no lifecycle, not found by scene queries.
 		public static bool creatingAssets { get { return s_AssetScopes > 0; } }
@@ -106,13 +103,6 @@ namespace UnityEngine.StandIn
 			foreach (Object asset in s_Assets)
 				if (!asset.m_Destroyed && type.IsInstanceOfType(asset)) found.Add(asset);
 			return found;
-		}
-
-		internal static AsyncOperation DoneOperation ()
-		{
-			var op = new AsyncOperation();
-			op.SetDone();
-			return op;
 		}
 
 		// ---- components and the lifecycle ----
@@ -263,26 +253,10 @@ namespace UnityEngine.StandIn
 			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 1 ? new[] { value } : null);
 		}
 
-		internal static IEnumerator InvokeLater (MonoBehaviour target, string name, float time, float repeatRate)
-		{
-			yield return new WaitForSeconds(time);
-			while (true)
-			{
-				InvokeMessage(target, name, null);
-				if (repeatRate < 0f) yield break;
-				yield return new WaitForSeconds(repeatRate);
-			}
-		}
-
 		// ---- destroying ----
 
-		internal static void QueueDestroy (Object obj, float t)
+		internal static void QueueDestroy (Object obj)
 		{
-			if (t > 0f)
-			{
-				s_TimedDestroys.Add((obj, Time.time + t));
-				return;
-			}
 			if (obj.m_DestroyQueued) return;
 			obj.m_DestroyQueued = true;
 			s_DestroyQueue.Add(obj);
@@ -377,7 +351,6 @@ namespace UnityEngine.StandIn
 			var go = new GameObject(source.name, creatingAssets);
 			go.layer = source.layer;
 			go.tag = source.tag;
-			go.isStatic = source.isStatic;
 			go.hideFlags = source.hideFlags;
 			go.m_ActiveSelf = source.m_ActiveSelf;
 			map[source] = go;
@@ -509,9 +482,6 @@ namespace UnityEngine.StandIn
 
 		// ---- filling a scene object's references ----
 
-		// Types to create where a serialized field names an abstract type (Collider -> BoxCollider ...).
-		public static readonly Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>();
-
 		// Gives each null serialized reference of a scene object (or prefab) a blank object of the
 		// declared type, as the scene file would have: engine objects are created, GameObjects and
 		// components on new child objects, ScriptableObjects with CreateInstance; null serialized
@@ -547,7 +517,6 @@ namespace UnityEngine.StandIn
 					return Activator.CreateInstance(type);
 				return null;
 			}
-			if (concreteTypes.TryGetValue(type, out Type concrete)) type = concrete;
 			if (type.IsAbstract || type == typeof(Object)) return null;
 			if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -612,13 +581,6 @@ namespace UnityEngine.StandIn
 				catch (Exception e) { Debug.LogException(e); }
 			}
 
-			foreach ((Object obj, float time) in s_TimedDestroys.ToArray())
-			{
-				if (time > Time.time) continue;
-				s_TimedDestroys.Remove((obj, time));
-				if (obj) QueueDestroy(obj, 0f);
-			}
-
 			s_FixedAccumulator += Time.deltaTime;
 			int steps = 0;
 			while (s_FixedAccumulator >= Time.fixedDeltaTime && steps++ < 8)
@@ -660,37 +622,32 @@ namespace UnityEngine.StandIn
 			s_PendingSceneLoad = null;
 			foreach (GameObject go in SceneObjects())
 				if (go.m_Transform.parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
-			sceneGeneration++;
 			Time.s_LevelLoadTime = Time.time;
 			sceneBuilder?.Invoke();
 			SceneManager.RaiseLoaded();
 			op.SetDone();
 		}
 
-		internal static void RequestQuit (int code)
-		{
-			quitRequested = true;
-			exitCode = code;
-		}
+		internal static void RequestQuit () { s_QuitRequested = true; }
 
 		// Runs frames, about targetFrameRate (default 60) a second, until Application.Quit, then
-		// sends OnApplicationQuit and destroys the objects as Unity does on quit.
+		// sends OnApplicationQuit and destroys the objects as Unity does on quit; the exit code is 0.
 		public static int Run ()
 		{
-			while (!quitRequested)
+			while (!s_QuitRequested)
 			{
 				double start = Time.realtimeSinceStartupAsDouble;
 				Frame();
 				double frameTime = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
 				double left = frameTime - (Time.realtimeSinceStartupAsDouble - start);
-				if (left > 0 && !quitRequested) Thread.Sleep(TimeSpan.FromSeconds(left));
+				if (left > 0 && !s_QuitRequested) Thread.Sleep(TimeSpan.FromSeconds(left));
 			}
 			Shutdown();
-			return exitCode;
+			return 0;
 		}
 
 		// OnApplicationQuit to every live behaviour, then every object is destroyed.
-		public static void Shutdown ()
+		static void Shutdown ()
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 				if (!mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
@@ -698,7 +655,6 @@ namespace UnityEngine.StandIn
 			foreach (GameObject go in SceneObjects())
 				if (go.m_Transform.parent == null) DestroyNow(go);
 			s_DestroyQueue.Clear();
-			s_TimedDestroys.Clear();
 		}
 
 		// Puts the loop back to its first state (for tests that run the game several times in one
@@ -713,8 +669,7 @@ namespace UnityEngine.StandIn
 			s_Behaviours.Clear();
 			Coroutines.Clear();
 			s_PendingSceneLoad = null;
-			quitRequested = false;
-			exitCode = 0;
+			s_QuitRequested = false;
 			sceneBuilder = null;
 			afterLateUpdate = null;
 		}
