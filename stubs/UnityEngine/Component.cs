@@ -72,7 +72,7 @@ namespace UnityEngine
 		public Coroutine StartCoroutine (IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
-			if (!isActiveAndEnabled && !(m_GameObject != null && m_GameObject.activeInHierarchy))
+			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
@@ -80,13 +80,10 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine (string methodName) { return StartCoroutine(methodName, null); }
-
-		public Coroutine StartCoroutine (string methodName, object value)
+		public Coroutine StartCoroutine (string methodName)
 		{
-			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName, value);
-			if (routine == null) return null;
-			if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
+			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName);
+			if (routine == null || m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
 			return Coroutines.Start(this, routine, methodName);
 		}
 

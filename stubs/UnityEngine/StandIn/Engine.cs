@@ -242,7 +242,7 @@ namespace UnityEngine.StandIn
 			return true;
 		}
 
-		internal static IEnumerator CallCoroutineMethod (MonoBehaviour target, string name, object value)
+		internal static IEnumerator CallCoroutineMethod (MonoBehaviour target, string name)
 		{
 			MethodInfo method = FindMessage(target.GetType(), name);
 			if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
@@ -250,7 +250,7 @@ namespace UnityEngine.StandIn
 				Debug.LogError("Coroutine '" + name + "' couldn't be started!");
 				return null;
 			}
-			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 1 ? new[] { value } : null);
+			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 1 ? new object[] { null } : null);
 		}
 
 		// ---- destroying ----
