@@ -2,22 +2,9 @@
 // machine): plain holders of what the sender fills in.
 namespace UnityEngine.EventSystems
 {
-	public abstract class AbstractEventData
+	public class BaseEventData
 	{
-		protected bool m_Used;
-
-		public virtual bool used { get { return m_Used; } }
-
-		public virtual void Reset () { m_Used = false; }
-
-		public virtual void Use () { m_Used = true; }
-	}
-
-	public class BaseEventData : AbstractEventData
-	{
-		protected readonly EventSystem m_EventSystem;
-
-		public BaseEventData (EventSystem eventSystem) { m_EventSystem = eventSystem; }
+		public BaseEventData (EventSystem eventSystem) { }
 	}
 
 	public class PointerEventData : BaseEventData
@@ -31,25 +18,10 @@ namespace UnityEngine.EventSystems
 
 		public Vector2 position { get; set; }
 
-		public Vector2 delta { get; set; }
-
 		public Vector2 scrollDelta { get; set; }
 
 		public InputButton button { get; set; }
 
 		public GameObject pointerEnter { get; set; }
-
-		public GameObject pointerPress { get; set; }
-	}
-
-	public enum MoveDirection { Left = 0, Up = 1, Right = 2, Down = 3, None = 4 }
-
-	public class AxisEventData : BaseEventData
-	{
-		public AxisEventData (EventSystem eventSystem) : base(eventSystem) { }
-
-		public Vector2 moveVector { get; set; }
-
-		public MoveDirection moveDir { get; set; }
 	}
 }

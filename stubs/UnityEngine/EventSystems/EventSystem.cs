@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem and the input modules (the Unity engine is not on
 // this machine). EventSystem.current is the first enabled event system; it keeps the selected
 // object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
-// it lets the first input module on its object that should be active Process, as Unity does; no
-// pointer or keyboard device feeds a module here.
+// the first active input module on its object processes, as in Unity from the frame after it
+// became the current one; no pointer or keyboard device feeds a module here.
 using System;
 using System.Collections.Generic;
 
@@ -16,23 +16,9 @@ namespace UnityEngine.EventSystems
 		[NonSerialized] bool m_SelectionGuard;
 		[NonSerialized] BaseInputModule m_CurrentInputModule;
 
-		public static EventSystem current
-		{
-			get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; }
-			set
-			{
-				int index = s_EventSystems.IndexOf(value);
-				if (index < 0) return;
-				s_EventSystems.RemoveAt(index);
-				s_EventSystems.Insert(0, value);
-			}
-		}
+		public static EventSystem current { get { return s_EventSystems.Count > 0 ? s_EventSystems[0] : null; } }
 
 		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
-
-		public BaseInputModule currentInputModule { get { return m_CurrentInputModule; } }
-
-		public bool alreadySelecting { get { return m_SelectionGuard; } }
 
 		public void SetSelectedGameObject (GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
@@ -74,11 +60,7 @@ namespace UnityEngine.EventSystems
 
 		protected override void OnDisable ()
 		{
-			if (m_CurrentInputModule != null)
-			{
-				m_CurrentInputModule.DeactivateModule();
-				m_CurrentInputModule = null;
-			}
+			m_CurrentInputModule = null;
 			s_EventSystems.Remove(this);
 			base.OnDisable();
 		}
@@ -86,41 +68,17 @@ namespace UnityEngine.EventSystems
 		protected virtual void Update ()
 		{
 			if (current != this) return;
-			BaseInputModule[] modules = GetComponents<BaseInputModule>();
-			foreach (BaseInputModule module in modules)
-				if (module.IsActive()) module.UpdateModule();
-			foreach (BaseInputModule module in modules)
-			{
-				if (!module.IsActive() || !module.IsModuleSupported() || !module.ShouldActivateModule()) continue;
-				if (module != m_CurrentInputModule)
-				{
-					m_CurrentInputModule?.DeactivateModule();
-					m_CurrentInputModule = module;
-					module.ActivateModule();
-					return;
-				}
-				break;
-			}
-			if (m_CurrentInputModule != null && m_CurrentInputModule.IsActive()) m_CurrentInputModule.Process();
+			BaseInputModule module = Array.Find(GetComponents<BaseInputModule>(), m => m.IsActive());
+			if (module == null) return;
+			if (module != m_CurrentInputModule) m_CurrentInputModule = module;
+			else module.Process();
 		}
 	}
 
 	[RequireComponent(typeof(EventSystem))]
 	public abstract class BaseInputModule : UIBehaviour
 	{
-		protected EventSystem eventSystem { get { return GetComponent<EventSystem>(); } }
-
 		public abstract void Process ();
-
-		public virtual void UpdateModule () { }
-
-		public virtual bool IsModuleSupported () { return true; }
-
-		public virtual bool ShouldActivateModule () { return enabled && gameObject.activeInHierarchy; }
-
-		public virtual void ActivateModule () { }
-
-		public virtual void DeactivateModule () { }
 
 		// The input the module reads instead of Input, when set.
 		public BaseInput inputOverride { get; set; }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.EventSystems.EventTrigger (the Unity engine is not on this machine): a
-// list of entries, each an event type with a UnityEvent<BaseEventData>; receiving an event runs the
-// callbacks of the entries of its type.
+// list of entries, each an event type with a UnityEvent<BaseEventData>.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -14,10 +13,8 @@ namespace UnityEngine.EventSystems
 		BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16
 	}
 
-	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler,
-		IPointerUpHandler, IPointerClickHandler, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler,
-		IEndDragHandler, IDropHandler, IScrollHandler, IUpdateSelectedHandler, ISelectHandler, IDeselectHandler,
-		IMoveHandler, ISubmitHandler, ICancelHandler
+	// No input module sends pointer events here, so the entries are kept and never run.
+	public class EventTrigger : MonoBehaviour
 	{
 		[Serializable]
 		public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -31,34 +28,6 @@ namespace UnityEngine.EventSystems
 
 		[SerializeField] List<Entry> m_Delegates;
 
-		public List<Entry> triggers
-		{
-			get { return m_Delegates ??= new List<Entry>(); }
-			set { m_Delegates = value; }
-		}
-
-		void Execute (EventTriggerType id, BaseEventData eventData)
-		{
-			foreach (Entry entry in triggers.ToArray())
-				if (entry.eventID == id) entry.callback?.Invoke(eventData);
-		}
-
-		public virtual void OnPointerEnter (PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
-		public virtual void OnPointerExit (PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
-		public virtual void OnPointerDown (PointerEventData eventData) { Execute(EventTriggerType.PointerDown, eventData); }
-		public virtual void OnPointerUp (PointerEventData eventData) { Execute(EventTriggerType.PointerUp, eventData); }
-		public virtual void OnPointerClick (PointerEventData eventData) { Execute(EventTriggerType.PointerClick, eventData); }
-		public virtual void OnInitializePotentialDrag (PointerEventData eventData) { Execute(EventTriggerType.InitializePotentialDrag, eventData); }
-		public virtual void OnBeginDrag (PointerEventData eventData) { Execute(EventTriggerType.BeginDrag, eventData); }
-		public virtual void OnDrag (PointerEventData eventData) { Execute(EventTriggerType.Drag, eventData); }
-		public virtual void OnEndDrag (PointerEventData eventData) { Execute(EventTriggerType.EndDrag, eventData); }
-		public virtual void OnDrop (PointerEventData eventData) { Execute(EventTriggerType.Drop, eventData); }
-		public virtual void OnScroll (PointerEventData eventData) { Execute(EventTriggerType.Scroll, eventData); }
-		public virtual void OnUpdateSelected (BaseEventData eventData) { Execute(EventTriggerType.UpdateSelected, eventData); }
-		public virtual void OnSelect (BaseEventData eventData) { Execute(EventTriggerType.Select, eventData); }
-		public virtual void OnDeselect (BaseEventData eventData) { Execute(EventTriggerType.Deselect, eventData); }
-		public virtual void OnMove (AxisEventData eventData) { Execute(EventTriggerType.Move, eventData); }
-		public virtual void OnSubmit (BaseEventData eventData) { Execute(EventTriggerType.Submit, eventData); }
-		public virtual void OnCancel (BaseEventData eventData) { Execute(EventTriggerType.Cancel, eventData); }
+		public List<Entry> triggers { get { return m_Delegates ??= new List<Entry>(); } }
 	}
 }

@@ -10,8 +10,6 @@ namespace UnityEngine.Events
 {
 	public delegate void UnityAction ();
 	public delegate void UnityAction<T0> (T0 arg0);
-	public delegate void UnityAction<T0, T1> (T0 arg0, T1 arg1);
-	public delegate void UnityAction<T0, T1, T2> (T0 arg0, T1 arg1, T2 arg2);
 
 	[Serializable]
 	public abstract class UnityEventBase
@@ -24,10 +22,6 @@ namespace UnityEngine.Events
 		{
 			if (call != null) calls.Add(call);
 		}
-
-		protected void RemoveCall (Delegate call) { calls.RemoveAll(c => c.Equals(call)); }
-
-		public void RemoveAllListeners () { calls.Clear(); }
 
 		// Runs each listener present when the call starts; listeners added meanwhile wait for the next.
 		protected void Call<T> (Action<T> invoke) where T : Delegate
@@ -46,7 +40,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener (UnityAction call) { AddCall(call); }
-		public void RemoveListener (UnityAction call) { RemoveCall(call); }
 		public void Invoke () { Call<UnityAction>(a => a()); }
 	}
 
@@ -54,23 +47,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener (UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener (UnityAction<T0> call) { RemoveCall(call); }
 		public void Invoke (T0 arg0) { Call<UnityAction<T0>>(a => a(arg0)); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1> : UnityEventBase
-	{
-		public void AddListener (UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener (UnityAction<T0, T1> call) { RemoveCall(call); }
-		public void Invoke (T0 arg0, T1 arg1) { Call<UnityAction<T0, T1>>(a => a(arg0, arg1)); }
-	}
-
-	[Serializable]
-	public class UnityEvent<T0, T1, T2> : UnityEventBase
-	{
-		public void AddListener (UnityAction<T0, T1, T2> call) { AddCall(call); }
-		public void RemoveListener (UnityAction<T0, T1, T2> call) { RemoveCall(call); }
-		public void Invoke (T0 arg0, T1 arg1, T2 arg2) { Call<UnityAction<T0, T1, T2>>(a => a(arg0, arg1, arg2)); }
 	}
 }

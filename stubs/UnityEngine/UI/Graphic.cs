@@ -1,7 +1,7 @@
 // Stand-in for the graphics of Unity's UI (UnityEngine.UI; the Unity engine is not on this
 // machine): Graphic, MaskableGraphic, Text, Image and RawImage keep their values (colour, text,
-// font size, sprite, texture); nothing is drawn. CrossFadeAlpha sets the CanvasRenderer's alpha at
-// once, the end state of Unity's fade.
+// font size, texture); nothing is drawn. CrossFadeAlpha sets the CanvasRenderer's alpha at once,
+// the end state of Unity's fade.
 using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 
@@ -56,13 +56,6 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		[SerializeField] Sprite m_Sprite;
-
-		public Sprite sprite
-		{
-			get { return m_Sprite; }
-			set { m_Sprite = value; }
-		}
 	}
 
 	public class RawImage : MaskableGraphic

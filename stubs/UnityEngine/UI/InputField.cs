@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.UI.InputField (the Unity engine is not on this machine): a single-line
 // text field. Setting text to a new value (newlines and tabs removed) invokes onValueChanged and
-// shows the text in textComponent. Selecting the field (EventSystem selection, a click, or
+// shows the text in textComponent. Selecting the field (EventSystem selection, a press, or
 // ActivateInputField) focuses it at the next LateUpdate with all text selected; losing the
 // selection or being disabled ends the edit and invokes onEndEdit, as in Unity. No font is needed
 // here. ProcessEvent takes typing, Backspace, Delete, arrows, Home, End and Ctrl+A; no keyboard
@@ -11,7 +11,7 @@ using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class InputField : Selectable, IPointerClickHandler
+	public class InputField : Selectable
 	{
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
@@ -54,19 +54,15 @@ namespace UnityEngine.UI
 		public string text
 		{
 			get { return m_Text; }
-			set { SetText(value, true); }
-		}
-
-		public void SetTextWithoutNotify (string input) { SetText(input, false); }
-
-		protected virtual void SetText (string value, bool sendCallback = true)
-		{
-			if (m_Text == value) return;
-			m_Text = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
-			if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
-			else if (m_CaretSelectPosition > m_Text.Length) m_CaretSelectPosition = m_Text.Length;
-			if (sendCallback) m_OnValueChanged.Invoke(m_Text);
-			UpdateLabel();
+			set
+			{
+				if (m_Text == value) return;
+				m_Text = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
+				if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+				else if (m_CaretSelectPosition > m_Text.Length) m_CaretSelectPosition = m_Text.Length;
+				m_OnValueChanged.Invoke(m_Text);
+				UpdateLabel();
+			}
 		}
 
 		public bool isFocused { get { return m_AllowInput; } }
@@ -157,13 +153,6 @@ namespace UnityEngine.UI
 				&& RectTransformUtility.ScreenPointToLocalPointInRectangle(m_TextComponent.rectTransform, eventData.position, eventData.pressEventCamera, out Vector2 local))
 				m_CaretPosition = m_CaretSelectPosition = GetCharacterIndexFromPosition(local) + m_DrawStart;
 			UpdateLabel();
-			eventData.Use();
-		}
-
-		public virtual void OnPointerClick (PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			ActivateInputField();
 		}
 
 		// The character nearest a point of the text component's rect, with glyph widths estimated

@@ -1,33 +1,20 @@
 // Stand-in for UnityEngine.RectTransform and RectTransformUtility (the Unity engine is not on this
-// machine). A RectTransform keeps anchors, pivot and sizeDelta and works out its rect from them and
-// its parent's rect, as Unity does; the anchored position is read from and written to the local
-// position through the anchor reference point, so the two always agree. Changing anchors, pivot or
-// size keeps the anchored positions of the rect and of those below it, as in Unity. No layout pass
-// runs (layout groups and fitters don't move or size children).
+// machine). A RectTransform keeps pivot and sizeDelta; its anchors stay at Unity's default, the
+// middle of the parent's rect (nothing here sets them), so its rect is sizeDelta around the pivot.
+// The anchored position is read from and written to the local position through that anchor point,
+// so the two always agree. Changing pivot or size keeps the anchored positions of the rect and of
+// those below it, as in Unity. No layout pass runs (layout groups and fitters don't move or size
+// children).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);
-		Vector2 m_AnchorMax = new Vector2(0.5f, 0.5f);
 		Vector2 m_SizeDelta = new Vector2(100f, 100f);
 		Vector2 m_Pivot = new Vector2(0.5f, 0.5f);
 
 		public RectTransform () { }
-
-		public Vector2 anchorMin
-		{
-			get { return m_AnchorMin; }
-			set { Change(() => m_AnchorMin = value); }
-		}
-
-		public Vector2 anchorMax
-		{
-			get { return m_AnchorMax; }
-			set { Change(() => m_AnchorMax = value); }
-		}
 
 		public Vector2 sizeDelta
 		{
@@ -41,14 +28,7 @@ namespace UnityEngine
 			set { Change(() => m_Pivot = value); }
 		}
 
-		public Rect rect
-		{
-			get
-			{
-				Vector2 size = m_SizeDelta + Vector2.Scale(m_AnchorMax - m_AnchorMin, ParentRect().size);
-				return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
-			}
-		}
+		public Rect rect { get { return new Rect(-m_Pivot.x * m_SizeDelta.x, -m_Pivot.y * m_SizeDelta.y, m_SizeDelta.x, m_SizeDelta.y); } }
 
 		public Vector2 anchoredPosition
 		{
@@ -80,14 +60,8 @@ namespace UnityEngine
 			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
 		}
 
-		Rect ParentRect () { return parent is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f); }
-
 		// Where the pivot sits, in the parent's space, when the anchored position is zero.
-		Vector2 AnchorReference ()
-		{
-			Rect p = ParentRect();
-			return p.position + Vector2.Scale(p.size, m_AnchorMin + Vector2.Scale(m_AnchorMax - m_AnchorMin, m_Pivot));
-		}
+		Vector2 AnchorReference () { return parent is RectTransform p ? p.rect.center : Vector2.zero; }
 
 		void Change (System.Action apply)
 		{

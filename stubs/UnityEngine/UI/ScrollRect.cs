@@ -24,12 +24,6 @@ namespace UnityEngine.UI
 
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 
-		public bool horizontal { get { return m_Horizontal; } set { m_Horizontal = value; } }
-
-		public bool vertical { get { return m_Vertical; } set { m_Vertical = value; } }
-
-		public float scrollSensitivity { get { return m_ScrollSensitivity; } set { m_ScrollSensitivity = value; } }
-
 		RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 
 		// 0 at the bottom, 1 at the top.
@@ -37,12 +31,6 @@ namespace UnityEngine.UI
 		{
 			get { return GetNormalizedPosition(1); }
 			set { SetNormalizedPosition(value, 1); }
-		}
-
-		public float horizontalNormalizedPosition
-		{
-			get { return GetNormalizedPosition(0); }
-			set { SetNormalizedPosition(value, 0); }
 		}
 
 		// The view's and the content's extents in the view's space; content smaller than the view

@@ -1,9 +1,8 @@
 // Stand-in for the controls of Unity's UI (UnityEngine.UI; the Unity engine is not on this
 // machine): Selectable, Button, Toggle and Slider keep their values and fire their events as Unity
-// does: setting Toggle.isOn or Slider.value (clamped to minValue..maxValue, rounded with
-// wholeNumbers) to a new value invokes onValueChanged, the WithoutNotify setters don't;
-// onClick.Invoke() runs the listeners, and a click (OnPointerClick/OnSubmit) on an active,
-// interactable button invokes it. Colours are kept; no transition is drawn.
+// does: setting Toggle.isOn or Slider.value (clamped to minValue..maxValue) to a new value invokes
+// onValueChanged; onClick.Invoke() runs the listeners (no pointer clicks here). Colours are kept;
+// no transition is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -47,8 +46,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler,
-		IPointerExitHandler, ISelectHandler, IDeselectHandler
+	public class Selectable : UIBehaviour, IPointerDownHandler, ISelectHandler, IDeselectHandler
 	{
 		[SerializeField] bool m_Interactable = true;
 		[SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -87,18 +85,12 @@ namespace UnityEngine.UI
 			if (IsInteractable() && EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject, eventData);
 		}
 
-		public virtual void OnPointerUp (PointerEventData eventData) { }
-
-		public virtual void OnPointerEnter (PointerEventData eventData) { }
-
-		public virtual void OnPointerExit (PointerEventData eventData) { }
-
 		public virtual void OnSelect (BaseEventData eventData) { }
 
 		public virtual void OnDeselect (BaseEventData eventData) { }
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
@@ -110,23 +102,9 @@ namespace UnityEngine.UI
 			get { return m_OnClick; }
 			set { m_OnClick = value; }
 		}
-
-		void Press ()
-		{
-			if (!IsActive() || !IsInteractable()) return;
-			m_OnClick.Invoke();
-		}
-
-		public virtual void OnPointerClick (PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			Press();
-		}
-
-		public virtual void OnSubmit (BaseEventData eventData) { Press(); }
 	}
 
-	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Toggle : Selectable
 	{
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
@@ -138,31 +116,13 @@ namespace UnityEngine.UI
 		public bool isOn
 		{
 			get { return m_IsOn; }
-			set { Set(value, true); }
+			set
+			{
+				if (m_IsOn == value) return;
+				m_IsOn = value;
+				onValueChanged.Invoke(m_IsOn);
+			}
 		}
-
-		public void SetIsOnWithoutNotify (bool value) { Set(value, false); }
-
-		void Set (bool value, bool sendCallback)
-		{
-			if (m_IsOn == value) return;
-			m_IsOn = value;
-			if (sendCallback) onValueChanged.Invoke(m_IsOn);
-		}
-
-		void InternalToggle ()
-		{
-			if (!IsActive() || !IsInteractable()) return;
-			isOn = !isOn;
-		}
-
-		public virtual void OnPointerClick (PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			InternalToggle();
-		}
-
-		public virtual void OnSubmit (BaseEventData eventData) { InternalToggle(); }
 	}
 
 	public class Slider : Selectable
@@ -172,7 +132,6 @@ namespace UnityEngine.UI
 
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
-		[SerializeField] bool m_WholeNumbers;
 		[SerializeField] protected float m_Value;
 		[SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
@@ -182,7 +141,7 @@ namespace UnityEngine.UI
 			set { m_OnValueChanged = value; }
 		}
 
-		// Changing a bound or wholeNumbers clamps the value again (and reports a change), as in Unity.
+		// Changing a bound clamps the value again (and reports a change), as in Unity.
 		public float minValue
 		{
 			get { return m_MinValue; }
@@ -195,27 +154,18 @@ namespace UnityEngine.UI
 			set { if (m_MaxValue != value) { m_MaxValue = value; Set(m_Value); } }
 		}
 
-		public bool wholeNumbers
-		{
-			get { return m_WholeNumbers; }
-			set { if (m_WholeNumbers != value) { m_WholeNumbers = value; Set(m_Value); } }
-		}
-
 		public virtual float value
 		{
-			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+			get { return m_Value; }
 			set { Set(value); }
 		}
 
-		public virtual void SetValueWithoutNotify (float input) { Set(input, false); }
-
-		protected virtual void Set (float input, bool sendCallback = true)
+		void Set (float input)
 		{
 			float num = Mathf.Clamp(input, m_MinValue, m_MaxValue);
-			if (m_WholeNumbers) num = Mathf.Round(num);
 			if (m_Value == num) return;
 			m_Value = num;
-			if (sendCallback) m_OnValueChanged.Invoke(num);
+			m_OnValueChanged.Invoke(num);
 		}
 	}
 }
