@@ -48,7 +48,6 @@ namespace UnityEngine.Serialization
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
 	public sealed class FormerlySerializedAsAttribute : Attribute
 	{
-		public string oldName { get; }
-		public FormerlySerializedAsAttribute (string oldName) { this.oldName = oldName; }
+		public FormerlySerializedAsAttribute (string oldName) { }
 	}
 }

@@ -1,9 +1,7 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo, RuntimeAnimatorController and
 // AnimatorOverrideController (the Unity engine is not on this machine): the animator keeps its
-// controller and the parameters set on it; no state machine runs, so every layer stays in the
-// default state at time 0.
-using System;
-using System.Collections.Generic;
+// controller; no state machine runs, so the parameters set on it move nothing, nothing reads them,
+// and every layer stays in the default state at time 0.
 using System.Text;
 
 namespace UnityEngine
@@ -14,20 +12,14 @@ namespace UnityEngine
 
 	public class AnimatorOverrideController : RuntimeAnimatorController
 	{
-		readonly Dictionary<string, AnimationClip> m_Overrides = new Dictionary<string, AnimationClip>();
-
 		public AnimatorOverrideController () { }
 
 		public AnimatorOverrideController (RuntimeAnimatorController controller) { runtimeAnimatorController = controller; }
 
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-		// The clip that replaces the controller's clip of this name; null when none does.
-		public AnimationClip this[string name]
-		{
-			get { return m_Overrides.TryGetValue(name, out AnimationClip clip) ? clip : null; }
-			set { m_Overrides[name] = value; }
-		}
+		// The clip that replaces the controller's clip of this name; nothing plays either.
+		public AnimationClip this[string name] { set { } }
 	}
 
 	public struct AnimatorStateInfo
@@ -39,19 +31,13 @@ namespace UnityEngine
 
 	public class Animator : Behaviour
 	{
-		[NonSerialized] readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
-		[NonSerialized] readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-
 		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
-		public void SetBool (int id, bool value) { m_Bools[id] = value; }
+		public void SetBool (int id, bool value) { }
 
-		public bool GetBool (int id) { return m_Bools.TryGetValue(id, out bool value) && value; }
+		public void SetFloat (int id, float value) { }
 
-		public void SetFloat (int id, float value) { m_Floats[id] = value; }
-
-		// A trigger is a bool that a transition would reset; none runs, so it stays set.
-		public void SetTrigger (int id) { m_Bools[id] = true; }
+		public void SetTrigger (int id) { }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo (int layerIndex) { return new AnimatorStateInfo(); }
 

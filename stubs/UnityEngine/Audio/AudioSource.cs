@@ -1,8 +1,5 @@
 // Stand-in for UnityEngine.AudioSource, AudioClip and AudioListener (the Unity engine is not on this
-// machine): they keep their settings; a source counts as playing from Play until Stop, and nothing
-// is heard.
-using System;
-
+// machine): they keep their settings, and nothing is heard.
 namespace UnityEngine
 {
 	public sealed class AudioClip : Object
@@ -11,8 +8,6 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		[NonSerialized] bool m_Playing;
-
 		public AudioClip clip { get; set; }
 
 		public float volume { get; set; } = 1f;
@@ -25,11 +20,7 @@ namespace UnityEngine
 
 		public float minDistance { get; set; } = 1f;
 
-		public bool isPlaying { get { return m_Playing; } }
-
-		public void Play () { m_Playing = true; }
-
-		public void Stop () { m_Playing = false; }
+		public void Play () { }
 
 		public void PlayOneShot (AudioClip clip) { }
 

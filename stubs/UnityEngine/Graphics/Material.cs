@@ -1,6 +1,7 @@
 // Stand-in for Unity's Material, MaterialPropertyBlock and Shader (the Unity engine is not on this
 // machine): nothing is drawn; the property values and keywords set on them are kept and read back,
-// Shader.Find answers a shader of that name and PropertyToID gives stable ids.
+// Shader.Find answers a shader of that name and PropertyToID gives stable ids. No shader runs, so
+// global values go nowhere.
 using System;
 using System.Collections.Generic;
 
@@ -10,7 +11,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 		static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
-		static readonly Dictionary<int, float> s_GlobalFloats = new Dictionary<int, float>();
 
 		// A blank shader where a scene would have referenced one.
 		internal Shader () { }
@@ -41,9 +41,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetGlobalFloat (string name, float value) { SetGlobalFloat(PropertyToID(name), value); }
-
-		public static void SetGlobalFloat (int nameID, float value) { s_GlobalFloats[nameID] = value; }
+		public static void SetGlobalFloat (string name, float value) { }
 	}
 
 	// The values a material or property block holds, by property id.
@@ -63,8 +61,6 @@ namespace UnityEngine
 				textures = new Dictionary<int, Texture>(textures)
 			};
 		}
-
-		public float GetFloat (int id) { return floats.TryGetValue(id, out float value) ? value : 0f; }
 
 		public Vector4 GetVector (int id) { return vectors.TryGetValue(id, out Vector4 value) ? value : default(Vector4); }
 
@@ -132,7 +128,7 @@ namespace UnityEngine
 
 		public bool enableInstancing { get; set; }
 
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Color color { get { return m_Values.GetColor(Shader.PropertyToID("_Color")); } set { SetColor("_Color", value); } }
 
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
@@ -140,28 +136,16 @@ namespace UnityEngine
 
 		public void SetFloat (int nameID, float value) { m_Values.floats[nameID] = value; }
 
-		public float GetFloat (string name) { return GetFloat(Shader.PropertyToID(name)); }
-
-		public float GetFloat (int nameID) { return m_Values.GetFloat(nameID); }
-
 		// Unity keeps integer properties as floats.
 		public void SetInt (string name, int value) { SetFloat(name, value); }
-
-		public void SetInt (int nameID, int value) { SetFloat(nameID, value); }
 
 		public void SetColor (string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
 
 		public void SetColor (int nameID, Color value) { m_Values.SetColor(nameID, value); }
 
-		public Color GetColor (string name) { return GetColor(Shader.PropertyToID(name)); }
-
-		public Color GetColor (int nameID) { return m_Values.GetColor(nameID); }
-
 		public void SetVector (string name, Vector4 value) { SetVector(Shader.PropertyToID(name), value); }
 
 		public void SetVector (int nameID, Vector4 value) { m_Values.vectors[nameID] = value; }
-
-		public Vector4 GetVector (string name) { return m_Values.GetVector(Shader.PropertyToID(name)); }
 
 		public void SetTexture (string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
 

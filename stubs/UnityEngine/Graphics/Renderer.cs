@@ -115,25 +115,6 @@ namespace UnityEngine
 
 	public class MeshFilter : Component
 	{
-		Mesh m_Mesh;
-		[NonSerialized] bool m_Owned;
-
-		public Mesh sharedMesh { get { return m_Mesh; } set { m_Mesh = value; m_Owned = false; } }
-
-		// The filter's own copy of its mesh, made on first use, as Unity does.
-		public Mesh mesh
-		{
-			get
-			{
-				if (m_Mesh == null) { m_Mesh = new Mesh(); m_Owned = true; }
-				if (!m_Owned)
-				{
-					m_Mesh = Object.Instantiate(m_Mesh);
-					m_Owned = true;
-				}
-				return m_Mesh;
-			}
-			set { sharedMesh = value; }
-		}
+		public Mesh sharedMesh { get; set; }
 	}
 }

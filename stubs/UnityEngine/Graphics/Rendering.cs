@@ -85,41 +85,29 @@ namespace UnityEngine.Rendering
 		GBuffer7 = 19
 	}
 
-	// Names a render target: a built-in one, a temporary one by property id, or a texture.
+	// Names a render target: a built-in one or a temporary one by property id.
 	public struct RenderTargetIdentifier
 	{
 		readonly BuiltinRenderTextureType m_Type;
 		readonly int m_NameID;
-		readonly Texture m_Texture;
 
 		public RenderTargetIdentifier (BuiltinRenderTextureType type)
 		{
 			m_Type = type;
 			m_NameID = -1;
-			m_Texture = null;
 		}
 
 		public RenderTargetIdentifier (int nameID)
 		{
 			m_Type = BuiltinRenderTextureType.PropertyName;
 			m_NameID = nameID;
-			m_Texture = null;
-		}
-
-		public RenderTargetIdentifier (Texture texture)
-		{
-			m_Type = BuiltinRenderTextureType.RenderTexture;
-			m_NameID = -1;
-			m_Texture = texture;
 		}
 
 		public static implicit operator RenderTargetIdentifier (BuiltinRenderTextureType type) { return new RenderTargetIdentifier(type); }
 
 		public static implicit operator RenderTargetIdentifier (int nameID) { return new RenderTargetIdentifier(nameID); }
 
-		public static implicit operator RenderTargetIdentifier (Texture texture) { return new RenderTargetIdentifier(texture); }
-
-		public override string ToString () { return m_Texture != null ? m_Texture.ToString() : m_Type + " " + m_NameID; }
+		public override string ToString () { return m_Type + " " + m_NameID; }
 	}
 
 	// A list of rendering commands for a camera to run; nothing is drawn, so nothing is kept.

@@ -179,8 +179,6 @@ namespace UnityEngine
 			return m_Pixels[miplevel] ??= new Color32[MipSize(m_Width, miplevel) * MipSize(m_Height, miplevel)];
 		}
 
-		public Color[] GetPixels () { return GetPixels(0); }
-
 		public Color[] GetPixels (int miplevel)
 		{
 			CheckReadable();
@@ -199,8 +197,6 @@ namespace UnityEngine
 			CheckLevel(miplevel);
 			return (Color32[])Level(miplevel).Clone();
 		}
-
-		public void SetPixels (Color[] colors) { SetPixels(colors, 0); }
 
 		public void SetPixels (Color[] colors, int miplevel)
 		{
@@ -344,8 +340,6 @@ namespace UnityEngine
 
 		// A temporary texture of that size and format from the pool, or a new one.
 		public static RenderTexture GetTemporary (int width, int height) { return GetTemporary(width, height, 0, RenderTextureFormat.Default); }
-
-		public static RenderTexture GetTemporary (int width, int height, int depthBuffer) { return GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default); }
 
 		public static RenderTexture GetTemporary (int width, int height, int depthBuffer, RenderTextureFormat format)
 		{

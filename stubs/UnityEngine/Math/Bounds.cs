@@ -69,28 +69,6 @@ namespace UnityEngine
 			return result;
 		}
 
-		// Adds amount to the size along every axis.
-		public void Expand (float amount)
-		{
-			amount *= 0.5f;
-			extents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand (Vector3 amount)
-		{
-			extents += amount * 0.5f;
-		}
-
-		// True when the point is inside the box or on its faces.
-		public bool Contains (Vector3 point)
-		{
-			Vector3 lo = min;
-			Vector3 hi = max;
-			return point.x >= lo.x && point.x <= hi.x
-				&& point.y >= lo.y && point.y <= hi.y
-				&& point.z >= lo.z && point.z <= hi.z;
-		}
-
 		public static bool operator == (Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }
 		public static bool operator != (Bounds lhs, Bounds rhs) { return !(lhs == rhs); }
 

@@ -46,34 +46,5 @@ namespace UnityEngine
 			}
 			return Array.IndexOf(layerNames, layerName);
 		}
-
-		// The layer's name, or "" for an unnamed or out-of-range layer.
-		public static string LayerToName (int layer)
-		{
-			if (layer < 0 || layer >= layerNames.Length)
-			{
-				return "";
-			}
-			return layerNames[layer];
-		}
-
-		// The mask of the named layers; unknown names are skipped.
-		public static int GetMask (params string[] names)
-		{
-			if (names == null)
-			{
-				throw new ArgumentNullException(nameof(names));
-			}
-			int mask = 0;
-			foreach (string name in names)
-			{
-				int layer = NameToLayer(name);
-				if (layer != -1)
-				{
-					mask |= 1 << layer;
-				}
-			}
-			return mask;
-		}
 	}
 }

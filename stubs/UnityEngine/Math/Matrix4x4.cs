@@ -11,19 +11,6 @@ namespace UnityEngine
 		public float m02, m12, m22, m32;
 		public float m03, m13, m23, m33;
 
-		public static Matrix4x4 identity
-		{
-			get
-			{
-				Matrix4x4 m = new Matrix4x4();
-				m.m00 = 1f;
-				m.m11 = 1f;
-				m.m22 = 1f;
-				m.m33 = 1f;
-				return m;
-			}
-		}
-
 		public float this[int row, int column]
 		{
 			get
@@ -74,11 +61,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Vector4 GetColumn (int index)
-		{
-			return new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
-		}
-
 		// Translation, rotation and scale: scales first, then rotates, then moves.
 		public static Matrix4x4 TRS (Vector3 pos, Quaternion q, Vector3 s)
 		{
@@ -113,17 +95,6 @@ namespace UnityEngine
 				}
 			}
 			return m;
-		}
-
-		// A point, with the projective divide.
-		public Vector3 MultiplyPoint (Vector3 point)
-		{
-			float x = m00 * point.x + m01 * point.y + m02 * point.z + m03;
-			float y = m10 * point.x + m11 * point.y + m12 * point.z + m13;
-			float z = m20 * point.x + m21 * point.y + m22 * point.z + m23;
-			float w = m30 * point.x + m31 * point.y + m32 * point.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
 		}
 
 		// A point through an affine matrix (no projective divide).

@@ -63,12 +63,6 @@ namespace UnityEngine
 			set { height = value - y; }
 		}
 
-		// True when the point lies inside, the min edges included and the max edges excluded.
-		public bool Contains (Vector2 point)
-		{
-			return point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		}
-
 		public static bool operator == (Rect lhs, Rect rhs)
 		{
 			return lhs.x == rhs.x && lhs.y == rhs.y && lhs.width == rhs.width && lhs.height == rhs.height;

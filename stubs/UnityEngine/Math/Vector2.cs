@@ -37,10 +37,8 @@ namespace UnityEngine
 
 		public static Vector2 operator + (Vector2 a, Vector2 b) { return new Vector2(a.x + b.x, a.y + b.y); }
 		public static Vector2 operator - (Vector2 a, Vector2 b) { return new Vector2(a.x - b.x, a.y - b.y); }
-		public static Vector2 operator - (Vector2 a) { return new Vector2(-a.x, -a.y); }
 		public static Vector2 operator * (Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
 		public static Vector2 operator * (Vector2 a, float d) { return new Vector2(a.x * d, a.y * d); }
-		public static Vector2 operator * (float d, Vector2 a) { return new Vector2(a.x * d, a.y * d); }
 		public static Vector2 operator / (Vector2 a, float d) { return new Vector2(a.x / d, a.y / d); }
 
 		// Unity's rule: equal when the difference is shorter than kEpsilon.
@@ -48,7 +46,6 @@ namespace UnityEngine
 		public static bool operator != (Vector2 lhs, Vector2 rhs) { return !(lhs == rhs); }
 
 		public static implicit operator Vector2 (Vector3 v) { return new Vector2(v.x, v.y); }
-		public static implicit operator Vector3 (Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
 		public bool Equals (Vector2 other) { return x.Equals(other.x) && y.Equals(other.y); }
 		public override bool Equals (object other) { return other is Vector2 v && Equals(v); }

@@ -27,8 +27,6 @@ namespace UnityEngine
 		public static bool operator == (Vector2Int lhs, Vector2Int rhs) { return lhs.x == rhs.x && lhs.y == rhs.y; }
 		public static bool operator != (Vector2Int lhs, Vector2Int rhs) { return !(lhs == rhs); }
 
-		public static implicit operator Vector2 (Vector2Int v) { return new Vector2(v.x, v.y); }
-
 		public bool Equals (Vector2Int other) { return this == other; }
 		public override bool Equals (object other) { return other is Vector2Int v && this == v; }
 		public override int GetHashCode () { return HashCode.Combine(x, y); }

@@ -17,8 +17,6 @@ namespace UnityEngine.Networking
 {
 	public class UnityWebRequestAsyncOperation : AsyncOperation
 	{
-		public UnityWebRequest webRequest { get; internal set; }
-
 		internal void Complete () { SetDone(); }
 	}
 
@@ -90,7 +88,7 @@ namespace UnityEngine.Networking
 		public UnityWebRequestAsyncOperation SendWebRequest ()
 		{
 			if (m_Operation != null) throw new InvalidOperationException("UnityWebRequest has already been sent; cannot begin sending the request again");
-			m_Operation = new UnityWebRequestAsyncOperation { webRequest = this };
+			m_Operation = new UnityWebRequestAsyncOperation();
 			if (timeout > 0) m_Cancel.CancelAfter(TimeSpan.FromSeconds(timeout));
 			Task.Run(Run);
 			return m_Operation;

@@ -1,8 +1,6 @@
 // Stand-in for UnityEngine.Physics, RaycastHit and Collision (the Unity engine is not on this
-// machine): no physics world runs, so every ray, cast and overlap query finds nothing. The pairs
-// told to ignore each other are kept.
-using System.Collections.Generic;
-
+// machine): no physics world runs, so every ray, cast and overlap query finds nothing, and there
+// are no collisions to ignore.
 namespace UnityEngine
 {
 	public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
@@ -33,8 +31,6 @@ namespace UnityEngine
 	public static class Physics
 	{
 		public const int DefaultRaycastLayers = -5;
-
-		static readonly HashSet<(Collider, Collider)> s_Ignored = new HashSet<(Collider, Collider)>();
 
 		public static int defaultSolverIterations { get; set; } = 6;
 
@@ -71,22 +67,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public static void IgnoreCollision (Collider collider1, Collider collider2, bool ignore = true)
-		{
-			if (ignore)
-			{
-				s_Ignored.Add((collider1, collider2));
-			}
-			else
-			{
-				s_Ignored.Remove((collider1, collider2));
-				s_Ignored.Remove((collider2, collider1));
-			}
-		}
-
-		public static bool GetIgnoreCollision (Collider collider1, Collider collider2)
-		{
-			return s_Ignored.Contains((collider1, collider2)) || s_Ignored.Contains((collider2, collider1));
-		}
+		public static void IgnoreCollision (Collider collider1, Collider collider2, bool ignore = true) { }
 	}
 }
