@@ -6,6 +6,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization.Metadata;
+using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
@@ -34,8 +35,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsNotSerialized || field.IsInitOnly || typeof(Object).IsAssignableFrom(field.FieldType)) continue;
-					if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!Engine.Serialized(field) || typeof(Object).IsAssignableFrom(field.FieldType)) continue;
 					if (info.Properties.Any(p => p.Name == field.Name)) continue;
 					JsonPropertyInfo property = info.CreateJsonPropertyInfo(field.FieldType, field.Name);
 					FieldInfo f = field;

@@ -405,8 +405,8 @@ namespace UnityEngine.StandIn
 				|| type == typeof(MonoBehaviour) || type == typeof(Transform) || type == typeof(ScriptableObject);
 		}
 
-		// Copies what Unity would serialize: for the game's classes the public and [SerializeField]
-		// fields; for the stand-ins' own classes all fields but [NonSerialized] ones. Engine objects
+		// Copies what Unity would serialize: for the game's classes the Serialized fields of
+		// serializable types; for the stand-ins' own classes all fields but [NonSerialized] ones. Engine objects
 		// inside the cloned hierarchy are remapped to their clones; arrays, lists and serializable
 		// classes are copied.
 		static void CopyFields (object source, object target, Dictionary<Object, Object> map)
@@ -416,13 +416,17 @@ namespace UnityEngine.StandIn
 				bool all = IsStandInType(t);
 				foreach (FieldInfo field in t.GetFields(InstanceMembers | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsNotSerialized || field.IsLiteral) continue;
-					if (!all && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
-					object value = field.GetValue(source);
-					if (!all && !Serializable(field.FieldType)) continue;
-					field.SetValue(target, CloneValue(value, map, all, 0));
+					if (all ? field.IsNotSerialized : (!Serialized(field) || !Serializable(field.FieldType))) continue;
+					field.SetValue(target, CloneValue(field.GetValue(source), map, all, 0));
 				}
 			}
+		}
+
+		// A field Unity serializes: public or [SerializeField], and not [NonSerialized] or readonly
+		// (the callers ask for instance fields, so none is static or const).
+		internal static bool Serialized (FieldInfo field)
+		{
+			return !field.IsNotSerialized && !field.IsInitOnly && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null);
 		}
 
 		static bool Serializable (Type type)
@@ -494,8 +498,7 @@ namespace UnityEngine.StandIn
 				if (IsStandInType(t)) break;
 				foreach (FieldInfo field in t.GetFields(InstanceMembers | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsNotSerialized || field.IsInitOnly || field.IsLiteral) continue;
-					if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!Serialized(field)) continue;
 					object value = field.GetValue(target);
 					Type type = field.FieldType;
 					if (value is Object o && o != null) continue;
