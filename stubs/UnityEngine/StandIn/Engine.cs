@@ -93,7 +93,7 @@ namespace UnityEngine.StandIn
 		internal static IEnumerable<Object> FindObjects (Type type, bool includeAll)
 		{
 			var found = new List<Object>();
-			foreach (GameObject go in s_GameObjects.ToArray())
+			foreach (GameObject go in s_GameObjects)
 			{
 				if (go.m_Destroyed || (!includeAll && (go.m_IsAsset || !go.activeInHierarchy))) continue;
 				if (type.IsInstanceOfType(go)) found.Add(go);
