@@ -558,8 +558,9 @@ namespace UnityEngine.StandIn
 					InvokeMessage(mb, message, null);
 		}
 
-		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the cameras'
-		// render callbacks, the end of frame, the destroys, and a pending scene load.
+		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the destroys
+		// (after the Update loop and before rendering, as Unity documents), the cameras' render
+		// callbacks, the end of frame and what it destroyed, and a pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -603,8 +604,8 @@ namespace UnityEngine.StandIn
 			Call("LateUpdate");
 			try { afterLateUpdate?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
-			Camera.RenderCameras();
 			ProcessDestroyQueue();
+			Camera.RenderCameras();
 			inEndOfFrame = true;
 			Coroutines.Resume(typeof(WaitForEndOfFrame));
 			inEndOfFrame = false;
