@@ -6,7 +6,8 @@ namespace Unity.Collections
 	{
 		T[] m_Array;
 
-		internal NativeArray (T[] array) { m_Array = (T[])array.Clone(); }
+		// A view of the array, as Unity's readback hands out its own buffer.
+		internal NativeArray (T[] array) { m_Array = array; }
 
 		public bool IsCreated { get { return m_Array != null; } }
 
