@@ -8,7 +8,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-	public partial class Component : Object
+	public class Component : Object
 	{
 		internal GameObject m_GameObject;
 		internal bool m_Awoken;
@@ -17,19 +17,13 @@ namespace UnityEngine
 
 		public Transform transform { get { return m_GameObject?.transform; } }
 
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
-
 		public bool CompareTag (string tag) { return m_GameObject.CompareTag(tag); }
 
 		public T GetComponent<T> () { return m_GameObject.GetComponent<T>(); }
 
-		public Component GetComponent (Type type) { return m_GameObject.GetComponent(type); }
-
 		public bool TryGetComponent<T> (out T component) { return m_GameObject.TryGetComponent(out component); }
 
 		public T[] GetComponents<T> () { return m_GameObject.GetComponents<T>(); }
-
-		public Component[] GetComponents (Type type) { return m_GameObject.GetComponents(type); }
 
 		public T GetComponentInChildren<T> () { return m_GameObject.GetComponentInChildren<T>(); }
 
@@ -45,18 +39,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T> () { return m_GameObject.GetComponentInParent<T>(); }
 
-		public T[] GetComponentsInParent<T> (bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
-
-		public void SendMessage (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.SendMessage(methodName, value, options);
-		}
-
-		public void BroadcastMessage (string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			m_GameObject.BroadcastMessage(methodName, parameter, options);
-		}
-
 		public void SendMessageUpwards (string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			m_GameObject.SendMessageUpwards(methodName, value, options);
@@ -66,6 +48,7 @@ namespace UnityEngine
 	public class Behaviour : Component
 	{
 		internal bool m_Enabled = true;
+		internal bool m_EnableCalled;
 
 		public bool enabled
 		{
@@ -84,13 +67,12 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal readonly List<Coroutine> m_Coroutines = new List<Coroutine>();
-
-		public bool useGUILayout { get; set; } = true;
+		internal bool m_Started;
 
 		public Coroutine StartCoroutine (IEnumerator routine)
 		{
 			if (routine == null) throw new NullReferenceException("routine is null");
-			if (!isActiveAndEnabled && !(m_GameObject != null && m_GameObject.activeInHierarchy))
+			if (m_GameObject == null || !m_GameObject.activeInHierarchy)
 			{
 				Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
 				return null;
@@ -98,37 +80,17 @@ namespace UnityEngine
 			return Coroutines.Start(this, routine, null);
 		}
 
-		public Coroutine StartCoroutine (string methodName) { return StartCoroutine(methodName, null); }
-
-		public Coroutine StartCoroutine (string methodName, object value)
+		public Coroutine StartCoroutine (string methodName)
 		{
-			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName, value);
-			if (routine == null) return null;
-			if (m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
+			IEnumerator routine = Engine.CallCoroutineMethod(this, methodName);
+			if (routine == null || m_GameObject == null || !m_GameObject.activeInHierarchy) return null;
 			return Coroutines.Start(this, routine, methodName);
 		}
 
 		public void StopCoroutine (Coroutine routine) { Coroutines.Stop(this, c => c == routine); }
 
-		public void StopCoroutine (IEnumerator routine) { Coroutines.Stop(this, c => c.m_Root == routine); }
-
 		public void StopCoroutine (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == methodName); }
 
 		public void StopAllCoroutines () { Coroutines.Stop(this, c => true); }
-
-		public void Invoke (string methodName, float time) { InvokeRepeating(methodName, time, -1f); }
-
-		public void InvokeRepeating (string methodName, float time, float repeatRate)
-		{
-			Coroutines.Start(this, Engine.InvokeLater(this, methodName, time, repeatRate), "Invoke:" + methodName);
-		}
-
-		public void CancelInvoke () { Coroutines.Stop(this, c => c.m_MethodName != null && c.m_MethodName.StartsWith("Invoke:")); }
-
-		public void CancelInvoke (string methodName) { Coroutines.Stop(this, c => c.m_MethodName == "Invoke:" + methodName); }
-
-		public bool IsInvoking (string methodName) { return m_Coroutines.Exists(c => c.m_MethodName == "Invoke:" + methodName); }
-
-		public static void print (object message) { Debug.Log(message); }
 	}
 }

@@ -9,15 +9,16 @@ namespace UnityEngine
 		internal static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 		internal static float s_LevelLoadTime;
 
-		public static float time { get; internal set; }
-		public static float deltaTime { get; internal set; }
+		static float s_Time, s_DeltaTime;
+
+		// Read inside FixedUpdate, time and deltaTime are the fixed step's, as Unity documents.
+		public static float time { get { return inFixedTimeStep ? fixedTime : s_Time; } internal set { s_Time = value; } }
+		public static float deltaTime { get { return inFixedTimeStep ? fixedDeltaTime : s_DeltaTime; } internal set { s_DeltaTime = value; } }
 		public static float unscaledTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float fixedUnscaledDeltaTime { get { return fixedDeltaTime; } }
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
-		public static float smoothDeltaTime { get { return deltaTime; } }
 		public static float timeScale { get; set; } = 1f;
 		public static int frameCount { get; internal set; }
 		public static float realtimeSinceStartup { get { return (float)s_Clock.Elapsed.TotalSeconds; } }

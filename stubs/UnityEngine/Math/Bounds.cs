@@ -56,26 +56,17 @@ namespace UnityEngine
 			Encapsulate(bounds.center + bounds.extents);
 		}
 
-		// Adds amount to the size along every axis.
-		public void Expand (float amount)
-		{
-			amount *= 0.5f;
-			extents += new Vector3(amount, amount, amount);
-		}
-
-		public void Expand (Vector3 amount)
-		{
-			extents += amount * 0.5f;
-		}
-
-		// True when the point is inside the box or on its faces.
-		public bool Contains (Vector3 point)
+		// The box around this one as the matrix places it: its eight corners carried through.
+		internal Bounds Transformed (Matrix4x4 matrix)
 		{
 			Vector3 lo = min;
 			Vector3 hi = max;
-			return point.x >= lo.x && point.x <= hi.x
-				&& point.y >= lo.y && point.y <= hi.y
-				&& point.z >= lo.z && point.z <= hi.z;
+			var result = new Bounds(matrix.MultiplyPoint3x4(lo), Vector3.zero);
+			for (int i = 1; i < 8; i++)
+			{
+				result.Encapsulate(matrix.MultiplyPoint3x4(new Vector3((i & 1) != 0 ? hi.x : lo.x, (i & 2) != 0 ? hi.y : lo.y, (i & 4) != 0 ? hi.z : lo.z)));
+			}
+			return result;
 		}
 
 		public static bool operator == (Bounds lhs, Bounds rhs) { return lhs.center == rhs.center && lhs.extents == rhs.extents; }

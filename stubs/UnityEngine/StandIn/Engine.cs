@@ -21,11 +21,9 @@ namespace UnityEngine.StandIn
 
 		static readonly List<GameObject> s_GameObjects = new List<GameObject>();
 		static readonly List<Object> s_Assets = new List<Object>();
+		// The scene's behaviours, those the frame loop calls; a prefab's never run.
 		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-		static readonly HashSet<MonoBehaviour> s_Started = new HashSet<MonoBehaviour>();
-		static readonly HashSet<Behaviour> s_EnableCalled = new HashSet<Behaviour>();
 		static readonly List<Object> s_DestroyQueue = new List<Object>();
-		static readonly List<(Object obj, float time)> s_TimedDestroys = new List<(Object, float)>();
 		static readonly Dictionary<(Type, string), MethodInfo> s_Messages = new Dictionary<(Type, string), MethodInfo>();
 		static readonly Queue<Action> s_MainThreadQueue = new Queue<Action>();
 		static AsyncOperation s_PendingSceneLoad;
@@ -41,10 +39,8 @@ namespace UnityEngine.StandIn
 		// Called once a frame after LateUpdate (the networking stand-in compares its SyncVars there).
 		public static event Action afterLateUpdate;
 
-		public static bool quitRequested { get; private set; }
-		public static int exitCode { get; private set; }
+		static bool s_QuitRequested;
 		internal static bool inEndOfFrame;
-		internal static int sceneGeneration;
 
 		// While true, new GameObjects are assets (prefabs): no lifecycle, not found by scene queries.
 		public static bool creatingAssets { get { return s_AssetScopes > 0; } }
@@ -81,7 +77,13 @@ namespace UnityEngine.StandIn
 
 		internal static void Register (GameObject go) { s_GameObjects.Add(go); }
 
-		internal static void RegisterAsset (Object asset) { s_Assets.Add(asset); }
+		// A new ScriptableObject is a loaded asset: found by FindObjectsOfTypeAll, sent Awake and OnEnable.
+		internal static void LoadAsset (ScriptableObject asset)
+		{
+			s_Assets.Add(asset);
+			InvokeMessage(asset, "Awake", null);
+			InvokeMessage(asset, "OnEnable", null);
+		}
 
 		internal static IEnumerable<GameObject> SceneObjects ()
 		{
@@ -91,7 +93,7 @@ namespace UnityEngine.StandIn
 		internal static IEnumerable<Object> FindObjects (Type type, bool includeAll)
 		{
 			var found = new List<Object>();
-			foreach (GameObject go in s_GameObjects.ToArray())
+			foreach (GameObject go in s_GameObjects)
 			{
 				if (go.m_Destroyed || (!includeAll && (go.m_IsAsset || !go.activeInHierarchy))) continue;
 				if (type.IsInstanceOfType(go)) found.Add(go);
@@ -103,13 +105,6 @@ namespace UnityEngine.StandIn
 			return found;
 		}
 
-		internal static AsyncOperation DoneOperation ()
-		{
-			var op = new AsyncOperation();
-			op.SetDone();
-			return op;
-		}
-
 		// ---- components and the lifecycle ----
 
 		internal static Component AddComponent (GameObject go, Type type)
@@ -119,11 +114,18 @@ namespace UnityEngine.StandIn
 			foreach (RequireComponent require in type.GetCustomAttributes<RequireComponent>(true))
 				if (require.m_Type0 != null && go.GetComponent(require.m_Type0) == null && !require.m_Type0.IsAbstract)
 					AddComponent(go, require.m_Type0);
+			Component component = Attach(go, type);
+			if (!go.m_IsAsset && go.activeInHierarchy) Wake(component);
+			return component;
+		}
+
+		// A new component of the type on the object, known to the frame loop, not yet awake.
+		static Component Attach (GameObject go, Type type)
+		{
 			var component = (Component)Activator.CreateInstance(type, true);
 			component.m_GameObject = go;
 			go.m_Components.Add(component);
-			if (component is MonoBehaviour mb) s_Behaviours.Add(mb);
-			if (!go.m_IsAsset && go.activeInHierarchy) Wake(component);
+			if (component is MonoBehaviour mb && !go.m_IsAsset) s_Behaviours.Add(mb);
 			return component;
 		}
 
@@ -159,12 +161,16 @@ namespace UnityEngine.StandIn
 				if (c is MonoBehaviour) InvokeMessage(c, "Awake", null);
 			}
 			if (c.m_Destroyed || !(c is Behaviour b) || !b.m_Enabled || !c.m_GameObject.activeInHierarchy) return;
-			if (s_EnableCalled.Add(b) && b is MonoBehaviour) InvokeMessage(b, "OnEnable", null);
+			if (b.m_EnableCalled) return;
+			b.m_EnableCalled = true;
+			if (b is MonoBehaviour) InvokeMessage(b, "OnEnable", null);
 		}
 
 		static void Disable (Behaviour b)
 		{
-			if (s_EnableCalled.Remove(b) && b is MonoBehaviour) InvokeMessage(b, "OnDisable", null);
+			if (!b.m_EnableCalled) return;
+			b.m_EnableCalled = false;
+			if (b is MonoBehaviour) InvokeMessage(b, "OnDisable", null);
 		}
 
 		internal static void OnHierarchyActivated (GameObject go)
@@ -236,7 +242,7 @@ namespace UnityEngine.StandIn
 			return true;
 		}
 
-		internal static IEnumerator CallCoroutineMethod (MonoBehaviour target, string name, object value)
+		internal static IEnumerator CallCoroutineMethod (MonoBehaviour target, string name)
 		{
 			MethodInfo method = FindMessage(target.GetType(), name);
 			if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType))
@@ -244,29 +250,13 @@ namespace UnityEngine.StandIn
 				Debug.LogError("Coroutine '" + name + "' couldn't be started!");
 				return null;
 			}
-			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 1 ? new[] { value } : null);
-		}
-
-		internal static IEnumerator InvokeLater (MonoBehaviour target, string name, float time, float repeatRate)
-		{
-			yield return new WaitForSeconds(time);
-			while (true)
-			{
-				InvokeMessage(target, name, null);
-				if (repeatRate < 0f) yield break;
-				yield return new WaitForSeconds(repeatRate);
-			}
+			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 1 ? new object[] { null } : null);
 		}
 
 		// ---- destroying ----
 
-		internal static void QueueDestroy (Object obj, float t)
+		internal static void QueueDestroy (Object obj)
 		{
-			if (t > 0f)
-			{
-				s_TimedDestroys.Add((obj, Time.time + t));
-				return;
-			}
 			if (obj.m_DestroyQueued) return;
 			obj.m_DestroyQueued = true;
 			s_DestroyQueue.Add(obj);
@@ -330,12 +320,7 @@ namespace UnityEngine.StandIn
 			go.OnDestroyedInternal();
 		}
 
-		static void Forget (MonoBehaviour mb)
-		{
-			s_Behaviours.Remove(mb);
-			s_Started.Remove(mb);
-			s_EnableCalled.Remove(mb);
-		}
+		static void Forget (MonoBehaviour mb) { s_Behaviours.Remove(mb); }
 
 		static void ProcessDestroyQueue ()
 		{
@@ -366,7 +351,6 @@ namespace UnityEngine.StandIn
 			var go = new GameObject(source.name, creatingAssets);
 			go.layer = source.layer;
 			go.tag = source.tag;
-			go.isStatic = source.isStatic;
 			go.hideFlags = source.hideFlags;
 			go.m_ActiveSelf = source.m_ActiveSelf;
 			map[source] = go;
@@ -382,13 +366,7 @@ namespace UnityEngine.StandIn
 					go.m_Transform.localRotation = t.localRotation;
 					go.m_Transform.localScale = t.localScale;
 				}
-				else
-				{
-					copy = (Component)Activator.CreateInstance(c.GetType(), true);
-					copy.m_GameObject = go;
-					go.m_Components.Add(copy);
-					if (copy is MonoBehaviour mb) s_Behaviours.Add(mb);
-				}
+				else copy = Attach(go, c.GetType());
 				if (c is Behaviour b) ((Behaviour)copy).m_Enabled = b.m_Enabled;
 				map[c] = copy;
 				clones.Add((c, copy));
@@ -404,19 +382,19 @@ namespace UnityEngine.StandIn
 
 		internal static Object CloneAsset (Object original)
 		{
-			Type type = original.GetType();
-			Object copy = type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
-				? (Object)Activator.CreateInstance(type, true)
-				: (Object)RuntimeHelpers.GetUninitializedObject(type);
+			var copy = (Object)NewInstance(original.GetType());
 			CopyFields(original, copy, new Dictionary<Object, Object>());
 			copy.m_InstanceID = Object.NextInstanceID();
-			if (copy is ScriptableObject)
-			{
-				RegisterAsset(copy);
-				InvokeMessage(copy, "Awake", null);
-				InvokeMessage(copy, "OnEnable", null);
-			}
+			if (copy is ScriptableObject asset) LoadAsset(asset);
 			return copy;
+		}
+
+		// An object of the type through its parameterless constructor, or uninitialized where it has none.
+		static object NewInstance (Type type)
+		{
+			return type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
+				? Activator.CreateInstance(type, true)
+				: RuntimeHelpers.GetUninitializedObject(type);
 		}
 
 		static bool IsStandInType (Type type) { return type.Assembly == typeof(Engine).Assembly; }
@@ -427,8 +405,8 @@ namespace UnityEngine.StandIn
 				|| type == typeof(MonoBehaviour) || type == typeof(Transform) || type == typeof(ScriptableObject);
 		}
 
-		// Copies what Unity would serialize: for the game's classes the public and [SerializeField]
-		// fields; for the stand-ins' own classes all fields but [NonSerialized] ones. Engine objects
+		// Copies what Unity would serialize: for the game's classes the Serialized fields of
+		// serializable types; for the stand-ins' own classes all fields but [NonSerialized] ones. Engine objects
 		// inside the cloned hierarchy are remapped to their clones; arrays, lists and serializable
 		// classes are copied.
 		static void CopyFields (object source, object target, Dictionary<Object, Object> map)
@@ -438,13 +416,17 @@ namespace UnityEngine.StandIn
 				bool all = IsStandInType(t);
 				foreach (FieldInfo field in t.GetFields(InstanceMembers | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsNotSerialized || field.IsLiteral) continue;
-					if (!all && !field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
-					object value = field.GetValue(source);
-					if (!all && !Serializable(field.FieldType)) continue;
-					field.SetValue(target, CloneValue(value, map, all, 0));
+					if (all ? field.IsNotSerialized : (!Serialized(field) || !Serializable(field.FieldType))) continue;
+					field.SetValue(target, CloneValue(field.GetValue(source), map, all, 0));
 				}
 			}
+		}
+
+		// A field Unity serializes: public or [SerializeField], and not [NonSerialized] or readonly
+		// (the callers ask for instance fields, so none is static or const).
+		internal static bool Serialized (FieldInfo field)
+		{
+			return !field.IsNotSerialized && !field.IsInitOnly && (field.IsPublic || field.GetCustomAttribute<SerializeField>() != null);
 		}
 
 		static bool Serializable (Type type)
@@ -480,12 +462,10 @@ namespace UnityEngine.StandIn
 				foreach (object item in (IList)value) list.Add(CloneValue(item, map, all, depth + 1));
 				return list;
 			}
-			if (type.IsSerializable || type.GetCustomAttribute<SerializableAttribute>() != null)
+			if (Serializable(type))
 			{
 				if (type.Namespace != null && type.Namespace.StartsWith("System")) return CopyCollection(value);
-				object copy = type.GetConstructor(InstanceMembers, null, Type.EmptyTypes, null) != null
-					? Activator.CreateInstance(type, true)
-					: RuntimeHelpers.GetUninitializedObject(type);
+				object copy = NewInstance(type);
 				CopyFields(value, copy, map);
 				return copy;
 			}
@@ -506,9 +486,6 @@ namespace UnityEngine.StandIn
 
 		// ---- filling a scene object's references ----
 
-		// Types to create where a serialized field names an abstract type (Collider -> BoxCollider ...).
-		public static readonly Dictionary<Type, Type> concreteTypes = new Dictionary<Type, Type>();
-
 		// Gives each null serialized reference of a scene object (or prefab) a blank object of the
 		// declared type, as the scene file would have: engine objects are created, GameObjects and
 		// components on new child objects, ScriptableObjects with CreateInstance; null serialized
@@ -521,8 +498,7 @@ namespace UnityEngine.StandIn
 				if (IsStandInType(t)) break;
 				foreach (FieldInfo field in t.GetFields(InstanceMembers | BindingFlags.DeclaredOnly))
 				{
-					if (field.IsNotSerialized || field.IsInitOnly || field.IsLiteral) continue;
-					if (!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) continue;
+					if (!Serialized(field)) continue;
 					object value = field.GetValue(target);
 					Type type = field.FieldType;
 					if (value is Object o && o != null) continue;
@@ -544,7 +520,6 @@ namespace UnityEngine.StandIn
 					return Activator.CreateInstance(type);
 				return null;
 			}
-			if (concreteTypes.TryGetValue(type, out Type concrete)) type = concrete;
 			if (type.IsAbstract || type == typeof(Object)) return null;
 			if (typeof(ScriptableObject).IsAssignableFrom(type)) return ScriptableObject.CreateInstance(type);
 			if (type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
@@ -570,8 +545,8 @@ namespace UnityEngine.StandIn
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
 			{
-				if (mb.m_Destroyed || mb.m_GameObject.m_IsAsset || !mb.m_Awoken || s_Started.Contains(mb) || !mb.isActiveAndEnabled) continue;
-				s_Started.Add(mb);
+				if (mb.m_Destroyed || !mb.m_Awoken || mb.m_Started || !mb.isActiveAndEnabled) continue;
+				mb.m_Started = true;
 				InvokeMessage(mb, "Start", null);
 			}
 		}
@@ -579,12 +554,13 @@ namespace UnityEngine.StandIn
 		static void Call (string message)
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-				if (!mb.m_Destroyed && s_Started.Contains(mb) && mb.isActiveAndEnabled && !mb.m_GameObject.m_IsAsset)
+				if (!mb.m_Destroyed && mb.m_Started && mb.isActiveAndEnabled)
 					InvokeMessage(mb, message, null);
 		}
 
-		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the end of frame,
-		// the destroys, and a pending scene load.
+		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the destroys
+		// (after the Update loop and before rendering, as Unity documents), the cameras' render
+		// callbacks, the end of frame and what it destroyed, and a pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -609,13 +585,6 @@ namespace UnityEngine.StandIn
 				catch (Exception e) { Debug.LogException(e); }
 			}
 
-			foreach ((Object obj, float time) in s_TimedDestroys.ToArray())
-			{
-				if (time > Time.time) continue;
-				s_TimedDestroys.Remove((obj, time));
-				if (obj) QueueDestroy(obj, 0f);
-			}
-
 			s_FixedAccumulator += Time.deltaTime;
 			int steps = 0;
 			while (s_FixedAccumulator >= Time.fixedDeltaTime && steps++ < 8)
@@ -636,6 +605,7 @@ namespace UnityEngine.StandIn
 			try { afterLateUpdate?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 			ProcessDestroyQueue();
+			Camera.RenderCameras();
 			inEndOfFrame = true;
 			Coroutines.Resume(typeof(WaitForEndOfFrame));
 			inEndOfFrame = false;
@@ -656,45 +626,39 @@ namespace UnityEngine.StandIn
 			s_PendingSceneLoad = null;
 			foreach (GameObject go in SceneObjects())
 				if (go.m_Transform.parent == null && !go.m_DontDestroyOnLoad) DestroyNow(go);
-			sceneGeneration++;
 			Time.s_LevelLoadTime = Time.time;
 			sceneBuilder?.Invoke();
 			SceneManager.RaiseLoaded();
 			op.SetDone();
 		}
 
-		internal static void RequestQuit (int code)
-		{
-			quitRequested = true;
-			exitCode = code;
-		}
+		internal static void RequestQuit () { s_QuitRequested = true; }
 
 		// Runs frames, about targetFrameRate (default 60) a second, until Application.Quit, then
-		// sends OnApplicationQuit and destroys the objects as Unity does on quit.
+		// sends OnApplicationQuit and destroys the objects as Unity does on quit; the exit code is 0.
 		public static int Run ()
 		{
-			while (!quitRequested)
+			while (!s_QuitRequested)
 			{
 				double start = Time.realtimeSinceStartupAsDouble;
 				Frame();
 				double frameTime = 1.0 / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
 				double left = frameTime - (Time.realtimeSinceStartupAsDouble - start);
-				if (left > 0 && !quitRequested) Thread.Sleep(TimeSpan.FromSeconds(left));
+				if (left > 0 && !s_QuitRequested) Thread.Sleep(TimeSpan.FromSeconds(left));
 			}
 			Shutdown();
-			return exitCode;
+			return 0;
 		}
 
 		// OnApplicationQuit to every live behaviour, then every object is destroyed.
-		public static void Shutdown ()
+		static void Shutdown ()
 		{
 			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
-				if (!mb.m_Destroyed && !mb.m_GameObject.m_IsAsset && mb.m_GameObject.activeInHierarchy)
+				if (!mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
 					InvokeMessage(mb, "OnApplicationQuit", null);
 			foreach (GameObject go in SceneObjects())
 				if (go.m_Transform.parent == null) DestroyNow(go);
 			s_DestroyQueue.Clear();
-			s_TimedDestroys.Clear();
 		}
 
 		// Puts the loop back to its first state (for tests that run the game several times in one
@@ -707,12 +671,9 @@ namespace UnityEngine.StandIn
 			s_GameObjects.Clear();
 			s_Assets.Clear();
 			s_Behaviours.Clear();
-			s_Started.Clear();
-			s_EnableCalled.Clear();
 			Coroutines.Clear();
 			s_PendingSceneLoad = null;
-			quitRequested = false;
-			exitCode = 0;
+			s_QuitRequested = false;
 			sceneBuilder = null;
 			afterLateUpdate = null;
 		}

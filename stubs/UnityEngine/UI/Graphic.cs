@@ -1,7 +1,7 @@
 // Stand-in for the graphics of Unity's UI (UnityEngine.UI; the Unity engine is not on this
 // machine): Graphic, MaskableGraphic, Text, Image and RawImage keep their values (colour, text,
-// font size, sprite, texture); nothing is drawn. CrossFadeAlpha sets the CanvasRenderer's alpha at
-// once, the end state of Unity's fade.
+// font size, texture); nothing is drawn. CrossFadeAlpha sets the CanvasRenderer's alpha at once,
+// the end state of Unity's fade.
 using System.Text.RegularExpressions;
 using UnityEngine.EventSystems;
 
@@ -56,20 +56,17 @@ namespace UnityEngine.UI
 
 	public class Image : MaskableGraphic
 	{
-		[SerializeField] Sprite m_Sprite;
-
-		public Sprite sprite
-		{
-			get { return m_Sprite; }
-			set { m_Sprite = value; }
-		}
 	}
 
-	// The texture property is in Pending/ForeignTypes.cs.
-	public partial class RawImage : MaskableGraphic
+	public class RawImage : MaskableGraphic
 	{
-		// The texture, kept as an Object here so that this file needs no Texture.
-		[SerializeField] Object m_Texture;
+		[SerializeField] Texture m_Texture;
+
+		public Texture texture
+		{
+			get { return m_Texture; }
+			set { m_Texture = value; }
+		}
 	}
 
 	// No font is loaded, so where a text's size matters it is estimated plainly: a glyph is half the

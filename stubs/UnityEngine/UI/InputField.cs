@@ -1,17 +1,17 @@
 // Stand-in for UnityEngine.UI.InputField (the Unity engine is not on this machine): a single-line
 // text field. Setting text to a new value (newlines and tabs removed) invokes onValueChanged and
-// shows the text in textComponent. Selecting the field (EventSystem selection, a click, or
+// shows the text in textComponent. Selecting the field (EventSystem selection, a press, or
 // ActivateInputField) focuses it at the next LateUpdate with all text selected; losing the
 // selection or being disabled ends the edit and invokes onEndEdit, as in Unity. No font is needed
-// here. ProcessEvent (typing, Backspace, Delete, arrows, Home, End, Ctrl+A) is in
-// Pending/ForeignTypes.cs; no keyboard device types into it by itself.
+// here. ProcessEvent takes typing, Backspace, Delete, arrows, Home, End and Ctrl+A; no keyboard
+// device types into it by itself.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public partial class InputField : Selectable, IPointerClickHandler
+	public class InputField : Selectable
 	{
 		[Serializable]
 		public class OnChangeEvent : UnityEvent<string> { }
@@ -54,19 +54,15 @@ namespace UnityEngine.UI
 		public string text
 		{
 			get { return m_Text; }
-			set { SetText(value, true); }
-		}
-
-		public void SetTextWithoutNotify (string input) { SetText(input, false); }
-
-		protected virtual void SetText (string value, bool sendCallback = true)
-		{
-			if (m_Text == value) return;
-			m_Text = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
-			if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
-			else if (m_CaretSelectPosition > m_Text.Length) m_CaretSelectPosition = m_Text.Length;
-			if (sendCallback) m_OnValueChanged.Invoke(m_Text);
-			UpdateLabel();
+			set
+			{
+				if (m_Text == value) return;
+				m_Text = (value ?? "").Replace("\0", "").Replace("\n", "").Replace("\t", "");
+				if (m_CaretPosition > m_Text.Length) m_CaretPosition = m_CaretSelectPosition = m_Text.Length;
+				else if (m_CaretSelectPosition > m_Text.Length) m_CaretSelectPosition = m_Text.Length;
+				m_OnValueChanged.Invoke(m_Text);
+				UpdateLabel();
+			}
 		}
 
 		public bool isFocused { get { return m_AllowInput; } }
@@ -149,21 +145,14 @@ namespace UnityEngine.UI
 		public override void OnPointerDown (PointerEventData eventData)
 		{
 			if (!IsActive() || !IsInteractable() || eventData.button != PointerEventData.InputButton.Left) return;
-			EventSystem.current?.SetSelectedGameObject(gameObject, eventData);
 			bool hadFocusBefore = m_AllowInput;
+			// Selects the field (selecting only asks for focus at the next LateUpdate).
 			base.OnPointerDown(eventData);
 			// A press on a focused field places the caret; the first press keeps the select-all.
 			if (hadFocusBefore && m_TextComponent != null
-				&& RectTransformUtility.ScreenPointToLocalPoint(m_TextComponent.rectTransform, eventData.position, eventData.m_PressEventCamera, out Vector2 local))
+				&& RectTransformUtility.ScreenPointToLocalPointInRectangle(m_TextComponent.rectTransform, eventData.position, eventData.pressEventCamera, out Vector2 local))
 				m_CaretPosition = m_CaretSelectPosition = GetCharacterIndexFromPosition(local) + m_DrawStart;
 			UpdateLabel();
-			eventData.Use();
-		}
-
-		public virtual void OnPointerClick (PointerEventData eventData)
-		{
-			if (eventData.button != PointerEventData.InputButton.Left) return;
-			ActivateInputField();
 		}
 
 		// The character nearest a point of the text component's rect, with glyph widths estimated
@@ -174,6 +163,38 @@ namespace UnityEngine.UI
 			float x = pos.x - m_TextComponent.rectTransform.rect.xMin;
 			int index = Mathf.RoundToInt(x / TextEstimate.Advance(m_TextComponent.fontSize));
 			return Mathf.Clamp(index, 0, m_Text.Length - m_DrawStart);
+		}
+
+		// One key press, as Unity's InputField handles it (Return, Escape and Tab end nothing here:
+		// ProcessEvent ignores the end of the edit, as in Unity).
+		public void ProcessEvent (Event e)
+		{
+			bool shift = e.shift;
+			switch (e.keyCode)
+			{
+				case KeyCode.Backspace: Backspace(); return;
+				case KeyCode.Delete: ForwardSpace(); return;
+				case KeyCode.Home: MoveTo(0, shift); return;
+				case KeyCode.End: MoveTo(m_Text.Length, shift); return;
+				case KeyCode.LeftArrow:
+					if (hasSelection && !shift) MoveTo(Mathf.Min(m_CaretPosition, m_CaretSelectPosition), false);
+					else MoveTo(m_CaretSelectPosition - 1, shift);
+					return;
+				case KeyCode.RightArrow:
+					if (hasSelection && !shift) MoveTo(Mathf.Max(m_CaretPosition, m_CaretSelectPosition), false);
+					else MoveTo(m_CaretSelectPosition + 1, shift);
+					return;
+				case KeyCode.A:
+					if (e.control) { SelectAll(); return; }
+					break;
+				case KeyCode.Escape: m_WasCanceled = true; return;
+				case KeyCode.Return:
+				case KeyCode.KeypadEnter:
+					return;
+			}
+			char c = e.character;
+			if (c == '\t' || c == '\r' || c == '\n' || c == 0 || c == 127) return;
+			Insert(c);
 		}
 
 		// ---- editing, as the keys of ProcessEvent do it ----
