@@ -17,6 +17,8 @@ namespace Example
 	// and blank placeholder prefabs (the game's asset files are not on this machine).
 	public static class Assets
 	{
+		const int BEZEL_LAYER = 8;
+
 		public static ScriptableObject[] databases;
 		public static GameObject player;
 
@@ -44,6 +46,10 @@ namespace Example
 			systems._systemDataList.Add(new SystemData { name = "Generic", System = "Generic", system_overridden = true, Prefab = console, prefab_overridden = true });
 			var layers = ScriptableObject.CreateInstance<LayerDatabase>();
 			layers.name = "LayerDatabase";
+			// The project's named layer, as its layer settings hold it: the TV bezel, found by name
+			// (LightgunTarget) and by number (ScreenController).
+			LayerMask.SetLayerName(BEZEL_LAYER, "Bezel");
+			layers.Bezel = BEZEL_LAYER;
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
 			curves.name = "GameSystemCurveDatabase";
 			Engine.FillSerializedFields(curves);

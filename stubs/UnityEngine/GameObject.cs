@@ -116,7 +116,7 @@ namespace UnityEngine
 
 		public T[] GetComponentsInChildren<T> (bool includeInactive)
 		{
-			return ComponentsInChildren(typeof(T), includeInactive).Cast<T>().ToArray();
+			return ComponentsInChildren(typeof(T), includeInactive, true).Cast<T>().ToArray();
 		}
 
 		public void GetComponentsInChildren<T> (bool includeInactive, List<T> result)
@@ -127,9 +127,11 @@ namespace UnityEngine
 
 		public void GetComponentsInChildren<T> (List<T> result) { GetComponentsInChildren(false, result); }
 
-		internal IEnumerable<Component> ComponentsInChildren (Type type, bool includeInactive)
+		// includeInactive decides which children are searched; GetComponentsInChildren always
+		// searches the object it is called on (searchSelf), as Unity documents.
+		internal IEnumerable<Component> ComponentsInChildren (Type type, bool includeInactive, bool searchSelf = false)
 		{
-			if (!includeInactive && !activeInHierarchy) yield break;
+			if (!includeInactive && !activeInHierarchy && !searchSelf) yield break;
 			foreach (Component c in GetComponents(type)) yield return c;
 			foreach (Transform child in m_Transform.m_Children.ToArray())
 				foreach (Component c in child.gameObject.ComponentsInChildren(type, includeInactive))
