@@ -7,18 +7,20 @@ using UnityEngine.StandIn;
 namespace Example
 {
 	// Starts the game as the Unity player does: the assets the first scene references are loaded,
-	// the [RuntimeInitializeOnLoadMethod(BeforeSceneLoad)] methods run, the scene's objects are
-	// built (Scene.Build), then the AfterSceneLoad ones run. Scenes and asset files are not here,
-	// so the assets and objects are built in code (Assets.cs, Scene.cs).
+	// the [RuntimeInitializeOnLoadMethod(BeforeSceneLoad)] methods run, the player's first scene
+	// loads (it holds nothing that runs), then the AfterSceneLoad ones run (Settings reads
+	// settings.ini), then the room scene's objects are built (Scene.Build) and wake. Scenes and
+	// asset files are not here, so the assets and objects are built in code (Assets.cs, Scene.cs).
 	public static class Boot
 	{
 		public static void Start ()
 		{
 			Assets.Build();
 			RunInitializers(RuntimeInitializeLoadType.BeforeSceneLoad);
-			Engine.sceneBuilder = Scene.Build;
 			Engine.LoadScene();
 			RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+			Engine.sceneBuilder = Scene.Build;
+			Engine.LoadScene();
 		}
 
 		static void RunInitializers (RuntimeInitializeLoadType loadType)

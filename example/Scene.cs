@@ -1,3 +1,4 @@
+using System.Linq;
 using Mirror.LiteNetLib4Mirror;
 using TMPro;
 using UnityEngine;
@@ -16,8 +17,7 @@ namespace Example
 			Spawn<DatabasesContainer>("DatabasesContainer").databases = Assets.databases;
 			BuildNetworkManager();
 			BuildPlayerRig();
-			BuildNetplayMenu();
-			BuildMainMenu();
+			BuildMainMenu(BuildNetplayMenu());
 			Spawn<VRInputModule>("EventSystem");
 			Spawn<SelectableManager>("SelectableManager");
 			Spawn<VirtualGamepadInput>("VirtualGamepadInput");
@@ -64,6 +64,7 @@ namespace Example
 			Child<MeshRenderer>(nose, "Clown");
 			GameObject camera = go.transform.Find("desktopCamera").gameObject;
 			camera.tag = "MainCamera";
+			camera.transform.localPosition = new Vector3(0f, 1.6f, 0f);
 			camera.AddComponent<PostProcessLayer>();
 			camera.AddComponent<AmplifyOcclusionEffect>();
 			Engine.FillSerializedFields(camera.AddComponent<ObjectGrabber>());
@@ -74,14 +75,17 @@ namespace Example
 
 		// The netplay page of the menu, where the network log is shown; its buttons have labels,
 		// its dropdowns their choices (show player names: 3, voice sensitivity: 4) and the voice
-		// settings panel starts closed. It stays out of the menu's hidden container, so it wakes
-		// at the start: it finds the room's address and keeps the log while the menu is closed.
-		static void BuildNetplayMenu ()
+		// settings panel starts closed; its button opens and closes it. The component stays out
+		// of the menu's hidden container, so it wakes at the start: it finds the room's address
+		// and keeps the log while the menu is closed. Its controls move to the netplay tab's panel.
+		static NetplayMenu BuildNetplayMenu ()
 		{
 			var go = new GameObject("NetplayMenu");
 			go.SetActive(false);
 			NetplayMenu menu = go.AddComponent<NetplayMenu>();
 			Engine.FillSerializedFields(menu);
+			Button voiceSettings = Child<Button>(go.transform, "voiceSettingsButton");
+			voiceSettings.onClick.AddPersistentListener(menu, "ToggleVoiceChatSettings");
 			foreach (Button button in go.GetComponentsInChildren<Button>(true))
 				Child<Text>(button.transform, "Text");
 			Options(go.transform.Find("showPlayerNames").GetComponent<Dropdown>(), 3);
@@ -89,30 +93,52 @@ namespace Example
 			go.transform.Find("falloff").GetComponent<Slider>().maxValue = 4f;
 			go.transform.Find("voiceSettingsPanel").gameObject.SetActive(false);
 			go.SetActive(true);
+			return menu;
 		}
 
-		// The menu root; the netplay tab is a button with a title, as TabButton needs. The
-		// inventory, settings and save pages are in its container, which MainMenu hides as it
-		// wakes: the pages wake when the menu is first shown.
-		static void BuildMainMenu ()
+		// The menu root, a world-space canvas at a scene's scale (a millimetre a unit). Its
+		// container holds a tab for each page (inventory, settings, save, netplay), each showing
+		// its page's two panels; the inventory tab is the one selected, so the other pages'
+		// panels start hidden. MainMenu hides the container as it wakes: a page wakes when it is
+		// first shown.
+		static void BuildMainMenu (NetplayMenu netplay)
 		{
 			var go = new GameObject("MainMenu");
 			go.SetActive(false);
 			MainMenu menu = go.AddComponent<MainMenu>();
-			Engine.FillSerializedFields(menu);
-			GameObject tab = go.transform.Find("netplayTab").gameObject;
-			tab.AddComponent<Button>();
-			tab.AddComponent<TextMeshProUGUI>();
-			BuildInventoryMenu(menu.container.transform);
-			BuildSettingsMenu(menu.container.transform);
-			BuildSaveMenu(menu.container.transform);
+			Transform container = Child<Canvas>(go.transform, "container").transform;
+			container.localScale = Vector3.one * 0.001f;
+			menu.container = container.gameObject;
+			InventoryMenu inventory = BuildInventoryMenu(container);
+			Tab(container, "inventoryTab", inventory.gameObject, inventory.targetContainer.gameObject, true);
+			Tab(container, "settingsTab", BuildSettingsMenu(container).gameObject, Child<RectTransform>(container, "settingsRightPanel").gameObject, false);
+			Tab(container, "saveTab", BuildSaveMenu(container).gameObject, Child<RectTransform>(container, "saveRightPanel").gameObject, false);
+			Transform netplayLeft = Child<RectTransform>(container, "netplayLeftPanel");
+			foreach (Transform control in netplay.transform.Cast<Transform>().ToArray())
+				control.SetParent(netplayLeft, false);
+			Assets.Set(menu, "netplayTab", Tab(container, "netplayTab", netplayLeft.gameObject, Child<RectTransform>(container, "netplayRightPanel").gameObject, false));
 			go.SetActive(true);
+		}
+
+		// A tab: a button with a title, whose click shows its two panels and hides the other tab's.
+		static TabButton Tab (Transform parent, string name, GameObject leftPanel, GameObject rightPanel, bool selected)
+		{
+			Button button = Child<Button>(parent, name);
+			Child<TextMeshProUGUI>(button.transform, "title");
+			TabButton tab = button.gameObject.AddComponent<TabButton>();
+			tab.isSelected = selected;
+			Assets.Set(tab, "leftPanel", leftPanel);
+			Assets.Set(tab, "rightPanel", rightPanel);
+			leftPanel.SetActive(selected);
+			rightPanel.SetActive(selected);
+			button.onClick.AddPersistentListener(tab, "Clicked");
+			return tab;
 		}
 
 		// The inventory page: the column of category and medium buttons (content), and the area
 		// (targetContainer) holding a laid-out scroll view that Awake hides. The button and scroll
 		// view prefabs are built here.
-		static void BuildInventoryMenu (Transform parent)
+		static InventoryMenu BuildInventoryMenu (Transform parent)
 		{
 			InventoryMenu menu = Child<InventoryMenu>(parent, "InventoryMenu");
 			menu.content = Child<RectTransform>(menu.transform, "content");
@@ -124,6 +150,7 @@ namespace Example
 				menu.inventoryScrollViewPrefab = InventoryScrollViewPrefab();
 			}
 			Object.Instantiate(menu.inventoryScrollViewPrefab, menu.targetContainer);
+			return menu;
 		}
 
 		// A scroll view of the inventory: a viewport with a grid of tiles (content) and the tile
@@ -156,7 +183,7 @@ namespace Example
 		// the resolution dropdown sits in a row with its label, and the host-only controls have
 		// their tooltips. Dropdowns get as many choices as their setting has values and sliders
 		// the setting's range (the scene's labels are not known; the code reads the index).
-		static void BuildSettingsMenu (Transform parent)
+		static SettingsMenu BuildSettingsMenu (Transform parent)
 		{
 			SettingsMenu menu = Child<SettingsMenu>(parent, "SettingsMenu");
 			menu.snapRotation = Child<Slider>(Child<RectTransform>(menu.transform, "snapRotationRow"), "snapRotation");
@@ -195,12 +222,16 @@ namespace Example
 			Range(menu.smoothRotationSpeed, 1f, 5f);
 			Range(menu.playerScale, 0.5f, 1.5f);
 			Range(menu.gunRecoil, 0f, 10f);
+			return menu;
 		}
 
 		// The save page: a scroll view whose content holds the default room's row and slot 1's
-		// row, which SaveMenu copies for the other slots. A row's load button dims through its
-		// InteractableUIController; the new-room dialog offers the four spawn choices.
-		static void BuildSaveMenu (Transform parent)
+		// row, which SaveMenu copies for the other slots. A row's save, load, clear and new buttons
+		// sit in its buttons panel (shown while the pointer is on the row) and open its dialogs;
+		// each dialog has a confirm and a cancel button, the new-room dialog also its four spawn
+		// choices and the spawn-objects toggle, kept as the next new room's settings. The load
+		// button dims itself and its label through its InteractableUIController.
+		static SaveMenu BuildSaveMenu (Transform parent)
 		{
 			SaveMenu menu = Child<SaveMenu>(parent, "SaveMenu");
 			menu.counter = Child<Text>(menu.transform, "counter");
@@ -211,9 +242,32 @@ namespace Example
 			{
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();
 				Engine.FillSerializedFields(slot);
-				slot.transform.Find("loadButton").gameObject.AddComponent<InteractableUIController>();
-				Options(slot.transform.Find("newSpawnGames").GetComponent<Dropdown>(), 4);
+				Transform row = slot.transform;
+				foreach (string action in new[] { "Save", "Load", "Clear", "New" })
+				{
+					string field = char.ToLower(action[0]) + action.Substring(1);
+					Button open = row.Find(field + "Button").GetComponent<Button>();
+					Child<Text>(open.transform, "Text");
+					open.transform.SetParent(row.Find("buttonsPanel"), false);
+					open.onClick.AddPersistentListener(slot, action + "Dialog");
+					Transform dialog = row.Find(field + "Dialog");
+					dialog.gameObject.SetActive(false);
+					Child<Button>(dialog, "confirm").onClick.AddPersistentListener(slot, action);
+					Child<Button>(dialog, "cancel").onClick.AddPersistentListener(slot, "CancelDialog", false);
+				}
+				Dropdown games = row.Find("newSpawnGames").GetComponent<Dropdown>();
+				Options(games, 4);
+				games.onValueChanged.AddPersistentListener(slot, "UpdateNewSlowSettings");
+				games.transform.SetParent(row.Find("newDialog"), false);
+				Toggle objects = row.Find("newSpawnObjects").GetComponent<Toggle>();
+				objects.onValueChanged.AddPersistentListener(slot, "UpdateNewSlowSettings");
+				objects.transform.SetParent(row.Find("newDialog"), false);
+				Button load = row.Find("buttonsPanel/loadButton").GetComponent<Button>();
+				InteractableUIController dimmer = load.gameObject.AddComponent<InteractableUIController>();
+				dimmer.selectables.Add(load);
+				dimmer.texts.Add(load.GetComponentInChildren<Text>());
 			}
+			return menu;
 		}
 
 		// The ceiling fan with its blades and the room's light.
@@ -297,13 +351,17 @@ namespace Example
 		}
 
 		// The first start's prompt for random events, with its warning shown when the settings
-		// file can't be written; it removes itself once the choice is made.
+		// file can't be written; a button for each of random_events' three values and the OK
+		// button that keeps the one chosen. It removes itself once the choice is made.
 		static void BuildSettingsWizard ()
 		{
 			var go = new GameObject("SettingsWizard");
 			go.SetActive(false);
 			Child<RectTransform>(go.transform, "FilePermissionWarning").gameObject.SetActive(false);
-			go.AddComponent<SettingsWizard>();
+			SettingsWizard wizard = go.AddComponent<SettingsWizard>();
+			for (int value = 0; value < 3; value++)
+				Child<Button>(go.transform, "choice " + value).onClick.AddPersistentListener(wizard, "SetValue", value);
+			Child<Button>(go.transform, "OK").onClick.AddPersistentListener(wizard, "Confirm");
 			go.SetActive(true);
 		}
 

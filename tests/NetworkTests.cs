@@ -102,7 +102,7 @@ namespace MelreRa.Tests
 	{
 		static T MenuControl<T> (string name) where T : Component
 		{
-			return NetplayMenu.Instance.transform.Find(name).GetComponent<T>();
+			return MainMenu.Instance.container.transform.Find("netplayLeftPanel/" + name).GetComponent<T>();
 		}
 
 		// The menu's Host button turns listening on (the transport and the web server) and off; a
