@@ -35,21 +35,37 @@ namespace Example
 			media.name = "MediumDatabase";
 			// Every medium falls back to the "Generic" entry: a cartridge with the GameMedium that
 			// GamesManager.GetMedium sets up; every system to a "Generic" console.
-			// The cartridge shows its medium's name on its Generic_Label (GenericMedia).
-			GameObject cartridge = Engine.CreatePrefab("Generic_Cartridge", typeof(NetworkIdentity), typeof(GameMedium), typeof(GenericMedia));
+			// The cartridge is a room item (a grabbable body, 10 x 12 x 2 cm) with its male medium
+			// socket at its bottom edge; it shows its medium's name on its Generic_Label
+			// (GenericMedia) and its game's title on its Game_Label (GameMedium).
+			GameObject cartridge = Item("Generic_Cartridge");
+			cartridge.GetComponent<BoxCollider>().size = new Vector3(0.1f, 0.12f, 0.02f);
+			cartridge.AddComponent<GameMedium>();
+			cartridge.AddComponent<GenericMedia>();
 			Child(cartridge, "Generic_Label", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Blank("Label");
+			GameObject title = Child(cartridge, "Game_Label", typeof(MeshRenderer));
+			title.GetComponent<MeshRenderer>().sharedMaterial = Blank("Label");
+			Set(cartridge.GetComponent<GameMedium>(), "labelRenderer", title.GetComponent<MeshRenderer>());
+			MediaSocket(cartridge, new Vector3(0f, -0.06f, 0f), false);
 			media._mediumDataList.Add(new MediumData { name = "Generic", Medium = "Generic", medium_overridden = true, Prefab = cartridge, prefab_overridden = true });
-			// The console: a grabbable body with its A/V output socket.
+			// The console: a grabbable body with its A/V output socket, its female medium socket
+			// on top, and the Generic_Label that shows the name of the medium it was made for
+			// (GenericSystem).
 			GameObject console = Item("Generic_System");
 			console.AddComponent<GameSystem>().systemName = "Generic";
+			console.AddComponent<GenericSystem>();
+			Child(console, "Generic_Label", typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = Blank("Label");
 			Socket(console, CableSocket.SocketType.AV, true);
+			MediaSocket(console, new Vector3(0f, 0.5f, 0f), true);
 			systems._systemDataList.Add(new SystemData { name = "Generic", System = "Generic", system_overridden = true, Prefab = console, prefab_overridden = true });
 			var layers = ScriptableObject.CreateInstance<LayerDatabase>();
 			layers.name = "LayerDatabase";
 			// The project's named layer, as its layer settings hold it: the TV bezel, found by name
 			// (LightgunTarget) and by number (ScreenController).
+			// The light gun aims at the TV screens' colliders, which LightgunTarget puts on it.
 			LayerMask.SetLayerName(BEZEL_LAYER, "Bezel");
 			layers.Bezel = BEZEL_LAYER;
+			layers.LightGunTarget = 1 << BEZEL_LAYER;
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
 			curves.name = "GameSystemCurveDatabase";
 			Engine.FillSerializedFields(curves);
@@ -140,6 +156,23 @@ namespace Example
 			socket.socketType = type;
 			socket.isSystem = isSystem;
 			socket.systemName = isSystem ? null : "*";
+		}
+
+		// A medium socket child (Socket needs its own kinematic body): a small trigger box that
+		// meets the other side's when a cartridge is held to a console's slot.
+		static void MediaSocket (GameObject owner, Vector3 position, bool isFemale)
+		{
+			GameObject go = Child(owner, "Media_socket", typeof(Socket));
+			go.transform.localPosition = position;
+			Socket socket = go.GetComponent<Socket>();
+			socket.socketType = global::Socket.SocketType.Media;
+			socket.isFemale = isFemale;
+			Rigidbody body = go.GetComponent<Rigidbody>();
+			body.isKinematic = true;
+			body.useGravity = false;
+			BoxCollider trigger = go.AddComponent<BoxCollider>();
+			trigger.isTrigger = true;
+			trigger.size = isFemale ? new Vector3(0.2f, 0.1f, 0.2f) : new Vector3(0.1f, 0.02f, 0.02f);
 		}
 
 		// A label text renderer prefab: a canvas-sized object with a background and one title.

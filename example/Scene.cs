@@ -1,4 +1,3 @@
-using System.Linq;
 using Mirror.LiteNetLib4Mirror;
 using TMPro;
 using UnityEngine;
@@ -75,9 +74,9 @@ namespace Example
 
 		// The netplay page of the menu, where the network log is shown; its buttons have labels,
 		// its dropdowns their choices (show player names: 3, voice sensitivity: 4) and the voice
-		// settings panel starts closed; its button opens and closes it. The component stays out
-		// of the menu's hidden container, so it wakes at the start: it finds the room's address
-		// and keeps the log while the menu is closed. Its controls move to the netplay tab's panel.
+		// settings panel starts closed; its button opens and closes it. It wakes at the start,
+		// before it joins the menu's hidden container as the netplay tab's page: it finds the
+		// room's address and keeps the log while the menu is closed.
 		static NetplayMenu BuildNetplayMenu ()
 		{
 			var go = new GameObject("NetplayMenu");
@@ -113,10 +112,8 @@ namespace Example
 			Tab(container, "inventoryTab", inventory.gameObject, inventory.targetContainer.gameObject, true);
 			Tab(container, "settingsTab", BuildSettingsMenu(container).gameObject, Child<RectTransform>(container, "settingsRightPanel").gameObject, false);
 			Tab(container, "saveTab", BuildSaveMenu(container).gameObject, Child<RectTransform>(container, "saveRightPanel").gameObject, false);
-			Transform netplayLeft = Child<RectTransform>(container, "netplayLeftPanel");
-			foreach (Transform control in netplay.transform.Cast<Transform>().ToArray())
-				control.SetParent(netplayLeft, false);
-			Assets.Set(menu, "netplayTab", Tab(container, "netplayTab", netplayLeft.gameObject, Child<RectTransform>(container, "netplayRightPanel").gameObject, false));
+			netplay.transform.SetParent(container, false);
+			Assets.Set(menu, "netplayTab", Tab(container, "netplayTab", netplay.gameObject, Child<RectTransform>(container, "netplayRightPanel").gameObject, false));
 			go.SetActive(true);
 		}
 

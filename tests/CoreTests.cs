@@ -13,7 +13,7 @@ namespace MelreRa.Tests
 	{
 		// Settings keeps the file it read at the first start in the process; a test game starts in
 		// a folder of its own, so Settings is made to find and read that folder's file again.
-		static Game StartWithSettings (string settings = null)
+		internal static Game StartWithSettings (string settings = null)
 		{
 			return new Game(folder =>
 			{

@@ -102,7 +102,7 @@ namespace MelreRa.Tests
 	{
 		static T MenuControl<T> (string name) where T : Component
 		{
-			return MainMenu.Instance.container.transform.Find("netplayLeftPanel/" + name).GetComponent<T>();
+			return NetplayMenu.Instance.transform.Find(name).GetComponent<T>();
 		}
 
 		// The menu's Host button turns listening on (the transport and the web server) and off; a
@@ -141,6 +141,7 @@ namespace MelreRa.Tests
 			{
 				string code = NetplayMenu.IpToCode("203.0.113.45");
 				Assert.Matches("^[AEIOUBCDFGLMPSTY]{8}$", code);
+				MenuTests.OpenPage("netplayTab");
 				MenuControl<InputField>("connectAddress").text = code.ToLower() + ":4711";
 				MenuControl<Button>("connect").onClick.Invoke();
 				Assert.True(Game.FramesUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
