@@ -226,7 +226,7 @@ public class InventoryItem : MonoBehaviour
                 }
             }
 
-            asset.GetComponentsInChildren(cableSockets);
+            asset.GetComponentsInChildren(true, cableSockets);
             foreach (var cableSocket in cableSockets)
             {
                 if (cableSocket.plugObject != null)

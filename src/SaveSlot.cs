@@ -283,7 +283,9 @@ public class SaveSlot : MonoBehaviour
         }
 
         // These settings apply only to the reload. After 0.75 s they are restored and the fresh
-        // room is saved into this slot.
+        // room is saved into this slot, through the serializer, as the reload has destroyed this
+        // row; the slot becomes the auto-load slot, as Save makes it.
+        int slot = slotIndex;
         int backupSeason = Settings.Season;
         int backupSpawnGames = Settings.StartSpawn;
         bool backupSpawnObjects = Settings.StartSpawnObjects;
@@ -299,7 +301,8 @@ public class SaveSlot : MonoBehaviour
             Settings.Season = backupSeason;
             Settings.StartSpawn = backupSpawnGames;
             Settings.StartSpawnObjects = backupSpawnObjects;
-            Save();
+            Settings.AutoLoadLevel = slot;
+            LevelSerializer.Instance.Save(slot);
         }, 0.75f);
     }
 

@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace MelreRa.Tests
+{
+	public class MenuTests
+	{
+		static void Press (KeyCode key)
+		{
+			InputState.SetKey(key, true);
+			Game.Frames(2);
+			InputState.SetKey(key, false);
+			Game.Frames(2);
+		}
+
+		static Transform Menu (string path) { return MainMenu.Instance.container.transform.Find(path); }
+
+		// Tab opens the menu; a click on the page's tab shows it.
+		internal static void OpenPage (string tab)
+		{
+			Press(KeyCode.Tab);
+			Click(MainMenu.Instance.container.transform, tab);
+			Game.Frames(1);
+		}
+
+		static void Click (Transform parent, string path) { parent.Find(path).GetComponent<Button>().onClick.Invoke(); }
+
+		// Tab opens the menu on the inventory page; a tab's click shows its page and hides the page
+		// shown before.
+		[Fact]
+		public void TabClickShowsItsPageAndHidesTheOther ()
+		{
+			using (new Game())
+			{
+				Press(KeyCode.Tab);
+				Assert.True(MainMenu.Instance.GetVisible());
+				Assert.True(Menu("InventoryMenu").gameObject.activeSelf);
+				Assert.False(Menu("SaveMenu").gameObject.activeSelf);
+
+				Click(MainMenu.Instance.container.transform, "saveTab");
+				Game.Frames(1);
+				Assert.True(Menu("SaveMenu").gameObject.activeSelf && Menu("saveRightPanel").gameObject.activeSelf);
+				Assert.False(Menu("InventoryMenu").gameObject.activeSelf || Menu("InventoryMenu/targetContainer").gameObject.activeSelf);
+			}
+		}
+
+		// Slot 1's row saves the room through its save button and dialog; the new-room dialog of
+		// slot 2 (a row SaveMenu copied) makes a fresh room, saves it to slot 2 and makes that the
+		// auto-load slot.
+		[Fact]
+		public void SaveRowSavesAndMakesANewRoomThroughItsButtons ()
+		{
+			using (new Game())
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				OpenPage("saveTab");
+				Transform rows = Menu("SaveMenu/Scroll View/Viewport/Content");
+				try
+				{
+					Click(rows.GetChild(1), "buttonsPanel/saveButton");
+					Click(rows.GetChild(1), "saveDialog/confirm");
+					Assert.True(LevelSerializer.SlotHasData(1));
+					Assert.Equal(1, Settings.AutoLoadLevel);
+
+					Click(rows.GetChild(2), "buttonsPanel/newButton");
+					Assert.True(rows.GetChild(2).Find("newDialog").gameObject.activeSelf);
+					Click(rows.GetChild(2), "newDialog/confirm");
+					Assert.True(Game.FramesUntil(() => LevelSerializer.SlotHasData(2)));
+					Assert.Equal(2, Settings.AutoLoadLevel);
+				}
+				finally
+				{
+					Settings.AutoLoadLevel = 0;
+				}
+			}
+		}
+
+		// With random_events saved, the start shows no random-events prompt.
+		[Fact]
+		public void WizardIsNotShownWhenRandomEventsIsSaved ()
+		{
+			using (CoreTests.StartWithSettings("random_events = \"1\""))
+			{
+				Game.Frames(1);
+				Assert.Null(Object.FindObjectOfType<SettingsWizard>());
+			}
+		}
+
+		// The inventory's Systems page (the one it opens on) shows a console tile with no
+		// exception logged.
+		[Fact]
+		public void SystemsPageShowsAConsoleTileWithoutException ()
+		{
+			var errors = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
+			using (new Game(folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => GamesManager.IsReady));
+				Application.logMessageReceived += log;
+				try
+				{
+					Press(KeyCode.Tab);
+					Assert.True(Game.FramesUntil(() => Menu("InventoryMenu/targetContainer").GetComponentsInChildren<InventoryItem>().Any(tile => tile.GetComponentInChildren<GameSystem>(true) != null || tile.title.text == "NES")));
+					Game.Frames(5);
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+				}
+				Assert.Empty(errors);
+			}
+		}
+	}
+}
