@@ -2,8 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One row of the netplay menu's player list, showing its player's name. NetplayMenu only adds
-/// rows, so a row removes itself once its player has left.
+/// One row of the netplay menu's player list, showing its player's name and, for another player,
+/// the toggle that mutes that player's voice here. NetplayMenu only adds rows, so a row removes
+/// itself once its player has left.
 /// </summary>
 public class LobbyPlayer : MonoBehaviour
 {
@@ -11,6 +12,20 @@ public class LobbyPlayer : MonoBehaviour
 
     [SerializeField]
     private Text playerName;
+
+    [SerializeField]
+    private Toggle mute;
+
+    private void Start()
+    {
+        // Players are muted by the device identifier they joined with, known where their join
+        // arrived; the toggle shows only for another player whose identifier is known.
+        if (ReferenceEquals(networkPlayer, null)) return;
+        string identifier = networkPlayer.deviceIdentifier;
+        mute.gameObject.SetActive(!networkPlayer.isLocalPlayer && !string.IsNullOrEmpty(identifier));
+        mute.isOn = VoiceManager.GetLocallyMuted(identifier);
+        mute.onValueChanged.AddListener(muted => VoiceManager.SetLocallyMuted(identifier, muted));
+    }
 
     private void Update()
     {

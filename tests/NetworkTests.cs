@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
@@ -168,6 +169,34 @@ namespace MelreRa.Tests
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
 				Assert.Equal("Mel", MenuControl<InputField>("nickname").text);
 				Assert.Equal("Mel", NetworkPlayer.HostPlayer.playerName);
+			}
+		}
+
+		// Another player's row in the netplay page's list holds the toggle that mutes that player
+		// here, kept in muted_players by the device the player joined with; the host's own row has
+		// none.
+		[Fact]
+		public void PlayerIsMutedFromItsRowInThePlayerList ()
+		{
+			using (new HostedGame())
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				MenuTests.OpenPage("netplayTab");
+				MenuControl<Button>("host").onClick.Invoke();
+				GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
+				NetworkServer.AddPlayerForConnection(new NetworkConnection(1, "10.0.0.1"), guest);
+				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
+				Transform rows = MenuControl<Transform>("playersContainer");
+				Assert.True(Game.FramesUntil(() => rows.childCount == 2));
+				Game.Frames(1);
+				Toggle Mute (GameObject player) => rows.Cast<Transform>().First(row => row.GetComponent<LobbyPlayer>().networkPlayer.gameObject == player).Find("mute").GetComponent<Toggle>();
+				Assert.False(Mute(NetworkPlayer.HostPlayer.gameObject).gameObject.activeSelf);
+				Toggle mute = Mute(guest);
+				Assert.True(mute.gameObject.activeSelf && !mute.isOn);
+				mute.isOn = true;
+				Assert.Equal("device-guest", Settings.ReadKey("muted_players"));
+				Assert.True(VoiceManager.GetLocallyMuted("device-guest"));
+				mute.isOn = false;
 			}
 		}
 
