@@ -92,6 +92,19 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// The room's switches take effect at the start: the clock's face shows (show_clock is true
+		// by default) and the saved hide_baseboard hides the baseboards.
+		[Fact]
+		public void ClockFaceAndSavedBaseboardSettingShowAtTheStart ()
+		{
+			using (StartWithSettings("hide_baseboard = \"true\""))
+			{
+				Game.Frames(2);
+				Assert.True(Clock.MainInstance.transform.Find("container").gameObject.activeSelf);
+				Assert.False(UnityEngine.Object.FindObjectOfType<BaseboardController>().baseboards[0].activeSelf);
+			}
+		}
+
 		// While a reflection probe renders, the emitters' lights are off; afterwards each light is
 		// as its emitter last asked, even when that changed in between.
 		[Fact]

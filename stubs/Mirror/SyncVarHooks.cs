@@ -1,9 +1,11 @@
 // Stands in for the SyncVar setters that Mirror's weaver would generate (not here): once a frame,
 // after LateUpdate, the [SyncVar] fields that name a hook are compared, on every live
 // NetworkBehaviour, with the value seen the frame before, and the hook is called with (old, new)
-// when it changed. The first sight of a behaviour only records its values. A behaviour is watched
-// from its construction when its type has such fields (looked up once per type), so the compare
-// visits only those behaviours.
+// when it changed. The values a behaviour wakes with (right after its Awake, before its first
+// Start, OnStartClient or Update) are the first ones compared, so a value set on its first frame
+// reaches the hook, as Mirror on a host calls it. A behaviour is watched from its construction
+// when its type has such fields (looked up once per type), so the compare visits only those
+// behaviours.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -20,15 +22,15 @@ namespace Mirror
 		{
 			public NetworkBehaviour behaviour;
 			public (FieldInfo field, MethodInfo hook)[] hooked;
-			// The values at the last compare; null until then.
+			// The values at the last compare, or as it woke; null until it wakes.
 			public object[] last;
 		}
 
 		static readonly Dictionary<Type, (FieldInfo, MethodInfo)[]> s_Hooked = new Dictionary<Type, (FieldInfo, MethodInfo)[]>();
 		static readonly List<Watched> s_Watched = new List<Watched>();
 
-		// Called as each NetworkBehaviour is made (Engine.Reset drops the compare, so it is added
-		// again with the next watched behaviour).
+		// Called as each NetworkBehaviour is made (Engine.Reset drops the compare and the wake
+		// handler, so they are added again with the next watched behaviour).
 		internal static void Watch (NetworkBehaviour behaviour)
 		{
 			(FieldInfo, MethodInfo)[] hooked = Hooked(behaviour.GetType());
@@ -36,6 +38,22 @@ namespace Mirror
 			s_Watched.Add(new Watched { behaviour = behaviour, hooked = hooked });
 			Engine.afterLateUpdate -= Compare;
 			Engine.afterLateUpdate += Compare;
+			Engine.afterAwake -= Woke;
+			Engine.afterAwake += Woke;
+		}
+
+		static void Woke (MonoBehaviour behaviour)
+		{
+			if (!(behaviour is NetworkBehaviour)) return;
+			foreach (Watched watched in s_Watched)
+				if (ReferenceEquals(watched.behaviour, behaviour)) watched.last = Values(watched);
+		}
+
+		static object[] Values (Watched watched)
+		{
+			var values = new object[watched.hooked.Length];
+			for (int i = 0; i < values.Length; i++) values[i] = watched.hooked[i].field.GetValue(watched.behaviour);
+			return values;
 		}
 
 		static void Compare ()
@@ -45,13 +63,11 @@ namespace Mirror
 			{
 				Watched watched = s_Watched[n];
 				NetworkBehaviour behaviour = watched.behaviour;
-				if (behaviour == null || behaviour.gameObject == null || behaviour.gameObject.m_IsAsset) continue;
+				if (behaviour == null || watched.last == null) continue;
 				(FieldInfo field, MethodInfo hook)[] hooked = watched.hooked;
-				var values = new object[hooked.Length];
-				for (int i = 0; i < hooked.Length; i++) values[i] = hooked[i].field.GetValue(behaviour);
+				object[] values = Values(watched);
 				object[] last = watched.last;
 				watched.last = values;
-				if (last == null) continue;
 				for (int i = 0; i < hooked.Length; i++)
 				{
 					if (Equals(last[i], values[i])) continue;

@@ -39,6 +39,10 @@ namespace UnityEngine.StandIn
 		// Called once a frame after LateUpdate (the networking stand-in compares its SyncVars there).
 		public static event Action afterLateUpdate;
 
+		// Called as a behaviour wakes, right after its Awake (the networking stand-in takes the
+		// values its SyncVars are compared with first).
+		public static event Action<MonoBehaviour> afterAwake;
+
 		static bool s_QuitRequested;
 		internal static bool inEndOfFrame;
 
@@ -158,7 +162,11 @@ namespace UnityEngine.StandIn
 			if (!c.m_Awoken)
 			{
 				c.m_Awoken = true;
-				if (c is MonoBehaviour) InvokeMessage(c, "Awake", null);
+				if (c is MonoBehaviour mb)
+				{
+					InvokeMessage(c, "Awake", null);
+					afterAwake?.Invoke(mb);
+				}
 			}
 			if (c.m_Destroyed || !(c is Behaviour b) || !b.m_Enabled || !c.m_GameObject.activeInHierarchy) return;
 			if (b.m_EnableCalled) return;
@@ -676,6 +684,7 @@ namespace UnityEngine.StandIn
 			s_QuitRequested = false;
 			sceneBuilder = null;
 			afterLateUpdate = null;
+			afterAwake = null;
 		}
 	}
 }
