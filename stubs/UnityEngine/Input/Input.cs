@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Input, Cursor and CursorLockMode (the Unity engine is not on this
 // machine): no keyboard, mouse or joystick is read, so no key or button is down and every axis
-// reads 0, unless a test presses a key through StandIn.InputState.
+// reads 0, unless a test presses a key or moves an axis through StandIn.InputState.
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -31,8 +31,8 @@ namespace UnityEngine
 
 		public static bool anyKeyDown { get { return InputState.AnyWentDown(); } }
 
-		// "Mouse X", "Mouse Y", "Mouse ScrollWheel" and the rest: nothing moves them.
-		public static float GetAxis (string axisName) { return 0f; }
+		// "Mouse X", "Mouse Y", "Mouse ScrollWheel" and the rest, as StandIn.InputState sets them.
+		public static float GetAxis (string axisName) { return InputState.Axis(axisName); }
 
 		public static Vector3 mousePosition { get { return Vector3.zero; } }
 	}

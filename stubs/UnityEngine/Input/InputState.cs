@@ -1,7 +1,8 @@
-// Part of the Unity engine stand-in, not of Unity's API: lets a test press and release keys (the
-// game itself never calls it; no keyboard is read). Like Unity, which samples input at the start of
-// a frame, a change shows from the next frame on: Input.GetKey follows it from then, and
-// GetKeyDown/GetKeyUp are true for exactly that frame (Time.frameCount).
+// Part of the Unity engine stand-in, not of Unity's API: lets a test press and release keys and
+// move axes such as "Mouse X" (the game itself never calls it; no keyboard or mouse is read). Like
+// Unity, which samples input at the start of a frame, a change shows from the next frame on:
+// Input.GetKey follows it from then, GetKeyDown/GetKeyUp are true for exactly that frame
+// (Time.frameCount), and Input.GetAxis reads an axis's value each frame until it is set again.
 using System.Collections.Generic;
 
 namespace UnityEngine.StandIn
@@ -15,7 +16,15 @@ namespace UnityEngine.StandIn
 			public int frame;
 		}
 
+		struct Value
+		{
+			public float value;
+			public float was;
+			public int frame;
+		}
+
 		static readonly Dictionary<KeyCode, Key> s_Keys = new Dictionary<KeyCode, Key>();
+		static readonly Dictionary<string, Value> s_Axes = new Dictionary<string, Value>();
 
 		public static void SetKey (KeyCode key, bool down)
 		{
@@ -36,6 +45,17 @@ namespace UnityEngine.StandIn
 		internal static bool WentUp (KeyCode key)
 		{
 			return s_Keys.TryGetValue(key, out Key k) && Time.frameCount == k.frame && !k.down && k.wasDown;
+		}
+
+		public static void SetAxis (string axisName, float value)
+		{
+			s_Axes[axisName] = new Value { value = value, was = Axis(axisName), frame = Time.frameCount + 1 };
+		}
+
+		internal static float Axis (string axisName)
+		{
+			if (!s_Axes.TryGetValue(axisName, out Value a)) return 0f;
+			return Time.frameCount >= a.frame ? a.value : a.was;
 		}
 
 		internal static bool AnyWentDown ()
