@@ -46,13 +46,31 @@ namespace MelreRa.Tests
 			return true;
 		}
 
+		// Runs frames at the start's pace (a frame lasts at least 1 / Application.targetFrameRate
+		// seconds, default 60 a second, as in Engine.Run, so each has its physics step) until the
+		// condition holds; false after the given real seconds.
+		public static bool PacedFramesUntil (Func<bool> condition, float seconds)
+		{
+			float end = Time.realtimeSinceStartup + seconds;
+			while (!condition())
+			{
+				if (Time.realtimeSinceStartup > end) return false;
+				float start = Time.realtimeSinceStartup;
+				Engine.Frame();
+				float frameTime = 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 60);
+				while (Time.realtimeSinceStartup - start < frameTime) System.Threading.Thread.Sleep(1);
+			}
+			return true;
+		}
+
 		public void Dispose ()
 		{
 			Engine.Reset();
 			// The game's statics outlive a game here: the settings file's path is kept from the first
-			// read, and the inventory's prefabs by name from the first start. The next game finds its
-			// own.
+			// read, the inventory's prefabs by name from the first start, and the quit that ends a game
+			// keeps the cursor from being locked again. The next game finds its own.
 			typeof(Settings).GetField("_settingsPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(PlayerController).GetField("isQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			((IDictionary)typeof(InventoryDatabase).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			Directory.SetCurrentDirectory(m_PreviousFolder);
 			try { Directory.Delete(folder, true); }

@@ -156,6 +156,47 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// An item grabbed with X follows the view as the mouse turns it (right button held), and
+		// stays in hand until Z throws it along the view.
+		[Fact]
+		public void CarriedItemFollowsTheViewUntilThrown ()
+		{
+			using (new Game())
+			{
+				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null && Time.unscaledTime > 0.2f));
+				Rigidbody box = Spawn<Rigidbody>(InventoryDatabase.GetPrefab("Box"));
+				Transform view = Camera.main.transform;
+				Vector3 forward = view.forward;
+				box.position = view.position + forward;
+				SelectableManager.SelectedObject = box.gameObject;
+				try
+				{
+					Hold(KeyCode.X, 2);
+					Assert.Same(box.gameObject, ObjectGrabber.carriedObject);
+					InputState.SetKey(KeyCode.Mouse1, true);
+					InputState.SetAxis("Mouse X", 1f);
+					Assert.False(Game.FramesUntil(() => ObjectGrabber.carriedObject == null, 0.5f));
+					InputState.SetAxis("Mouse X", 0f);
+					InputState.SetKey(KeyCode.Mouse1, false);
+					Assert.False(Game.FramesUntil(() => ObjectGrabber.carriedObject == null, 0.5f));
+					Assert.True(Vector3.Dot(forward, view.forward) < 0.85f);
+					Assert.True(Vector3.Cross(view.forward, box.worldCenterOfMass - view.position).magnitude < 0.1f);
+
+					Hold(KeyCode.Z, 1);
+					Assert.Null(ObjectGrabber.carriedObject);
+					Assert.True(Game.FramesUntil(() => Vector3.Dot(box.worldCenterOfMass - view.position, view.forward) > 1f, 1f));
+				}
+				finally
+				{
+					InputState.SetAxis("Mouse X", 0f);
+					InputState.SetKey(KeyCode.Mouse1, false);
+					ObjectGrabber.carriedObject = null;
+					SelectableManager.SelectedObject = null;
+				}
+			}
+		}
+
 		// An item resting in the trash can is shrunk away and unspawned, but not while the player
 		// carries it.
 		[Fact]
@@ -164,28 +205,32 @@ namespace MelreRa.Tests
 			using (new Game())
 			{
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
-				var trash = new GameObject("TrashCan", typeof(BoxCollider), typeof(TrashCan)).GetComponent<TrashCan>();
+				// The can: a trigger inside it and its bottom, whose top is at height 0.
+				var trash = new GameObject("TrashCan", typeof(BoxCollider), typeof(TrashCan));
+				trash.transform.position = new Vector3(5f, 0f, 5f);
+				var inside = trash.GetComponent<BoxCollider>();
+				inside.isTrigger = true;
+				inside.center = new Vector3(0f, 0.6f, 0f);
+				inside.size = new Vector3(1.2f, 1.2f, 1.2f);
+				var bottom = new GameObject("Bottom", typeof(BoxCollider)).GetComponent<BoxCollider>();
+				bottom.transform.SetParent(trash.transform, false);
+				bottom.center = new Vector3(0f, -0.05f, 0f);
+				bottom.size = new Vector3(1.2f, 0.1f, 1.2f);
 				Rigidbody box = Spawn<Rigidbody>(InventoryDatabase.GetPrefab("Box"));
+				box.position = new Vector3(5f, 0.6f, 5f);
 				uint netId = box.GetComponent<NetworkIdentity>().netId;
-				// The physics engine reports the box inside the can's trigger every step.
-				Collider collider = box.GetComponent<Collider>();
-				bool Inside ()
-				{
-					if (collider != null) Engine.InvokeMessage(trash, "OnTriggerStay", collider);
-					return box == null;
-				}
 
 				ObjectGrabber.carriedObject = box.gameObject;
 				try
 				{
-					Assert.False(Game.FramesUntil(Inside, 0.3f));
+					Assert.False(Game.PacedFramesUntil(() => box == null, 0.3f));
 					Assert.Null(box.GetComponent<ObjectDestroyer>());
 				}
 				finally
 				{
 					ObjectGrabber.carriedObject = null;
 				}
-				Assert.True(Game.FramesUntil(Inside, 2f));
+				Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
 				Assert.False(NetworkIdentity.spawned.ContainsKey(netId));
 			}
 		}

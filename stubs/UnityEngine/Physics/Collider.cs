@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.Collider and its shapes (Box, Sphere, Capsule, Mesh) and PhysicMaterial
 // (the Unity engine is not on this machine): the shapes keep their settings, and bounds is the
-// world-space box around the shape as the transform places it. Nothing collides: no collision or
-// trigger message is ever sent.
+// world-space box around the shape as the transform places it. That box is what the physics
+// stand-in (Physics.cs) queries and overlaps; a mesh collider also gives the texture coordinate
+// at a hit.
 namespace UnityEngine
 {
 	public class PhysicMaterial : Object
@@ -93,6 +94,31 @@ namespace UnityEngine
 		{
 			if (sharedMesh == null) return base.WorldBounds();
 			return sharedMesh.bounds.Transformed(transform.localToWorldMatrix);
+		}
+
+		// The mesh's uv at a world point, taken onto the plane of the triangle that holds it; zero
+		// where no triangle does.
+		internal Vector2 TextureCoord (Vector3 worldPoint)
+		{
+			if (sharedMesh == null) return Vector2.zero;
+			Vector3 p = transform.InverseTransformPoint(worldPoint);
+			Vector3[] vertices = sharedMesh.vertices;
+			Vector2[] uv = sharedMesh.uv;
+			int[] triangles = sharedMesh.triangles;
+			if (uv.Length != vertices.Length) return Vector2.zero;
+			for (int i = 0; i + 2 < triangles.Length; i += 3)
+			{
+				int i0 = triangles[i], i1 = triangles[i + 1], i2 = triangles[i + 2];
+				Vector3 ab = vertices[i1] - vertices[i0], ac = vertices[i2] - vertices[i0], ap = p - vertices[i0];
+				float bb = Vector3.Dot(ab, ab), bc = Vector3.Dot(ab, ac), cc = Vector3.Dot(ac, ac);
+				float pb = Vector3.Dot(ap, ab), pc = Vector3.Dot(ap, ac);
+				float den = bb * cc - bc * bc;
+				if (den == 0f) continue;
+				float s = (cc * pb - bc * pc) / den, t = (bb * pc - bc * pb) / den;
+				if (s < -1e-4f || t < -1e-4f || s + t > 1f + 1e-4f) continue;
+				return uv[i0] * (1f - s - t) + uv[i1] * s + uv[i2] * t;
+			}
+			return Vector2.zero;
 		}
 	}
 }

@@ -1,7 +1,10 @@
 // Stand-in for UnityEngine.Rigidbody (the Unity engine is not on this machine): a body that keeps
-// its settings and velocities; position and rotation are the transform's. Nothing simulates, so
-// forces move nothing and no collision or trigger message is ever sent.
+// its settings and velocities; position and rotation are the transform's. At each physics step
+// (Physics.Step) a non-kinematic body falls by gravity, turns by its angular velocity and moves by
+// its velocity, and stops on the top of a floor; nothing else pushes it: no force is applied, and
+// bodies pass through one another.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -74,7 +77,7 @@ namespace UnityEngine
 			inertiaTensorRotation = Quaternion.identity;
 		}
 
-		// A body at rest stays at rest: nothing simulates.
+		// A body at rest: no velocity.
 		public bool IsSleeping () { return velocity == Vector3.zero && angularVelocity == Vector3.zero; }
 
 		// The velocity of a world point moving with the body.
@@ -83,9 +86,70 @@ namespace UnityEngine
 			return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 		}
 
-		// Forces act only in a physics step, and none runs.
+		// No force is applied.
 		public void AddForceAtPosition (Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
 
 		public void AddRelativeTorque (float x, float y, float z, ForceMode mode = ForceMode.Force) { }
+
+		static readonly Vector3 s_Gravity = new Vector3(0f, -9.81f, 0f);
+
+		// One step: with useGravity the velocity gains gravity; the body turns about its centre of
+		// mass and moves. Its box (its non-trigger colliders) does not go down through the top of a
+		// floor, a non-trigger collider with no body that the box is over (its centre at or above
+		// that top): a body falling onto it stops there, its velocities zero; a body already on it
+		// loses only its downward velocity.
+		internal void Step (float deltaTime, List<Physics.Shape> shapes)
+		{
+			if (isKinematic) return;
+			if (useGravity) velocity += s_Gravity * deltaTime;
+			if (angularVelocity != Vector3.zero)
+			{
+				Vector3 pivot = worldCenterOfMass;
+				Quaternion turn = Quaternion.AngleAxis(angularVelocity.magnitude * deltaTime * 180f / Mathf.PI, angularVelocity);
+				transform.rotation = turn * transform.rotation;
+				transform.position = pivot + turn * (transform.position - pivot);
+			}
+			Vector3 move = velocity * deltaTime;
+			if (Box(shapes, out Bounds box) && Floor(shapes, box, out float top) && box.min.y + move.y < top)
+			{
+				move.y = top - box.min.y;
+				if (box.min.y > top + 0.001f)
+				{
+					velocity = Vector3.zero;
+					angularVelocity = Vector3.zero;
+				}
+				else velocity = new Vector3(velocity.x, 0f, velocity.z);
+			}
+			transform.position += move;
+		}
+
+		bool Box (List<Physics.Shape> shapes, out Bounds box)
+		{
+			box = new Bounds();
+			bool found = false;
+			foreach (Physics.Shape shape in shapes)
+			{
+				if (shape.body != this || shape.collider.isTrigger) continue;
+				Bounds b = shape.collider.WorldBounds();
+				if (found) box.Encapsulate(b);
+				else box = b;
+				found = true;
+			}
+			return found;
+		}
+
+		// The highest floor top under the box.
+		static bool Floor (List<Physics.Shape> shapes, Bounds box, out float top)
+		{
+			top = float.NegativeInfinity;
+			foreach (Physics.Shape shape in shapes)
+			{
+				if (shape.body != null || shape.collider.isTrigger) continue;
+				Bounds b = shape.collider.WorldBounds();
+				if (b.max.y > box.center.y || b.min.x >= box.max.x || b.max.x <= box.min.x || b.min.z >= box.max.z || b.max.z <= box.min.z) continue;
+				top = Mathf.Max(top, b.max.y);
+			}
+			return top > float.NegativeInfinity;
+		}
 	}
 }

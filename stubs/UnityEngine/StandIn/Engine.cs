@@ -566,9 +566,10 @@ namespace UnityEngine.StandIn
 					InvokeMessage(mb, message, null);
 		}
 
-		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the destroys
-		// (after the Update loop and before rendering, as Unity documents), the cameras' render
-		// callbacks, the end of frame and what it destroyed, and a pending scene load.
+		// Runs one frame: FixedUpdate steps (each followed by the physics step), Start, Update,
+		// coroutines, LateUpdate, the destroys (after the Update loop and before rendering, as Unity
+		// documents), the cameras' render callbacks, the end of frame and what it destroyed, and a
+		// pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -601,6 +602,7 @@ namespace UnityEngine.StandIn
 				Time.fixedTime += Time.fixedDeltaTime;
 				Time.inFixedTimeStep = true;
 				Call("FixedUpdate");
+				Physics.Step(Time.fixedDeltaTime);
 				Time.inFixedTimeStep = false;
 				Coroutines.Resume(typeof(WaitForFixedUpdate));
 			}
