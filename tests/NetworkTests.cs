@@ -179,7 +179,6 @@ namespace MelreRa.Tests
 			{
 				NetworkCable cable = UnityEngine.Object.Instantiate(NetworkCable.Prefab).GetComponent<NetworkCable>();
 				NetworkServer.Spawn(cable.gameObject);
-				Game.Frames(1);
 				cable.hue = 0.95f;
 				Game.Frames(1);
 				GradientColorKey[] keys = cable.GetComponentInChildren<LineRenderer>().colorGradient.colorKeys;
