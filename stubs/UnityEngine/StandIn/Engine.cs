@@ -39,6 +39,10 @@ namespace UnityEngine.StandIn
 		// Called once a frame after LateUpdate (the networking stand-in compares its SyncVars there).
 		public static event Action afterLateUpdate;
 
+		// Called as a behaviour wakes, right after its Awake (the networking stand-in takes the
+		// values its SyncVars are compared with first).
+		public static event Action<MonoBehaviour> afterAwake;
+
 		static bool s_QuitRequested;
 		internal static bool inEndOfFrame;
 
@@ -158,7 +162,11 @@ namespace UnityEngine.StandIn
 			if (!c.m_Awoken)
 			{
 				c.m_Awoken = true;
-				if (c is MonoBehaviour) InvokeMessage(c, "Awake", null);
+				if (c is MonoBehaviour mb)
+				{
+					InvokeMessage(c, "Awake", null);
+					afterAwake?.Invoke(mb);
+				}
 			}
 			if (c.m_Destroyed || !(c is Behaviour b) || !b.m_Enabled || !c.m_GameObject.activeInHierarchy) return;
 			if (b.m_EnableCalled) return;
@@ -558,9 +566,10 @@ namespace UnityEngine.StandIn
 					InvokeMessage(mb, message, null);
 		}
 
-		// Runs one frame: FixedUpdate steps, Start, Update, coroutines, LateUpdate, the destroys
-		// (after the Update loop and before rendering, as Unity documents), the cameras' render
-		// callbacks, the end of frame and what it destroyed, and a pending scene load.
+		// Runs one frame: FixedUpdate steps (each followed by the physics step), Start, Update,
+		// coroutines, LateUpdate, the destroys (after the Update loop and before rendering, as Unity
+		// documents), the cameras' render callbacks, the end of frame and what it destroyed, and a
+		// pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -593,6 +602,7 @@ namespace UnityEngine.StandIn
 				Time.fixedTime += Time.fixedDeltaTime;
 				Time.inFixedTimeStep = true;
 				Call("FixedUpdate");
+				Physics.Step(Time.fixedDeltaTime);
 				Time.inFixedTimeStep = false;
 				Coroutines.Resume(typeof(WaitForFixedUpdate));
 			}
@@ -676,6 +686,7 @@ namespace UnityEngine.StandIn
 			s_QuitRequested = false;
 			sceneBuilder = null;
 			afterLateUpdate = null;
+			afterAwake = null;
 		}
 	}
 }
