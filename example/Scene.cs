@@ -14,6 +14,7 @@ namespace Example
 		public static void Build ()
 		{
 			Spawn<DatabasesContainer>("DatabasesContainer").databases = Assets.databases;
+			BuildFloor();
 			BuildNetworkManager();
 			BuildPlayerRig();
 			BuildMainMenu(BuildNetplayMenu());
@@ -36,6 +37,14 @@ namespace Example
 			BuildSettingsWizard();
 		}
 
+		// The room's floor: a box whose top is at height 0, on which bodies come to rest.
+		static void BuildFloor ()
+		{
+			BoxCollider floor = new GameObject("Floor").AddComponent<BoxCollider>();
+			floor.transform.position = new Vector3(0f, -0.5f, 0f);
+			floor.size = new Vector3(20f, 1f, 20f);
+		}
+
 		// The network manager with its transport and the player prefab; it keeps itself across
 		// scene loads, so the copy each reload builds removes itself.
 		static void BuildNetworkManager ()
@@ -50,7 +59,8 @@ namespace Example
 		// The local player's rig with its head group (the shadow, the nose and the clown nose). On
 		// the desktop the rig is the body PlayerController moves; its camera is the main camera,
 		// holds the effects the graphics settings switch, and carries the ObjectGrabber with its
-		// hand in front of it.
+		// hand in front of it. The rig stands on the floor with a body as tall as the player; the
+		// camera is at eye height inside it.
 		static void BuildPlayerRig ()
 		{
 			var go = new GameObject("PlayerRig");
@@ -68,6 +78,10 @@ namespace Example
 			camera.AddComponent<AmplifyOcclusionEffect>();
 			Engine.FillSerializedFields(camera.AddComponent<ObjectGrabber>());
 			go.AddComponent<Rigidbody>();
+			CapsuleCollider body = go.AddComponent<CapsuleCollider>();
+			body.center = new Vector3(0f, 0.9f, 0f);
+			body.height = 1.8f;
+			body.radius = 0.25f;
 			Engine.FillSerializedFields(go.AddComponent<PlayerController>());
 			go.SetActive(true);
 		}
@@ -117,10 +131,12 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		// A tab: a button with a title, whose click shows its two panels and hides the other tab's.
+		// A tab: a button with a title in the row above the pages, whose click shows its two panels
+		// and hides the other tab's.
 		static TabButton Tab (Transform parent, string name, GameObject leftPanel, GameObject rightPanel, bool selected)
 		{
-			Button button = Child<Button>(parent, name);
+			Button button = Child<Image>(parent, name).gameObject.AddComponent<Button>();
+			((RectTransform)button.transform).anchoredPosition = new Vector2(-300f + 150f * parent.GetComponentsInChildren<TabButton>(true).Length, 250f);
 			Child<TextMeshProUGUI>(button.transform, "title");
 			TabButton tab = button.gameObject.AddComponent<TabButton>();
 			tab.isSelected = selected;
@@ -132,18 +148,21 @@ namespace Example
 			return tab;
 		}
 
-		// The inventory page: the column of category and medium buttons (content), and the area
-		// (targetContainer) holding a laid-out scroll view that Awake hides. The button and scroll
-		// view prefabs are built here.
+		// The inventory page: the column of category and medium buttons (content) on the left, and
+		// the area (targetContainer) in the middle holding a laid-out scroll view that Awake hides.
+		// The button prefab (a click selects its page) and the scroll view prefab are built here.
 		static InventoryMenu BuildInventoryMenu (Transform parent)
 		{
 			InventoryMenu menu = Child<InventoryMenu>(parent, "InventoryMenu");
 			menu.content = Child<RectTransform>(menu.transform, "content");
+			menu.content.anchoredPosition = new Vector2(-350f, 0f);
 			menu.targetContainer = Child<RectTransform>(menu.transform, "targetContainer");
 			using (Engine.AssetScope())
 			{
 				menu.menuButtonPrefab = new GameObject("InventoryMenuButton", typeof(RectTransform));
-				Engine.FillSerializedFields(menu.menuButtonPrefab.AddComponent<InventoryMenuButton>());
+				InventoryMenuButton menuButton = menu.menuButtonPrefab.AddComponent<InventoryMenuButton>();
+				Engine.FillSerializedFields(menuButton);
+				menu.menuButtonPrefab.transform.Find("button").GetComponent<Button>().onClick.AddPersistentListener(menuButton, "Clicked");
 				menu.inventoryScrollViewPrefab = InventoryScrollViewPrefab();
 			}
 			Object.Instantiate(menu.inventoryScrollViewPrefab, menu.targetContainer);
@@ -151,7 +170,8 @@ namespace Example
 		}
 
 		// A scroll view of the inventory: a viewport with a grid of tiles (content) and the tile
-		// prefab. A tile has a container scaled as it scrolls, a button, a title and its panels;
+		// prefab. A tile has a container scaled as it scrolls, a button (its image is what the
+		// pointer finds), a title and its panels;
 		// the triangle count sits in a panel of its own, which the tile shows or hides; it shows
 		// no asset and no prefab until InventoryScrollView gives it one.
 		static GameObject InventoryScrollViewPrefab ()
@@ -171,6 +191,7 @@ namespace Example
 			Object.DestroyImmediate(item.prefab);
 			Object.DestroyImmediate(item.asset);
 			item.prefab = item.asset = null;
+			item.button.gameObject.AddComponent<Image>();
 			item.trianglesText.transform.SetParent(Child<RectTransform>(tile.transform, "trianglesPanel"), false);
 			view.InventoryItemPrefab = tile;
 			return go;
