@@ -80,6 +80,40 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// With the mouse on a tile of the inventory's Systems page (the page it opens on), X spawns
+		// that console in front of the player and carries it.
+		[Fact]
+		public void XOnATileSpawnsItsItemInReach ()
+		{
+			using (new Game(folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+			}))
+			{
+				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+				Assert.True(Game.FramesUntil(() => GamesManager.IsReady && NetworkPlayer.HostPlayer != null && Time.unscaledTime > 0.2f));
+				InputState.SetMousePosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+				Press(KeyCode.Tab);
+				try
+				{
+					Assert.True(Game.FramesUntil(() => VRInputModule.Selected != null && VRInputModule.Selected.GetComponentInParent<InventoryItem>() != null));
+					Press(KeyCode.X);
+					GameObject item = ObjectGrabber.carriedObject;
+					Assert.NotNull(item);
+					Assert.Equal("NES", item.GetComponent<GameSystem>().systemName);
+					Game.Frames(30);
+					Assert.Same(item, ObjectGrabber.carriedObject);
+					Assert.True(Vector3.Distance(item.transform.position, Camera.main.transform.position) < 1.5f);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+					InputState.SetMousePosition(Vector2.zero);
+				}
+			}
+		}
+
 		// With random_events saved, the start shows no random-events prompt.
 		[Fact]
 		public void WizardIsNotShownWhenRandomEventsIsSaved ()

@@ -1,11 +1,15 @@
 // Stand-in for the handler interfaces of UnityEngine.EventSystems (the Unity engine is not on this
 // machine). A component implementing one receives that event when an input module or the event
-// system sends it; no pointer or keyboard device sends any here.
+// system sends it; the mouse pointer (StandaloneInputModule) sends the pointer ones.
 namespace UnityEngine.EventSystems
 {
 	public interface IEventSystemHandler { }
 
 	public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter (PointerEventData eventData); }
+
+	public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit (PointerEventData eventData); }
+
+	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick (PointerEventData eventData); }
 
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown (PointerEventData eventData); }
 

@@ -2,9 +2,12 @@
 // this machine). EventSystem.current is the first enabled event system; it keeps the selected
 // object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
 // the first active input module on its object processes, as in Unity from the frame after it
-// became the current one; no pointer or keyboard device feeds a module here.
+// became the current one. The mouse module points at the UI the main camera sees under the mouse
+// position (Input.mousePosition, none while the cursor is locked), and sends the pointer's enter,
+// exit, down, up and click events; no keyboard navigation.
 using System;
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -82,6 +85,8 @@ namespace UnityEngine.EventSystems
 
 		// The input the module reads instead of Input, when set.
 		public BaseInput inputOverride { get; set; }
+
+		protected BaseInput input { get { return inputOverride ?? GetComponent<BaseInput>() ?? gameObject.AddComponent<BaseInput>(); } }
 	}
 
 	// The module's view of Input; a module may put a subclass in its place (inputOverride).
@@ -109,10 +114,94 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	// Unity's mouse and keyboard module. No UI is drawn here, so no raycaster finds anything under
-	// a pointer and it sends no pointer event.
+	// Unity's mouse and keyboard module: the left mouse button's pointer.
 	public class StandaloneInputModule : PointerInputModule
 	{
-		public override void Process () { }
+		GameObject m_Pressed;
+
+		public override void Process ()
+		{
+			if (!m_PointerData.TryGetValue(kMouseLeftId, out PointerEventData data))
+				m_PointerData[kMouseLeftId] = data = new PointerEventData(EventSystem.current);
+			data.button = PointerEventData.InputButton.Left;
+			data.position = Cursor.lockState == CursorLockMode.Locked ? new Vector2(-1f, -1f) : input.mousePosition;
+			GameObject hovered = Raycast(data.position);
+			if (hovered != data.pointerEnter) EnterAndExit(data, hovered);
+			if (input.GetMouseButtonDown(0))
+			{
+				Send<IPointerDownHandler>(hovered, h => h.OnPointerDown(data));
+				m_Pressed = Handler<IPointerClickHandler>(hovered);
+			}
+			if (input.GetMouseButtonUp(0))
+			{
+				Send<IPointerUpHandler>(hovered, h => h.OnPointerUp(data));
+				if (m_Pressed != null && m_Pressed == Handler<IPointerClickHandler>(hovered))
+					EventSystem.Send<IPointerClickHandler>(m_Pressed, h => h.OnPointerClick(data));
+				m_Pressed = null;
+			}
+		}
+
+		// The topmost graphic under the point, as the main camera sees the canvases: the last in
+		// hierarchy order (the last drawn) whose rect holds the point.
+		static GameObject Raycast (Vector2 position)
+		{
+			Camera camera = Camera.main;
+			if (camera == null || position.x < 0f) return null;
+			GameObject hit = null;
+			var corners = new Vector3[4];
+			foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>())
+				foreach (Graphic graphic in canvas.GetComponentsInChildren<Graphic>())
+				{
+					if (!graphic.enabled) continue;
+					graphic.rectTransform.GetWorldCorners(corners);
+					if (Holds(corners, position, camera)) hit = graphic.gameObject;
+				}
+			return hit;
+		}
+
+		// Whether the screen point lies inside the rect's four corners seen through the camera.
+		static bool Holds (Vector3[] corners, Vector2 point, Camera camera)
+		{
+			float side = 0f;
+			for (int i = 0; i < 4; i++)
+			{
+				Vector3 a = camera.WorldToScreenPoint(corners[i]), b = camera.WorldToScreenPoint(corners[(i + 1) % 4]);
+				if (a.z <= 0f) return false;
+				float cross = (b.x - a.x) * (point.y - a.y) - (b.y - a.y) * (point.x - a.x);
+				if (cross * side < 0f) return false;
+				if (cross != 0f) side = cross;
+			}
+			return true;
+		}
+
+		// Exit to the old object and its parents, enter to the new one and its parents, up to the
+		// parent the two share, as Unity sends them.
+		static void EnterAndExit (PointerEventData data, GameObject hovered)
+		{
+			var entered = new HashSet<Transform>();
+			for (Transform t = hovered != null ? hovered.transform : null; t != null; t = t.parent) entered.Add(t);
+			Transform shared = null;
+			for (Transform t = data.pointerEnter != null ? data.pointerEnter.transform : null; t != null; t = t.parent)
+			{
+				if (entered.Contains(t)) { shared = t; break; }
+				EventSystem.Send<IPointerExitHandler>(t.gameObject, h => h.OnPointerExit(data));
+			}
+			data.pointerEnter = hovered;
+			for (Transform t = hovered != null ? hovered.transform : null; t != null && t != shared; t = t.parent)
+				EventSystem.Send<IPointerEnterHandler>(t.gameObject, h => h.OnPointerEnter(data));
+		}
+
+		// The object or nearest parent with a handler of the type.
+		static GameObject Handler<T> (GameObject target) where T : IEventSystemHandler
+		{
+			for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
+				if (t.GetComponent<T>() != null) return t.gameObject;
+			return null;
+		}
+
+		static void Send<T> (GameObject target, Action<T> call) where T : IEventSystemHandler
+		{
+			EventSystem.Send(Handler<T>(target), call);
+		}
 	}
 }

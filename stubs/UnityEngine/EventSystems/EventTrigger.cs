@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems.EventTrigger (the Unity engine is not on this machine): a
-// list of entries, each an event type with a UnityEvent<BaseEventData>.
+// list of entries, each an event type with a UnityEvent<BaseEventData>; the pointer's enter and
+// exit run the entries of their type.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -13,8 +14,7 @@ namespace UnityEngine.EventSystems
 		BeginDrag = 13, EndDrag = 14, Submit = 15, Cancel = 16
 	}
 
-	// No input module sends pointer events here, so the entries are kept and never run.
-	public class EventTrigger : MonoBehaviour
+	public class EventTrigger : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 	{
 		[Serializable]
 		public class TriggerEvent : UnityEvent<BaseEventData> { }
@@ -29,5 +29,15 @@ namespace UnityEngine.EventSystems
 		[SerializeField] List<Entry> m_Delegates;
 
 		public List<Entry> triggers { get { return m_Delegates ??= new List<Entry>(); } }
+
+		public void OnPointerEnter (PointerEventData eventData) { Execute(EventTriggerType.PointerEnter, eventData); }
+
+		public void OnPointerExit (PointerEventData eventData) { Execute(EventTriggerType.PointerExit, eventData); }
+
+		void Execute (EventTriggerType id, BaseEventData eventData)
+		{
+			foreach (Entry entry in triggers.ToArray())
+				if (entry.eventID == id) entry.callback.Invoke(eventData);
+		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Input, Cursor and CursorLockMode (the Unity engine is not on this
-// machine): no keyboard, mouse or joystick is read, so no key or button is down and every axis
-// reads 0, unless a test presses a key or moves an axis through StandIn.InputState.
+// machine): no keyboard, mouse or joystick is read, so no key or button is down, every axis reads 0
+// and the mouse is at the screen's corner, unless a test presses a key, moves an axis or the mouse
+// through StandIn.InputState.
 using UnityEngine.StandIn;
 
 namespace UnityEngine
@@ -34,6 +35,6 @@ namespace UnityEngine
 		// "Mouse X", "Mouse Y", "Mouse ScrollWheel" and the rest, as StandIn.InputState sets them.
 		public static float GetAxis (string axisName) { return InputState.Axis(axisName); }
 
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		public static Vector3 mousePosition { get { Vector2 p = InputState.MousePosition(); return new Vector3(p.x, p.y, 0f); } }
 	}
 }

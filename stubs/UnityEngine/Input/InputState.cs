@@ -1,8 +1,9 @@
-// Part of the Unity engine stand-in, not of Unity's API: lets a test press and release keys and
-// move axes such as "Mouse X" (the game itself never calls it; no keyboard or mouse is read). Like
-// Unity, which samples input at the start of a frame, a change shows from the next frame on:
-// Input.GetKey follows it from then, GetKeyDown/GetKeyUp are true for exactly that frame
-// (Time.frameCount), and Input.GetAxis reads an axis's value each frame until it is set again.
+// Part of the Unity engine stand-in, not of Unity's API: lets a test press and release keys, move
+// axes such as "Mouse X" and put the mouse at a screen position (the game itself never calls it; no
+// keyboard or mouse is read). Like Unity, which samples input at the start of a frame, a change
+// shows from the next frame on: Input.GetKey follows it from then, GetKeyDown/GetKeyUp are true for
+// exactly that frame (Time.frameCount), and Input.GetAxis and Input.mousePosition read the value
+// each frame until it is set again.
 using System.Collections.Generic;
 
 namespace UnityEngine.StandIn
@@ -25,6 +26,7 @@ namespace UnityEngine.StandIn
 
 		static readonly Dictionary<KeyCode, Key> s_Keys = new Dictionary<KeyCode, Key>();
 		static readonly Dictionary<string, Value> s_Axes = new Dictionary<string, Value>();
+		static (Vector2 position, Vector2 was, int frame) s_Mouse;
 
 		public static void SetKey (KeyCode key, bool down)
 		{
@@ -56,6 +58,16 @@ namespace UnityEngine.StandIn
 		{
 			if (!s_Axes.TryGetValue(axisName, out Value a)) return 0f;
 			return Time.frameCount >= a.frame ? a.value : a.was;
+		}
+
+		public static void SetMousePosition (Vector2 position)
+		{
+			s_Mouse = (position, MousePosition(), Time.frameCount + 1);
+		}
+
+		internal static Vector2 MousePosition ()
+		{
+			return Time.frameCount >= s_Mouse.frame ? s_Mouse.position : s_Mouse.was;
 		}
 
 		internal static bool AnyWentDown ()

@@ -1,8 +1,8 @@
 // Stand-in for the controls of Unity's UI (UnityEngine.UI; the Unity engine is not on this
 // machine): Selectable, Button, Toggle and Slider keep their values and fire their events as Unity
 // does: setting Toggle.isOn or Slider.value (clamped to minValue..maxValue) to a new value invokes
-// onValueChanged; onClick.Invoke() runs the listeners (no pointer clicks here). Colours are kept;
-// no transition is drawn.
+// onValueChanged; onClick.Invoke() runs the listeners, and so does the mouse pointer's click on an
+// interactable button (on a toggle it flips isOn). Colours are kept; no transition is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -90,7 +90,7 @@ namespace UnityEngine.UI
 		public virtual void OnDeselect (BaseEventData eventData) { }
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class ButtonClickedEvent : UnityEvent { }
@@ -102,9 +102,14 @@ namespace UnityEngine.UI
 			get { return m_OnClick; }
 			set { m_OnClick = value; }
 		}
+
+		public void OnPointerClick (PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable()) m_OnClick.Invoke();
+		}
 	}
 
-	public class Toggle : Selectable
+	public class Toggle : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool> { }
@@ -122,6 +127,11 @@ namespace UnityEngine.UI
 				m_IsOn = value;
 				onValueChanged.Invoke(m_IsOn);
 			}
+		}
+
+		public void OnPointerClick (PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left && isActiveAndEnabled && IsInteractable()) isOn = !isOn;
 		}
 	}
 
