@@ -28,6 +28,7 @@ namespace Example
 			inventory.name = "InventoryDatabase";
 			inventory.Objects.Add(Item("Box"));
 			inventory.Objects.Add(Item("Ball"));
+			Room.AddInventory(inventory);
 			inventory.Screens.Add(Television());
 			var systems = ScriptableObject.CreateInstance<SystemDatabase>();
 			systems.name = "SystemDatabase";
@@ -171,7 +172,7 @@ namespace Example
 		}
 
 		// A loose room object the inventory spawns: a networked rigid body.
-		static GameObject Item (string name)
+		internal static GameObject Item (string name)
 		{
 			return Engine.CreatePrefab(name, typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable));
 		}

@@ -35,6 +35,7 @@ namespace Example
 			BuildThumbnailCamera();
 			Spawn<ReflectionProbeManager>("ReflectionProbeManager");
 			BuildSettingsWizard();
+			Room.Build();
 		}
 
 		// The network manager with its transport and the player prefab; it keeps itself across
@@ -67,6 +68,7 @@ namespace Example
 			camera.AddComponent<PostProcessLayer>();
 			camera.AddComponent<AmplifyOcclusionEffect>();
 			Engine.FillSerializedFields(camera.AddComponent<ObjectGrabber>());
+			Room.BuildDesktopCamera(camera);
 			go.AddComponent<Rigidbody>();
 			Engine.FillSerializedFields(go.AddComponent<PlayerController>());
 			go.SetActive(true);
@@ -320,7 +322,7 @@ namespace Example
 		}
 
 		// A child object with the component (a prefab's child while an asset scope is open).
-		static T Child<T> (Transform parent, string name) where T : Component
+		internal static T Child<T> (Transform parent, string name) where T : Component
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent, false);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.IO.Compression;
 using System.Reflection;
@@ -24,6 +25,15 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// The texture manager's cache folders, and the images the host found for each source, which
+		// it keeps for the session (the process here; the room's poster asks at every start).
+		internal static void ForgetImages ()
+		{
+			Forget(typeof(RemoteTextureManager), "localCacheDir");
+			foreach (string map in new[] { "sessionTextureMap", "sessionTextureSettingsMap" })
+				((IDictionary)typeof(RemoteTextureManager).GetField(map, Private).GetValue(null)).Clear();
+		}
+
 		// The scene's manager, or one made as the scene would hold it.
 		static T Manager<T> () where T : NetworkBehaviour
 		{
@@ -35,7 +45,7 @@ namespace MelreRa.Tests
 		}
 
 		// A 600 x 600 PNG of noise (too big to be sent as it is).
-		static void WriteImage (string path)
+		internal static void WriteImage (string path)
 		{
 			var pixels = new byte[600 * 600 * 4];
 			new System.Random(1).NextBytes(pixels);
@@ -56,7 +66,7 @@ namespace MelreRa.Tests
 		{
 			using (new Game(folder =>
 			{
-				Forget(typeof(RemoteTextureManager), "localCacheDir");
+				ForgetImages();
 				WriteImage("Custom/Posters/poster.png");
 				File.WriteAllText("Custom/Posters/poster.txt", "tiling_x = \"2\"\noffset_y = \"0.5\"\n");
 			}))

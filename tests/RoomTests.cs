@@ -38,6 +38,9 @@ namespace MelreRa.Tests
 				ScreenController tv = Spawn<ScreenController>(InventoryDatabase.GetPrefab("TV"));
 				// Changes in the first seconds after a room loads show no overlay.
 				Assert.True(Game.FramesUntil(() => !NetworkPlayer.JustLoadedLevel));
+				// Selected as the player's pointer would select it looking at it (its ray hits nothing
+				// here, so it is kept from clearing the selection).
+				Object.FindObjectOfType<CameraPointer>().enabled = false;
 				SelectableManager.SelectedObject = tv.gameObject;
 				try
 				{
