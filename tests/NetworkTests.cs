@@ -27,7 +27,7 @@ namespace MelreRa.Tests
 		readonly string[] m_CommandLine = Engine.commandLine;
 		readonly HttpClient m_Http;
 
-		public HostedGame (string settings = "", bool headless = false)
+		public HostedGame (string settings = "", bool headless = false, Action prepare = null)
 		{
 			var free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
@@ -44,6 +44,7 @@ namespace MelreRa.Tests
 					Clear(typeof(Settings), "_settingsPath", "inited");
 					Clear(typeof(WebServer), "moduleManager");
 					Clear(typeof(HeadlessManager), "logFilePath");
+					prepare?.Invoke();
 				});
 				if (!headless) return;
 				// The room's address comes from a public address service; the dedicated server's

@@ -1,0 +1,69 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Mirror;
+using UnityEngine;
+using Xunit;
+
+namespace MelreRa.Tests
+{
+	public class RoomObjectTests
+	{
+		// With start_spawn 2 the room's spawn points put a console of a library medium, with a game
+		// of it to start with, and a console of another medium without one, where they stand; the
+		// points then turn off.
+		[Fact]
+		public void StartSpawnPutsConsolesOfTheLibraryAtTheSpawnPoints ()
+		{
+			using (new Game(folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+				Directory.CreateDirectory("Games/SNES");
+				File.WriteAllText("Games/SNES/Gamma.sfc", "gamma");
+				Directory.CreateDirectory("Saved Data");
+				File.WriteAllText("Saved Data/settings.ini", "start_spawn = \"2\"\r\n");
+				foreach (string field in new[] { "_settingsPath", "inited" })
+					typeof(Settings).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}))
+			{
+				RandomSystemSpawner[] points = Object.FindObjectsOfType<RandomSystemSpawner>();
+				Assert.True(Game.FramesUntil(() => points.All(point => !point.gameObject.activeSelf)));
+				GameSystem[] consoles = Object.FindObjectsOfType<GameSystem>().Where(system => system.name == "Generic_System(Clone)").OrderBy(system => system.transform.position.x).ToArray();
+				Assert.Equal(2, consoles.Length);
+				Assert.All(consoles, console => Assert.NotEqual(0u, console.GetComponent<NetworkIdentity>().netId));
+				Assert.Equal(new Vector3(-0.6f, 0f, 1.5f), consoles[0].transform.position);
+				Assert.Equal(new Vector3(0.6f, 0f, 1.5f), consoles[1].transform.position);
+				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
+				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
+			}
+		}
+
+		// The player's image Custom\Posters\poster is resized by the host and, once it hosts (its
+		// web server runs), served to the room's poster, whose material shows it 512 pixels square.
+		[Fact]
+		public void CustomPosterImageIsServedToTheRoomsPoster ()
+		{
+			try
+			{
+				using (new HostedGame(prepare: () =>
+				{
+					RemoteTests.ForgetImages();
+					RemoteTests.WriteImage("Custom/Posters/poster.png");
+				}))
+				{
+					NetworkManager.StartListen();
+					Renderer poster = Object.FindObjectOfType<CustomTextureLoader>().GetComponent<Renderer>();
+					Assert.True(Game.FramesUntil(() => poster.sharedMaterial.mainTexture != null));
+					Assert.Equal(512, poster.sharedMaterial.mainTexture.width);
+					Assert.Equal(512, poster.sharedMaterial.mainTexture.height);
+					Assert.Single(Directory.GetFiles("Saved Data/Cache/Remote", "*.jpg"));
+				}
+			}
+			finally
+			{
+				RemoteTests.ForgetImages();
+			}
+		}
+	}
+}
