@@ -135,7 +135,7 @@ namespace Example
 		{
 			var go = new GameObject("VCR");
 			go.SetActive(false);
-			go.transform.position = new Vector3(-1.2f, 0f, 1.5f);
+			go.transform.position = new Vector3(-2f, 0f, 1.5f);
 			foreach (System.Type type in new[] { typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(GameSystem) })
 				go.AddComponent(type);
 			VCRDisplay display = Scene.Child<VCRDisplay>(go.transform, "VCRDisplay");

@@ -32,8 +32,9 @@ namespace MelreRa.Tests
 				GameSystem[] consoles = Object.FindObjectsOfType<GameSystem>().Where(system => system.name == "Generic_System(Clone)").OrderBy(system => system.transform.position.x).ToArray();
 				Assert.Equal(2, consoles.Length);
 				Assert.All(consoles, console => Assert.NotEqual(0u, console.GetComponent<NetworkIdentity>().netId));
-				Assert.Equal(new Vector3(-0.6f, 0f, 1.5f), consoles[0].transform.position);
-				Assert.Equal(new Vector3(0.6f, 0f, 1.5f), consoles[1].transform.position);
+				// Where the points stand (bodies may have fallen since).
+				Assert.Equal(new Vector2(-0.6f, 1.5f), new Vector2(consoles[0].transform.position.x, consoles[0].transform.position.z));
+				Assert.Equal(new Vector2(0.6f, 1.5f), new Vector2(consoles[1].transform.position.x, consoles[1].transform.position.z));
 				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
 				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
 			}
