@@ -97,7 +97,7 @@ namespace Example
 			spawner.gameCount = gameCount;
 			spawner.gameSpawner = new GameObject("gameSpawner").transform;
 			spawner.gameSpawner.SetParent(go.transform, false);
-			spawner.gameSpawner.localPosition = new Vector3(0f, 0f, -0.4f);
+			spawner.gameSpawner.localPosition = new Vector3(0f, 0f, -0.7f);
 		}
 
 		// The trash can: a trigger inside it, where a loose item left for a moment is destroyed;
