@@ -14,6 +14,9 @@ namespace Example
 		// The layer of the room's selectable objects (Default), which the camera's pointer casts
 		// against.
 		const int SELECTABLE_LAYERS = 1 << 0;
+		// Unity's built-in layer that rays pass through: the trigger volumes are on it, so that the
+		// pointer sees what is behind them.
+		const int IGNORE_RAYCAST_LAYER = 2;
 
 		// The desktop camera's parts. The pointer selects what the player looks at and shows the
 		// 2D crosshair, and the 3D one with its sprite, while nothing is selected. The desktop
@@ -106,6 +109,7 @@ namespace Example
 		static void BuildTrashCan ()
 		{
 			var go = new GameObject("TrashCan");
+			go.layer = IGNORE_RAYCAST_LAYER;
 			go.transform.position = new Vector3(1.2f, 0f, 1.2f);
 			BoxCollider inside = go.AddComponent<BoxCollider>();
 			inside.isTrigger = true;
@@ -114,6 +118,7 @@ namespace Example
 			go.AddComponent<TrashCan>();
 
 			var above = new GameObject("TrashItemButton");
+			above.layer = IGNORE_RAYCAST_LAYER;
 			above.SetActive(false);
 			above.transform.SetParent(go.transform, false);
 			BoxCollider zone = above.AddComponent<BoxCollider>();
@@ -150,6 +155,7 @@ namespace Example
 		static void BuildCusack ()
 		{
 			var go = new GameObject("Cusack", typeof(NetworkIdentity));
+			go.layer = IGNORE_RAYCAST_LAYER;
 			go.SetActive(false);
 			go.transform.position = new Vector3(-1.5f, 0.5f, 2.5f);
 			go.AddComponent<BoxCollider>().isTrigger = true;
