@@ -35,6 +35,7 @@ namespace Example
 			BuildThumbnailCamera();
 			Spawn<ReflectionProbeManager>("ReflectionProbeManager");
 			BuildSettingsWizard();
+			Room.Build();
 		}
 
 		// The room's floor: a box whose top is at height 0, on which bodies come to rest.
@@ -77,6 +78,7 @@ namespace Example
 			camera.AddComponent<PostProcessLayer>();
 			camera.AddComponent<AmplifyOcclusionEffect>();
 			Engine.FillSerializedFields(camera.AddComponent<ObjectGrabber>());
+			Room.BuildDesktopCamera(camera);
 			go.AddComponent<Rigidbody>();
 			CapsuleCollider body = go.AddComponent<CapsuleCollider>();
 			body.center = new Vector3(0f, 0.9f, 0f);
@@ -396,7 +398,7 @@ namespace Example
 		}
 
 		// A child object with the component (a prefab's child while an asset scope is open).
-		static T Child<T> (Transform parent, string name) where T : Component
+		internal static T Child<T> (Transform parent, string name) where T : Component
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent, false);
