@@ -18,6 +18,8 @@ namespace Example
 	public static class Assets
 	{
 		const int BEZEL_LAYER = 8;
+		// The cable plugs' own layer: a plug's trigger pairs with what is on its layer, other plugs.
+		const int CABLE_PLUG_LAYER = 9;
 
 		public static ScriptableObject[] databases;
 		public static GameObject player;
@@ -97,6 +99,8 @@ namespace Example
 			GameObject plug = Engine.CreatePrefab("CablePlug", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HandGrabbable), typeof(CablePlug));
 			plug.GetComponent<Rigidbody>().isKinematic = true;
 			plug.GetComponent<CapsuleCollider>().isTrigger = true;
+			plug.layer = CABLE_PLUG_LAYER;
+			LayerMask.SetLayerName(CABLE_PLUG_LAYER, "CablePlug");
 			plug.AddComponent<LineRenderer>().sharedMaterial = Blank("CableHint");
 			Resources.Register("CablePlug", plug);
 			foreach (string hint in new[] { "PlugHintMale", "PlugHintFemale" })
@@ -160,7 +164,8 @@ namespace Example
 		}
 
 		// A medium socket child (Socket needs its own kinematic body): a small trigger box that
-		// meets the other side's when a cartridge is held to a console's slot.
+		// meets the other side's when a cartridge is held to a console's slot. Its type data is
+		// empty until the socket fills it in, as a prefab file holds an unset string.
 		static void MediaSocket (GameObject owner, Vector3 position, bool isFemale)
 		{
 			GameObject go = Child(owner, "Media_socket", typeof(Socket));
@@ -168,6 +173,7 @@ namespace Example
 			Socket socket = go.GetComponent<Socket>();
 			socket.socketType = global::Socket.SocketType.Media;
 			socket.isFemale = isFemale;
+			socket.typeData = "";
 			Rigidbody body = go.GetComponent<Rigidbody>();
 			body.isKinematic = true;
 			body.useGravity = false;

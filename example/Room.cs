@@ -44,7 +44,7 @@ namespace Example
 
 		public static void Build ()
 		{
-			Spawner("RandomSystemSpawner", new Vector3(-0.6f, 0f, 1.5f), true, 3);
+			Spawner("RandomSystemSpawner", new Vector3(-0.6f, 0f, 1.5f), true, 3).connectedScreen = BuildTelevision();
 			Spawner("RandomSystemSpawner (1)", new Vector3(0.6f, 0f, 1.5f), true, -1);
 			Spawner("RandomGameSpawner", new Vector3(0f, 0f, 1.5f), false, 3);
 			BuildTrashCan();
@@ -89,9 +89,10 @@ namespace Example
 		}
 
 		// A point the start spawns at (the start_spawn setting: 2 consoles, 3 also games): a
-		// console with games of its medium in front of it, a console of another medium without
-		// games (gameCount -1), or only games (system off). The games go to the point's child.
-		static void Spawner (string name, Vector3 position, bool system, int gameCount)
+		// console with games of its medium in front of it (the first point's is cabled to the
+		// room's TV), a console of another medium without games (gameCount -1), or only games
+		// (system off). The games go to the point's child.
+		static RandomSystemSpawner Spawner (string name, Vector3 position, bool system, int gameCount)
 		{
 			var go = new GameObject(name, typeof(NetworkIdentity));
 			go.transform.position = position;
@@ -101,6 +102,15 @@ namespace Example
 			spawner.gameSpawner = new GameObject("gameSpawner").transform;
 			spawner.gameSpawner.SetParent(go.transform, false);
 			spawner.gameSpawner.localPosition = new Vector3(0f, 0f, -0.7f);
+			return spawner;
+		}
+
+		// The room's TV, behind the first point's console, which the spawner cables to it.
+		static GameObject BuildTelevision ()
+		{
+			GameObject tv = Object.Instantiate(InventoryDatabase.GetPrefab("TV"), new Vector3(-0.4f, 0.5f, 3.2f), Quaternion.identity);
+			tv.name = "TV";
+			return tv;
 		}
 
 		// The trash can: a trigger inside it, where a loose item left for a moment is destroyed;
@@ -110,7 +120,7 @@ namespace Example
 		{
 			var go = new GameObject("TrashCan");
 			go.layer = IGNORE_RAYCAST_LAYER;
-			go.transform.position = new Vector3(1.2f, 0f, 1.2f);
+			go.transform.position = new Vector3(2f, 0f, 1.2f);
 			BoxCollider inside = go.AddComponent<BoxCollider>();
 			inside.isTrigger = true;
 			inside.center = new Vector3(0f, 0.25f, 0f);

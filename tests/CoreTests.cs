@@ -13,10 +13,11 @@ namespace MelreRa.Tests
 	{
 		// Settings keeps the file it read at the first start in the process; a test game starts in
 		// a folder of its own, so Settings is made to find and read that folder's file again.
-		internal static Game StartWithSettings (string settings = null)
+		internal static Game StartWithSettings (string settings = null, Action<string> prepare = null)
 		{
 			return new Game(folder =>
 			{
+				prepare?.Invoke(folder);
 				Directory.CreateDirectory(Path.Combine(folder, "Saved Data"));
 				if (settings != null) File.WriteAllText(Path.Combine(folder, "Saved Data", "settings.ini"), settings);
 				foreach (string field in new[] { "_settingsPath", "inited" })

@@ -67,10 +67,12 @@ namespace MelreRa.Tests
 		{
 			Engine.Reset();
 			// The game's statics outlive a game here: the settings file's path is kept from the first
-			// read, the inventory's prefabs by name from the first start, and the quit that ends a game
-			// keeps the cursor from being locked again. The next game finds its own.
+			// read, the inventory's prefabs by name from the first start, the quit that ends a game
+			// keeps the cursor from being locked again, and the start spawner keeps the library it
+			// read until its spawning ends. The next game finds its own.
 			typeof(Settings).GetField("_settingsPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 			typeof(PlayerController).GetField("isQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(RandomSystemSpawner).GetField("inited", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			((IDictionary)typeof(InventoryDatabase).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			Directory.SetCurrentDirectory(m_PreviousFolder);
 			try { Directory.Delete(folder, true); }

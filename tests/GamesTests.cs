@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -54,7 +55,7 @@ namespace MelreRa.Tests
 		}
 
 		// The emulator stand-in (copied beside the tests) where the Retroarch class starts it.
-		static void PlaceEmulator ()
+		internal static void PlaceEmulator ()
 		{
 			Directory.CreateDirectory("Retroarch/cores");
 			string dotnet = Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet";
@@ -64,7 +65,7 @@ namespace MelreRa.Tests
 		}
 
 		// What the emulator printed (its output goes to the log the Retroarch class writes).
-		static string EmulatorOutput ()
+		internal static string EmulatorOutput ()
 		{
 			string[] logs = Directory.GetFiles("Retroarch/temp_cache", "retroarch_*.log");
 			if (logs.Length != 1) return "";
@@ -96,11 +97,101 @@ namespace MelreRa.Tests
 				GameSystem.ControlledSystem = system;
 				InputState.SetKey(KeyCode.Space, true);
 				Assert.True(Game.FramesUntil(() => EmulatorOutput().Contains("command: VRCMD KEYINPUT DOWN 32"), 10));
+				InputState.SetKey(KeyCode.Space, false);
 
 				system.Power(false);
 				Assert.False(system.Retroarch.isRunning);
 				Assert.True(Game.FramesUntil(() => EmulatorOutput().Contains("command: QUIT"), 10));
-				InputState.SetKey(KeyCode.Space, false);
+			}
+		}
+
+		static void Hold (KeyCode key, float seconds)
+		{
+			InputState.SetKey(key, true);
+			Game.PacedFramesUntil(() => false, seconds);
+			InputState.SetKey(key, false);
+			Game.PacedFramesUntil(() => false, 0.05f);
+		}
+
+		// The start with start_spawn 3 and a library of one game, which the spawner puts in the
+		// console cabled to the room's TV; the emulator stand-in in its place. The player turns to
+		// the console (right button held, mouse moved) until the view selects it.
+		static Game StartWithSpawnedConsole (string sidecar, out GameSystem console)
+		{
+			var game = CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			{
+				WriteGame("Games/NES/Alpha.nes", "123456789", sidecar);
+				PlaceEmulator();
+				File.WriteAllText("Retroarch/cores/fceumm_libretro.dll", "core");
+			});
+			InputState.SetKey(KeyCode.Mouse1, true);
+			try
+			{
+				Assert.True(Game.FramesUntil(() => UnityEngine.Object.FindObjectsOfType<GameSystem>().Any(s => s.GameMedium != null)));
+				GameSystem spawned = console = UnityEngine.Object.FindObjectsOfType<GameSystem>().First(s => s.GameMedium != null);
+				Assert.NotNull(console.Screen);
+				InputState.SetAxis("Mouse X", -0.2f);
+				InputState.SetAxis("Mouse Y", -0.31f);
+				Assert.True(Game.PacedFramesUntil(() => SelectableManager.SelectedObject == spawned.gameObject, 5f));
+			}
+			catch
+			{
+				game.Dispose();
+				throw;
+			}
+			finally
+			{
+				InputState.SetAxis("Mouse X", 0f);
+				InputState.SetAxis("Mouse Y", 0f);
+				InputState.SetKey(KeyCode.Mouse1, false);
+			}
+			return game;
+		}
+
+		// Space on the console the start spawned runs its game in the emulator.
+		[Fact]
+		public void SpawnedConsoleRunsItsGameFromTheKeyboard ()
+		{
+			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\n", out GameSystem console))
+			{
+				Hold(KeyCode.Space, 0.1f);
+				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
+				Assert.Contains("content=" + Path.GetFullPath("Games/NES/Alpha.nes") + " mode=local", EmulatorOutput());
+			}
+		}
+
+		// With a light-gun game running and taken control of (a second short Space), the desktop
+		// gun's shot (left button) at the TV's screen sends the emulator the screen point, inside
+		// 0..1; shots beside it send the reload point.
+		[Fact]
+		public void DesktopGunShotAtTheTvReachesTheEmulator ()
+		{
+			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\nlightgun = \"1\"\n", out GameSystem console))
+			{
+				Hold(KeyCode.Space, 0.1f);
+				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
+				Hold(KeyCode.Space, 0.1f);
+				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
+				// The view sweeps right from the console towards the TV behind it, shooting.
+				var onScreen = new Regex(@"VRCMD GUN (0\.\d+|1) (0\.\d+|1)\r?\n");
+				InputState.SetAxis("Mouse X", 0.03f);
+				try
+				{
+					bool hit = false;
+					for (int i = 0; i < 100 && !hit; i++)
+					{
+						InputState.SetKey(KeyCode.Mouse0, i % 2 == 0);
+						hit = Game.PacedFramesUntil(() => onScreen.IsMatch(EmulatorOutput()), 0.05f);
+					}
+					Assert.True(hit);
+					Assert.Contains("command: VRCMD GUN -2 -2", EmulatorOutput());
+				}
+				finally
+				{
+					InputState.SetAxis("Mouse X", 0f);
+					InputState.SetKey(KeyCode.Mouse0, false);
+					GameSystem.ControlledSystem = null;
+				}
 			}
 		}
 	}
