@@ -20,6 +20,11 @@ namespace Example
 		const int BEZEL_LAYER = 8;
 		// The cable plugs' own layer: a plug's trigger pairs with what is on its layer, other plugs.
 		const int CABLE_PLUG_LAYER = 9;
+		// The medium sockets' layers and the one of the colliders a console keeps of an inserted
+		// medium: off the Default layer that the camera's pointer looks at.
+		const int SOCKET_MALE_LAYER = 10;
+		const int SOCKET_FEMALE_LAYER = 11;
+		const int GHOST_SOCKET_COLLIDERS_LAYER = 12;
 
 		public static ScriptableObject[] databases;
 		public static GameObject player;
@@ -69,6 +74,10 @@ namespace Example
 			LayerMask.SetLayerName(BEZEL_LAYER, "Bezel");
 			layers.Bezel = BEZEL_LAYER;
 			layers.LightGunTarget = 1 << BEZEL_LAYER;
+			layers.SocketMale = SOCKET_MALE_LAYER;
+			layers.SocketFemale = SOCKET_FEMALE_LAYER;
+			layers.Sockets = (1 << SOCKET_MALE_LAYER) | (1 << SOCKET_FEMALE_LAYER);
+			layers.GhostSocketColliders = GHOST_SOCKET_COLLIDERS_LAYER;
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
 			curves.name = "GameSystemCurveDatabase";
 			Engine.FillSerializedFields(curves);

@@ -63,6 +63,44 @@ namespace MelreRa.Tests
 			return true;
 		}
 
+		// Turns the view towards the point, as the player does with the right button held and the
+		// mouse moved by the angle left, at the start's pace until done (false after 10 s). With
+		// reach, the player also walks (W) to within it of the point and scrolls the carried item
+		// out to it.
+		public static bool Steer (Func<Vector3> target, Func<bool> done, float reach = 0f)
+		{
+			Transform view = Camera.main.transform;
+			InputState.SetKey(KeyCode.Mouse1, true);
+			try
+			{
+				return PacedFramesUntil(() =>
+				{
+					if (done()) return true;
+					Vector3 to = target() - view.position;
+					float yaw = (Degrees(Math.Atan2(to.x, to.z) - Math.Atan2(view.forward.x, view.forward.z)) + 540f) % 360f - 180f;
+					float pitch = Degrees(Math.Asin(to.normalized.y) - Math.Asin(view.forward.y));
+					InputState.SetAxis("Mouse X", Mathf.Clamp(yaw / 6f, -1f, 1f));
+					InputState.SetAxis("Mouse Y", Mathf.Clamp(pitch / 6f, -1f, 1f));
+					if (reach > 0f)
+					{
+						InputState.SetKey(KeyCode.W, to.magnitude > reach);
+						float held = Vector3.Distance(ObjectGrabber.carriedObject.GetComponent<Rigidbody>().worldCenterOfMass, view.position);
+						InputState.SetAxis("Mouse ScrollWheel", Mathf.Clamp((to.magnitude - held) * 0.2f, -0.05f, 0.05f));
+					}
+					return false;
+				}, 10f);
+			}
+			finally
+			{
+				foreach (string axis in new[] { "Mouse X", "Mouse Y", "Mouse ScrollWheel" }) InputState.SetAxis(axis, 0f);
+				InputState.SetKey(KeyCode.W, false);
+				InputState.SetKey(KeyCode.Mouse1, false);
+				PacedFramesUntil(() => false, 0.05f);
+			}
+		}
+
+		static float Degrees (double radians) { return (float)(radians * 180.0 / Math.PI); }
+
 		public void Dispose ()
 		{
 			Engine.Reset();

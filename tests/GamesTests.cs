@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -124,26 +125,17 @@ namespace MelreRa.Tests
 				PlaceEmulator();
 				File.WriteAllText("Retroarch/cores/fceumm_libretro.dll", "core");
 			});
-			InputState.SetKey(KeyCode.Mouse1, true);
 			try
 			{
 				Assert.True(Game.FramesUntil(() => UnityEngine.Object.FindObjectsOfType<GameSystem>().Any(s => s.GameMedium != null)));
 				GameSystem spawned = console = UnityEngine.Object.FindObjectsOfType<GameSystem>().First(s => s.GameMedium != null);
 				Assert.NotNull(console.Screen);
-				InputState.SetAxis("Mouse X", -0.2f);
-				InputState.SetAxis("Mouse Y", -0.31f);
-				Assert.True(Game.PacedFramesUntil(() => SelectableManager.SelectedObject == spawned.gameObject, 5f));
+				Assert.True(Game.Steer(() => spawned.transform.position, () => SelectableManager.SelectedObject == spawned.gameObject));
 			}
 			catch
 			{
 				game.Dispose();
 				throw;
-			}
-			finally
-			{
-				InputState.SetAxis("Mouse X", 0f);
-				InputState.SetAxis("Mouse Y", 0f);
-				InputState.SetKey(KeyCode.Mouse1, false);
 			}
 			return game;
 		}
@@ -161,8 +153,9 @@ namespace MelreRa.Tests
 		}
 
 		// With a light-gun game running and taken control of (a second short Space), the desktop
-		// gun's shot (left button) at the TV's screen sends the emulator the screen point, inside
-		// 0..1; shots beside it send the reload point.
+		// gun's shot (left button) with the view on the TV's screen sends the emulator the screen
+		// point the gun (held beside the view) hits, inside 0..1; a shot beside the screen sends
+		// the reload point.
 		[Fact]
 		public void DesktopGunShotAtTheTvReachesTheEmulator ()
 		{
@@ -172,24 +165,23 @@ namespace MelreRa.Tests
 				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
 				Hold(KeyCode.Space, 0.1f);
 				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
-				// The view sweeps right from the console towards the TV behind it, shooting.
-				var onScreen = new Regex(@"VRCMD GUN (0\.\d+|1) (0\.\d+|1)\r?\n");
-				InputState.SetAxis("Mouse X", 0.03f);
 				try
 				{
-					bool hit = false;
-					for (int i = 0; i < 100 && !hit; i++)
-					{
-						InputState.SetKey(KeyCode.Mouse0, i % 2 == 0);
-						hit = Game.PacedFramesUntil(() => onScreen.IsMatch(EmulatorOutput()), 0.05f);
-					}
-					Assert.True(hit);
-					Assert.Contains("command: VRCMD GUN -2 -2", EmulatorOutput());
+					// A shot beside the screen (at the console) sends the reload point.
+					Hold(KeyCode.Mouse0, 0.05f);
+					Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("command: VRCMD GUN -2 -2"), 5f));
+					// The view turns to the middle of the TV's screen, behind the console.
+					Transform screen = console.Screen.transform.Find("screen_mesh");
+					Transform view = Camera.main.transform;
+					Assert.True(Game.Steer(() => screen.position, () => Vector3.Dot(view.forward, (screen.position - view.position).normalized) > 0.9999f));
+					Hold(KeyCode.Mouse0, 0.05f);
+					Match shot = null;
+					Assert.True(Game.PacedFramesUntil(() => (shot = Regex.Match(EmulatorOutput(), @"VRCMD GUN ([\d.]+) ([\d.]+)\r?\n")).Success, 5f));
+					Assert.InRange(float.Parse(shot.Groups[1].Value, CultureInfo.InvariantCulture), 0f, 1f);
+					Assert.InRange(float.Parse(shot.Groups[2].Value, CultureInfo.InvariantCulture), 0f, 1f);
 				}
 				finally
 				{
-					InputState.SetAxis("Mouse X", 0f);
-					InputState.SetKey(KeyCode.Mouse0, false);
 					GameSystem.ControlledSystem = null;
 				}
 			}

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Mirror;
 using UnityEngine;
@@ -200,27 +201,16 @@ namespace MelreRa.Tests
 			}
 		}
 
-		// An item resting in the trash can is shrunk away and unspawned, but not while the player
-		// carries it.
+		// An item resting in the room's trash can is shrunk away and unspawned, but not while the
+		// player carries it.
 		[Fact]
 		public void ItemLeftInTheTrashCanIsDestroyed ()
 		{
 			using (new Game())
 			{
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
-				// The can: a trigger inside it and its bottom, whose top is at height 0.
-				var trash = new GameObject("TrashCan", typeof(BoxCollider), typeof(TrashCan));
-				trash.transform.position = new Vector3(5f, 0f, 5f);
-				var inside = trash.GetComponent<BoxCollider>();
-				inside.isTrigger = true;
-				inside.center = new Vector3(0f, 0.6f, 0f);
-				inside.size = new Vector3(1.2f, 1.2f, 1.2f);
-				var bottom = new GameObject("Bottom", typeof(BoxCollider)).GetComponent<BoxCollider>();
-				bottom.transform.SetParent(trash.transform, false);
-				bottom.center = new Vector3(0f, -0.05f, 0f);
-				bottom.size = new Vector3(1.2f, 0.1f, 1.2f);
 				Rigidbody box = Spawn<Rigidbody>(InventoryDatabase.GetPrefab("Box"));
-				box.position = new Vector3(5f, 0.6f, 5f);
+				box.position = Object.FindObjectOfType<TrashCan>().transform.position + Vector3.up * 0.5f;
 				uint netId = box.GetComponent<NetworkIdentity>().netId;
 
 				ObjectGrabber.carriedObject = box.gameObject;
@@ -235,6 +225,44 @@ namespace MelreRa.Tests
 				}
 				Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
 				Assert.False(NetworkIdentity.spawned.ContainsKey(netId));
+			}
+		}
+
+		// With start_spawn 3, the player looks at a cartridge the start put on the floor, takes it
+		// with X, turns and walks to the empty console's slot (the right button held, the mouse
+		// moved, W, the wheel) until the slot is ready for it, and lets go with X: the console
+		// takes it as its medium.
+		[Fact]
+		public void CartridgeCarriedIntoAConsoleSlotIsInserted ()
+		{
+			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+				File.WriteAllText("Games/NES/Beta.nes", "beta");
+			}))
+			{
+				GameSystem Empty () => Object.FindObjectsOfType<GameSystem>().FirstOrDefault(s => s.GameSocket != null && s.GameMedium == null);
+				GameMedium Loose () => Object.FindObjectsOfType<GameMedium>().FirstOrDefault(m => m.transform.parent == null && m.game.media == "NES");
+				Assert.True(Game.FramesUntil(() => Empty() != null && Loose() != null));
+				GameSystem console = Empty();
+				GameMedium cartridge = Loose();
+				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+				Assert.True(Game.Steer(() => cartridge.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == cartridge.gameObject));
+				Hold(KeyCode.X, 2);
+				Assert.Same(cartridge.gameObject, ObjectGrabber.carriedObject);
+				try
+				{
+					Transform slot = console.GameSocket.transform;
+					Assert.True(Game.Steer(() => slot.position + Vector3.up * 0.06f, () => console.GameSocket.ReadyCollider != null, 0.5f));
+					Hold(KeyCode.X, 2);
+					Assert.True(Game.PacedFramesUntil(() => console.GameMedium == cartridge, 2f));
+					Assert.Same(slot, cartridge.transform.parent);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
 			}
 		}
 	}
