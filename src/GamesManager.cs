@@ -33,6 +33,7 @@ public static class GamesManager
     private static volatile Library library = new Library();
     private static volatile bool isReady;
     private static int scanId;
+    private static Task scan;
     /// <summary>
     /// The CRCs (8 hex digits) of each netplay peer's library, by player index.
     /// </summary>
@@ -58,7 +59,7 @@ public static class GamesManager
         // A scan still running from an earlier start is dropped when it ends.
         int id = Interlocked.Increment(ref scanId);
         string root = Path.GetFullPath(LibraryFolder);
-        Task.Run(() =>
+        scan = Task.Run(() =>
         {
             Library scanned;
             try
@@ -192,8 +193,13 @@ public static class GamesManager
         return key.Length == 0 || key == "00000000" || key == "DETECT" ? null : key;
     }
 
+    /// <summary>
+    /// The library's media once the scan the start began has ended: the start spawner asks in
+    /// the room's first frame.
+    /// </summary>
     public static IEnumerable<string> FindScannedMedia()
     {
+        scan.Wait();
         return library.media.Keys.ToList();
     }
 

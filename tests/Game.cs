@@ -105,12 +105,15 @@ namespace MelreRa.Tests
 		{
 			Engine.Reset();
 			// The game's statics outlive a game here: the settings file's path is kept from the first
-			// read, the inventory's prefabs by name from the first start, the quit that ends a game
-			// keeps the cursor from being locked again, and the start spawner keeps the library it
-			// read until its spawning ends. The next game finds its own.
+			// read, the inventory's prefabs by name from the first start, the cursor's lock and the
+			// quit that ends a game (which keeps it from being locked again), the start spawner keeps the library it read
+			// until its spawning ends, and the inventory builds its pages at its first showing. The
+			// next game finds its own.
 			typeof(Settings).GetField("_settingsPath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-			typeof(PlayerController).GetField("isQuitting", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			foreach (string field in new[] { "isQuitting", "isCursorLocked", "isCursorTempLocked", "autoLocked", "lockButton" })
+				typeof(PlayerController).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(RandomSystemSpawner).GetField("inited", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			InventoryMenu.ReloadInventory();
 			((IDictionary)typeof(InventoryDatabase).GetField("dictionary", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 			Directory.SetCurrentDirectory(m_PreviousFolder);
 			try { Directory.Delete(folder, true); }
