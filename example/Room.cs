@@ -105,10 +105,11 @@ namespace Example
 			return spawner;
 		}
 
-		// The room's TV, behind the first point's console, which the spawner cables to it.
+		// The room's TV, behind the spawn points, which the spawner cables to the first point's
+		// console.
 		static GameObject BuildTelevision ()
 		{
-			GameObject tv = Object.Instantiate(InventoryDatabase.GetPrefab("TV"), new Vector3(-0.4f, 0.5f, 3.2f), Quaternion.identity);
+			GameObject tv = Object.Instantiate(InventoryDatabase.GetPrefab("TV"), new Vector3(0f, 0.5f, 2.6f), Quaternion.identity);
 			tv.name = "TV";
 			return tv;
 		}

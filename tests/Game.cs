@@ -65,7 +65,7 @@ namespace MelreRa.Tests
 
 		// Turns the view towards the point, as the player does with the right button held and the
 		// mouse moved by the angle left, at the start's pace until done (false after 10 s). With
-		// reach, the player also walks (W) to within it of the point and scrolls the carried item
+		// reach, the player also walks (W) to within it of the point and scrolls a carried item
 		// out to it.
 		public static bool Steer (Func<Vector3> target, Func<bool> done, float reach = 0f)
 		{
@@ -81,9 +81,9 @@ namespace MelreRa.Tests
 					float pitch = Degrees(Math.Asin(to.normalized.y) - Math.Asin(view.forward.y));
 					InputState.SetAxis("Mouse X", Mathf.Clamp(yaw / 6f, -1f, 1f));
 					InputState.SetAxis("Mouse Y", Mathf.Clamp(pitch / 6f, -1f, 1f));
-					if (reach > 0f)
+					if (reach > 0f) InputState.SetKey(KeyCode.W, to.magnitude > reach);
+					if (reach > 0f && ObjectGrabber.carriedObject != null)
 					{
-						InputState.SetKey(KeyCode.W, to.magnitude > reach);
 						float held = Vector3.Distance(ObjectGrabber.carriedObject.GetComponent<Rigidbody>().worldCenterOfMass, view.position);
 						InputState.SetAxis("Mouse ScrollWheel", Mathf.Clamp((to.magnitude - held) * 0.2f, -0.05f, 0.05f));
 					}

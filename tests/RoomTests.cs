@@ -228,6 +228,30 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// On the desktop a cable is plugged by pointing: F on the console the start spawned without
+		// a screen picks its A/V plug, F on the room's TV (walked to within reach) plugs it in
+		// there, taking the TV from the console the start had cabled to it.
+		[Fact]
+		public void ConsoleIsCabledToTheTvByPointingWithF ()
+		{
+			using (CoreTests.StartWithSettings("start_spawn = \"2\"\r\nrandom_events = \"0\"", folder =>
+			{
+				Directory.CreateDirectory("Games/NES");
+				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Count(s => s.GameSocket != null) == 2));
+				GameSystem console = Object.FindObjectsOfType<GameSystem>().First(s => s.GameSocket != null && s.Screen == null);
+				ScreenController tv = Object.FindObjectOfType<ScreenController>();
+				Assert.True(Game.Steer(() => console.transform.position, () => SelectableManager.SelectedObject == console.gameObject));
+				Hold(KeyCode.F, 2);
+				Assert.Single(CablePlug.ManualSelectedPlugs);
+				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
+				Hold(KeyCode.F, 2);
+				Assert.True(Game.FramesUntil(() => console.Screen == tv.gameObject && tv.connectedGameSystem == console));
+			}
+		}
+
 		// With start_spawn 3, the player looks at a cartridge the start put on the floor, takes it
 		// with X, turns and walks to the empty console's slot (the right button held, the mouse
 		// moved, W, the wheel) until the slot is ready for it, and lets go with X: the console
