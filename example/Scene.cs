@@ -285,7 +285,7 @@ namespace Example
 				Button load = row.Find("buttonsPanel/loadButton").GetComponent<Button>();
 				InteractableUIController dimmer = load.gameObject.AddComponent<InteractableUIController>();
 				dimmer.selectables.Add(load);
-				dimmer.texts.Add(load.GetComponentInChildren<Text>());
+				dimmer.texts.Add(load.GetComponentInChildren<Text>(true));
 			}
 			return menu;
 		}
