@@ -11,7 +11,7 @@ namespace MelreRa.Tests
 {
 	public class GamesTests
 	{
-		static void WriteGame (string path, string content, string sidecar)
+		internal static void WriteGame (string path, string content, string sidecar)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			File.WriteAllText(path, content);

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -87,8 +86,7 @@ namespace MelreRa.Tests
 		{
 			using (new Game(folder =>
 			{
-				Directory.CreateDirectory("Games/NES");
-				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
 			}))
 			{
 				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
@@ -134,8 +132,7 @@ namespace MelreRa.Tests
 			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
 			using (new Game(folder =>
 			{
-				Directory.CreateDirectory("Games/NES");
-				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
 			}))
 			{
 				Assert.True(Game.FramesUntil(() => GamesManager.IsReady));

@@ -236,8 +236,7 @@ namespace MelreRa.Tests
 		{
 			using (CoreTests.StartWithSettings("start_spawn = \"2\"\r\nrandom_events = \"0\"", folder =>
 			{
-				Directory.CreateDirectory("Games/NES");
-				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
 			}))
 			{
 				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Count(s => s.GameSocket != null) == 2));
@@ -261,9 +260,8 @@ namespace MelreRa.Tests
 		{
 			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
 			{
-				Directory.CreateDirectory("Games/NES");
-				File.WriteAllText("Games/NES/Alpha.nes", "alpha");
-				File.WriteAllText("Games/NES/Beta.nes", "beta");
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
+				GamesTests.WriteGame("Games/NES/Beta.nes", "beta", null);
 			}))
 			{
 				GameSystem Empty () => Object.FindObjectsOfType<GameSystem>().FirstOrDefault(s => s.GameSocket != null && s.GameMedium == null);
