@@ -152,6 +152,29 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// In control of the running console (a second short Space), a key reaches the emulator: the
+		// TV it is cabled to receives the emulator's picture, which lets the keys through.
+		[Fact]
+		public void KeyInControlOfTheSpawnedConsoleReachesTheEmulator ()
+		{
+			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\n", out GameSystem console))
+			{
+				Hold(KeyCode.Space, 0.1f);
+				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
+				Hold(KeyCode.Space, 0.1f);
+				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
+				try
+				{
+					Hold(KeyCode.Return, 0.05f);
+					Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("command: VRCMD KEYINPUT DOWN 13"), 5f));
+				}
+				finally
+				{
+					GameSystem.ControlledSystem = null;
+				}
+			}
+		}
+
 		// With a light-gun game running and taken control of (a second short Space), the desktop
 		// gun's shot (left button) with the view on the TV's screen sends the emulator the screen
 		// point the gun (held beside the view) hits, inside 0..1; a shot beside the screen sends

@@ -3,7 +3,11 @@
 // --appendconfig <file|file...>, --host, --connect <address>, --port <n>, --nick <name>; other
 // flags are ignored), prints what it was asked to run, then listens on 127.0.0.1 on the UDP
 // command port (network_cmd_port in the appended config, default 55355), prints each command it
-// receives, and exits when it receives QUIT.
+// receives, and exits when it receives QUIT. While it listens it announces a Spout sender of a
+// 640x480 picture (none is drawn) under spout_sender_name from the appended config, as a file of
+// that name in the "spout-senders" folder of the system's temp folder holding "<pid> <width>
+// <height>" (the Spout stand-in's format); the file is deleted when it quits, and a killed
+// emulator's file is passed over by its pid.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -121,18 +125,36 @@ namespace RetroarchStandIn
 				return 1;
 			}
 
+			string sender = null;
+			if (config.TryGetValue("spout_sender_name", out string senderName) && senderName.Length > 0)
+			{
+				sender = Path.Combine(Path.GetTempPath(), "spout-senders", senderName);
+				Directory.CreateDirectory(Path.GetDirectoryName(sender));
+				File.WriteAllText(sender, Environment.ProcessId + " 640 480");
+			}
+
 			using (socket)
 			{
 				Print("listening on udp " + commandPort);
 				IPEndPoint from = new IPEndPoint(IPAddress.Any, 0);
-				while (true)
+				try
 				{
-					byte[] data = socket.Receive(ref from);
-					string text = Encoding.UTF8.GetString(data).TrimEnd('\r', '\n', '\0');
-					Print("command: " + text);
-					if (text.Trim() == "QUIT")
+					while (true)
 					{
-						return 0;
+						byte[] data = socket.Receive(ref from);
+						string text = Encoding.UTF8.GetString(data).TrimEnd('\r', '\n', '\0');
+						Print("command: " + text);
+						if (text.Trim() == "QUIT")
+						{
+							return 0;
+						}
+					}
+				}
+				finally
+				{
+					if (sender != null)
+					{
+						File.Delete(sender);
 					}
 				}
 			}
