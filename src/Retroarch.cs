@@ -440,7 +440,9 @@ public class Retroarch : MonoBehaviour
         }
         catch (SocketException)
         {
-            // Nothing listens yet or any more; the command is lost as any datagram may be.
+            // The refusal of an earlier command (nothing listened then) is reported by this send,
+            // which then sent nothing: it is sent once more.
+            try { socket.Send(data, data.Length); } catch (SocketException) { }
         }
     }
 
