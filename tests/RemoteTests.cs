@@ -72,8 +72,8 @@ namespace MelreRa.Tests
 			}))
 			{
 				Manager<RemoteTextureManager>();
+				// The room's poster asks for it.
 				string source = "Custom\\Posters\\poster";
-				RemoteTextureManager.GetRemoteTexture(source);
 				Vector4 uv = new Vector4(1, 1, 0, 0);
 				Assert.True(Game.FramesUntil(() =>
 				{
