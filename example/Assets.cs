@@ -138,8 +138,43 @@ namespace Example
 			Set(labels.GetComponent<LabelTextRendererManager>(), "genericCart", LabelText("GenericCartLabel"));
 			Resources.Register("LabelTextRenderers/LabelTextRendererManager", labels);
 
-			Resources.Register("Animations/GameSystemState/GameSystemAnimator", new RuntimeAnimatorController { name = "GameSystemAnimator" });
+			Resources.Register("Animations/GameSystemState/GameSystemAnimator", GameSystemAnimator());
 			Resources.Register("Physic Materials/No Bounce", new PhysicMaterial { name = "No Bounce" });
+		}
+
+		// The consoles' animator controller (GameSystemState): its layers in the order of that
+		// class's Layer enum (Power, Reset, Remove, Lid, Insertion), its states named as its State
+		// enum (and Close, the shut lid), driven by what it sets (bools On and Open; triggers Reset,
+		// Remove, Insert, InsertSkip, RemoveSkip, Idle). A state with a clip plays a blank
+		// "<name>_Empty" one, which GameSystemState's override replaces with the console's own.
+		static RuntimeAnimatorController GameSystemAnimator ()
+		{
+			var controller = new RuntimeAnimatorController { name = "GameSystemAnimator" };
+			// Power: off until On is set, on until it is cleared.
+			controller.layers.Add(new[] { AnimatorState("Off", true, To("On", "On")), AnimatorState("On", true, To("Off", "On", true)) });
+			// Reset and removal: idle until their trigger, then their clip once.
+			controller.layers.Add(new[] { AnimatorState("Idle", false, To("Reset", "Reset")), AnimatorState("Reset", true, To("Idle", null)) });
+			controller.layers.Add(new[] { AnimatorState("Idle", false, To("Remove", "Remove")), AnimatorState("Remove", true, To("Idle", null)) });
+			// Lid: shut until Open is set, open until it is cleared.
+			controller.layers.Add(new[] { AnimatorState("Close", true, To("Open", "Open")), AnimatorState("Open", true, To("Close", "Open", true)) });
+			// Insertion: from any state each of its triggers goes to the state of that name; Insert
+			// plays its clip, the others (the medium in or out at once, or left as it is) have none.
+			RuntimeAnimatorController.Transition[] any = { To("Idle", "Idle"), To("Insert", "Insert"), To("InsertSkip", "InsertSkip"), To("RemoveSkip", "RemoveSkip") };
+			controller.layers.Add(new[] { AnimatorState("Idle", false, any), AnimatorState("Insert", true, any), AnimatorState("InsertSkip", false, any), AnimatorState("RemoveSkip", false, any) });
+			return controller;
+		}
+
+		// A state of that name, with its blank clip or none, and its transitions.
+		static RuntimeAnimatorController.State AnimatorState (string name, bool clip, params RuntimeAnimatorController.Transition[] transitions)
+		{
+			return new RuntimeAnimatorController.State { name = name, motion = clip ? new AnimationClip { name = name + "_Empty" } : null, transitions = transitions };
+		}
+
+		// A transition to the destination while the condition (a bool or trigger) holds, or when it is
+		// false; with no condition, at the end of the state's clip.
+		static RuntimeAnimatorController.Transition To (string destination, string condition, bool whenFalse = false)
+		{
+			return new RuntimeAnimatorController.Transition { destination = destination, condition = condition, whenFalse = whenFalse };
 		}
 
 		// A TV (InventoryDatabase Screens): a grabbable body with its screen (a quad the screen

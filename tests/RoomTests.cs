@@ -1,7 +1,9 @@
 using System.Collections;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Mirror;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -248,6 +250,38 @@ namespace MelreRa.Tests
 				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
 				Hold(KeyCode.F, 2);
 				Assert.True(Game.FramesUntil(() => console.Screen == tv.gameObject && tv.connectedGameSystem == console));
+			}
+		}
+
+		// Space on the console the start spawned (start_spawn 3) runs its game; Space held on the
+		// running console powers it off: the emulator is sent QUIT and ends (its command port is
+		// free again).
+		[Fact]
+		public void HoldingSpaceOnARunningConsoleQuitsItsEmulator ()
+		{
+			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			{
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", "core = \"fceumm_libretro\"\n");
+				GamesTests.PlaceEmulator();
+				File.WriteAllText("Retroarch/cores/fceumm_libretro.dll", "core");
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Any(s => s.GameMedium != null)));
+				GameSystem console = Object.FindObjectsOfType<GameSystem>().First(s => s.GameMedium != null);
+				Assert.True(Game.Steer(() => console.transform.position, () => SelectableManager.SelectedObject == console.gameObject));
+				Hold(KeyCode.Space, 2);
+				Match port = null;
+				Assert.True(Game.PacedFramesUntil(() => (port = Regex.Match(GamesTests.EmulatorOutput(), @"listening on udp (\d+)")).Success, 20));
+
+				InputState.SetKey(KeyCode.Space, true);
+				Assert.True(Game.PacedFramesUntil(() => GamesTests.EmulatorOutput().Contains("command: QUIT"), 3));
+				InputState.SetKey(KeyCode.Space, false);
+				Assert.True(Game.PacedFramesUntil(() =>
+				{
+					try { new UdpClient(int.Parse(port.Groups[1].Value)).Dispose(); }
+					catch (SocketException) { return false; }
+					return true;
+				}, 5));
 			}
 		}
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.AnimationClip (the Unity engine is not on this machine): a clip keeps the
-// curves set on it; nothing plays it.
+// curves set on it and gives its length (the animator's state times are taken over it); nothing
+// plays it.
 using System;
 using System.Collections.Generic;
 
@@ -10,6 +11,18 @@ namespace UnityEngine
 		readonly List<(string path, Type type, string property, AnimationCurve curve)> m_Curves = new List<(string, Type, string, AnimationCurve)>();
 
 		public float frameRate { get; set; } = 60f;
+
+		// The time of the last key of its longest curve, 0 without keys.
+		public float length
+		{
+			get
+			{
+				float length = 0f;
+				foreach ((string, Type, string, AnimationCurve curve) c in m_Curves)
+					if (c.curve.length > 0) length = Mathf.Max(length, c.curve[c.curve.length - 1].time);
+				return length;
+			}
+		}
 
 		public void SetCurve (string relativePath, Type type, string propertyName, AnimationCurve curve)
 		{

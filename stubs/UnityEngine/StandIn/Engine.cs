@@ -1,9 +1,9 @@
 // Part of the Unity engine stand-in (the engine is not on this machine): the player loop that Unity
 // would run. It keeps the live objects, calls the lifecycle messages (Awake, OnEnable, Start,
 // Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationQuit), resumes coroutines,
-// destroys objects at the end of the frame, clones hierarchies for Instantiate and reloads the
-// scene through the builder the start gives it. An exception in one callback is logged and the
-// frame goes on.
+// updates the animators, destroys objects at the end of the frame, clones hierarchies for
+// Instantiate and reloads the scene through the builder the start gives it. An exception in one
+// callback is logged and the frame goes on.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -567,9 +567,9 @@ namespace UnityEngine.StandIn
 		}
 
 		// Runs one frame: FixedUpdate steps (each followed by the physics step), Start, Update,
-		// coroutines, LateUpdate, the destroys (after the Update loop and before rendering, as Unity
-		// documents), the cameras' render callbacks, the end of frame and what it destroyed, and a
-		// pending scene load.
+		// coroutines, the animators' update, LateUpdate, the destroys (after the Update loop and
+		// before rendering, as Unity documents), the cameras' render callbacks, the end of frame and
+		// what it destroyed, and a pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -611,6 +611,8 @@ namespace UnityEngine.StandIn
 			RunPendingStarts();
 			Call("Update");
 			Coroutines.Resume(null);
+			foreach (Animator animator in FindObjects(typeof(Animator), false))
+				if (animator.isActiveAndEnabled) animator.Step(Time.deltaTime);
 			Call("LateUpdate");
 			try { afterLateUpdate?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
