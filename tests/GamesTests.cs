@@ -117,7 +117,7 @@ namespace MelreRa.Tests
 		// The start with start_spawn 3 and a library of one game, which the spawner puts in the
 		// console cabled to the room's TV; the emulator stand-in in its place. The player turns to
 		// the console (right button held, mouse moved) until the view selects it.
-		static Game StartWithSpawnedConsole (string sidecar, out GameSystem console)
+		internal static Game StartWithSpawnedConsole (string sidecar, out GameSystem console)
 		{
 			var game = CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
 			{

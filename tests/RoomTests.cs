@@ -259,16 +259,8 @@ namespace MelreRa.Tests
 		[Fact]
 		public void HoldingSpaceOnARunningConsoleQuitsItsEmulator ()
 		{
-			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			using (GamesTests.StartWithSpawnedConsole("core = \"fceumm_libretro\"\n", out GameSystem console))
 			{
-				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", "core = \"fceumm_libretro\"\n");
-				GamesTests.PlaceEmulator();
-				File.WriteAllText("Retroarch/cores/fceumm_libretro.dll", "core");
-			}))
-			{
-				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Any(s => s.GameMedium != null)));
-				GameSystem console = Object.FindObjectsOfType<GameSystem>().First(s => s.GameMedium != null);
-				Assert.True(Game.Steer(() => console.transform.position, () => SelectableManager.SelectedObject == console.gameObject));
 				Hold(KeyCode.Space, 2);
 				Match port = null;
 				Assert.True(Game.PacedFramesUntil(() => (port = Regex.Match(GamesTests.EmulatorOutput(), @"listening on udp (\d+)")).Success, 20));
