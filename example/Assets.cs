@@ -81,9 +81,17 @@ namespace Example
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
 			curves.name = "GameSystemCurveDatabase";
 			Engine.FillSerializedFields(curves);
+			// The TV's switch animations (ScreenController), over the switch time (0 to 1): turning on
+			// goes straight from 0 to full, turning off back to 0. Full is 1 for the brightness and
+			// the light (which also sets the sound's level), and 0.01 for the stretch, which the code
+			// takes times 100 to the overscan, the stretch that a picture sets.
+			AnimationCurve Line (float from, float to) => new AnimationCurve(new Keyframe(0f, from, to - from, to - from), new Keyframe(1f, to, to - from, to - from));
 			var tvCurves = ScriptableObject.CreateInstance<TVCurves>();
 			tvCurves.name = "TVCurves";
-			Engine.FillSerializedFields(tvCurves);
+			tvCurves.turnOnBrightness = tvCurves.turnOnLight = Line(0f, 1f);
+			tvCurves.turnOnX = tvCurves.turnOnY = Line(0f, 0.01f);
+			tvCurves.turnOffBrightness = tvCurves.turnOffLight = Line(1f, 0f);
+			tvCurves.turnOffX = tvCurves.turnOffY = Line(0.01f, 0f);
 			Resources.Register("Curves/TVCurves", tvCurves);
 			databases = new ScriptableObject[] { inventory, systems, media, layers, curves };
 

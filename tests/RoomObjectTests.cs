@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Mirror;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace MelreRa.Tests
@@ -37,6 +38,24 @@ namespace MelreRa.Tests
 				Assert.Equal(new Vector2(0.6f, 1.5f), new Vector2(consoles[1].transform.position.x, consoles[1].transform.position.z));
 				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
 				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
+			}
+		}
+
+		// The room's TV, looked at and turned on with C, ends its switch animation giving its full
+		// light.
+		[Fact]
+		public void TvTurnedOnWithCEndsAtFullLight ()
+		{
+			using (new Game())
+			{
+				ScreenController tv = Object.FindObjectOfType<ScreenController>();
+				// In the first seconds after a room loads the animation is skipped.
+				Assert.True(Game.FramesUntil(() => !NetworkPlayer.JustLoadedLevel));
+				Assert.True(Game.Steer(() => tv.transform.position, () => SelectableManager.SelectedObject == tv.gameObject, 1.5f));
+				InputState.SetKey(KeyCode.C, true);
+				Game.Frames(1);
+				InputState.SetKey(KeyCode.C, false);
+				Assert.True(Game.PacedFramesUntil(() => tv.tvOn && tv.LightIntensity == 1f, 2f));
 			}
 		}
 
