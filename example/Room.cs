@@ -53,7 +53,7 @@ namespace Example
 			BuildVCR();
 			BuildCusack();
 			BuildSkateboard();
-			Scene.Spawn<PS2LogoRotator>("PS2LogoRotator");
+			BuildPS2();
 			BuildPoster();
 			BuildCustomMaterial();
 		}
@@ -176,24 +176,46 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		// The skateboard: a loose body whose four wheels spin as it rolls.
+		// The skateboard: a room item the player carries and throws (a networked body, selectable),
+		// whose wheels, on the box's middle plane, spin about their axles (their z) as it rolls
+		// along its length; they turn freely, so the board slides with little friction.
 		static void BuildSkateboard ()
 		{
 			var go = new GameObject("Skateboard");
 			go.SetActive(false);
-			go.transform.position = new Vector3(1.2f, 0f, 0.5f);
-			BoxCollider board = go.AddComponent<BoxCollider>();
-			board.center = new Vector3(0f, 0.02f, 0f);
+			go.transform.position = new Vector3(1.2f, 0.02f, 0.5f);
+			foreach (System.Type type in new[] { typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable) })
+				go.AddComponent(type);
+			BoxCollider board = go.GetComponent<BoxCollider>();
 			board.size = new Vector3(0.2f, 0.04f, 0.8f);
+			board.sharedMaterial = new PhysicMaterial { name = "Wheels", dynamicFriction = 0.2f, frictionCombine = PhysicMaterialCombine.Minimum };
 			Skateboard skateboard = go.AddComponent<Skateboard>();
-			skateboard.rigidbody = go.AddComponent<Rigidbody>();
+			skateboard.rigidbody = go.GetComponent<Rigidbody>();
 			skateboard.wheels = new Transform[4];
 			for (int i = 0; i < skateboard.wheels.Length; i++)
 			{
 				skateboard.wheels[i] = new GameObject("wheel " + i).transform;
 				skateboard.wheels[i].SetParent(go.transform, false);
-				skateboard.wheels[i].localPosition = new Vector3(i % 2 == 0 ? -0.08f : 0.08f, 0.02f, i < 2 ? 0.3f : -0.3f);
+				skateboard.wheels[i].localPosition = new Vector3(i % 2 == 0 ? -0.08f : 0.08f, 0f, i < 2 ? 0.3f : -0.3f);
+				skateboard.wheels[i].localRotation = Quaternion.Euler(0f, 90f, 0f);
 			}
+			go.SetActive(true);
+		}
+
+		// The PS2 logo: a room item (a networked body, selectable, lying flat) whose rotator turns
+		// its logo child upright while the item lies flat, and a quarter turn once it stands on its
+		// side (its right side down), so that the logo still reads.
+		static void BuildPS2 ()
+		{
+			var go = new GameObject("PS2");
+			go.SetActive(false);
+			go.transform.position = new Vector3(-1.2f, 0.04f, 0.5f);
+			foreach (System.Type type in new[] { typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable) })
+				go.AddComponent(type);
+			go.GetComponent<BoxCollider>().size = new Vector3(0.3f, 0.08f, 0.18f);
+			PS2LogoRotator rotator = go.AddComponent<PS2LogoRotator>();
+			rotator.logo = Scene.Child<Transform>(go.transform, "logo");
+			rotator.logo.localPosition = new Vector3(0.1f, 0f, -0.09f);
 			go.SetActive(true);
 		}
 

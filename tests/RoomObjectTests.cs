@@ -59,6 +59,51 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// The start's skateboard, taken with X, turned with the view to face ahead and thrown with Z
+		// (along the view, so along its length), lands and rolls on along the floor, its wheels
+		// turning as it goes.
+		[Fact]
+		public void ThrownSkateboardRollsTurningItsWheels ()
+		{
+			using (new Game())
+			{
+				Skateboard board = Object.FindObjectOfType<Skateboard>();
+				Transform view = Camera.main.transform;
+				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+				Assert.True(Game.Steer(() => board.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == board.gameObject, 1.2f));
+				InputState.SetKey(KeyCode.X, true);
+				Game.Frames(2);
+				InputState.SetKey(KeyCode.X, false);
+				Game.Frames(1);
+				Assert.Same(board.gameObject, ObjectGrabber.carriedObject);
+				try
+				{
+					Vector3 ahead = view.position + new Vector3(0f, -1f, 3f);
+					Assert.True(Game.Steer(() => ahead, () => Vector3.Dot(view.forward, (ahead - view.position).normalized) > 0.999f));
+					InputState.SetKey(KeyCode.Z, true);
+					Game.Frames(1);
+					InputState.SetKey(KeyCode.Z, false);
+					Assert.Null(ObjectGrabber.carriedObject);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+				Assert.True(Game.PacedFramesUntil(() => board.transform.position.y < 0.03f, 2f));
+				// The frames, on its first metre along the floor, in which a wheel turns.
+				Vector3 landed = board.transform.position;
+				Quaternion wheel = board.wheels[0].localRotation;
+				int turning = 0;
+				Assert.True(Game.PacedFramesUntil(() =>
+				{
+					if (Quaternion.Angle(wheel, board.wheels[0].localRotation) > 1f) turning++;
+					wheel = board.wheels[0].localRotation;
+					return board.transform.position.z - landed.z > 1f;
+				}, 2f));
+				Assert.True(turning > 10);
+			}
+		}
+
 		// The player's image Custom\Posters\poster is resized by the host and, once it hosts (its
 		// web server runs), served to the room's poster, whose material shows it 512 pixels square.
 		[Fact]

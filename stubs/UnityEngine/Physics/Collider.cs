@@ -2,11 +2,37 @@
 // (the Unity engine is not on this machine): the shapes keep their settings, and bounds is the
 // world-space box around the shape as the transform places it. That box is what the physics
 // stand-in (Physics.cs) queries and overlaps; a mesh collider also gives the texture coordinate
-// at a hit.
+// at a hit. A material's dynamic friction, combined as Unity documents, slows a body sliding on a
+// floor.
 namespace UnityEngine
 {
+	public enum PhysicMaterialCombine { Average = 0, Multiply = 1, Minimum = 2, Maximum = 3 }
+
+	// Unity's defaults: friction 0.6, averaged with the other surface's.
 	public class PhysicMaterial : Object
 	{
+		public float dynamicFriction { get; set; } = 0.6f;
+
+		public PhysicMaterialCombine frictionCombine { get; set; }
+
+		static readonly PhysicMaterial s_Default = new PhysicMaterial();
+
+		// The friction between two touching surfaces (a collider without a material has the
+		// defaults). Where their combine modes differ, the higher of Average < Minimum < Multiply <
+		// Maximum is used.
+		internal static float Friction (PhysicMaterial a, PhysicMaterial b)
+		{
+			a = a ?? s_Default;
+			b = b ?? s_Default;
+			int Rank (PhysicMaterialCombine mode) => mode == PhysicMaterialCombine.Minimum ? 1 : mode == PhysicMaterialCombine.Multiply ? 2 : mode == PhysicMaterialCombine.Maximum ? 3 : 0;
+			switch (Rank(a.frictionCombine) >= Rank(b.frictionCombine) ? a.frictionCombine : b.frictionCombine)
+			{
+				case PhysicMaterialCombine.Minimum: return Mathf.Min(a.dynamicFriction, b.dynamicFriction);
+				case PhysicMaterialCombine.Multiply: return a.dynamicFriction * b.dynamicFriction;
+				case PhysicMaterialCombine.Maximum: return Mathf.Max(a.dynamicFriction, b.dynamicFriction);
+				default: return (a.dynamicFriction + b.dynamicFriction) / 2f;
+			}
+		}
 	}
 
 	public class Collider : Component

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (the Unity engine is not on this machine): a body that keeps
 // its settings and velocities; position and rotation are the transform's. At each physics step
 // (Physics.Step) a non-kinematic body falls by gravity, turns by its angular velocity and moves by
-// its velocity, and stops on the top of a floor; nothing else pushes it: no force is applied, and
-// bodies pass through one another.
+// its velocity, lands on the top of a floor and slides on it slowed by friction; nothing else
+// pushes it: only a velocity change at a point is applied, and bodies pass through one another.
 using System;
 using System.Collections.Generic;
 
@@ -86,8 +86,15 @@ namespace UnityEngine
 			return velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 		}
 
-		// No force is applied.
-		public void AddForceAtPosition (Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) { }
+		// VelocityChange (the mode the code uses) changes the velocity by the force and the angular
+		// velocity by its torque about the centre of mass, ignoring mass and inertia, as Unity
+		// documents; the other modes apply nothing here.
+		public void AddForceAtPosition (Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
+		{
+			if (mode != ForceMode.VelocityChange || isKinematic) return;
+			velocity += force;
+			angularVelocity += Vector3.Cross(position - worldCenterOfMass, force);
+		}
 
 		public void AddRelativeTorque (float x, float y, float z, ForceMode mode = ForceMode.Force) { }
 
@@ -96,8 +103,9 @@ namespace UnityEngine
 		// One step: with useGravity the velocity gains gravity; the body turns about its centre of
 		// mass and moves. Its box (its non-trigger colliders) does not go down through the top of a
 		// floor, a non-trigger collider with no body that the box is over (its centre at or above
-		// that top): a body falling onto it stops there, its velocities zero; a body already on it
-		// loses only its downward velocity.
+		// that top): a body on it loses its downward velocity (no bounce), one falling onto it also
+		// its spin; with gravity, friction (its lowest collider's material with the floor's) takes
+		// friction x g off its speed along the floor each second, down to a stop.
 		internal void Step (float deltaTime, List<Physics.Shape> shapes)
 		{
 			if (isKinematic) return;
@@ -110,46 +118,51 @@ namespace UnityEngine
 				transform.position = pivot + turn * (transform.position - pivot);
 			}
 			Vector3 move = velocity * deltaTime;
-			if (Box(shapes, out Bounds box) && Floor(shapes, box, out float top) && box.min.y + move.y < top)
+			if (Box(shapes, out Bounds box, out Collider bottom) && Floor(shapes, box, out Collider floor, out float top) && box.min.y + move.y < top)
 			{
 				move.y = top - box.min.y;
-				if (box.min.y > top + 0.001f)
-				{
-					velocity = Vector3.zero;
-					angularVelocity = Vector3.zero;
-				}
-				else velocity = new Vector3(velocity.x, 0f, velocity.z);
+				if (box.min.y > top + 0.001f) angularVelocity = Vector3.zero;
+				var along = new Vector3(velocity.x, 0f, velocity.z);
+				float slowing = useGravity ? PhysicMaterial.Friction(bottom.sharedMaterial, floor.sharedMaterial) * -s_Gravity.y * deltaTime : 0f;
+				velocity = along.magnitude > slowing ? along - along.normalized * slowing : Vector3.zero;
 			}
 			transform.position += move;
 		}
 
-		bool Box (List<Physics.Shape> shapes, out Bounds box)
+		// The box around the body's colliders, and the lowest of them.
+		bool Box (List<Physics.Shape> shapes, out Bounds box, out Collider bottom)
 		{
 			box = new Bounds();
-			bool found = false;
+			bottom = null;
+			float lowest = float.PositiveInfinity;
 			foreach (Physics.Shape shape in shapes)
 			{
 				if (shape.body != this || shape.collider.isTrigger) continue;
 				Bounds b = shape.collider.WorldBounds();
-				if (found) box.Encapsulate(b);
+				if (bottom != null) box.Encapsulate(b);
 				else box = b;
-				found = true;
+				if (b.min.y >= lowest) continue;
+				lowest = b.min.y;
+				bottom = shape.collider;
 			}
-			return found;
+			return bottom != null;
 		}
 
-		// The highest floor top under the box.
-		static bool Floor (List<Physics.Shape> shapes, Bounds box, out float top)
+		// The floor with the highest top under the box.
+		static bool Floor (List<Physics.Shape> shapes, Bounds box, out Collider floor, out float top)
 		{
+			floor = null;
 			top = float.NegativeInfinity;
 			foreach (Physics.Shape shape in shapes)
 			{
 				if (shape.body != null || shape.collider.isTrigger) continue;
 				Bounds b = shape.collider.WorldBounds();
 				if (b.max.y > box.center.y || b.min.x >= box.max.x || b.max.x <= box.min.x || b.min.z >= box.max.z || b.max.z <= box.min.z) continue;
-				top = Mathf.Max(top, b.max.y);
+				if (b.max.y <= top) continue;
+				top = b.max.y;
+				floor = shape.collider;
 			}
-			return top > float.NegativeInfinity;
+			return floor != null;
 		}
 	}
 }
