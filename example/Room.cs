@@ -90,8 +90,9 @@ namespace Example
 
 		// A point the start spawns at (the start_spawn setting: 2 consoles, 3 also games): a
 		// console with games of its medium in front of it (the first point's is cabled to the
-		// room's TV), a console of another medium without games (gameCount -1), or only games
-		// (system off). The games go to the point's child.
+		// room's TV), a console without games (gameCount -1; it takes the last scanned medium,
+		// which the first point has taken too, so it is a second console of that medium), or only
+		// games (system off). The games go to the point's child.
 		static RandomSystemSpawner Spawner (string name, Vector3 position, bool system, int gameCount)
 		{
 			var go = new GameObject(name, typeof(NetworkIdentity));

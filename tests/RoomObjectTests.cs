@@ -11,8 +11,8 @@ namespace MelreRa.Tests
 	public class RoomObjectTests
 	{
 		// With start_spawn 2 the room's spawn points put a console of a library medium, with a game
-		// of it to start with, and a console of another medium without one, where they stand; the
-		// points then turn off.
+		// of it to start with, and a console without one, where they stand; the points then turn
+		// off.
 		[Fact]
 		public void StartSpawnPutsConsolesOfTheLibraryAtTheSpawnPoints ()
 		{
