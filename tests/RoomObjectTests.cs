@@ -3,6 +3,7 @@ using System.Linq;
 using System.Reflection;
 using Mirror;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace MelreRa.Tests
@@ -10,8 +11,8 @@ namespace MelreRa.Tests
 	public class RoomObjectTests
 	{
 		// With start_spawn 2 the room's spawn points put a console of a library medium, with a game
-		// of it to start with, and a console of another medium without one, where they stand; the
-		// points then turn off.
+		// of it to start with, and a console without one, where they stand; the points then turn
+		// off.
 		[Fact]
 		public void StartSpawnPutsConsolesOfTheLibraryAtTheSpawnPoints ()
 		{
@@ -37,6 +38,69 @@ namespace MelreRa.Tests
 				Assert.Equal(new Vector2(0.6f, 1.5f), new Vector2(consoles[1].transform.position.x, consoles[1].transform.position.z));
 				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
 				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
+			}
+		}
+
+		// The room's TV, looked at and turned on with C, ends its switch animation giving its full
+		// light.
+		[Fact]
+		public void TvTurnedOnWithCEndsAtFullLight ()
+		{
+			using (new Game())
+			{
+				ScreenController tv = Object.FindObjectOfType<ScreenController>();
+				// In the first seconds after a room loads the animation is skipped.
+				Assert.True(Game.FramesUntil(() => !NetworkPlayer.JustLoadedLevel));
+				Assert.True(Game.Steer(() => tv.transform.position, () => SelectableManager.SelectedObject == tv.gameObject, 1.5f));
+				InputState.SetKey(KeyCode.C, true);
+				Game.Frames(1);
+				InputState.SetKey(KeyCode.C, false);
+				Assert.True(Game.PacedFramesUntil(() => tv.tvOn && tv.LightIntensity == 1f, 2f));
+			}
+		}
+
+		// The start's skateboard, taken with X, turned with the view to face ahead and thrown with Z
+		// (along the view, so along its length), lands and rolls on along the floor, its wheels
+		// turning as it goes.
+		[Fact]
+		public void ThrownSkateboardRollsTurningItsWheels ()
+		{
+			using (new Game())
+			{
+				Skateboard board = Object.FindObjectOfType<Skateboard>();
+				Transform view = Camera.main.transform;
+				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+				Assert.True(Game.Steer(() => board.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == board.gameObject, 1.2f));
+				InputState.SetKey(KeyCode.X, true);
+				Game.Frames(2);
+				InputState.SetKey(KeyCode.X, false);
+				Game.Frames(1);
+				Assert.Same(board.gameObject, ObjectGrabber.carriedObject);
+				try
+				{
+					Vector3 ahead = view.position + new Vector3(0f, -1f, 3f);
+					Assert.True(Game.Steer(() => ahead, () => Vector3.Dot(view.forward, (ahead - view.position).normalized) > 0.999f));
+					InputState.SetKey(KeyCode.Z, true);
+					Game.Frames(1);
+					InputState.SetKey(KeyCode.Z, false);
+					Assert.Null(ObjectGrabber.carriedObject);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+				Assert.True(Game.PacedFramesUntil(() => board.transform.position.y < 0.03f, 2f));
+				// The frames, on its first metre along the floor, in which a wheel turns.
+				Vector3 landed = board.transform.position;
+				Quaternion wheel = board.wheels[0].localRotation;
+				int turning = 0;
+				Assert.True(Game.PacedFramesUntil(() =>
+				{
+					if (Quaternion.Angle(wheel, board.wheels[0].localRotation) > 1f) turning++;
+					wheel = board.wheels[0].localRotation;
+					return board.transform.position.z - landed.z > 1f;
+				}, 2f));
+				Assert.True(turning > 10);
 			}
 		}
 
