@@ -78,6 +78,10 @@ namespace Example
 			layers.SocketFemale = SOCKET_FEMALE_LAYER;
 			layers.Sockets = (1 << SOCKET_MALE_LAYER) | (1 << SOCKET_FEMALE_LAYER);
 			layers.GhostSocketColliders = GHOST_SOCKET_COLLIDERS_LAYER;
+			// The project's layer collision matrix: a female medium socket meets male sockets only
+			// (not the body of a medium it holds).
+			for (int layer = 0; layer < 32; layer++)
+				Physics.IgnoreLayerCollision(SOCKET_FEMALE_LAYER, layer, layer != SOCKET_MALE_LAYER);
 			var curves = ScriptableObject.CreateInstance<GameSystemCurveDatabase>();
 			curves.name = "GameSystemCurveDatabase";
 			Engine.FillSerializedFields(curves);

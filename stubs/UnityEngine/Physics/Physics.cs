@@ -6,7 +6,8 @@
 // Step) the non-kinematic bodies move (Rigidbody.Step), then each pair of overlapping boxes gets
 // Unity's messages: OnTriggerEnter, OnTriggerStay and OnTriggerExit where one is a trigger and one
 // has a body, OnCollisionEnter where neither is a trigger and one has a non-kinematic body; a pair
-// given to IgnoreCollision gets none until it is allowed again.
+// given to IgnoreCollision, or on two layers given to IgnoreLayerCollision (the project's layer
+// collision matrix), gets none until it is allowed again.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -67,6 +68,7 @@ namespace UnityEngine
 
 		static readonly Dictionary<(int, int), Contact> s_Contacts = new Dictionary<(int, int), Contact>();
 		static readonly HashSet<(int, int)> s_Ignored = new HashSet<(int, int)>();
+		static readonly HashSet<(int, int)> s_IgnoredLayers = new HashSet<(int, int)>();
 
 		public static bool Raycast (Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 		{
@@ -134,6 +136,13 @@ namespace UnityEngine
 		{
 			if (ignore) s_Ignored.Add(Key(collider1, collider2));
 			else s_Ignored.Remove(Key(collider1, collider2));
+		}
+
+		public static void IgnoreLayerCollision (int layer1, int layer2, bool ignore = true)
+		{
+			(int, int) key = (Mathf.Min(layer1, layer2), Mathf.Max(layer1, layer2));
+			if (ignore) s_IgnoredLayers.Add(key);
+			else s_IgnoredLayers.Remove(key);
 		}
 
 		// The enabled colliders of the scene's active objects.
@@ -239,6 +248,8 @@ namespace UnityEngine
 					if (!Overlap(boxes[i], boxes[j])) continue;
 					(int, int) key = Key(a.collider, b.collider);
 					if (s_Ignored.Contains(key)) continue;
+					int layerA = a.collider.gameObject.layer, layerB = b.collider.gameObject.layer;
+					if (s_IgnoredLayers.Contains((Mathf.Min(layerA, layerB), Mathf.Max(layerA, layerB)))) continue;
 					if (!s_Contacts.TryGetValue(key, out Contact contact)) s_Contacts[key] = contact = new Contact { trigger = trigger };
 					contact.a = a;
 					contact.b = b;
