@@ -199,7 +199,7 @@ namespace Example
 		}
 
 		// A cable socket child: on a system (its output) or on a screen (its input, any system).
-		static void Socket (GameObject owner, CableSocket.SocketType type, bool isSystem)
+		internal static void Socket (GameObject owner, CableSocket.SocketType type, bool isSystem)
 		{
 			CableSocket socket = Child(owner, type + "_socket", typeof(CableSocket)).GetComponent<CableSocket>();
 			socket.socketType = type;
@@ -210,7 +210,7 @@ namespace Example
 		// A medium socket child (Socket needs its own kinematic body): a small trigger box that
 		// meets the other side's when a cartridge is held to a console's slot. Its type data is
 		// empty until the socket fills it in, as a prefab file holds an unset string.
-		static void MediaSocket (GameObject owner, Vector3 position, bool isFemale)
+		internal static void MediaSocket (GameObject owner, Vector3 position, bool isFemale)
 		{
 			GameObject go = Child(owner, "Media_socket", typeof(Socket));
 			go.transform.localPosition = position;

@@ -143,22 +143,29 @@ namespace Example
 			above.SetActive(true);
 		}
 
-		// The VCR: a system (GameSystem, which adds its emulator) whose NetworkVideo keeps a
-		// video's play time in step and takes the pause and seek keys; its display shows the play
-		// time while it is on, otherwise the clock (the play marks, AM and PM, the three number
-		// fields and the colon).
+		// The VCR: a system (GameSystem, which adds its emulator) for the library's "Video (VHS)"
+		// medium, with what the start's console has for it: its A/V output socket and its female
+		// medium socket on top. Its NetworkVideo keeps a video's play time in step and takes the
+		// pause and seek keys; its display shows the play time while it is on, otherwise the clock
+		// (the play marks, AM and PM, the three number fields and the colon). Built as its prefab
+		// (the sockets' builders make prefab children) and placed in the room.
 		static void BuildVCR ()
 		{
-			var go = new GameObject("VCR");
-			go.SetActive(false);
-			go.transform.position = new Vector3(-2f, 0f, 1.5f);
-			foreach (System.Type type in new[] { typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(GameSystem) })
-				go.AddComponent(type);
-			VCRDisplay display = Scene.Child<VCRDisplay>(go.transform, "VCRDisplay");
-			display.systemState = go.AddComponent<GameSystemState>();
-			display.networkVideo = go.AddComponent<NetworkVideo>();
-			Engine.FillSerializedFields(display);
-			go.SetActive(true);
+			GameObject go;
+			using (Engine.AssetScope())
+			{
+				go = new GameObject("VCR");
+				foreach (System.Type type in new[] { typeof(NetworkIdentity), typeof(Rigidbody), typeof(BoxCollider), typeof(Selectable), typeof(GameSystem) })
+					go.AddComponent(type);
+				go.GetComponent<GameSystem>().systemName = "Video (VHS)";
+				Assets.Socket(go, CableSocket.SocketType.AV, true);
+				Assets.MediaSocket(go, new Vector3(0f, 0.5f, 0f), true);
+				VCRDisplay display = Scene.Child<VCRDisplay>(go.transform, "VCRDisplay");
+				display.systemState = go.AddComponent<GameSystemState>();
+				display.networkVideo = go.AddComponent<NetworkVideo>();
+				Engine.FillSerializedFields(display);
+			}
+			Object.Instantiate(go, new Vector3(-2f, 0f, 1.5f), Quaternion.identity).name = "VCR";
 		}
 
 		// The secret: a trigger where a radio (a body named Radio...) raises the hidden target

@@ -241,8 +241,8 @@ namespace MelreRa.Tests
 				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
 			}))
 			{
-				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Count(s => s.GameSocket != null) == 2));
-				GameSystem console = Object.FindObjectsOfType<GameSystem>().First(s => s.GameSocket != null && s.Screen == null);
+				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Count(s => s.GameSocket != null && s.systemName == "NES") == 2));
+				GameSystem console = Object.FindObjectsOfType<GameSystem>().First(s => s.GameSocket != null && s.systemName == "NES" && s.Screen == null);
 				ScreenController tv = Object.FindObjectOfType<ScreenController>();
 				Assert.True(Game.Steer(() => console.transform.position, () => SelectableManager.SelectedObject == console.gameObject));
 				Hold(KeyCode.F, 2);
@@ -290,7 +290,7 @@ namespace MelreRa.Tests
 				GamesTests.WriteGame("Games/NES/Beta.nes", "beta", null);
 			}))
 			{
-				GameSystem Empty () => Object.FindObjectsOfType<GameSystem>().FirstOrDefault(s => s.GameSocket != null && s.GameMedium == null);
+				GameSystem Empty () => Object.FindObjectsOfType<GameSystem>().FirstOrDefault(s => s.GameSocket != null && s.systemName == "NES" && s.GameMedium == null);
 				GameMedium Loose () => Object.FindObjectsOfType<GameMedium>().FirstOrDefault(m => m.transform.parent == null && m.game.media == "NES");
 				Assert.True(Game.FramesUntil(() => Empty() != null && Loose() != null));
 				GameSystem console = Empty();
@@ -310,6 +310,69 @@ namespace MelreRa.Tests
 				finally
 				{
 					ObjectGrabber.carriedObject = null;
+				}
+			}
+		}
+
+		// With start_spawn 3 and a library of two videos (the first point's console gets one, the
+		// other lies in front of it), the player carries the loose video into the room's VCR (X),
+		// cables the VCR to the TV (F on each), powers it (Space) and takes control (Space again):
+		// its display shows the play time; Space pauses the video and the right arrow seeks it, at
+		// the emulator.
+		[Fact]
+		public void CabledVcrWithAVideoPowersOnAndTakesAPause ()
+		{
+			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			{
+				foreach (string video in new[] { "A", "B" })
+					GamesTests.WriteGame("Games/Video (VHS)/" + video + ".mp4", video, "core = \"ffmpeg_libretro\"\n");
+				GamesTests.PlaceEmulator();
+				File.WriteAllText("Retroarch/cores/ffmpeg_libretro.dll", "core");
+			}))
+			{
+				GameSystem vcr = Object.FindObjectOfType<VCRDisplay>().GetComponentInParent<GameSystem>();
+				VCRDisplay display = vcr.GetComponentInChildren<VCRDisplay>();
+				GameMedium Loose () => Object.FindObjectsOfType<GameMedium>().FirstOrDefault(m => m.transform.parent == null);
+				Assert.True(Game.FramesUntil(() => Loose() != null));
+				GameMedium video = Loose();
+				ScreenController tv = Object.FindObjectOfType<ScreenController>();
+				Assert.True(Game.Steer(() => video.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == video.gameObject));
+				Hold(KeyCode.X, 2);
+				Assert.Same(video.gameObject, ObjectGrabber.carriedObject);
+				try
+				{
+					Transform slot = vcr.GameSocket.transform;
+					Assert.True(Game.Steer(() => slot.position + Vector3.up * 0.06f, () => vcr.GameSocket.ReadyCollider != null, 0.5f));
+					Hold(KeyCode.X, 2);
+					Assert.True(Game.PacedFramesUntil(() => vcr.GameMedium == video, 2f));
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+				Assert.True(Game.Steer(() => vcr.transform.position, () => SelectableManager.SelectedObject == vcr.gameObject));
+				Hold(KeyCode.F, 2);
+				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
+				Hold(KeyCode.F, 2);
+				Assert.True(Game.FramesUntil(() => vcr.Screen == tv.gameObject));
+
+				Assert.True(Game.Steer(() => vcr.transform.position, () => SelectableManager.SelectedObject == vcr.gameObject));
+				Hold(KeyCode.Space, 2);
+				Assert.True(Game.PacedFramesUntil(() => GamesTests.EmulatorOutput().Contains("listening on udp"), 20));
+				// The display's seconds field (minutesText in play mode) counts the play time.
+				Assert.True(Game.PacedFramesUntil(() => display.play.activeSelf && display.minutesText.text == "01", 3f));
+				Hold(KeyCode.Space, 2);
+				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == vcr, 2f));
+				try
+				{
+					Hold(KeyCode.Space, 2);
+					Assert.True(Game.PacedFramesUntil(() => GamesTests.EmulatorOutput().Contains("command: VRCMD VIDEO PAUSE 1"), 5f));
+					Hold(KeyCode.RightArrow, 2);
+					Assert.True(Game.PacedFramesUntil(() => GamesTests.EmulatorOutput().Contains("command: VRCMD VIDEO SEEK_FRAMES 10"), 5f));
+				}
+				finally
+				{
+					GameSystem.ControlledSystem = null;
 				}
 			}
 		}
