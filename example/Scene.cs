@@ -88,18 +88,19 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		// The netplay page of the menu, where the network log is shown; its buttons have labels,
-		// its dropdowns their choices (show player names: 3, voice sensitivity: 4) and the voice
-		// settings panel starts closed; its button opens and closes it. It wakes at the start,
-		// before it joins the menu's hidden container as the netplay tab's page: it finds the
-		// room's address and keeps the log while the menu is closed.
+		// The netplay page of the menu, where the network log is shown; its controls are laid out
+		// in a grid, its buttons have labels, its dropdowns their choices (show player names: 3,
+		// voice sensitivity: 4) and the voice settings panel starts closed; its button opens and
+		// closes it. It wakes at the start, before it joins the menu's hidden container as the
+		// netplay tab's page: it finds the room's address and keeps the log while the menu is closed.
 		static NetplayMenu BuildNetplayMenu ()
 		{
 			var go = new GameObject("NetplayMenu");
 			go.SetActive(false);
 			NetplayMenu menu = go.AddComponent<NetplayMenu>();
 			Engine.FillSerializedFields(menu);
-			Button voiceSettings = Child<Button>(go.transform, "voiceSettingsButton");
+			Grid(menu);
+			Button voiceSettings = Child<Image>(go.transform, "voiceSettingsButton").gameObject.AddComponent<Button>();
 			voiceSettings.onClick.AddPersistentListener(menu, "ToggleVoiceChatSettings");
 			foreach (Button button in go.GetComponentsInChildren<Button>(true))
 				Child<Text>(button.transform, "Text");
@@ -150,20 +151,27 @@ namespace Example
 			return tab;
 		}
 
-		// The inventory page: the column of category and medium buttons (content) on the left, and
-		// the area (targetContainer) in the middle holding a laid-out scroll view that Awake hides.
-		// The button prefab (a click selects its page) and the scroll view prefab are built here.
+		// The inventory page: the column of category and medium buttons (content, a grid of one
+		// column from just below the tabs) on the left, and the area (targetContainer) in the middle
+		// holding a laid-out scroll view that Awake hides. The button prefab (a click on its button
+		// selects its page; title and button fill its cell) and the scroll view prefab are built here.
 		static InventoryMenu BuildInventoryMenu (Transform parent)
 		{
 			InventoryMenu menu = Child<InventoryMenu>(parent, "InventoryMenu");
-			menu.content = Child<RectTransform>(menu.transform, "content");
-			menu.content.anchoredPosition = new Vector2(-350f, 0f);
+			GridLayoutGroup column = Child<GridLayoutGroup>(menu.transform, "content");
+			column.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			column.constraintCount = 1;
+			column.cellSize = new Vector2(100f, 50f);
+			menu.content = (RectTransform)column.transform;
+			menu.content.anchoredPosition = new Vector2(-350f, 150f);
 			menu.targetContainer = Child<RectTransform>(menu.transform, "targetContainer");
 			using (Engine.AssetScope())
 			{
 				menu.menuButtonPrefab = new GameObject("InventoryMenuButton", typeof(RectTransform));
 				InventoryMenuButton menuButton = menu.menuButtonPrefab.AddComponent<InventoryMenuButton>();
 				Engine.FillSerializedFields(menuButton);
+				foreach (Graphic graphic in menu.menuButtonPrefab.GetComponentsInChildren<Graphic>())
+					graphic.rectTransform.sizeDelta = column.cellSize;
 				menu.menuButtonPrefab.transform.Find("button").GetComponent<Button>().onClick.AddPersistentListener(menuButton, "Clicked");
 				menu.inventoryScrollViewPrefab = InventoryScrollViewPrefab();
 			}
@@ -171,9 +179,9 @@ namespace Example
 			return menu;
 		}
 
-		// A scroll view of the inventory: a viewport with a grid of tiles (content) and the tile
-		// prefab. A tile has a container scaled as it scrolls, a button (its image is what the
-		// pointer finds), a title and its panels;
+		// A scroll view of the inventory: a viewport with a grid of tiles (content, four to a row,
+		// at the viewport's top) and the tile prefab. A tile has a container scaled as it scrolls,
+		// a button, a title and its panels;
 		// the triangle count sits in a panel of its own, which the tile shows or hides; it shows
 		// no asset and no prefab until InventoryScrollView gives it one.
 		static GameObject InventoryScrollViewPrefab ()
@@ -183,6 +191,8 @@ namespace Example
 			view.viewport = Child<RectTransform>(go.transform, "viewport");
 			view.viewport.sizeDelta = new Vector2(400f, 300f);
 			view.content = Child<GridLayoutGroup>(view.viewport, "content").GetComponent<RectTransform>();
+			view.content.anchorMin = view.content.anchorMax = view.content.pivot = new Vector2(0.5f, 1f);
+			view.content.sizeDelta = new Vector2(400f, 300f);
 			ScrollRect scroll = go.AddComponent<ScrollRect>();
 			scroll.viewport = view.viewport;
 			scroll.content = view.content;
@@ -193,16 +203,16 @@ namespace Example
 			Object.DestroyImmediate(item.prefab);
 			Object.DestroyImmediate(item.asset);
 			item.prefab = item.asset = null;
-			item.button.gameObject.AddComponent<Image>();
 			item.trianglesText.transform.SetParent(Child<RectTransform>(tile.transform, "trianglesPanel"), false);
 			view.InventoryItemPrefab = tile;
 			return go;
 		}
 
-		// The settings page. Each rotation slider has a row of its own (one row shows at a time),
-		// the resolution dropdown sits in a row with its label, and the host-only controls have
-		// their tooltips. Dropdowns get as many choices as their setting has values and sliders
-		// the setting's range (the scene's labels are not known; the code reads the index).
+		// The settings page, its controls laid out in a grid. Each rotation slider has a row of its
+		// own (one row shows at a time), the resolution dropdown sits in a row with its label, and
+		// the host-only controls have their tooltips. Dropdowns get as many choices as their
+		// setting has values and sliders the setting's range (the scene's labels are not known; the
+		// code reads the index).
 		static SettingsMenu BuildSettingsMenu (Transform parent)
 		{
 			SettingsMenu menu = Child<SettingsMenu>(parent, "SettingsMenu");
@@ -213,6 +223,7 @@ namespace Example
 			menu.resolution = Child<Dropdown>(resolutionRow, "resolution");
 			menu.resolution.captionText = Child<Text>(menu.resolution.transform, "caption");
 			Engine.FillSerializedFields(menu);
+			Grid(menu);
 			foreach (UnityEngine.UI.Selectable control in new UnityEngine.UI.Selectable[] { menu.season, menu.randomEvents,
 				menu.gameSpawner, menu.objectSpawner, menu.hideClock, menu.lightUnderDoor, menu.hideBaseboard, menu.altHandPhysics })
 				Engine.FillSerializedFields(Child<Tooltip>(control.transform, "Tooltip"));
@@ -245,8 +256,9 @@ namespace Example
 			return menu;
 		}
 
-		// The save page: a scroll view whose content holds the default room's row and slot 1's
-		// row, which SaveMenu copies for the other slots. A row's save, load, clear and new buttons
+		// The save page: a scroll view whose content, a grid of one column at the top of the
+		// viewport as tall as its rows, holds the default room's row and slot 1's row, which
+		// SaveMenu copies for the other slots. A row's save, load, clear and new buttons
 		// sit in its buttons panel (shown while the pointer is on the row) and open its dialogs;
 		// each dialog has a confirm and a cancel button, the new-room dialog also its four spawn
 		// choices and the spawn-objects toggle, kept as the next new room's settings. The load
@@ -257,7 +269,14 @@ namespace Example
 			menu.counter = Child<Text>(menu.transform, "counter");
 			ScrollRect scroll = Child<ScrollRect>(menu.transform, "Scroll View");
 			scroll.viewport = Child<RectTransform>(scroll.transform, "Viewport");
-			scroll.content = Child<RectTransform>(scroll.viewport, "Content");
+			scroll.viewport.sizeDelta = new Vector2(400f, 400f);
+			GridLayoutGroup rows = Child<GridLayoutGroup>(scroll.viewport, "Content");
+			rows.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			rows.constraintCount = 1;
+			rows.cellSize = new Vector2(400f, 100f);
+			scroll.content = (RectTransform)rows.transform;
+			scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0.5f, 1f);
+			scroll.content.sizeDelta = new Vector2(400f, rows.cellSize.y * (Settings.MaxSaveSlots + 2));
 			foreach (string name in new[] { "Default Room", "Slot" })
 			{
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();
@@ -403,6 +422,17 @@ namespace Example
 			var go = new GameObject(name);
 			go.transform.SetParent(parent, false);
 			return go.GetComponent<T>() ?? go.AddComponent<T>();
+		}
+
+		// A page's controls in a grid of ten columns of 90 x 90, below the row of tabs.
+		static void Grid (Component page)
+		{
+			GridLayoutGroup grid = page.gameObject.AddComponent<GridLayoutGroup>();
+			grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			grid.constraintCount = 10;
+			grid.cellSize = new Vector2(90f, 90f);
+			((RectTransform)page.transform).sizeDelta = new Vector2(900f, 540f);
+			((RectTransform)page.transform).anchoredPosition = new Vector2(0f, -75f);
 		}
 
 		static void Options (Dropdown dropdown, int count)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -28,6 +29,13 @@ namespace MelreRa.Tests
 		}
 
 		static void Click (Transform parent, string path) { parent.Find(path).GetComponent<Button>().onClick.Invoke(); }
+
+		// Puts the mouse on a point of the menu, as the main camera shows it.
+		static void PointAt (Vector3 position)
+		{
+			InputState.SetMousePosition(Camera.main.WorldToScreenPoint(position));
+			Game.Frames(2);
+		}
 
 		// Tab opens the menu on the inventory page; a tab's click shows its page and hides the page
 		// shown before.
@@ -79,34 +87,85 @@ namespace MelreRa.Tests
 			}
 		}
 
-		// With the mouse on a tile of the inventory's Systems page (the page it opens on), X spawns
-		// that console in front of the player and carries it.
+		// The mouse's click on the inventory column's Objects button shows its page; X on its first
+		// tile takes that tile's item and carries it in reach.
 		[Fact]
-		public void XOnATileSpawnsItsItemInReach ()
+		public void XOnATileTakesThatTilesItem ()
 		{
-			using (new Game(folder =>
-			{
-				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
-			}))
+			using (new Game())
 			{
 				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
-				Assert.True(Game.FramesUntil(() => GamesManager.IsReady && NetworkPlayer.HostPlayer != null && Time.unscaledTime > 0.2f));
-				InputState.SetMousePosition(new Vector2(Screen.width / 2f, Screen.height / 2f));
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null && Time.unscaledTime > 0.2f));
 				Press(KeyCode.Tab);
 				try
 				{
-					Assert.True(Game.FramesUntil(() => VRInputModule.Selected != null && VRInputModule.Selected.GetComponentInParent<InventoryItem>() != null));
+					Assert.True(Game.FramesUntil(() => Menu("InventoryMenu/content").childCount > 0));
+					PointAt(Menu("InventoryMenu/content").GetChild(0).position);
+					Press(KeyCode.Mouse0);
+					Transform tiles = null;
+					Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/Objects/viewport/content")) != null && tiles.childCount > 1));
+					Game.Frames(2);
+					PointAt(tiles.GetChild(0).position);
 					Press(KeyCode.X);
 					GameObject item = ObjectGrabber.carriedObject;
-					Assert.NotNull(item);
-					Assert.Equal("NES", item.GetComponent<GameSystem>().systemName);
-					Game.Frames(30);
+					Assert.Equal(tiles.GetChild(0).GetComponent<InventoryItem>().prefab.name + "(Clone)", item?.name);
+					Game.PacedFramesUntil(() => false, 0.5f);
 					Assert.Same(item, ObjectGrabber.carriedObject);
 					Assert.True(Vector3.Distance(item.transform.position, Camera.main.transform.position) < 1.5f);
 				}
 				finally
 				{
 					ObjectGrabber.carriedObject = null;
+					InputState.SetMousePosition(Vector2.zero);
+				}
+			}
+		}
+
+		// The mouse on the save list's first row (the default room) shows that row's buttons.
+		[Fact]
+		public void PointingAtTheFirstSaveRowShowsItsButtons ()
+		{
+			using (new Game())
+			{
+				OpenPage("saveTab");
+				Transform row = Menu("SaveMenu/Scroll View/Viewport/Content").GetChild(0);
+				try
+				{
+					PointAt(row.position);
+					Assert.True(row.Find("buttonsPanel").gameObject.activeSelf);
+				}
+				finally
+				{
+					InputState.SetMousePosition(Vector2.zero);
+				}
+			}
+		}
+
+		// The bloom slider pressed with the mouse and dragged past its left end saves bloom 0 when
+		// the button is let go.
+		[Fact]
+		public void BloomDraggedWithTheMouseIsSavedOnRelease ()
+		{
+			using (CoreTests.StartWithSettings("bloom = \"1.5\""))
+			{
+				OpenPage("settingsTab");
+				var bloom = (RectTransform)Menu("SettingsMenu/bloom");
+				var corners = new Vector3[4];
+				bloom.GetWorldCorners(corners);
+				try
+				{
+					PointAt(bloom.position);
+					InputState.SetKey(KeyCode.Mouse0, true);
+					Game.Frames(2);
+					PointAt(corners[0] - bloom.right * 0.02f);
+					Assert.Contains("bloom = \"1.5\"", File.ReadAllText("Saved Data/settings.ini"));
+					InputState.SetKey(KeyCode.Mouse0, false);
+					Game.Frames(2);
+					Assert.Contains("bloom = \"0\"", File.ReadAllText("Saved Data/settings.ini"));
+				}
+				finally
+				{
+					InputState.SetKey(KeyCode.Mouse0, false);
 					InputState.SetMousePosition(Vector2.zero);
 				}
 			}

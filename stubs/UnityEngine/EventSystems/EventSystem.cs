@@ -4,7 +4,8 @@
 // the first active input module on its object processes, as in Unity from the frame after it
 // became the current one. The mouse module points at the UI the main camera sees under the mouse
 // position (Input.mousePosition, none while the cursor is locked), and sends the pointer's enter,
-// exit, down, up and click events; no keyboard navigation.
+// exit, down, up, click and drag events, with the main camera as the press's camera; no keyboard
+// navigation.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;
@@ -114,30 +115,66 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	// Unity's mouse and keyboard module: the left mouse button's pointer.
+	// Unity's mouse and keyboard module: the left mouse button's pointer. A press goes to the
+	// nearest down handler under the pointer (or click handler), its release to the same object,
+	// and a click follows when the release is over that object again. Moving 10 pixels with the
+	// button held begins a drag of the nearest drag handler under the press; it is sent each move
+	// and ends at the release (a drag of another object than the pressed one releases the press
+	// at once, with no click), as Unity does.
 	public class StandaloneInputModule : PointerInputModule
 	{
+		const float k_DragThreshold = 10f;
+
 		GameObject m_Pressed;
+		GameObject m_Drag;
+		bool m_Dragging;
+		Vector2 m_PressPosition;
+		Vector2 m_LastPosition;
 
 		public override void Process ()
 		{
 			if (!m_PointerData.TryGetValue(kMouseLeftId, out PointerEventData data))
 				m_PointerData[kMouseLeftId] = data = new PointerEventData(EventSystem.current);
 			data.button = PointerEventData.InputButton.Left;
+			data.pressEventCamera = Camera.main;
 			data.position = Cursor.lockState == CursorLockMode.Locked ? new Vector2(-1f, -1f) : input.mousePosition;
 			GameObject hovered = Raycast(data.position);
 			if (hovered != data.pointerEnter) EnterAndExit(data, hovered);
 			if (input.GetMouseButtonDown(0))
 			{
-				Send<IPointerDownHandler>(hovered, h => h.OnPointerDown(data));
-				m_Pressed = Handler<IPointerClickHandler>(hovered);
+				GameObject down = Handler<IPointerDownHandler>(hovered);
+				EventSystem.Send<IPointerDownHandler>(down, h => h.OnPointerDown(data));
+				m_Pressed = down ?? Handler<IPointerClickHandler>(hovered);
+				m_Drag = Handler<IDragHandler>(hovered);
+				m_Dragging = false;
+				m_PressPosition = m_LastPosition = data.position;
 			}
 			if (input.GetMouseButtonUp(0))
 			{
-				Send<IPointerUpHandler>(hovered, h => h.OnPointerUp(data));
+				EventSystem.Send<IPointerUpHandler>(m_Pressed, h => h.OnPointerUp(data));
 				if (m_Pressed != null && m_Pressed == Handler<IPointerClickHandler>(hovered))
 					EventSystem.Send<IPointerClickHandler>(m_Pressed, h => h.OnPointerClick(data));
-				m_Pressed = null;
+				if (m_Dragging) EventSystem.Send<IEndDragHandler>(m_Drag, h => h.OnEndDrag(data));
+				m_Pressed = m_Drag = null;
+				m_Dragging = false;
+			}
+			if (m_Drag != null && data.position != m_LastPosition)
+			{
+				if (!m_Dragging && (data.position - m_PressPosition).sqrMagnitude >= k_DragThreshold * k_DragThreshold)
+				{
+					EventSystem.Send<IBeginDragHandler>(m_Drag, h => h.OnBeginDrag(data));
+					m_Dragging = true;
+				}
+				if (m_Dragging)
+				{
+					if (m_Pressed != m_Drag)
+					{
+						EventSystem.Send<IPointerUpHandler>(m_Pressed, h => h.OnPointerUp(data));
+						m_Pressed = null;
+					}
+					EventSystem.Send<IDragHandler>(m_Drag, h => h.OnDrag(data));
+				}
+				m_LastPosition = data.position;
 			}
 		}
 
@@ -197,11 +234,6 @@ namespace UnityEngine.EventSystems
 			for (Transform t = target != null ? target.transform : null; t != null; t = t.parent)
 				if (t.GetComponent<T>() != null) return t.gameObject;
 			return null;
-		}
-
-		static void Send<T> (GameObject target, Action<T> call) where T : IEventSystemHandler
-		{
-			EventSystem.Send(Handler<T>(target), call);
 		}
 	}
 }

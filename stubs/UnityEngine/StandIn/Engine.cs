@@ -496,8 +496,9 @@ namespace UnityEngine.StandIn
 
 		// Gives each null serialized reference of a scene object (or prefab) a blank object of the
 		// declared type, as the scene file would have: engine objects are created, GameObjects and
-		// components on new child objects, ScriptableObjects with CreateInstance; null serialized
-		// arrays, lists, strings and serializable classes become empty ones, as Unity gives them.
+		// components on new child objects (a UI control with its graphic), ScriptableObjects with
+		// CreateInstance; null serialized arrays, lists, strings and serializable classes become
+		// empty ones, as Unity gives them.
 		public static void FillSerializedFields (object target, int depth = 2)
 		{
 			Component owner = target as Component;
@@ -540,6 +541,8 @@ namespace UnityEngine.StandIn
 				if (type == typeof(GameObject)) return go;
 				if (type == typeof(Transform)) return go.transform;
 				Component c = go.GetComponent(type) ?? go.AddComponent(type);
+				// A UI control, as a scene holds it, is drawn: it gets a graphic (and so a RectTransform).
+				if (c is UI.Selectable) go.AddComponent<UI.Image>();
 				if (c is MonoBehaviour) FillSerializedFields(c, depth - 1);
 				return c;
 			}
@@ -568,8 +571,8 @@ namespace UnityEngine.StandIn
 
 		// Runs one frame: FixedUpdate steps (each followed by the physics step), Start, Update,
 		// coroutines, LateUpdate, the destroys (after the Update loop and before rendering, as Unity
-		// documents), the cameras' render callbacks, the end of frame and what it destroyed, and a
-		// pending scene load.
+		// documents), the canvases' layout, the cameras' render callbacks, the end of frame and what
+		// it destroyed, and a pending scene load.
 		public static void Frame ()
 		{
 			double now = Time.realtimeSinceStartupAsDouble;
@@ -615,6 +618,7 @@ namespace UnityEngine.StandIn
 			try { afterLateUpdate?.Invoke(); }
 			catch (Exception e) { Debug.LogException(e); }
 			ProcessDestroyQueue();
+			Canvas.ForceUpdateCanvases();
 			Camera.RenderCameras();
 			inEndOfFrame = true;
 			Coroutines.Resume(typeof(WaitForEndOfFrame));

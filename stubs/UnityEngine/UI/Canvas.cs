@@ -1,12 +1,20 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup and CanvasRenderer (the Unity engine is not on this
-// machine): nothing is drawn and no layout pass runs, so forcing the canvases to update has nothing
-// to do and a renderer's alpha goes nowhere.
+// machine): nothing is drawn and a renderer's alpha goes nowhere. Updating the canvases is their
+// layout pass: each active grid layout group on an active canvas places its children, parents
+// before children. The frame loop runs it before the cameras render, as Unity does.
+using UnityEngine.UI;
+
 namespace UnityEngine
 {
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
-		public static void ForceUpdateCanvases () { }
+		public static void ForceUpdateCanvases ()
+		{
+			foreach (Canvas canvas in FindObjectsOfType<Canvas>())
+				foreach (GridLayoutGroup grid in canvas.GetComponentsInChildren<GridLayoutGroup>())
+					if (grid.enabled) grid.SetLayout();
+		}
 	}
 
 	public sealed class CanvasGroup : Behaviour

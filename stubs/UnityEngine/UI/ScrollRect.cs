@@ -2,8 +2,12 @@
 // machine). ScrollRect moves its content by the drags and scrolls it is sent and works out the
 // normalized position from the content's and the viewport's rects, as Unity does; the content is
 // kept inside the viewport at once (Unity's elastic overshoot and inertia, which animate over
-// frames, are left out). GridLayoutGroup keeps its cell size and spacing; no layout pass runs.
+// frames, are left out). GridLayoutGroup places its active children in cells of its cell size and
+// spacing, row by row from its upper left corner (Unity's default corner, axis and alignment; no
+// padding), as many to a row as its width holds or as its constraint says, at each layout pass
+// (Canvas.ForceUpdateCanvases, run once a frame before rendering as Unity's canvases do).
 using System;
+using System.Collections.Generic;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -167,11 +171,41 @@ namespace UnityEngine.UI
 	[RequireComponent(typeof(RectTransform))]
 	public class GridLayoutGroup : UIBehaviour
 	{
+		public enum Constraint { Flexible = 0, FixedColumnCount = 1 }
+
 		[SerializeField] Vector2 m_CellSize = new Vector2(100f, 100f);
 		[SerializeField] Vector2 m_Spacing = Vector2.zero;
+		[SerializeField] Constraint m_Constraint = Constraint.Flexible;
+		[SerializeField] int m_ConstraintCount = 2;
 
 		public Vector2 cellSize { get { return m_CellSize; } set { m_CellSize = value; } }
 
 		public Vector2 spacing { get { return m_Spacing; } set { m_Spacing = value; } }
+
+		public Constraint constraint { get { return m_Constraint; } set { m_Constraint = value; } }
+
+		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
+
+		// Anchors each active child at the upper left corner, sizes it to a cell and puts it in its
+		// cell, as Unity's grid does.
+		internal void SetLayout ()
+		{
+			var rect = (RectTransform)transform;
+			var children = new List<RectTransform>();
+			foreach (Transform child in rect)
+				if (child is RectTransform r && child.gameObject.activeInHierarchy) children.Add(r);
+			Vector2 step = m_CellSize + m_Spacing;
+			int columns = m_Constraint == Constraint.FixedColumnCount ? m_ConstraintCount
+				: step.x <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((rect.rect.width + m_Spacing.x + 0.001f) / step.x));
+			for (int i = 0; i < children.Count; i++)
+			{
+				RectTransform child = children[i];
+				Vector2 corner = new Vector2(i % columns * step.x, i / columns * step.y);
+				Vector2 position = new Vector2(corner.x + m_CellSize.x * child.pivot.x, -corner.y - m_CellSize.y * (1f - child.pivot.y));
+				if (child.anchorMin != Vector2.up || child.anchorMax != Vector2.up) child.anchorMin = child.anchorMax = Vector2.up;
+				if (child.sizeDelta != m_CellSize) child.sizeDelta = m_CellSize;
+				if (child.anchoredPosition != position) child.anchoredPosition = position;
+			}
+		}
 	}
 }

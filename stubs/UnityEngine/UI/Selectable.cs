@@ -2,7 +2,9 @@
 // machine): Selectable, Button, Toggle and Slider keep their values and fire their events as Unity
 // does: setting Toggle.isOn or Slider.value (clamped to minValue..maxValue) to a new value invokes
 // onValueChanged; onClick.Invoke() runs the listeners, and so does the mouse pointer's click on an
-// interactable button (on a toggle it flips isOn). Colours are kept; no transition is drawn.
+// interactable button (on a toggle it flips isOn). The pointer's press and drag on an interactable
+// slider set its value from where the pointer is along the slider's rect (left to right; the
+// slider's own rect stands for its handle's slide area). Colours are kept; no transition is drawn.
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -135,7 +137,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IDragHandler
 	{
 		[Serializable]
 		public class SliderEvent : UnityEvent<float> { }
@@ -176,6 +178,36 @@ namespace UnityEngine.UI
 			if (m_Value == num) return;
 			m_Value = num;
 			m_OnValueChanged.Invoke(num);
+		}
+
+		// Only the left button moves an active, interactable slider.
+		bool MayDrag (PointerEventData eventData)
+		{
+			return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left;
+		}
+
+		// A press selects the slider and moves its value to the pointer.
+		public override void OnPointerDown (PointerEventData eventData)
+		{
+			if (!MayDrag(eventData)) return;
+			base.OnPointerDown(eventData);
+			UpdateDrag(eventData);
+		}
+
+		// A drag keeps the value at the pointer.
+		public virtual void OnDrag (PointerEventData eventData)
+		{
+			if (MayDrag(eventData)) UpdateDrag(eventData);
+		}
+
+		// The value at the pointer's place along the rect.
+		void UpdateDrag (PointerEventData eventData)
+		{
+			var rect = transform as RectTransform;
+			if (rect == null || rect.rect.width <= 0f) return;
+			if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(rect, eventData.position, eventData.pressEventCamera, out Vector2 local)) return;
+			float t = Mathf.Clamp01((local.x - rect.rect.xMin) / rect.rect.width);
+			value = m_MinValue + (m_MaxValue - m_MinValue) * t;
 		}
 	}
 }
