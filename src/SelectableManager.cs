@@ -97,7 +97,9 @@ public class SelectableManager : MonoBehaviour
                 UpdateHighlightCommandBuffer();
         }
     }
-    public static bool SelectedIsGrabbable => currentSelectable && currentSelectable.CanGrab;
+    // Only while something is selected or carried, as Update asks: the selectable kept for a
+    // carried item outlives its release when nothing was selected, and must not count then.
+    public static bool SelectedIsGrabbable => (_selectedObject || ObjectGrabber.carriedObject) && currentSelectable && currentSelectable.CanGrab;
 
     public static void AddHovered(GameObject hovered)
     {

@@ -88,7 +88,8 @@ namespace MelreRa.Tests
 		}
 
 		// The mouse's click on the inventory column's Objects button shows its page; X on its first
-		// tile takes that tile's item and carries it in reach.
+		// tile takes that tile's item and carries it in reach; thrown with Z, the next tile's item
+		// is taken and carried as well.
 		[Fact]
 		public void XOnATileTakesThatTilesItem ()
 		{
@@ -105,13 +106,17 @@ namespace MelreRa.Tests
 					Transform tiles = null;
 					Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/Objects/viewport/content")) != null && tiles.childCount > 1));
 					Game.Frames(2);
-					PointAt(tiles.GetChild(0).position);
-					Press(KeyCode.X);
-					GameObject item = ObjectGrabber.carriedObject;
-					Assert.Equal(tiles.GetChild(0).GetComponent<InventoryItem>().prefab.name + "(Clone)", item?.name);
-					Game.PacedFramesUntil(() => false, 0.5f);
-					Assert.Same(item, ObjectGrabber.carriedObject);
-					Assert.True(Vector3.Distance(item.transform.position, Camera.main.transform.position) < 1.5f);
+					for (int i = 0; i < 2; i++)
+					{
+						PointAt(tiles.GetChild(i).position);
+						Press(KeyCode.X);
+						GameObject item = ObjectGrabber.carriedObject;
+						Assert.Equal(tiles.GetChild(i).GetComponent<InventoryItem>().prefab.name + "(Clone)", item?.name);
+						Game.PacedFramesUntil(() => false, 0.5f);
+						Assert.Same(item, ObjectGrabber.carriedObject);
+						Assert.True(Vector3.Distance(item.transform.position, Camera.main.transform.position) < 1.5f);
+						Press(KeyCode.Z);
+					}
 				}
 				finally
 				{
