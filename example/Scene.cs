@@ -258,11 +258,12 @@ namespace Example
 
 		// The save page: a scroll view whose content, a grid of one column at the top of the
 		// viewport as tall as its rows, holds the default room's row and slot 1's row, which
-		// SaveMenu copies for the other slots. A row's save, load, clear and new buttons
-		// sit in its buttons panel (shown while the pointer is on the row) and open its dialogs;
-		// each dialog has a confirm and a cancel button, the new-room dialog also its four spawn
-		// choices and the spawn-objects toggle, kept as the next new room's settings. The load
-		// button dims itself and its label through its InteractableUIController.
+		// SaveMenu copies for the other slots. A row's save, load, clear and new buttons sit side
+		// by side in its buttons panel (shown while the pointer is on the row) and open its
+		// dialogs, which cover them; its flash shows only after a save. Each dialog has a confirm
+		// and a cancel button, the new-room dialog also its four spawn choices and the
+		// spawn-objects toggle, kept as the next new room's settings. The load button dims itself
+		// and its label through its InteractableUIController.
 		static SaveMenu BuildSaveMenu (Transform parent)
 		{
 			SaveMenu menu = Child<SaveMenu>(parent, "SaveMenu");
@@ -282,6 +283,8 @@ namespace Example
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();
 				Engine.FillSerializedFields(slot);
 				Transform row = slot.transform;
+				ButtonRow(row.Find("buttonsPanel"));
+				row.Find("flash").GetComponent<Image>().enabled = false;
 				foreach (string action in new[] { "Save", "Load", "Clear", "New" })
 				{
 					string field = char.ToLower(action[0]) + action.Substring(1);
@@ -290,6 +293,7 @@ namespace Example
 					open.transform.SetParent(row.Find("buttonsPanel"), false);
 					open.onClick.AddPersistentListener(slot, action + "Dialog");
 					Transform dialog = row.Find(field + "Dialog");
+					ButtonRow(dialog);
 					dialog.gameObject.SetActive(false);
 					Child<Button>(dialog, "confirm").onClick.AddPersistentListener(slot, action);
 					Child<Button>(dialog, "cancel").onClick.AddPersistentListener(slot, "CancelDialog", false);
@@ -421,7 +425,22 @@ namespace Example
 		{
 			var go = new GameObject(name);
 			go.transform.SetParent(parent, false);
-			return go.GetComponent<T>() ?? go.AddComponent<T>();
+			T component = go.GetComponent<T>() ?? go.AddComponent<T>();
+			// A UI control, as a scene holds it, is drawn: it gets a graphic (and so a RectTransform).
+			if (component is UnityEngine.UI.Selectable) go.AddComponent<Image>();
+			return component;
+		}
+
+		// A save row's buttons panel or dialog: its controls side by side along the row's bottom,
+		// where a dialog covers the buttons.
+		static void ButtonRow (Transform panel)
+		{
+			GridLayoutGroup grid = panel.gameObject.AddComponent<GridLayoutGroup>();
+			grid.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			grid.constraintCount = 4;
+			grid.cellSize = new Vector2(100f, 40f);
+			((RectTransform)panel).sizeDelta = new Vector2(400f, 40f);
+			((RectTransform)panel).anchoredPosition = new Vector2(0f, -30f);
 		}
 
 		// A page's controls in a grid of ten columns of 90 x 90, below the row of tabs.

@@ -104,6 +104,7 @@ namespace MelreRa.Tests
 		public void Dispose ()
 		{
 			Engine.Reset();
+			InputState.SetMousePosition(Vector2.zero);
 			// The game's statics outlive a game here: the settings file's path is kept from the first
 			// read, the inventory's prefabs by name from the first start, the cursor's lock and the
 			// quit that ends a game (which keeps it from being locked again), the start spawner keeps the library it read

@@ -28,7 +28,12 @@ namespace MelreRa.Tests
 			Game.Frames(1);
 		}
 
-		static void Click (Transform parent, string path) { parent.Find(path).GetComponent<Button>().onClick.Invoke(); }
+		// The mouse's click on the control at the path.
+		internal static void Click (Transform parent, string path)
+		{
+			PointAt(parent.Find(path).position);
+			Press(KeyCode.Mouse0);
+		}
 
 		// Puts the mouse on a point of the menu, as the main camera shows it.
 		static void PointAt (Vector3 position)
@@ -56,9 +61,9 @@ namespace MelreRa.Tests
 			}
 		}
 
-		// Slot 1's row saves the room through its save button and dialog; the new-room dialog of
-		// slot 2 (a row SaveMenu copied) makes a fresh room, saves it to slot 2 and makes that the
-		// auto-load slot.
+		// Slot 1's row saves the room through its save button and dialog (clicked with the mouse);
+		// the new-room dialog of slot 2 (a row SaveMenu copied) makes a fresh room, saves it to
+		// slot 2 and makes that the auto-load slot.
 		[Fact]
 		public void SaveRowSavesAndMakesANewRoomThroughItsButtons ()
 		{
@@ -69,11 +74,14 @@ namespace MelreRa.Tests
 				Transform rows = Menu("SaveMenu/Scroll View/Viewport/Content");
 				try
 				{
+					// The row shows its buttons while the mouse is on it.
+					PointAt(rows.GetChild(1).position);
 					Click(rows.GetChild(1), "buttonsPanel/saveButton");
 					Click(rows.GetChild(1), "saveDialog/confirm");
 					Assert.True(LevelSerializer.SlotHasData(1));
 					Assert.Equal(1, Settings.AutoLoadLevel);
 
+					PointAt(rows.GetChild(2).position);
 					Click(rows.GetChild(2), "buttonsPanel/newButton");
 					Assert.True(rows.GetChild(2).Find("newDialog").gameObject.activeSelf);
 					Click(rows.GetChild(2), "newDialog/confirm");

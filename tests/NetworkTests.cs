@@ -115,7 +115,8 @@ namespace MelreRa.Tests
 			using (var server = new HostedGame())
 			{
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
-				MenuControl<Button>("host").onClick.Invoke();
+				MenuTests.OpenPage("netplayTab");
+				MenuTests.Click(NetplayMenu.Instance.transform, "host");
 				Assert.True(NetworkManager.Listening && Transport.activeTransport.ServerActive());
 				Assert.Equal(264, (int)server.Get("/handshake").StatusCode);
 
@@ -125,7 +126,7 @@ namespace MelreRa.Tests
 				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
 				Assert.Equal(2, NetworkPlayer.PlayersCount);
 
-				MenuControl<Button>("host").onClick.Invoke();
+				MenuTests.Click(NetplayMenu.Instance.transform, "host");
 				Assert.True(Game.FramesUntil(() => !Transport.activeTransport.ServerActive()));
 				Assert.False(NetworkManager.Listening);
 				Assert.True(guest == null);
@@ -145,7 +146,7 @@ namespace MelreRa.Tests
 				Assert.Matches("^[AEIOUBCDFGLMPSTY]{8}$", code);
 				MenuTests.OpenPage("netplayTab");
 				MenuControl<InputField>("connectAddress").text = code.ToLower() + ":4711";
-				MenuControl<Button>("connect").onClick.Invoke();
+				MenuTests.Click(NetplayMenu.Instance.transform, "connect");
 				Assert.True(Game.FramesUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
 				Assert.Equal("203.0.113.45", NetworkManager.Address);
 				Assert.Equal(4711, NetworkManager.Port);
@@ -183,7 +184,7 @@ namespace MelreRa.Tests
 			{
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
 				MenuTests.OpenPage("netplayTab");
-				MenuControl<Button>("host").onClick.Invoke();
+				MenuTests.Click(NetplayMenu.Instance.transform, "host");
 				GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
 				NetworkServer.AddPlayerForConnection(new NetworkConnection(1, "10.0.0.1"), guest);
 				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
