@@ -152,6 +152,16 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// Space on the console looked at runs its game; once its emulator listens, a second short
+		// Space takes control of it.
+		static void RunAndTakeControl (GameSystem console)
+		{
+			Hold(KeyCode.Space, 0.1f);
+			Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
+			Hold(KeyCode.Space, 0.1f);
+			Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
+		}
+
 		// In control of the running console (a second short Space), a key reaches the emulator: the
 		// TV it is cabled to receives the emulator's picture, which lets the keys through.
 		[Fact]
@@ -159,10 +169,7 @@ namespace MelreRa.Tests
 		{
 			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\n", out GameSystem console))
 			{
-				Hold(KeyCode.Space, 0.1f);
-				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
-				Hold(KeyCode.Space, 0.1f);
-				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
+				RunAndTakeControl(console);
 				try
 				{
 					Hold(KeyCode.Return, 0.05f);
@@ -184,10 +191,7 @@ namespace MelreRa.Tests
 		{
 			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\nlightgun = \"1\"\n", out GameSystem console))
 			{
-				Hold(KeyCode.Space, 0.1f);
-				Assert.True(Game.PacedFramesUntil(() => EmulatorOutput().Contains("listening on udp"), 20));
-				Hold(KeyCode.Space, 0.1f);
-				Assert.True(Game.PacedFramesUntil(() => GameSystem.ControlledSystem == console, 2f));
+				RunAndTakeControl(console);
 				try
 				{
 					// A shot beside the screen (at the console) sends the reload point.

@@ -31,6 +31,28 @@ namespace MelreRa.Tests
 			Game.Frames(1);
 		}
 
+		// The player looks at the medium, takes it with X, turns and walks to the system's slot (the
+		// right button held, the mouse moved, W, the wheel) until the slot is ready for it, and lets
+		// go with X: the system holds it.
+		static void CarryIntoSlot (GameMedium medium, GameSystem system)
+		{
+			// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
+			Assert.True(Game.Steer(() => medium.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == medium.gameObject));
+			Hold(KeyCode.X, 2);
+			Assert.Same(medium.gameObject, ObjectGrabber.carriedObject);
+			try
+			{
+				Transform slot = system.GameSocket.transform;
+				Assert.True(Game.Steer(() => slot.position + Vector3.up * 0.06f, () => system.GameSocket.ReadyCollider != null, 0.5f));
+				Hold(KeyCode.X, 2);
+				Assert.True(Game.PacedFramesUntil(() => system.GameMedium == medium, 2f));
+			}
+			finally
+			{
+				ObjectGrabber.carriedObject = null;
+			}
+		}
+
 		// The volume keys change a selected TV's volume by 0.01 a frame within 0 to 2, only while
 		// it is on; the volume overlay shows the new value.
 		[Fact]
@@ -277,10 +299,8 @@ namespace MelreRa.Tests
 			}
 		}
 
-		// With start_spawn 3, the player looks at a cartridge the start put on the floor, takes it
-		// with X, turns and walks to the empty console's slot (the right button held, the mouse
-		// moved, W, the wheel) until the slot is ready for it, and lets go with X: the console
-		// takes it as its medium.
+		// With start_spawn 3, the player carries a cartridge the start put on the floor into the
+		// empty console's slot: the console takes it as its medium.
 		[Fact]
 		public void CartridgeCarriedIntoAConsoleSlotIsInserted ()
 		{
@@ -295,22 +315,8 @@ namespace MelreRa.Tests
 				Assert.True(Game.FramesUntil(() => Empty() != null && Loose() != null));
 				GameSystem console = Empty();
 				GameMedium cartridge = Loose();
-				// A grab within 0.2 s of the last one (at time 0 before any) is ignored.
-				Assert.True(Game.Steer(() => cartridge.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == cartridge.gameObject));
-				Hold(KeyCode.X, 2);
-				Assert.Same(cartridge.gameObject, ObjectGrabber.carriedObject);
-				try
-				{
-					Transform slot = console.GameSocket.transform;
-					Assert.True(Game.Steer(() => slot.position + Vector3.up * 0.06f, () => console.GameSocket.ReadyCollider != null, 0.5f));
-					Hold(KeyCode.X, 2);
-					Assert.True(Game.PacedFramesUntil(() => console.GameMedium == cartridge, 2f));
-					Assert.Same(slot, cartridge.transform.parent);
-				}
-				finally
-				{
-					ObjectGrabber.carriedObject = null;
-				}
+				CarryIntoSlot(cartridge, console);
+				Assert.Same(console.GameSocket.transform, cartridge.transform.parent);
 			}
 		}
 
@@ -336,20 +342,7 @@ namespace MelreRa.Tests
 				Assert.True(Game.FramesUntil(() => Loose() != null));
 				GameMedium video = Loose();
 				ScreenController tv = Object.FindObjectOfType<ScreenController>();
-				Assert.True(Game.Steer(() => video.transform.position, () => Time.unscaledTime > 0.2f && SelectableManager.SelectedObject == video.gameObject));
-				Hold(KeyCode.X, 2);
-				Assert.Same(video.gameObject, ObjectGrabber.carriedObject);
-				try
-				{
-					Transform slot = vcr.GameSocket.transform;
-					Assert.True(Game.Steer(() => slot.position + Vector3.up * 0.06f, () => vcr.GameSocket.ReadyCollider != null, 0.5f));
-					Hold(KeyCode.X, 2);
-					Assert.True(Game.PacedFramesUntil(() => vcr.GameMedium == video, 2f));
-				}
-				finally
-				{
-					ObjectGrabber.carriedObject = null;
-				}
+				CarryIntoSlot(video, vcr);
 				Assert.True(Game.Steer(() => vcr.transform.position, () => SelectableManager.SelectedObject == vcr.gameObject));
 				Hold(KeyCode.F, 2);
 				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
