@@ -179,20 +179,23 @@ namespace Example
 			return menu;
 		}
 
-		// A scroll view of the inventory: a viewport with a grid of tiles (content, four to a row,
-		// at the viewport's top) and the tile prefab. A tile has a container scaled as it scrolls,
-		// a button, a title and its panels;
-		// the triangle count sits in a panel of its own, which the tile shows or hides; it shows
-		// no asset and no prefab until InventoryScrollView gives it one.
+		// A scroll view of the inventory: a viewport that clips a grid of tiles (content, four to a
+		// row, at the viewport's top, as tall as its rows) and the tile prefab. A tile has a
+		// container scaled as it scrolls, a button, a title and its panels; the triangle count sits
+		// in a panel of its own, which the tile shows or hides; it shows no asset and no prefab
+		// until InventoryScrollView gives it one.
 		static GameObject InventoryScrollViewPrefab ()
 		{
 			var go = new GameObject("InventoryScrollView", typeof(RectTransform));
 			InventoryScrollView view = go.AddComponent<InventoryScrollView>();
 			view.viewport = Child<RectTransform>(go.transform, "viewport");
 			view.viewport.sizeDelta = new Vector2(400f, 300f);
-			view.content = Child<GridLayoutGroup>(view.viewport, "content").GetComponent<RectTransform>();
+			view.viewport.gameObject.AddComponent<RectMask2D>();
+			GridLayoutGroup tiles = Child<GridLayoutGroup>(view.viewport, "content");
+			tiles.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+			view.content = (RectTransform)tiles.transform;
 			view.content.anchorMin = view.content.anchorMax = view.content.pivot = new Vector2(0.5f, 1f);
-			view.content.sizeDelta = new Vector2(400f, 300f);
+			view.content.sizeDelta = new Vector2(400f, 0f);
 			ScrollRect scroll = go.AddComponent<ScrollRect>();
 			scroll.viewport = view.viewport;
 			scroll.content = view.content;
@@ -257,7 +260,7 @@ namespace Example
 		}
 
 		// The save page: a scroll view whose content, a grid of one column at the top of the
-		// viewport as tall as its rows, holds the default room's row and slot 1's row, which
+		// viewport (which clips it) as tall as its rows, holds the default room's row and slot 1's row, which
 		// SaveMenu copies for the other slots. A row's save, load, clear and new buttons sit side
 		// by side in its buttons panel (shown while the pointer is on the row) and open its
 		// dialogs, which cover them; its flash shows only after a save. Each dialog has a confirm
@@ -271,13 +274,15 @@ namespace Example
 			ScrollRect scroll = Child<ScrollRect>(menu.transform, "Scroll View");
 			scroll.viewport = Child<RectTransform>(scroll.transform, "Viewport");
 			scroll.viewport.sizeDelta = new Vector2(400f, 400f);
+			scroll.viewport.gameObject.AddComponent<RectMask2D>();
 			GridLayoutGroup rows = Child<GridLayoutGroup>(scroll.viewport, "Content");
 			rows.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
 			rows.constraintCount = 1;
 			rows.cellSize = new Vector2(400f, 100f);
+			rows.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
 			scroll.content = (RectTransform)rows.transform;
 			scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0.5f, 1f);
-			scroll.content.sizeDelta = new Vector2(400f, rows.cellSize.y * (Settings.MaxSaveSlots + 2));
+			scroll.content.sizeDelta = new Vector2(400f, 0f);
 			foreach (string name in new[] { "Default Room", "Slot" })
 			{
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();

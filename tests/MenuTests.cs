@@ -134,6 +134,45 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A page of more tiles than its view shows scrolls: dragged up with the mouse, its last row
+		// comes into view, and X on that row's last tile takes that tile's game.
+		[Fact]
+		public void DraggedPageBringsItsLastTileToHand ()
+		{
+			using (new Game(folder =>
+			{
+				for (int i = 0; i < 16; i++) GamesTests.WriteGame("Games/NES/G" + i.ToString("00") + ".nes", "g" + i, null);
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => GamesManager.IsReady && NetworkPlayer.HostPlayer != null && Time.unscaledTime > 0.2f));
+				Press(KeyCode.Tab);
+				try
+				{
+					Transform nes = null;
+					Assert.True(Game.FramesUntil(() => (nes = Menu("InventoryMenu/content").Cast<Transform>().FirstOrDefault(b => b.GetComponent<InventoryMenuButton>().medium == "NES")) != null));
+					PointAt(nes.position);
+					Press(KeyCode.Mouse0);
+					Transform tiles = null;
+					Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == 16));
+					Game.Frames(2);
+					Vector3 from = tiles.GetChild(8).position, to = tiles.GetChild(0).position;
+					PointAt(from);
+					InputState.SetKey(KeyCode.Mouse0, true);
+					for (int step = 1; step <= 5; step++) PointAt(Vector3.Lerp(from, to, step / 5f));
+					InputState.SetKey(KeyCode.Mouse0, false);
+					Game.Frames(2);
+					var last = tiles.GetChild(15).GetComponent<InventoryItem>();
+					PointAt(last.transform.position);
+					Press(KeyCode.X);
+					Assert.Equal(last.gamePath, ObjectGrabber.carriedObject?.GetComponent<GameMedium>().path);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+			}
+		}
+
 		// The mouse on the save list's first row (the default room) shows that row's buttons.
 		[Fact]
 		public void PointingAtTheFirstSaveRowShowsItsButtons ()

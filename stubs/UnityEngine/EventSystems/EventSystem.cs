@@ -3,7 +3,7 @@
 // object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
 // the first active input module on its object processes, as in Unity from the frame after it
 // became the current one. The mouse module points at the UI the main camera sees under the mouse
-// position (Input.mousePosition, none while the cursor is locked), and sends the pointer's enter,
+// position (Input.mousePosition, none while the cursor is locked; a RectMask2D clips it), and sends the pointer's enter,
 // exit, down, up, click and drag events, with the main camera as the press's camera; no keyboard
 // navigation.
 using System;
@@ -191,9 +191,23 @@ namespace UnityEngine.EventSystems
 				{
 					if (!graphic.enabled) continue;
 					graphic.rectTransform.GetWorldCorners(corners);
-					if (Holds(corners, position, camera)) hit = graphic.gameObject;
+					if (Holds(corners, position, camera) && !Clipped(graphic, position, camera)) hit = graphic.gameObject;
 				}
 			return hit;
+		}
+
+		// Whether a RectMask2D above the graphic leaves the point outside its rect.
+		static bool Clipped (Graphic graphic, Vector2 position, Camera camera)
+		{
+			var corners = new Vector3[4];
+			for (Transform t = graphic.transform.parent; t != null; t = t.parent)
+			{
+				RectMask2D mask = t.GetComponent<RectMask2D>();
+				if (mask == null || !mask.enabled) continue;
+				((RectTransform)t).GetWorldCorners(corners);
+				if (!Holds(corners, position, camera)) return true;
+			}
+			return false;
 		}
 
 		// Whether the screen point lies inside the rect's four corners seen through the camera.

@@ -5,7 +5,9 @@
 // frames, are left out). GridLayoutGroup places its active children in cells of its cell size and
 // spacing, row by row from its upper left corner (Unity's default corner, axis and alignment; no
 // padding), as many to a row as its width holds or as its constraint says, at each layout pass
-// (Canvas.ForceUpdateCanvases, run once a frame before rendering as Unity's canvases do).
+// (Canvas.ForceUpdateCanvases, run once a frame before rendering as Unity's canvases do), and a
+// ContentSizeFitter on the grid fits its height to the rows. RectMask2D clips what the pointer
+// finds (EventSystem).
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -187,7 +189,8 @@ namespace UnityEngine.UI
 		public int constraintCount { get { return m_ConstraintCount; } set { m_ConstraintCount = Mathf.Max(1, value); } }
 
 		// Anchors each active child at the upper left corner, sizes it to a cell and puts it in its
-		// cell, as Unity's grid does.
+		// cell, as Unity's grid does; a content size fitter on it fitting the preferred height makes
+		// it as tall as its rows.
 		internal void SetLayout ()
 		{
 			var rect = (RectTransform)transform;
@@ -197,6 +200,13 @@ namespace UnityEngine.UI
 			Vector2 step = m_CellSize + m_Spacing;
 			int columns = m_Constraint == Constraint.FixedColumnCount ? m_ConstraintCount
 				: step.x <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((rect.rect.width + m_Spacing.x + 0.001f) / step.x));
+			ContentSizeFitter fitter = GetComponent<ContentSizeFitter>();
+			if (fitter != null && fitter.enabled && fitter.verticalFit == ContentSizeFitter.FitMode.PreferredSize)
+			{
+				int rows = (children.Count + columns - 1) / columns;
+				float height = rows > 0 ? rows * step.y - m_Spacing.y : 0f;
+				if (rect.sizeDelta.y != height) rect.sizeDelta = new Vector2(rect.sizeDelta.x, height);
+			}
 			for (int i = 0; i < children.Count; i++)
 			{
 				RectTransform child = children[i];
@@ -207,5 +217,19 @@ namespace UnityEngine.UI
 				if (child.anchoredPosition != position) child.anchoredPosition = position;
 			}
 		}
+	}
+
+	// Sizes its object to its layout: with the grid's layout pass, the preferred height (the
+	// grid's rows); the other modes leave the size as it is.
+	public class ContentSizeFitter : UIBehaviour
+	{
+		public enum FitMode { Unconstrained = 0, MinSize = 1, PreferredSize = 2 }
+
+		public FitMode verticalFit { get; set; }
+	}
+
+	// Clips its children to its rect: the pointer finds no graphic of theirs outside it.
+	public class RectMask2D : UIBehaviour
+	{
 	}
 }
