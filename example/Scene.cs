@@ -84,6 +84,8 @@ namespace Example
 			body.center = new Vector3(0f, 0.9f, 0f);
 			body.height = 1.8f;
 			body.radius = 0.25f;
+			// Frictionless, so that the floor does not hold back the walk PlayerController sets.
+			body.sharedMaterial = new PhysicMaterial { name = "Player", dynamicFriction = 0f, frictionCombine = PhysicMaterialCombine.Minimum };
 			Engine.FillSerializedFields(go.AddComponent<PlayerController>());
 			go.SetActive(true);
 		}
