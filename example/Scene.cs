@@ -114,7 +114,8 @@ namespace Example
 			return menu;
 		}
 
-		// The menu root, a world-space canvas at a scene's scale (a millimetre a unit). Its
+		// The menu root, a world-space canvas at a scene's scale (a millimetre a unit), its rect
+		// around the tabs and pages. Its
 		// container holds a tab for each page (inventory, settings, save, netplay), each showing
 		// its page's two panels; the inventory tab is the one selected, so the other pages'
 		// panels start hidden. MainMenu hides the container as it wakes: a page wakes when it is
@@ -124,8 +125,9 @@ namespace Example
 			var go = new GameObject("MainMenu");
 			go.SetActive(false);
 			MainMenu menu = go.AddComponent<MainMenu>();
-			Transform container = Child<Canvas>(go.transform, "container").transform;
+			var container = Child<Canvas>(go.transform, "container").GetComponent<RectTransform>();
 			container.localScale = Vector3.one * 0.001f;
+			container.sizeDelta = new Vector2(1200f, 900f);
 			menu.container = container.gameObject;
 			InventoryMenu inventory = BuildInventoryMenu(container);
 			Tab(container, "inventoryTab", inventory.gameObject, inventory.targetContainer.gameObject, true);
@@ -215,7 +217,8 @@ namespace Example
 
 		// The settings page, its controls laid out in a grid. Each rotation slider has a row of its
 		// own (one row shows at a time), the resolution dropdown sits in a row with its label, and
-		// the host-only controls have their tooltips. Dropdowns get as many choices as their
+		// the host-only controls have their tooltips (a text in the content they show, which the
+		// pointer passes through). Dropdowns get as many choices as their
 		// setting has values and sliders the setting's range (the scene's labels are not known; the
 		// code reads the index).
 		static SettingsMenu BuildSettingsMenu (Transform parent)
@@ -231,7 +234,12 @@ namespace Example
 			Grid(menu);
 			foreach (UnityEngine.UI.Selectable control in new UnityEngine.UI.Selectable[] { menu.season, menu.randomEvents,
 				menu.gameSpawner, menu.objectSpawner, menu.hideClock, menu.lightUnderDoor, menu.hideBaseboard, menu.altHandPhysics })
-				Engine.FillSerializedFields(Child<Tooltip>(control.transform, "Tooltip"));
+			{
+				Tooltip tooltip = Child<Tooltip>(control.transform, "Tooltip");
+				Engine.FillSerializedFields(tooltip);
+				tooltip.text.transform.SetParent(tooltip.content.transform, false);
+				tooltip.text.raycastTarget = false;
+			}
 
 			Options(menu.season, 6);
 			Options(menu.gameSpawner, 4);
@@ -266,9 +274,9 @@ namespace Example
 		// SaveMenu copies for the other slots. A row's save, load, clear and new buttons sit side
 		// by side in its buttons panel (shown while the pointer is on the row) and open its
 		// dialogs, which cover them; its flash shows only after a save. Each dialog has a confirm
-		// and a cancel button, the new-room dialog also its four spawn choices and the
-		// spawn-objects toggle, kept as the next new room's settings. The load button dims itself
-		// and its label through its InteractableUIController.
+		// and a cancel button, the new-room dialog also its four spawn choices (a dropdown that
+		// the dialog's cancel closes) and the spawn-objects toggle, kept as the next new room's
+		// settings. The load button dims itself and its label through its InteractableUIController.
 		static SaveMenu BuildSaveMenu (Transform parent)
 		{
 			SaveMenu menu = Child<SaveMenu>(parent, "SaveMenu");
@@ -288,8 +296,9 @@ namespace Example
 			foreach (string name in new[] { "Default Room", "Slot" })
 			{
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();
-				Engine.FillSerializedFields(slot);
 				Transform row = slot.transform;
+				Assets.Set(slot, "newSpawnGames", Child<DropdownVR>(row, "newSpawnGames"));
+				Engine.FillSerializedFields(slot);
 				ButtonRow(row.Find("buttonsPanel"));
 				row.Find("flash").GetComponent<Image>().enabled = false;
 				foreach (string action in new[] { "Save", "Load", "Clear", "New" })
@@ -400,13 +409,19 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		// The first start's prompt for random events, with its warning shown when the settings
-		// file can't be written; a button for each of random_events' three values and the OK
-		// button that keeps the one chosen. It removes itself once the choice is made.
+		// The first start's prompt for random events, a world-space canvas (a millimetre a unit) a
+		// metre in front of the player's view, with its warning shown when the settings file can't
+		// be written; a row of a button for each of random_events' three values and the OK button
+		// that keeps the one chosen. It removes itself once the choice is made.
 		static void BuildSettingsWizard ()
 		{
 			var go = new GameObject("SettingsWizard");
 			go.SetActive(false);
+			go.AddComponent<Canvas>();
+			ButtonRow(go.transform);
+			Transform view = Camera.main.transform;
+			go.transform.SetPositionAndRotation(view.position + view.forward, view.rotation);
+			go.transform.localScale = Vector3.one * 0.001f;
 			Child<RectTransform>(go.transform, "FilePermissionWarning").gameObject.SetActive(false);
 			SettingsWizard wizard = go.AddComponent<SettingsWizard>();
 			for (int value = 0; value < 3; value++)
@@ -438,8 +453,8 @@ namespace Example
 			return component;
 		}
 
-		// A save row's buttons panel or dialog: its controls side by side along the row's bottom,
-		// where a dialog covers the buttons.
+		// A save row's buttons panel or dialog (its controls side by side along the row's bottom,
+		// where a dialog covers the buttons), or the first start's prompt.
 		static void ButtonRow (Transform panel)
 		{
 			GridLayoutGroup grid = panel.gameObject.AddComponent<GridLayoutGroup>();

@@ -223,6 +223,46 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A click on the season dropdown opens its list over the page; a click beside it closes the
+		// list and keeps the season; a click on an item of the list opened again saves that season
+		// and closes the list.
+		[Fact]
+		public void SeasonPickedFromTheOpenedListIsSaved ()
+		{
+			using (CoreTests.StartWithSettings("season = \"1\"\r\nrandom_events = \"0\""))
+			{
+				OpenPage("settingsTab");
+				Transform season = Menu("SettingsMenu/season");
+				Click(season.parent, "season");
+				Assert.NotNull(season.Find("Dropdown List/Item 4: 4"));
+				var corners = new Vector3[4];
+				((RectTransform)season).GetWorldCorners(corners);
+				PointAt(corners[1] + season.up * 0.01f);
+				Press(KeyCode.Mouse0);
+				Assert.Null(season.Find("Dropdown List"));
+
+				Click(season.parent, "season");
+				Click(season, "Dropdown List/Item 4: 4");
+				Assert.Contains("season = \"4\"", File.ReadAllText("Saved Data/settings.ini"));
+				Assert.Null(season.Find("Dropdown List"));
+			}
+		}
+
+		// The first start asks for random events in front of the player: the clicked choice, kept
+		// with OK, is saved and the prompt goes.
+		[Fact]
+		public void FirstStartPromptAnsweredWithClicksSavesRandomEvents ()
+		{
+			using (CoreTests.StartWithSettings())
+			{
+				Transform prompt = Object.FindObjectOfType<SettingsWizard>().transform;
+				Click(prompt, "choice 2");
+				Click(prompt, "OK");
+				Assert.Contains("random_events = \"2\"", File.ReadAllText("Saved Data/settings.ini"));
+				Assert.Null(Object.FindObjectOfType<SettingsWizard>());
+			}
+		}
+
 		// With random_events saved, the start shows no random-events prompt.
 		[Fact]
 		public void WizardIsNotShownWhenRandomEventsIsSaved ()

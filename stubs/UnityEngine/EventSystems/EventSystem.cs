@@ -3,7 +3,9 @@
 // object and sends OnDeselect/OnSelect to the handlers of the old and new selection. Once a frame
 // the first active input module on its object processes, as in Unity from the frame after it
 // became the current one. The mouse module points at the UI the main camera sees under the mouse
-// position (Input.mousePosition, none while the cursor is locked; a RectMask2D clips it), and sends the pointer's enter,
+// position (Input.mousePosition, none while the cursor is locked; a RectMask2D clips it, and a
+// graphic that is no raycast target is passed through; a canvas overriding sorting is on top by
+// its order, then the nearest canvas), and sends the pointer's enter,
 // exit, down, up, click and drag events, with the main camera as the press's camera; no keyboard
 // navigation.
 using System;
@@ -178,30 +180,37 @@ namespace UnityEngine.EventSystems
 			}
 		}
 
-		// The topmost graphic under the point, as the main camera sees the canvases: the last in
-		// hierarchy order (the last drawn) whose rect holds the point.
+		// The topmost graphic under the point, as the main camera sees the canvases: in the topmost
+		// canvas that has one (by sorting order, then the nearest), the last of that canvas's own
+		// graphics in hierarchy order (the last drawn) whose rect holds the point.
 		static GameObject Raycast (Vector2 position)
 		{
 			Camera camera = Camera.main;
 			if (camera == null || position.x < 0f) return null;
 			GameObject hit = null;
 			var corners = new Vector3[4];
-			foreach (Canvas canvas in Object.FindObjectsOfType<Canvas>())
+			Canvas[] canvases = Object.FindObjectsOfType<Canvas>();
+			Func<Canvas, int> order = c => c.overrideSorting ? c.sortingOrder : 0;
+			Func<Canvas, float> distance = c => Vector3.Distance(c.transform.position, camera.transform.position);
+			Array.Sort(canvases, (a, b) => order(a) != order(b) ? order(a).CompareTo(order(b)) : distance(b).CompareTo(distance(a)));
+			foreach (Canvas canvas in canvases)
 				foreach (Graphic graphic in canvas.GetComponentsInChildren<Graphic>())
 				{
-					if (!graphic.enabled) continue;
+					if (!graphic.enabled || !graphic.raycastTarget || graphic.GetComponentInParent<Canvas>() != canvas) continue;
 					graphic.rectTransform.GetWorldCorners(corners);
 					if (Holds(corners, position, camera) && !Clipped(graphic, position, camera)) hit = graphic.gameObject;
 				}
 			return hit;
 		}
 
-		// Whether a RectMask2D above the graphic leaves the point outside its rect.
+		// Whether a RectMask2D above the graphic (below a canvas that overrides sorting) leaves the
+		// point outside its rect.
 		static bool Clipped (Graphic graphic, Vector2 position, Camera camera)
 		{
 			var corners = new Vector3[4];
 			for (Transform t = graphic.transform.parent; t != null; t = t.parent)
 			{
+				if (t.GetComponent<Canvas>() is Canvas canvas && canvas.overrideSorting) return false;
 				RectMask2D mask = t.GetComponent<RectMask2D>();
 				if (mask == null || !mask.enabled) continue;
 				((RectTransform)t).GetWorldCorners(corners);

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup and CanvasRenderer (the Unity engine is not on this
-// machine): nothing is drawn and a renderer's alpha goes nowhere. Updating the canvases is their
+// machine): nothing is drawn and a renderer's alpha goes nowhere; the sorting order is kept for the
+// pointer. Updating the canvases is their
 // layout pass: each active grid layout group on an active canvas places its children, parents
 // before children. The frame loop runs it before the cameras render, as Unity does.
 using UnityEngine.UI;
@@ -9,6 +10,11 @@ namespace UnityEngine
 	[RequireComponent(typeof(RectTransform))]
 	public sealed class Canvas : Behaviour
 	{
+		// A nested canvas that overrides sorting draws, and takes the pointer, by its own order.
+		public bool overrideSorting { get; set; }
+
+		public int sortingOrder { get; set; }
+
 		public static void ForceUpdateCanvases ()
 		{
 			foreach (Canvas canvas in FindObjectsOfType<Canvas>())

@@ -1,14 +1,19 @@
 // Stand-in for UnityEngine.UI.Dropdown (the Unity engine is not on this machine): the options, the
 // chosen value and the caption kept as Unity keeps them. Setting value to a new index clamps it to
 // the options, shows the option's text in captionText and invokes onValueChanged; with no options
-// a value is ignored, as in Unity. The list is not drawn, and nothing here opens it.
+// a value is ignored, as in Unity. A click opens the list as Unity's plainest template draws it,
+// on canvases sorted over the others: a blocker that fills the root canvas (a click on it closes
+// the list) and, a child of the dropdown below it, the list: an item of 20 high a row for each
+// option, the chosen one on; a click on an item sets value and closes the list. Hide, or the
+// dropdown's disabling, closes it.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
-	public class Dropdown : Selectable
+	public class Dropdown : Selectable, IPointerClickHandler
 	{
 		[Serializable]
 		public class OptionData
@@ -29,6 +34,8 @@ namespace UnityEngine.UI
 		[SerializeField] int m_Value;
 		[SerializeField] List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+		[NonSerialized] GameObject m_Dropdown;
+		[NonSerialized] GameObject m_Blocker;
 
 		public Text captionText
 		{
@@ -73,7 +80,73 @@ namespace UnityEngine.UI
 			RefreshShownValue();
 		}
 
-		// Closes the list, which is never open here.
-		public void Hide () { }
+		public virtual void OnPointerClick (PointerEventData eventData)
+		{
+			Show();
+		}
+
+		public void Show ()
+		{
+			Canvas root = null;
+			for (Transform t = transform; t != null; t = t.parent)
+				if (t.GetComponent<Canvas>() != null) root = t.GetComponent<Canvas>();
+			if (!IsActive() || !IsInteractable() || m_Dropdown != null || root == null) return;
+
+			m_Blocker = new GameObject("Blocker", typeof(RectTransform));
+			var blocker = (RectTransform)m_Blocker.transform;
+			blocker.SetParent(root.transform, false);
+			blocker.anchorMin = Vector2.zero;
+			blocker.anchorMax = Vector2.one;
+			blocker.sizeDelta = Vector2.zero;
+			Canvas sorting = m_Blocker.AddComponent<Canvas>();
+			sorting.overrideSorting = true;
+			sorting.sortingOrder = 29999;
+			m_Blocker.AddComponent<Image>();
+			m_Blocker.AddComponent<Button>().onClick.AddListener(Hide);
+
+			float width = ((RectTransform)transform).rect.width;
+			m_Dropdown = new GameObject("Dropdown List", typeof(RectTransform));
+			var list = (RectTransform)m_Dropdown.transform;
+			list.SetParent(transform, false);
+			list.anchorMin = list.anchorMax = new Vector2(0.5f, 0f);
+			list.pivot = new Vector2(0.5f, 1f);
+			list.sizeDelta = new Vector2(width, 20f * options.Count);
+			list.anchoredPosition = Vector2.zero;
+			sorting = m_Dropdown.AddComponent<Canvas>();
+			sorting.overrideSorting = true;
+			sorting.sortingOrder = 30000;
+			m_Dropdown.AddComponent<Image>();
+			for (int i = 0; i < options.Count; i++)
+			{
+				var item = new GameObject("Item " + i + ": " + options[i].text, typeof(RectTransform));
+				var rect = (RectTransform)item.transform;
+				rect.SetParent(list, false);
+				rect.anchorMin = rect.anchorMax = rect.pivot = new Vector2(0.5f, 1f);
+				rect.sizeDelta = new Vector2(width, 20f);
+				rect.anchoredPosition = new Vector2(0f, -20f * i);
+				item.AddComponent<Image>();
+				Toggle toggle = item.AddComponent<Toggle>();
+				toggle.isOn = i == m_Value;
+				int index = i;
+				toggle.onValueChanged.AddListener(on => { value = index; Hide(); });
+				var label = new GameObject("Item Label", typeof(RectTransform));
+				label.transform.SetParent(rect, false);
+				((RectTransform)label.transform).sizeDelta = rect.sizeDelta;
+				label.AddComponent<Text>().text = options[i].text;
+			}
+		}
+
+		public void Hide ()
+		{
+			if (m_Dropdown != null) Destroy(m_Dropdown);
+			if (m_Blocker != null) Destroy(m_Blocker);
+			m_Dropdown = m_Blocker = null;
+		}
+
+		protected override void OnDisable ()
+		{
+			Hide();
+			base.OnDisable();
+		}
 	}
 }

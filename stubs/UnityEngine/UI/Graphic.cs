@@ -12,11 +12,19 @@ namespace UnityEngine.UI
 	public abstract class Graphic : UIBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
+		[SerializeField] bool m_RaycastTarget = true;
 
 		public virtual Color color
 		{
 			get { return m_Color; }
 			set { m_Color = value; }
+		}
+
+		// Whether the pointer can find the graphic.
+		public bool raycastTarget
+		{
+			get { return m_RaycastTarget; }
+			set { m_RaycastTarget = value; }
 		}
 
 		public RectTransform rectTransform { get { return transform as RectTransform; } }
