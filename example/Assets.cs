@@ -119,7 +119,13 @@ namespace Example
 			Resources.Register("CableContainer", Engine.CreatePrefab("CableContainer", typeof(ObiSolver)));
 			GameObject plug = Engine.CreatePrefab("CablePlug", typeof(Rigidbody), typeof(CapsuleCollider), typeof(HandGrabbable), typeof(CablePlug));
 			plug.GetComponent<Rigidbody>().isKinematic = true;
-			plug.GetComponent<CapsuleCollider>().isTrigger = true;
+			// A plug's size, 6 cm long on its Z axis (the way Cable slides its collider in) and 3 cm
+			// across: it pairs only with a plug it really touches.
+			CapsuleCollider plugCollider = plug.GetComponent<CapsuleCollider>();
+			plugCollider.isTrigger = true;
+			plugCollider.radius = 0.015f;
+			plugCollider.height = 0.06f;
+			plugCollider.direction = 2;
 			plug.layer = CABLE_PLUG_LAYER;
 			LayerMask.SetLayerName(CABLE_PLUG_LAYER, "CablePlug");
 			plug.AddComponent<LineRenderer>().sharedMaterial = Blank("CableHint");

@@ -36,7 +36,7 @@ namespace MelreRa.Tests
 		}
 
 		// Puts the mouse on a point of the menu, as the main camera shows it.
-		static void PointAt (Vector3 position)
+		internal static void PointAt (Vector3 position)
 		{
 			InputState.SetMousePosition(Camera.main.WorldToScreenPoint(position));
 			Game.Frames(2);

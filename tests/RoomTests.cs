@@ -275,6 +275,47 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// With start_spawn 2 the player walks (W) up to the two consoles the start spawned and takes
+		// a TV from its tile (Tab, a click on the Screens category, X on the tile): it grows to its
+		// size and its plug is rebuilt with no exception logged.
+		[Fact]
+		public void TvTakenFromItsTileNearConsolesLogsNoException ()
+		{
+			var errors = new System.Collections.Generic.List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
+			using (CoreTests.StartWithSettings("start_spawn = \"2\"\r\nrandom_events = \"0\"", folder =>
+			{
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => Object.FindObjectsOfType<GameSystem>().Count(s => s.GameSocket != null && s.systemName == "NES") == 2 && Time.unscaledTime > 0.2f));
+				Vector3 between = new Vector3(0f, 1.6f, 1.5f);
+				Assert.True(Game.Steer(() => between, () => Vector3.Distance(Camera.main.transform.position, between) < 1.3f, 1.2f));
+				Transform menu = MainMenu.Instance.container.transform;
+				Application.logMessageReceived += log;
+				try
+				{
+					Hold(KeyCode.Tab, 2);
+					MenuTests.PointAt(menu.Find("InventoryMenu/content").Cast<Transform>().First(b => b.GetComponent<InventoryMenuButton>().itemType == InventoryScrollView.ItemType.Screens).position);
+					Hold(KeyCode.Mouse0, 2);
+					Transform tiles = null;
+					Assert.True(Game.FramesUntil(() => (tiles = menu.Find("InventoryMenu/targetContainer/Screens/viewport/content")) != null && tiles.childCount > 0));
+					Game.Frames(2);
+					MenuTests.PointAt(tiles.GetChild(0).position);
+					Hold(KeyCode.X, 2);
+					Assert.NotNull(ObjectGrabber.carriedObject?.GetComponent<ScreenController>());
+					Game.PacedFramesUntil(() => false, 0.5f);
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+					ObjectGrabber.carriedObject = null;
+					InputState.SetMousePosition(Vector2.zero);
+				}
+				Assert.Empty(errors);
+			}
+		}
+
 		// Space on the console the start spawned (start_spawn 3) runs its game; Space held on the
 		// running console powers it off: the emulator is sent QUIT and ends (its command port is
 		// free again).

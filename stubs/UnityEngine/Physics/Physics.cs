@@ -5,9 +5,10 @@
 // does not hit a box it starts inside, as in Unity. Once per FixedUpdate step (Engine.Frame calls
 // Step) the non-kinematic bodies move (Rigidbody.Step), then each pair of overlapping boxes gets
 // Unity's messages: OnTriggerEnter, OnTriggerStay and OnTriggerExit where one is a trigger and one
-// has a body, OnCollisionEnter where neither is a trigger and one has a non-kinematic body; a pair
-// given to IgnoreCollision, or on two layers given to IgnoreLayerCollision (the project's layer
-// collision matrix), gets none until it is allowed again.
+// has a body (no exit where a collider was destroyed, deactivated or disabled), OnCollisionEnter
+// where neither is a trigger and one has a non-kinematic body; a pair given to IgnoreCollision, or
+// on two layers given to IgnoreLayerCollision (the project's layer collision matrix), gets none
+// until it is allowed again.
 using System.Collections.Generic;
 using UnityEngine.StandIn;
 
@@ -264,7 +265,9 @@ namespace UnityEngine
 			{
 				Contact contact = s_Contacts[key];
 				s_Contacts.Remove(key);
-				if (contact.trigger && !s_Ignored.Contains(key)) Send(contact, "OnTriggerExit");
+				// A collider destroyed, deactivated or disabled inside a trigger gets no exit, as in Unity.
+				bool live = shapes.Exists(s => s.collider == contact.a.collider) && shapes.Exists(s => s.collider == contact.b.collider);
+				if (contact.trigger && live && !s_Ignored.Contains(key)) Send(contact, "OnTriggerExit");
 			}
 			foreach (Contact contact in current)
 			{
