@@ -99,7 +99,7 @@ public class RandomSystemSpawner : NetworkBehaviour {
                 gameObject.SetActive(false);
                 yield break;
             }
-        } else if (string.IsNullOrEmpty(medium.Key)) {
+        } else if (system && string.IsNullOrEmpty(medium.Key)) {
             medium = games.Last();
             games.Remove(medium.Key);
         }

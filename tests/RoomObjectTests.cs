@@ -41,6 +41,26 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// With start_spawn 3 and two media of one game each, the first point's console gets one
+		// medium's game and the games-only point (x 0) puts the other medium's game in front of it.
+		[Fact]
+		public void GamesOnlyPointSpawnsTheOtherMediumsGame ()
+		{
+			using (CoreTests.StartWithSettings("start_spawn = \"3\"\r\nrandom_events = \"0\"", folder =>
+			{
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
+				GamesTests.WriteGame("Games/SNES/Gamma.sfc", "gamma", null);
+			}))
+			{
+				GameSystem console = null;
+				GameMedium loose = null;
+				Assert.True(Game.FramesUntil(() => (console = Object.FindObjectsOfType<GameSystem>().FirstOrDefault(s => s.GameMedium != null)) != null
+					&& (loose = Object.FindObjectsOfType<GameMedium>().FirstOrDefault(m => m.transform.parent == null)) != null));
+				Assert.NotEqual(console.GameMedium.game.media, loose.game.media);
+				Assert.Equal(0f, loose.transform.position.x, 2);
+			}
+		}
+
 		// The room's TV, looked at and turned on with C, ends its switch animation giving its full
 		// light.
 		[Fact]
