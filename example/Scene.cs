@@ -93,8 +93,10 @@ namespace Example
 		// The netplay page of the menu, where the network log is shown; its controls are laid out
 		// in a grid, its buttons have labels, its dropdowns their choices (show player names: 3,
 		// voice sensitivity: 4) and the voice settings panel starts closed; its button opens and
-		// closes it. It wakes at the start, before it joins the menu's hidden container as the
-		// netplay tab's page: it finds the room's address and keeps the log while the menu is closed.
+		// closes it. The player list's cell holds its rows one under another; the hidden row
+		// template has no player, its name and mute toggle side by side. It wakes at the start,
+		// before it joins the menu's hidden container as the netplay tab's page: it finds the
+		// room's address and keeps the log while the menu is closed.
 		static NetplayMenu BuildNetplayMenu ()
 		{
 			var go = new GameObject("NetplayMenu");
@@ -102,6 +104,16 @@ namespace Example
 			NetplayMenu menu = go.AddComponent<NetplayMenu>();
 			Engine.FillSerializedFields(menu);
 			Grid(menu);
+			GridLayoutGroup players = go.transform.Find("playersContainer").gameObject.AddComponent<GridLayoutGroup>();
+			Assets.Set(menu, "playersContainer", players.transform);
+			players.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			players.constraintCount = 1;
+			players.cellSize = new Vector2(90f, 30f);
+			LobbyPlayer template = go.transform.Find("lobbyPlayerTemplate").GetComponent<LobbyPlayer>();
+			Object.DestroyImmediate(template.networkPlayer.gameObject);
+			template.networkPlayer = null;
+			template.gameObject.AddComponent<GridLayoutGroup>().cellSize = new Vector2(45f, 30f);
+			template.gameObject.SetActive(false);
 			Button voiceSettings = Child<Image>(go.transform, "voiceSettingsButton").gameObject.AddComponent<Button>();
 			voiceSettings.onClick.AddPersistentListener(menu, "ToggleVoiceChatSettings");
 			foreach (Button button in go.GetComponentsInChildren<Button>(true))

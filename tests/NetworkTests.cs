@@ -175,8 +175,8 @@ namespace MelreRa.Tests
 		}
 
 		// Another player's row in the netplay page's list holds the toggle that mutes that player
-		// here, kept in muted_players by the device the player joined with; the host's own row has
-		// none.
+		// here (clicked with the mouse, the voice settings open), kept in muted_players by the
+		// device the player joined with; the host's own row has none.
 		[Fact]
 		public void PlayerIsMutedFromItsRowInThePlayerList ()
 		{
@@ -185,17 +185,18 @@ namespace MelreRa.Tests
 				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
 				MenuTests.OpenPage("netplayTab");
 				MenuTests.Click(NetplayMenu.Instance.transform, "host");
+				MenuTests.Click(NetplayMenu.Instance.transform, "voiceSettingsButton");
 				GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
 				NetworkServer.AddPlayerForConnection(new NetworkConnection(1, "10.0.0.1"), guest);
 				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
 				Transform rows = MenuControl<Transform>("playersContainer");
 				Assert.True(Game.FramesUntil(() => rows.childCount == 2));
 				Game.Frames(1);
-				Toggle Mute (GameObject player) => rows.Cast<Transform>().First(row => row.GetComponent<LobbyPlayer>().networkPlayer.gameObject == player).Find("mute").GetComponent<Toggle>();
-				Assert.False(Mute(NetworkPlayer.HostPlayer.gameObject).gameObject.activeSelf);
-				Toggle mute = Mute(guest);
+				Transform Row (GameObject player) => rows.Cast<Transform>().First(row => row.GetComponent<LobbyPlayer>().networkPlayer.gameObject == player);
+				Assert.False(Row(NetworkPlayer.HostPlayer.gameObject).Find("mute").gameObject.activeSelf);
+				Toggle mute = Row(guest).Find("mute").GetComponent<Toggle>();
 				Assert.True(mute.gameObject.activeSelf && !mute.isOn);
-				mute.isOn = true;
+				MenuTests.Click(Row(guest), "mute");
 				Assert.Equal("device-guest", Settings.ReadKey("muted_players"));
 				Assert.True(VoiceManager.GetLocallyMuted("device-guest"));
 				mute.isOn = false;
