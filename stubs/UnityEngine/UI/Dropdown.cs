@@ -89,7 +89,7 @@ namespace UnityEngine.UI
 		{
 			Canvas root = null;
 			for (Transform t = transform; t != null; t = t.parent)
-				if (t.GetComponent<Canvas>() != null) root = t.GetComponent<Canvas>();
+				if (t.GetComponent<Canvas>() is Canvas canvas) root = canvas;
 			if (!IsActive() || !IsInteractable() || m_Dropdown != null || root == null) return;
 
 			m_Blocker = new GameObject("Blocker", typeof(RectTransform));
@@ -98,9 +98,7 @@ namespace UnityEngine.UI
 			blocker.anchorMin = Vector2.zero;
 			blocker.anchorMax = Vector2.one;
 			blocker.sizeDelta = Vector2.zero;
-			Canvas sorting = m_Blocker.AddComponent<Canvas>();
-			sorting.overrideSorting = true;
-			sorting.sortingOrder = 29999;
+			SortOver(m_Blocker, 29999);
 			m_Blocker.AddComponent<Image>();
 			m_Blocker.AddComponent<Button>().onClick.AddListener(Hide);
 
@@ -112,9 +110,7 @@ namespace UnityEngine.UI
 			list.pivot = new Vector2(0.5f, 1f);
 			list.sizeDelta = new Vector2(width, 20f * options.Count);
 			list.anchoredPosition = Vector2.zero;
-			sorting = m_Dropdown.AddComponent<Canvas>();
-			sorting.overrideSorting = true;
-			sorting.sortingOrder = 30000;
+			SortOver(m_Dropdown, 30000);
 			m_Dropdown.AddComponent<Image>();
 			for (int i = 0; i < options.Count; i++)
 			{
@@ -134,6 +130,14 @@ namespace UnityEngine.UI
 				((RectTransform)label.transform).sizeDelta = rect.sizeDelta;
 				label.AddComponent<Text>().text = options[i].text;
 			}
+		}
+
+		// A canvas of the object's own, sorted over the others by the order.
+		static void SortOver (GameObject go, int order)
+		{
+			Canvas canvas = go.AddComponent<Canvas>();
+			canvas.overrideSorting = true;
+			canvas.sortingOrder = order;
 		}
 
 		public void Hide ()
