@@ -127,11 +127,10 @@ namespace Example
 		}
 
 		// The menu root, a world-space canvas at a scene's scale (a millimetre a unit), its rect
-		// around the tabs and pages. Its
-		// container holds a tab for each page (inventory, settings, save, netplay), each showing
-		// its page's two panels; the inventory tab is the one selected, so the other pages'
-		// panels start hidden. MainMenu hides the container as it wakes: a page wakes when it is
-		// first shown.
+		// around the tabs and pages. Its container holds a tab for each page (inventory, settings,
+		// save, netplay), each showing its page's two panels; the inventory tab is the one
+		// selected, so the other pages' panels start hidden. MainMenu hides the container as it
+		// wakes: a page wakes when it is first shown.
 		static void BuildMainMenu (NetplayMenu netplay)
 		{
 			var go = new GameObject("MainMenu");
@@ -230,9 +229,8 @@ namespace Example
 		// The settings page, its controls laid out in a grid. Each rotation slider has a row of its
 		// own (one row shows at a time), the resolution dropdown sits in a row with its label, and
 		// the host-only controls have their tooltips (a text in the content they show, which the
-		// pointer passes through). Dropdowns get as many choices as their
-		// setting has values and sliders the setting's range (the scene's labels are not known; the
-		// code reads the index).
+		// pointer passes through). Dropdowns get as many choices as their setting has values and
+		// sliders the setting's range (the scene's labels are not known; the code reads the index).
 		static SettingsMenu BuildSettingsMenu (Transform parent)
 		{
 			SettingsMenu menu = Child<SettingsMenu>(parent, "SettingsMenu");

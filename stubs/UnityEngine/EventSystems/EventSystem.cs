@@ -5,9 +5,8 @@
 // became the current one. The mouse module points at the UI the main camera sees under the mouse
 // position (Input.mousePosition, none while the cursor is locked; a RectMask2D clips it, and a
 // graphic that is no raycast target is passed through; a canvas overriding sorting is on top by
-// its order, then the nearest canvas), and sends the pointer's enter,
-// exit, down, up, click and drag events, with the main camera as the press's camera; no keyboard
-// navigation.
+// its order, then the nearest canvas), and sends the pointer's enter, exit, down, up, click and
+// drag events, with the main camera as the press's camera; no keyboard navigation.
 using System;
 using System.Collections.Generic;
 using UnityEngine.UI;

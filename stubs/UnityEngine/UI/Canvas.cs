@@ -1,8 +1,7 @@
 // Stand-in for UnityEngine.Canvas, CanvasGroup and CanvasRenderer (the Unity engine is not on this
 // machine): nothing is drawn and a renderer's alpha goes nowhere; the sorting order is kept for the
-// pointer. Updating the canvases is their
-// layout pass: each active grid layout group on an active canvas places its children, parents
-// before children. The frame loop runs it before the cameras render, as Unity does.
+// pointer. Updating the canvases is their layout pass: each active grid layout group on an active
+// canvas places its children, parents before children. The frame loop runs it before the cameras render, as Unity does.
 using UnityEngine.UI;
 
 namespace UnityEngine
