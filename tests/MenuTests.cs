@@ -28,10 +28,12 @@ namespace MelreRa.Tests
 			Game.Frames(1);
 		}
 
-		// The mouse's click on the control at the path.
+		// The mouse's click on the middle of the control at the path, where a user aims.
 		internal static void Click (Transform parent, string path)
 		{
-			PointAt(parent.Find(path).position);
+			var corners = new Vector3[4];
+			((RectTransform)parent.Find(path)).GetWorldCorners(corners);
+			PointAt((corners[0] + corners[2]) / 2f);
 			Press(KeyCode.Mouse0);
 		}
 

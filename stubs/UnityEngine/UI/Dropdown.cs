@@ -126,8 +126,11 @@ namespace UnityEngine.UI
 				int index = i;
 				toggle.onValueChanged.AddListener(on => { value = index; Hide(); });
 				var label = new GameObject("Item Label", typeof(RectTransform));
-				label.transform.SetParent(rect, false);
-				((RectTransform)label.transform).sizeDelta = rect.sizeDelta;
+				var labelRect = (RectTransform)label.transform;
+				labelRect.SetParent(rect, false);
+				labelRect.anchorMin = Vector2.zero;
+				labelRect.anchorMax = Vector2.one;
+				labelRect.sizeDelta = labelRect.anchoredPosition = Vector2.zero;
 				label.AddComponent<Text>().text = options[i].text;
 			}
 		}
