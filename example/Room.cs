@@ -92,7 +92,8 @@ namespace Example
 		// console with games of its medium in front of it (the first point's is cabled to the
 		// room's TV), a console without games (gameCount -1; it takes the last scanned medium,
 		// which the first point has taken too, so it is a second console of that medium), or only
-		// games (system off). The games go to the point's child.
+		// games (system off). The games go to the point's child, 10 cm above the floor, from where
+		// they drop onto it.
 		static RandomSystemSpawner Spawner (string name, Vector3 position, bool system, int gameCount)
 		{
 			var go = new GameObject(name, typeof(NetworkIdentity));
@@ -102,7 +103,7 @@ namespace Example
 			spawner.gameCount = gameCount;
 			spawner.gameSpawner = new GameObject("gameSpawner").transform;
 			spawner.gameSpawner.SetParent(go.transform, false);
-			spawner.gameSpawner.localPosition = new Vector3(0f, 0f, -0.7f);
+			spawner.gameSpawner.localPosition = new Vector3(0f, 0.1f, -0.7f);
 			return spawner;
 		}
 

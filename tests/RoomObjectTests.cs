@@ -42,7 +42,8 @@ namespace MelreRa.Tests
 		}
 
 		// With start_spawn 3 and two media of one game each, the first point's console gets one
-		// medium's game and the games-only point (x 0) puts the other medium's game in front of it.
+		// medium's game and the games-only point (x 0) puts the other medium's game in front of it,
+		// where it comes to rest on the floor.
 		[Fact]
 		public void GamesOnlyPointSpawnsTheOtherMediumsGame ()
 		{
@@ -58,6 +59,10 @@ namespace MelreRa.Tests
 					&& (loose = Object.FindObjectsOfType<GameMedium>().FirstOrDefault(m => m.transform.parent == null)) != null));
 				Assert.NotEqual(console.GameMedium.game.media, loose.game.media);
 				Assert.Equal(0f, loose.transform.position.x, 2);
+				float spawned = Time.time;
+				Game.FramesUntil(() => Time.time > spawned + 1f);
+				Assert.All(Object.FindObjectsOfType<GameMedium>().Where(m => m.transform.parent == null),
+					m => Assert.True(m.GetComponent<Rigidbody>().IsSleeping() && m.transform.position.y > -0.01f));
 			}
 		}
 
