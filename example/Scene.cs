@@ -90,13 +90,15 @@ namespace Example
 			go.SetActive(true);
 		}
 
-		// The netplay page of the menu, where the network log is shown; its controls are laid out
-		// in a grid, its buttons have labels, its dropdowns their choices (show player names: 3,
-		// voice sensitivity: 4) and the voice settings panel starts closed; its button opens and
-		// closes it. The player list's cell holds its rows one under another; the hidden row
-		// template has no player, its name and mute toggle side by side. It wakes at the start,
-		// before it joins the menu's hidden container as the netplay tab's page: it finds the
-		// room's address and keeps the log while the menu is closed.
+		// The netplay page of the menu: its controls are laid out in a grid, its buttons have
+		// labels, its dropdowns their choices (show player names: 3, voice sensitivity: 4). The
+		// player list is a scroll view in the grid whose viewport clips the rows, one under another
+		// as tall as they are; the hidden row template has no player, its name and mute toggle side
+		// by side. Below the grid, the network log's scroll view (its text the content) and beside
+		// it the quick voice toggles; the voice settings panel, which starts closed and which its
+		// button opens and closes, holds the other voice controls in their place. It wakes at the
+		// start, before it joins the menu's hidden container as the netplay tab's page: it finds
+		// the room's address and keeps the log while the menu is closed.
 		static NetplayMenu BuildNetplayMenu ()
 		{
 			var go = new GameObject("NetplayMenu");
@@ -104,11 +106,21 @@ namespace Example
 			NetplayMenu menu = go.AddComponent<NetplayMenu>();
 			Engine.FillSerializedFields(menu);
 			Grid(menu);
+			ScrollRect playersScroll = Child<ScrollRect>(go.transform, "playersScroll");
+			playersScroll.viewport = Child<RectTransform>(playersScroll.transform, "Viewport");
+			playersScroll.viewport.sizeDelta = new Vector2(90f, 90f);
+			playersScroll.viewport.gameObject.AddComponent<RectMask2D>();
 			GridLayoutGroup players = go.transform.Find("playersContainer").gameObject.AddComponent<GridLayoutGroup>();
 			Assets.Set(menu, "playersContainer", players.transform);
 			players.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
 			players.constraintCount = 1;
 			players.cellSize = new Vector2(90f, 30f);
+			players.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+			playersScroll.content = (RectTransform)players.transform;
+			playersScroll.content.SetParent(playersScroll.viewport, false);
+			playersScroll.content.anchorMin = playersScroll.content.anchorMax = playersScroll.content.pivot = new Vector2(0.5f, 1f);
+			playersScroll.content.sizeDelta = new Vector2(90f, 0f);
+			playersScroll.content.anchoredPosition = Vector2.zero;
 			LobbyPlayer template = go.transform.Find("lobbyPlayerTemplate").GetComponent<LobbyPlayer>();
 			Object.DestroyImmediate(template.networkPlayer.gameObject);
 			template.networkPlayer = null;
@@ -121,9 +133,37 @@ namespace Example
 			Options(go.transform.Find("showPlayerNames").GetComponent<Dropdown>(), 3);
 			Options(go.transform.Find("voiceSensibility").GetComponent<Dropdown>(), 4);
 			go.transform.Find("falloff").GetComponent<Slider>().maxValue = 4f;
+			ScrollRect log = go.transform.Find("logScrollRect").GetComponent<ScrollRect>();
+			log.content = (RectTransform)go.transform.Find("logText");
+			log.content.SetParent(log.transform, false);
+			log.content.anchorMin = Vector2.zero;
+			log.content.anchorMax = Vector2.one;
+			log.content.sizeDelta = log.content.anchoredPosition = Vector2.zero;
+			Panel(menu, "logPanel", new Vector2(90f, -180f), new Vector2(810f, 360f), new Vector2(810f, 360f), "logScrollRect");
+			Panel(menu, "quickVoiceSettings", new Vector2(0f, -180f), new Vector2(90f, 360f), new Vector2(90f, 90f), "quickEnableVoice", "quickMute");
+			Panel(menu, "voiceSettingsPanel", new Vector2(0f, -180f), new Vector2(900f, 360f), new Vector2(90f, 90f), "enableVoice", "mute",
+				"inputDevice", "voiceSensibility", "micVolume", "micVolumeText", "voiceVolume", "voiceVolumeText", "micAmplitude", "ducking",
+				"duckingText", "falloff", "falloffText");
 			go.transform.Find("voiceSettingsPanel").gameObject.SetActive(false);
 			go.SetActive(true);
 			return menu;
+		}
+
+		// Moves the page's named controls into the panel its field names, set outside the page's
+		// grid at the offset from the page's upper left corner, in a grid of its own with cells of
+		// the size.
+		static void Panel (NetplayMenu menu, string name, Vector2 position, Vector2 size, Vector2 cell, params string[] controls)
+		{
+			Transform page = menu.transform;
+			GridLayoutGroup grid = page.Find(name).gameObject.AddComponent<GridLayoutGroup>();
+			grid.cellSize = cell;
+			var panel = (RectTransform)grid.transform;
+			Assets.Set(menu, name, panel);
+			panel.gameObject.AddComponent<LayoutElement>().ignoreLayout = true;
+			panel.anchorMin = panel.anchorMax = panel.pivot = Vector2.up;
+			panel.sizeDelta = size;
+			panel.anchoredPosition = position;
+			foreach (string control in controls) page.Find(control).SetParent(panel, false);
 		}
 
 		// The menu root, a world-space canvas at a scene's scale (a millimetre a unit), its rect

@@ -176,7 +176,8 @@ namespace MelreRa.Tests
 
 		// Another player's row in the netplay page's list holds the toggle that mutes that player
 		// here (clicked with the mouse, the voice settings open), kept in muted_players by the
-		// device the player joined with; the host's own row has none.
+		// device the player joined with; the host's own row has none. With three guests the list
+		// is taller than its view: dragged up, it brings the last guest's row into reach.
 		[Fact]
 		public void PlayerIsMutedFromItsRowInThePlayerList ()
 		{
@@ -186,20 +187,55 @@ namespace MelreRa.Tests
 				MenuTests.OpenPage("netplayTab");
 				MenuTests.Click(NetplayMenu.Instance.transform, "host");
 				MenuTests.Click(NetplayMenu.Instance.transform, "voiceSettingsButton");
-				GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
-				NetworkServer.AddPlayerForConnection(new NetworkConnection(1, "10.0.0.1"), guest);
-				guest.GetComponent<NetworkPlayer>().CmdJoin("Guest", -1f, "device-guest", "", false);
-				Transform rows = MenuControl<Transform>("playersContainer");
-				Assert.True(Game.FramesUntil(() => rows.childCount == 2));
+				GameObject guest = null;
+				for (int i = 1; i <= 3; i++)
+				{
+					guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
+					NetworkServer.AddPlayerForConnection(new NetworkConnection(i, "10.0.0." + i), guest);
+					guest.GetComponent<NetworkPlayer>().CmdJoin("Guest " + i, -1f, "device-guest-" + i, "", false);
+				}
+				Transform rows = MenuControl<Transform>("playersScroll/Viewport/playersContainer");
+				Assert.True(Game.FramesUntil(() => rows.childCount == 4));
 				Game.Frames(1);
 				Transform Row (GameObject player) => rows.Cast<Transform>().First(row => row.GetComponent<LobbyPlayer>().networkPlayer.gameObject == player);
 				Assert.False(Row(NetworkPlayer.HostPlayer.gameObject).Find("mute").gameObject.activeSelf);
 				Toggle mute = Row(guest).Find("mute").GetComponent<Toggle>();
 				Assert.True(mute.gameObject.activeSelf && !mute.isOn);
+				Vector3 from = rows.GetChild(2).position, to = rows.GetChild(0).position;
+				MenuTests.PointAt(from);
+				InputState.SetKey(KeyCode.Mouse0, true);
+				for (int step = 1; step <= 5; step++) MenuTests.PointAt(Vector3.Lerp(from, to, step / 5f));
+				InputState.SetKey(KeyCode.Mouse0, false);
+				Game.Frames(2);
 				MenuTests.Click(Row(guest), "mute");
-				Assert.Equal("device-guest", Settings.ReadKey("muted_players"));
-				Assert.True(VoiceManager.GetLocallyMuted("device-guest"));
+				Assert.Equal("device-guest-3", Settings.ReadKey("muted_players"));
+				Assert.True(VoiceManager.GetLocallyMuted("device-guest-3"));
 				mute.isOn = false;
+			}
+		}
+
+		// The voice settings button opens the voice settings in place of the log and the quick
+		// toggles, where a click on enableVoice is saved; a second click brings the log back, with
+		// none of the voice controls left under the pointer.
+		[Fact]
+		public void VoiceSettingsOpenInPlaceOfTheLogAndClose ()
+		{
+			using (CoreTests.StartWithSettings("random_events = \"0\""))
+			{
+				Assert.True(Game.FramesUntil(() => NetworkPlayer.HostPlayer != null));
+				MenuTests.OpenPage("netplayTab");
+				Transform page = NetplayMenu.Instance.transform, panel = page.Find("voiceSettingsPanel");
+				MenuTests.Click(page, "voiceSettingsButton");
+				Assert.False(page.Find("logPanel").gameObject.activeInHierarchy);
+				MenuTests.Click(panel, "enableVoice");
+				Assert.Contains("voice_enabled = \"true\"", File.ReadAllText("Saved Data/settings.ini"));
+				MenuTests.Click(page, "voiceSettingsButton");
+				Assert.True(page.Find("logPanel").gameObject.activeInHierarchy);
+				foreach (UnityEngine.UI.Selectable control in panel.GetComponentsInChildren<UnityEngine.UI.Selectable>(true))
+				{
+					MenuTests.PointAt(control.transform.position);
+					Assert.False(VRInputModule.Selected != null && VRInputModule.Selected.transform.IsChildOf(panel), control.name);
+				}
 			}
 		}
 

@@ -1,13 +1,13 @@
-// Stand-in for UnityEngine.UI.ScrollRect and GridLayoutGroup (the Unity engine is not on this
-// machine). ScrollRect moves its content by the drags and scrolls it is sent and works out the
-// normalized position from the content's and the viewport's rects, as Unity does; the content is
-// kept inside the viewport at once (Unity's elastic overshoot and inertia, which animate over
-// frames, are left out). GridLayoutGroup places its active children in cells of its cell size and
-// spacing, row by row from its upper left corner (Unity's default corner, axis and alignment; no
-// padding), as many to a row as its width holds or as its constraint says, at each layout pass
-// (Canvas.ForceUpdateCanvases, run once a frame before rendering as Unity's canvases do), and a
-// ContentSizeFitter on the grid fits its height to the rows. RectMask2D clips what the pointer
-// finds (EventSystem).
+// Stand-in for UnityEngine.UI.ScrollRect, GridLayoutGroup and LayoutElement (the Unity engine is
+// not on this machine). ScrollRect moves its content by the drags and scrolls it is sent and works
+// out the normalized position from the content's and the viewport's rects, as Unity does; the
+// content is kept inside the viewport at once (Unity's elastic overshoot and inertia, which
+// animate over frames, are left out). GridLayoutGroup places its active children in cells of its
+// cell size and spacing, row by row from its upper left corner (Unity's default corner, axis and
+// alignment; no padding; a child whose LayoutElement ignores layout is left out), as many to a row
+// as its width holds or as its constraint says, at each layout pass (Canvas.ForceUpdateCanvases,
+// run once a frame before rendering as Unity's canvases do), and a ContentSizeFitter on the grid
+// fits its height to the rows. RectMask2D clips what the pointer finds (EventSystem).
 using System;
 using System.Collections.Generic;
 using UnityEngine.EventSystems;
@@ -196,7 +196,8 @@ namespace UnityEngine.UI
 			var rect = (RectTransform)transform;
 			var children = new List<RectTransform>();
 			foreach (Transform child in rect)
-				if (child is RectTransform r && child.gameObject.activeInHierarchy) children.Add(r);
+				if (child is RectTransform r && child.gameObject.activeInHierarchy && !(child.GetComponent<LayoutElement>() is LayoutElement e && e.enabled && e.ignoreLayout))
+					children.Add(r);
 			Vector2 step = m_CellSize + m_Spacing;
 			int columns = m_Constraint == Constraint.FixedColumnCount ? m_ConstraintCount
 				: step.x <= 0f ? int.MaxValue : Mathf.Max(1, Mathf.FloorToInt((rect.rect.width + m_Spacing.x + 0.001f) / step.x));
@@ -217,6 +218,12 @@ namespace UnityEngine.UI
 				if (child.anchoredPosition != position) child.anchoredPosition = position;
 			}
 		}
+	}
+
+	// With ignoreLayout set, keeps its object out of its parent's grid.
+	public class LayoutElement : UIBehaviour
+	{
+		public bool ignoreLayout { get; set; }
 	}
 
 	// Sizes its object to its layout: with the grid's layout pass, the preferred height (the
