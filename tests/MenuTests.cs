@@ -37,6 +37,16 @@ namespace MelreRa.Tests
 			Press(KeyCode.Mouse0);
 		}
 
+		// Drags the mouse, its button held, from one point of the menu to another in five steps.
+		internal static void Drag (Vector3 from, Vector3 to)
+		{
+			PointAt(from);
+			InputState.SetKey(KeyCode.Mouse0, true);
+			for (int step = 1; step <= 5; step++) PointAt(Vector3.Lerp(from, to, step / 5f));
+			InputState.SetKey(KeyCode.Mouse0, false);
+			Game.Frames(2);
+		}
+
 		// Puts the mouse on a point of the menu, as the main camera shows it.
 		internal static void PointAt (Vector3 position)
 		{
@@ -157,12 +167,7 @@ namespace MelreRa.Tests
 					Transform tiles = null;
 					Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == 16));
 					Game.Frames(2);
-					Vector3 from = tiles.GetChild(8).position, to = tiles.GetChild(0).position;
-					PointAt(from);
-					InputState.SetKey(KeyCode.Mouse0, true);
-					for (int step = 1; step <= 5; step++) PointAt(Vector3.Lerp(from, to, step / 5f));
-					InputState.SetKey(KeyCode.Mouse0, false);
-					Game.Frames(2);
+					Drag(tiles.GetChild(8).position, tiles.GetChild(0).position);
 					var last = tiles.GetChild(15).GetComponent<InventoryItem>();
 					PointAt(last.transform.position);
 					Press(KeyCode.X);

@@ -201,12 +201,7 @@ namespace MelreRa.Tests
 				Assert.False(Row(NetworkPlayer.HostPlayer.gameObject).Find("mute").gameObject.activeSelf);
 				Toggle mute = Row(guest).Find("mute").GetComponent<Toggle>();
 				Assert.True(mute.gameObject.activeSelf && !mute.isOn);
-				Vector3 from = rows.GetChild(2).position, to = rows.GetChild(0).position;
-				MenuTests.PointAt(from);
-				InputState.SetKey(KeyCode.Mouse0, true);
-				for (int step = 1; step <= 5; step++) MenuTests.PointAt(Vector3.Lerp(from, to, step / 5f));
-				InputState.SetKey(KeyCode.Mouse0, false);
-				Game.Frames(2);
+				MenuTests.Drag(rows.GetChild(2).position, rows.GetChild(0).position);
 				MenuTests.Click(Row(guest), "mute");
 				Assert.Equal("device-guest-3", Settings.ReadKey("muted_players"));
 				Assert.True(VoiceManager.GetLocallyMuted("device-guest-3"));
