@@ -112,15 +112,8 @@ namespace Example
 			playersScroll.viewport.gameObject.AddComponent<RectMask2D>();
 			GridLayoutGroup players = go.transform.Find("playersContainer").gameObject.AddComponent<GridLayoutGroup>();
 			Assets.Set(menu, "playersContainer", players.transform);
-			players.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-			players.constraintCount = 1;
-			players.cellSize = new Vector2(90f, 30f);
-			players.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-			playersScroll.content = (RectTransform)players.transform;
-			playersScroll.content.SetParent(playersScroll.viewport, false);
-			playersScroll.content.anchorMin = playersScroll.content.anchorMax = playersScroll.content.pivot = new Vector2(0.5f, 1f);
-			playersScroll.content.sizeDelta = new Vector2(90f, 0f);
-			playersScroll.content.anchoredPosition = Vector2.zero;
+			players.transform.SetParent(playersScroll.viewport, false);
+			Column(playersScroll, players, new Vector2(90f, 30f));
 			LobbyPlayer template = go.transform.Find("lobbyPlayerTemplate").GetComponent<LobbyPlayer>();
 			Object.DestroyImmediate(template.networkPlayer.gameObject);
 			template.networkPlayer = null;
@@ -147,6 +140,20 @@ namespace Example
 			go.transform.Find("voiceSettingsPanel").gameObject.SetActive(false);
 			go.SetActive(true);
 			return menu;
+		}
+
+		// Makes the grid, a child of the scroll view's viewport, its content: one column of rows of
+		// the cell's size at the top of the viewport, as tall as its rows.
+		static void Column (ScrollRect scroll, GridLayoutGroup rows, Vector2 cell)
+		{
+			rows.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
+			rows.constraintCount = 1;
+			rows.cellSize = cell;
+			rows.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
+			scroll.content = (RectTransform)rows.transform;
+			scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0.5f, 1f);
+			scroll.content.sizeDelta = new Vector2(cell.x, 0f);
+			scroll.content.anchoredPosition = Vector2.zero;
 		}
 
 		// Moves the page's named controls into the panel its field names, set outside the page's
@@ -335,14 +342,7 @@ namespace Example
 			scroll.viewport = Child<RectTransform>(scroll.transform, "Viewport");
 			scroll.viewport.sizeDelta = new Vector2(400f, 400f);
 			scroll.viewport.gameObject.AddComponent<RectMask2D>();
-			GridLayoutGroup rows = Child<GridLayoutGroup>(scroll.viewport, "Content");
-			rows.constraint = GridLayoutGroup.Constraint.FixedColumnCount;
-			rows.constraintCount = 1;
-			rows.cellSize = new Vector2(400f, 100f);
-			rows.gameObject.AddComponent<ContentSizeFitter>().verticalFit = ContentSizeFitter.FitMode.PreferredSize;
-			scroll.content = (RectTransform)rows.transform;
-			scroll.content.anchorMin = scroll.content.anchorMax = scroll.content.pivot = new Vector2(0.5f, 1f);
-			scroll.content.sizeDelta = new Vector2(400f, 0f);
+			Column(scroll, Child<GridLayoutGroup>(scroll.viewport, "Content"), new Vector2(400f, 100f));
 			foreach (string name in new[] { "Default Room", "Slot" })
 			{
 				SaveSlot slot = Child<RectTransform>(scroll.content, name).gameObject.AddComponent<SaveSlot>();
