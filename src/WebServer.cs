@@ -101,7 +101,7 @@ public class WebServer
         else
             playerCount = $"{count:00}/{Settings.MaxPlayers:00}";
 
-        string json = "{\"embeds\":[{\"title\":\"" + NetworkPlayer.Instance.ServerName + "\",\"description\":\"**" + name + "** has joined room **" + NetplayMenu.roomAddress + "** [" + playerCount + "]\"}]}";
+        string json = "{\"embeds\":[{\"title\":\"" + JsonEscape(NetworkPlayer.Instance.ServerName) + "\",\"description\":\"**" + JsonEscape(name) + "** has joined room **" + NetplayMenu.roomAddress + "** [" + playerCount + "]\"}]}";
         byte[] postData = new UTF8Encoding().GetBytes(json);
         // HeadlessWebhookURL may list several comma-separated URLs; the same body is posted to
         // each without waiting for a reply.
@@ -114,6 +114,23 @@ public class WebServer
             request.SetRequestHeader("Content-Type", "application/json");
             request.SendWebRequest();
         }
+    }
+
+    // The names are the players' own text, so quotes, backslashes and control characters are
+    // escaped to keep each one a single JSON string.
+    static string JsonEscape(string text)
+    {
+        StringBuilder escaped = new StringBuilder();
+        foreach (char c in text)
+        {
+            if (c == '"' || c == '\\')
+                escaped.Append('\\').Append(c);
+            else if (c < ' ')
+                escaped.Append("\\u").Append(((int)c).ToString("x4"));
+            else
+                escaped.Append(c);
+        }
+        return escaped.ToString();
     }
 
     private class FallbackModule : IWorkerModule

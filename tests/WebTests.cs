@@ -1,6 +1,9 @@
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
+using Mirror;
 using System.Text.Json;
 using Xunit;
 
@@ -87,6 +90,44 @@ namespace MelreRa.Tests
 				Assert.Equal(200, (int)page.StatusCode);
 				Assert.Contains("Command received: season 3", HostedGame.Text(page));
 				Assert.Equal(3, SeasonManager.SavedSeason);
+			}
+		}
+
+		// On an external dedicated room a guest's join is posted to the webhook as JSON, which holds
+		// the room's and the guest's names as typed, quotes and backslashes included.
+		[Fact]
+		public void JoinWebhookCarriesNamesWithQuotesAsJson ()
+		{
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			using (var hook = new HttpListener())
+			using (var server = new HostedGame("headless_webhook = \"http://127.0.0.1:" + port + "/hook\"\r\nserver_name = \"Mel \\\"Q\\\" Room\"", headless: true))
+			{
+				hook.Prefixes.Add("http://127.0.0.1:" + port + "/");
+				hook.Start();
+				string body = null;
+				hook.GetContextAsync().ContinueWith(post =>
+				{
+					using (var reader = new StreamReader(post.Result.Request.InputStream)) body = reader.ReadToEnd();
+					post.Result.Response.Close();
+				});
+				NetplayMenu.isExternal = true;
+				try
+				{
+					UnityEngine.GameObject guest = UnityEngine.Object.Instantiate(NetworkManager.singleton.playerPrefab);
+					NetworkServer.AddPlayerForConnection(new NetworkConnection(1, "10.0.0.1"), guest);
+					guest.GetComponent<NetworkPlayer>().CmdJoin("Al \"Ace\" C:\\", -1f, "device-guest", "", false);
+					Assert.True(Game.FramesUntil(() => body != null));
+				}
+				finally
+				{
+					NetplayMenu.isExternal = false;
+				}
+				JsonElement embed = JsonDocument.Parse(body).RootElement.GetProperty("embeds")[0];
+				Assert.Equal("Mel \\\"Q\\\" Room", embed.GetProperty("title").GetString());
+				Assert.StartsWith("**Al \"Ace\" C:\\** has joined room", embed.GetProperty("description").GetString());
 			}
 		}
 	}
