@@ -270,7 +270,7 @@ public class NetplayMenu : MonoBehaviour {
 			micVolume.value = VoiceManager.MicVolume;
 			voiceVolume.value = VoiceManager.VoiceVolume;
 
-			float amplitude = NetworkPlayer.Instance.voiceAmplitude;
+			float amplitude = NetworkPlayer.Instance ? NetworkPlayer.Instance.voiceAmplitude : 0f;
 			if (amplitude > 0f) {
 				// The square root boosts quiet input. Example: 0.01 becomes sqrt(0.04) = 0.2,
 				// which is the lowest level shown. Anything quieter reads as zero.

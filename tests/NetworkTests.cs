@@ -137,9 +137,13 @@ namespace MelreRa.Tests
 
 		// A room code made from an address and typed (in any case, with its port) in the connect
 		// field connects to that address; a mistyped code is not decoded into some other address.
+		// While it connects there is no player of one's own: the voice settings open with no
+		// exception.
 		[Fact]
 		public void TypedRoomCodeConnectsToTheAddressItWasMadeFrom ()
 		{
+			var errors = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
 			using (new HostedGame())
 			{
 				string code = NetplayMenu.IpToCode("203.0.113.45");
@@ -148,6 +152,19 @@ namespace MelreRa.Tests
 				MenuControl<InputField>("connectAddress").text = code.ToLower() + ":4711";
 				MenuTests.Click(NetplayMenu.Instance.transform, "connect");
 				Assert.True(Game.FramesUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
+				Application.logMessageReceived += log;
+				try
+				{
+					MenuTests.OpenPage("netplayTab");
+					MenuTests.Click(NetplayMenu.Instance.transform, "voiceSettingsButton");
+					Game.Frames(2);
+				}
+				finally
+				{
+					Application.logMessageReceived -= log;
+				}
+				Assert.True(NetworkPlayer.Instance == null);
+				Assert.Empty(errors);
 				Assert.Equal("203.0.113.45", NetworkManager.Address);
 				Assert.Equal(4711, NetworkManager.Port);
 				Assert.Equal(code.Substring(0, 7) + "X", NetplayMenu.CodeToIp(code.Substring(0, 7) + "X"));
