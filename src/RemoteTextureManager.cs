@@ -122,6 +122,7 @@ public class RemoteTextureManager : NetworkBehaviour
 
             if (imageResizer.isError)
             {
+                AddTextureMap(source, null);
                 yield break;
             }
         }

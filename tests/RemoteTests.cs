@@ -91,6 +91,24 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// An image that does not decode is answered as missing: whoever waits for it is told.
+		[Fact]
+		public void ImageThatDoesNotDecodeEndsItsRequestWithAnError ()
+		{
+			using (new Game(folder =>
+			{
+				ForgetImages();
+				Directory.CreateDirectory("Custom/Misc");
+				File.WriteAllText("Custom/Misc/broken.png", "not an image");
+			}))
+			{
+				Manager<RemoteTextureManager>();
+				RemoteTextureManager.RemoteTexture remote = RemoteTextureManager.GetRemoteTexture("Custom\\Misc\\broken");
+				Assert.True(Game.FramesUntil(() => remote.isDone));
+				Assert.True(remote.isError);
+			}
+		}
+
 		// The host's own core is used as it is (same CRC); a client asking for it gets it zipped
 		// in the local cache under its CRC; the CRC whitelist the host fetched is kept there too.
 		[Fact]
