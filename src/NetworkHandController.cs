@@ -94,8 +94,8 @@ public class NetworkHandController : NetworkBehaviour
                 CmdSetShowHand(localShowHand);
             }
 
-            // The host reads isColliding directly, so only pure clients send it.
-            if (!isServer && isColliding != handController.IsColliding)
+            // The owner sends its hand's collision; on the host the command sets it at once.
+            if (isColliding != handController.IsColliding)
             {
                 CmdSetIsColliding(handController.IsColliding);
             }
