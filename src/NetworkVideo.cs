@@ -96,7 +96,7 @@ public class NetworkVideo : NetworkBehaviour
                     if (Mathf.Abs(time - retroarchTime) > Mathf.Min(syncLoadingTime, 2)
                         && elapsedSinceResync > 3 && elapsedSinceResync > syncLoadingTime + 0.3f && lastRetroarchTime != retroarchTime)
                     {
-                        retroarch.SendCommand($"VIDEO SEEK {time + syncLoadingTime}", true);
+                        retroarch.SendCommand($"VIDEO SEEK {(time + syncLoadingTime).ToString(CultureInfo.InvariantCulture)}", true);
                         lastResyncTime = Time.realtimeSinceStartup;
                     }
 
