@@ -228,9 +228,8 @@ public class HeadlessManager : MonoBehaviour
 			if (input.Key == ConsoleKey.Tab) {
 				return;
 			}
-			// With zero or one characters the key is appended at the end instead of inserted at
-			// the cursor.
-			if (!string.IsNullOrEmpty(inputString) && inputString.Length > 1) {
+			// With no characters the key is appended at the end instead of inserted at the cursor.
+			if (!string.IsNullOrEmpty(inputString)) {
 				inputString = inputString.Insert(Console.CursorLeft - cursorOffset, input.KeyChar.ToString());
 			} else {
 
