@@ -85,8 +85,9 @@ public class ServerInfo
             {
                 File.WriteAllText(serverStatsPath, JsonUtility.ToJson(persistentData, true));
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Debug.Log(e.Message);
             }
         }, 0f);
     }
@@ -253,6 +254,7 @@ public class ServerInfo
         catch (Exception e)
         {
             Debug.Log(e.Message);
+            gamesList = null;
         }
         return string.Empty;
     }
