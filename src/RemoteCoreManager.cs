@@ -162,11 +162,13 @@ public class RemoteCoreManager : NetworkBehaviour
                     {
                         buffer = webRequest.downloadHandler.data;
                         success = true;
+                        webRequest.Dispose();
                         break;
                     }
                     else
                     {
                         requestError = webRequest.error;
+                        webRequest.Dispose();
                     }
                 }
 
@@ -443,10 +445,12 @@ public class RemoteCoreManager : NetworkBehaviour
                 RemoteCoreManager.crcWhitelist = webRequest.downloadHandler.text;
                 File.WriteAllBytes(RemoteCoreManager.crcWhitelistPath, webRequest.downloadHandler.data);
                 result = 2;
+                webRequest.Dispose();
                 break;
             }
             else
             {
+                webRequest.Dispose();
                 yield return new WaitForSeconds(1f);
             }
         }

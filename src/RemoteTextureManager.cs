@@ -234,6 +234,7 @@ public class RemoteTextureManager : NetworkBehaviour
 
                     if (webRequest.isNetworkError || webRequest.isHttpError)
                     {
+                        webRequest.Dispose();
                         try
                         {
                             File.Delete(tempPath);
@@ -244,6 +245,7 @@ public class RemoteTextureManager : NetworkBehaviour
                         continue;
                     }
 
+                    webRequest.Dispose();
                     try
                     {
                         File.Move(tempPath, CacheFilePath);
@@ -327,8 +329,8 @@ public class RemoteTextureManager : NetworkBehaviour
                         throw new Exception();
                     }
                     using (SKImage image = SKImage.FromBitmap(resized))
+                    using (SKData resizedData = image.Encode(SKEncodedImageFormat.Jpeg, source.EndsWith("_normal") ? 97 : 85))
                     {
-                        SKData resizedData = image.Encode(SKEncodedImageFormat.Jpeg, source.EndsWith("_normal") ? 97 : 85);
                         if ((float)resizedData.Size / foundSize <= 0.75f)
                         {
                             using (FileStream stream = File.Open(destinationPath, FileMode.Create))
