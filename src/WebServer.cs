@@ -104,7 +104,7 @@ public class WebServer
         string json = "{\"embeds\":[{\"title\":\"" + JsonEscape(NetworkPlayer.Instance.ServerName) + "\",\"description\":\"**" + JsonEscape(name) + "** has joined room **" + NetplayMenu.roomAddress + "** [" + playerCount + "]\"}]}";
         byte[] postData = new UTF8Encoding().GetBytes(json);
         // HeadlessWebhookURL may list several comma-separated URLs; the same body is posted to
-        // each without waiting for a reply.
+        // each without waiting for a reply, and each request is released once it completes.
         foreach (string url in Settings.HeadlessWebhookURL.Split(','))
         {
             UnityWebRequest request = new UnityWebRequest(url, "POST")
@@ -112,7 +112,7 @@ public class WebServer
                 uploadHandler = new UploadHandlerRaw(postData)
             };
             request.SetRequestHeader("Content-Type", "application/json");
-            request.SendWebRequest();
+            request.SendWebRequest().completed += operation => request.Dispose();
         }
     }
 
@@ -323,6 +323,7 @@ public class WebServer
             // refused.
             if (fileContext.FileStream.Length >= int.MaxValue)
             {
+                fileContext.FileStream.Dispose();
                 context.Response.StatusCode = 415;
                 context.Response.ReasonPhrase = "Not supported, file is larger than 2GB";
                 return ModuleResult.RequestHandled;
@@ -330,6 +331,7 @@ public class WebServer
 
             if (!fileContext.IsModified)
             {
+                fileContext.FileStream.Dispose();
                 context.Response.StatusCode = 304;
                 context.Response.ReasonPhrase = "Was last modified " + fileContext.LastModifiedAtUtc.ToString("R");
                 return ModuleResult.RequestHandled;
@@ -338,6 +340,7 @@ public class WebServer
             string mimeType = MimeTypeProvider.Instance.Get(fileContext.Filename);
             if (mimeType == null)
             {
+                fileContext.FileStream.Dispose();
                 context.Response.StatusCode = 415;
                 context.Response.ReasonPhrase = string.Format("File type '{0}' is not supported.", Path.GetExtension(fileContext.Filename));
                 return ModuleResult.RequestHandled;

@@ -67,9 +67,10 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; private set; }
+		public event Action<AsyncOperation> completed;
 
 		// Marks the operation done (on the main thread, from the frame loop).
-		protected internal void SetDone () { isDone = true; }
+		protected internal void SetDone () { isDone = true; completed?.Invoke(this); }
 	}
 }
 
