@@ -10,7 +10,8 @@ using Mirror;
 public class TrashCan : MonoBehaviour
 {
     /// <summary>
-    /// Rebuilt each frame by OnTriggerStay and cleared at the end of Update.
+    /// Rebuilt each physics step by OnTriggerStay and cleared in FixedUpdate before it, so a frame
+    /// with no physics step keeps the last step's contacts.
     /// </summary>
     private List<GameObject> intersectingObjects = new List<GameObject>();
     private List<GameObject> trashableObjects = new List<GameObject>();
@@ -29,7 +30,8 @@ public class TrashCan : MonoBehaviour
         trashableObjects.Clear();
         foreach (var obj in intersectingObjects)
         {
-            if (notSelectableObjects.Contains(obj))
+            // An object destroyed since the last physics step is still listed until the next one.
+            if (obj == null || notSelectableObjects.Contains(obj))
                 continue;
             if (ObjectGrabber.carriedObject == obj)
                 continue;
@@ -74,6 +76,10 @@ public class TrashCan : MonoBehaviour
                 ObjectDestroyer.Destroy(pair.Key, transform.position);
             }
         }
+    }
+
+    private void FixedUpdate()
+    {
         intersectingObjects.Clear();
     }
 

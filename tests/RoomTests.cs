@@ -226,7 +226,8 @@ namespace MelreRa.Tests
 		}
 
 		// An item resting in the room's trash can is shrunk away and unspawned, but not while the
-		// player carries it.
+		// player carries it, also with frames faster than the physics steps (144 a second against
+		// 60), so some frames have no step.
 		[Fact]
 		public void ItemLeftInTheTrashCanIsDestroyed ()
 		{
@@ -247,7 +248,16 @@ namespace MelreRa.Tests
 				{
 					ObjectGrabber.carriedObject = null;
 				}
-				Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
+				int frameRate = Application.targetFrameRate;
+				Application.targetFrameRate = 144;
+				try
+				{
+					Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
+				}
+				finally
+				{
+					Application.targetFrameRate = frameRate;
+				}
 				Assert.False(NetworkIdentity.spawned.ContainsKey(netId));
 			}
 		}
