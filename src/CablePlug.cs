@@ -194,7 +194,7 @@ public class CablePlug : MonoBehaviour
         // for any plug loading manually.
         if (ManualMatchingPlug != null
             && ManualSelectedPlugs?.IndexOf(this) > -1
-            && MatchPlugs(ManualSelectedPlugs, new[] { this }).Item2 == this
+            && MatchPlugs(ManualSelectedPlugs, new[] { ManualMatchingPlug }).Item1 == this
             || isLoadingManual)
         {
             if (!lineRenderer.enabled)

@@ -263,8 +263,9 @@ namespace MelreRa.Tests
 		}
 
 		// On the desktop a cable is plugged by pointing: F on the console the start spawned without
-		// a screen picks its A/V plug, F on the room's TV (walked to within reach) plugs it in
-		// there, taking the TV from the console the start had cabled to it.
+		// a screen picks its A/V plug, which draws its hint curve once the room's TV (walked to
+		// within reach) is pointed; F there plugs it in, taking the TV from the console the start
+		// had cabled to it.
 		[Fact]
 		public void ConsoleIsCabledToTheTvByPointingWithF ()
 		{
@@ -280,6 +281,7 @@ namespace MelreRa.Tests
 				Hold(KeyCode.F, 2);
 				Assert.Single(CablePlug.ManualSelectedPlugs);
 				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
+				Assert.True(CablePlug.ManualSelectedPlugs[0].GetComponent<LineRenderer>().enabled);
 				Hold(KeyCode.F, 2);
 				Assert.True(Game.FramesUntil(() => console.Screen == tv.gameObject && tv.connectedGameSystem == console));
 			}
