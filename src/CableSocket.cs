@@ -67,7 +67,8 @@ public class CableSocket : MonoBehaviour
             yield return null;
         }
 
-        // Reads systemName, which is copied from gameSystem only in Awake.
+        // Copies the real name from gameSystem again, as Awake does, before parsing it.
+        systemName = gameSystem.systemName;
         systemNames = new List<string>(systemName.Split(new[] { '|' }));
         if (plug)
         {

@@ -12,7 +12,8 @@ namespace MelreRa.Tests
 	{
 		// With start_spawn 2 the room's spawn points put a console of a library medium, with a game
 		// of it to start with, and a console without one, where they stand; the points then turn
-		// off.
+		// off. Each console's cable plug takes the medium's name, given to the console after it was
+		// made.
 		[Fact]
 		public void StartSpawnPutsConsolesOfTheLibraryAtTheSpawnPoints ()
 		{
@@ -38,6 +39,7 @@ namespace MelreRa.Tests
 				Assert.Equal(new Vector2(0.6f, 1.5f), new Vector2(consoles[1].transform.position.x, consoles[1].transform.position.z));
 				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
 				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
+				Assert.All(consoles, console => Assert.Equal(new[] { console.systemName }, console.GetComponentInChildren<CableSocket>().plug.systemNames));
 			}
 		}
 
