@@ -204,7 +204,7 @@ public class CompoundObject : NetworkBehaviour
         }
 
         //avoid visual glitch when parenting player kills spawn bob animation of player
-        newObj.transform.parent = transform.parent;
+        newObj.transform.SetParent(transform.parent, false);
 
         NetworkServer.Spawn(newObj);
         // Deactivated first so nothing on this object runs again before the deferred Destroy takes

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -65,6 +66,31 @@ namespace MelreRa.Tests
 				Game.FramesUntil(() => Time.time > spawned + 1f);
 				Assert.All(Object.FindObjectsOfType<GameMedium>().Where(m => m.transform.parent == null),
 					m => Assert.True(m.GetComponent<Rigidbody>().IsSleeping() && m.transform.position.y > -0.01f));
+			}
+		}
+
+		// A compound object that the server replaces on load under a parent other than the spawn
+		// container (here the player's view) gives way to its prefab where it stood.
+		[Fact]
+		public void CompoundObjectIsReplacedWhereItStood ()
+		{
+			using (new Game())
+			{
+				Transform view = Camera.main.transform;
+				var go = new GameObject("Compound", typeof(NetworkIdentity));
+				go.SetActive(false);
+				CompoundObject compound = go.AddComponent<CompoundObject>();
+				compound.children = new List<Transform>();
+				compound.prefab = InventoryDatabase.GetPrefab("Box");
+				compound.replaceMode = CompoundObject.ReplaceMode.OnLoad;
+				go.transform.SetParent(view, false);
+				go.transform.localPosition = Vector3.forward;
+				Vector3 stood = go.transform.position;
+				go.SetActive(true);
+				NetworkServer.Spawn(go);
+				Transform box = null;
+				Assert.True(Game.FramesUntil(() => (box = view.Find("Box(Clone)")) != null));
+				Assert.True(Vector3.Distance(stood, box.position) < 0.001f, stood + " " + box.position);
 			}
 		}
 
