@@ -178,14 +178,16 @@ public class Cable : MonoBehaviour
         // far-end particle; with 70 springs it is entry 139.
         var endParticleIndex = batch.springIndices[(batch.ConstraintCount - 1) * 2 + 1];
 
-        startHandle = startPoint.GetComponent<ObiParticleHandle>() ?? startPoint.gameObject.AddComponent<ObiParticleHandle>();
+        startHandle = startPoint.GetComponent<ObiParticleHandle>();
+        if (startHandle == null) startHandle = startPoint.gameObject.AddComponent<ObiParticleHandle>();
         startHandle.Actor = rope;
         // Pinning the end particle and its neighbour 1.5 cm along the plug's forward axis makes
         // the cable leave along that axis.
         startHandle.AddParticle(0, startPoint.position, Quaternion.identity, rope.invMasses[0], 0);
         startHandle.AddParticle(1, startPoint.position + startPoint.forward * 0.015f, Quaternion.identity, rope.invMasses[0], 0);
 
-        endHandle = endPoint.GetComponent<ObiParticleHandle>() ?? endPoint.gameObject.AddComponent<ObiParticleHandle>();
+        endHandle = endPoint.GetComponent<ObiParticleHandle>();
+        if (endHandle == null) endHandle = endPoint.gameObject.AddComponent<ObiParticleHandle>();
         endHandle.Actor = rope;
         endHandle.AddParticle(endParticleIndex, endPoint.position, Quaternion.identity, rope.invMasses[0], 0);
         endHandle.AddParticle(endParticleIndex - 1, endPoint.position + endPoint.forward * 0.015f, Quaternion.identity, rope.invMasses[0], 0);
