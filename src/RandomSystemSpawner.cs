@@ -129,9 +129,10 @@ public class RandomSystemSpawner : NetworkBehaviour {
         yield return new WaitForEndOfFrame();
         if (gameSpawner != null) {
             for (int i = 0; i < gameCount; i++) {
-                if (! system) {
+                if (! system && string.IsNullOrEmpty(forceMedium)) {
                     if (games.Count <= 0) { yield break; }
-                    // Without a system, each game comes from a randomly chosen medium.
+                    // Without a system or a forced medium, each game comes from a randomly chosen
+                    // medium.
                     medium = games.OrderBy(entry => Guid.NewGuid()).Last();
                 }
                 if (medium.Value.Count <= 0) { yield break; }
