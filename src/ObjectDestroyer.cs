@@ -85,7 +85,6 @@ public class ObjectDestroyer : MonoBehaviour
                 }
                 //off -> on -> off
                 collider.isTrigger = colliderFlickerIndex % 2 == 0;
-                colliderFlickerIndex++;
             }
             else
             {
@@ -94,6 +93,7 @@ public class ObjectDestroyer : MonoBehaviour
                 DestroyImmediate(collider);
             }
         }
+        colliderFlickerIndex++;
     }
 
     //also called from items and obstacle debris
