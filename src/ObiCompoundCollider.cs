@@ -35,10 +35,10 @@ public class ObiCompoundCollider : MonoBehaviour
         if (collider.isTrigger || !LayerDatabase.Instance.CableCollision.Contains(collider.gameObject.layer))
             return;
 
-        var obiCollider = collider.GetComponent<ObiCollider>();
+        var obiCollider = System.Array.Find(collider.GetComponents<ObiCollider>(), c => c.SourceCollider == collider);
         // Adds a collider only when none is present for this source collider, so calling again has
         // no effect.
-        if (obiCollider == null || obiCollider.SourceCollider != collider)
+        if (obiCollider == null)
         {
             // The object is deactivated while the collider is configured and activated again
             // afterwards, so it starts with all settings in place.
