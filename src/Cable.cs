@@ -33,6 +33,7 @@ public class Cable : MonoBehaviour
     private bool manual;
     private Vector3[] manualPath;
     private bool blockedSocket;
+    private GameObject[] clones;
     private WaitForSecondsRealtime shrinkCableWait = new WaitForSecondsRealtime(0.005f);
 
     private void Start()
@@ -74,6 +75,12 @@ public class Cable : MonoBehaviour
         Destroy(startHandle);
         Destroy(endHandle);
         Destroy(gameObject);
+    }
+
+    private void OnDestroy()
+    {
+        // A cable removed during the socket sweep stops it before it removes the copies.
+        if (clones != null) foreach (var clone in clones) Destroy(clone);
     }
 
     private IEnumerator ResetCable()
@@ -223,7 +230,7 @@ public class Cable : MonoBehaviour
     /// </summary>
     private IEnumerator UnblockSockets()
     {
-        var clones = new GameObject[2];
+        clones = new GameObject[2];
         var plugs = new Transform[] { startPoint, endPoint };
         var startPositions = new Vector3[2];
 
