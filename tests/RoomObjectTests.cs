@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -12,7 +13,8 @@ namespace MelreRa.Tests
 	{
 		// With start_spawn 2 the room's spawn points put a console of a library medium, with a game
 		// of it to start with, and a console without one, where they stand; the points then turn
-		// off.
+		// off. Each console's cable plug takes the medium's name, given to the console after it was
+		// made.
 		[Fact]
 		public void StartSpawnPutsConsolesOfTheLibraryAtTheSpawnPoints ()
 		{
@@ -38,6 +40,7 @@ namespace MelreRa.Tests
 				Assert.Equal(new Vector2(0.6f, 1.5f), new Vector2(consoles[1].transform.position.x, consoles[1].transform.position.z));
 				Assert.Contains(consoles[0].GamePath, new[] { "Games/NES/Alpha.nes", "Games/SNES/Gamma.sfc" });
 				Assert.True(string.IsNullOrEmpty(consoles[1].GamePath));
+				Assert.All(consoles, console => Assert.Equal(new[] { console.systemName }, console.GetComponentInChildren<CableSocket>().plug.systemNames));
 			}
 		}
 
@@ -63,6 +66,31 @@ namespace MelreRa.Tests
 				Game.FramesUntil(() => Time.time > spawned + 1f);
 				Assert.All(Object.FindObjectsOfType<GameMedium>().Where(m => m.transform.parent == null),
 					m => Assert.True(m.GetComponent<Rigidbody>().IsSleeping() && m.transform.position.y > -0.01f));
+			}
+		}
+
+		// A compound object that the server replaces on load under a parent other than the spawn
+		// container (here the player's view) gives way to its prefab where it stood.
+		[Fact]
+		public void CompoundObjectIsReplacedWhereItStood ()
+		{
+			using (new Game())
+			{
+				Transform view = Camera.main.transform;
+				var go = new GameObject("Compound", typeof(NetworkIdentity));
+				go.SetActive(false);
+				CompoundObject compound = go.AddComponent<CompoundObject>();
+				compound.children = new List<Transform>();
+				compound.prefab = InventoryDatabase.GetPrefab("Box");
+				compound.replaceMode = CompoundObject.ReplaceMode.OnLoad;
+				go.transform.SetParent(view, false);
+				go.transform.localPosition = Vector3.forward;
+				Vector3 stood = go.transform.position;
+				go.SetActive(true);
+				NetworkServer.Spawn(go);
+				Transform box = null;
+				Assert.True(Game.FramesUntil(() => (box = view.Find("Box(Clone)")) != null));
+				Assert.True(Vector3.Distance(stood, box.position) < 0.001f, stood + " " + box.position);
 			}
 		}
 

@@ -226,7 +226,8 @@ namespace MelreRa.Tests
 		}
 
 		// An item resting in the room's trash can is shrunk away and unspawned, but not while the
-		// player carries it.
+		// player carries it, also with frames faster than the physics steps (144 a second against
+		// 60), so some frames have no step.
 		[Fact]
 		public void ItemLeftInTheTrashCanIsDestroyed ()
 		{
@@ -247,14 +248,24 @@ namespace MelreRa.Tests
 				{
 					ObjectGrabber.carriedObject = null;
 				}
-				Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
+				int frameRate = Application.targetFrameRate;
+				Application.targetFrameRate = 144;
+				try
+				{
+					Assert.True(Game.PacedFramesUntil(() => box == null, 2f));
+				}
+				finally
+				{
+					Application.targetFrameRate = frameRate;
+				}
 				Assert.False(NetworkIdentity.spawned.ContainsKey(netId));
 			}
 		}
 
 		// On the desktop a cable is plugged by pointing: F on the console the start spawned without
-		// a screen picks its A/V plug, F on the room's TV (walked to within reach) plugs it in
-		// there, taking the TV from the console the start had cabled to it.
+		// a screen picks its A/V plug, which draws its hint curve once the room's TV (walked to
+		// within reach) is pointed; F there plugs it in, taking the TV from the console the start
+		// had cabled to it.
 		[Fact]
 		public void ConsoleIsCabledToTheTvByPointingWithF ()
 		{
@@ -270,6 +281,7 @@ namespace MelreRa.Tests
 				Hold(KeyCode.F, 2);
 				Assert.Single(CablePlug.ManualSelectedPlugs);
 				Assert.True(Game.Steer(() => tv.transform.position, () => CablePlug.ManualMatchingPlug != null, 1.5f));
+				Assert.True(CablePlug.ManualSelectedPlugs[0].GetComponent<LineRenderer>().enabled);
 				Hold(KeyCode.F, 2);
 				Assert.True(Game.FramesUntil(() => console.Screen == tv.gameObject && tv.connectedGameSystem == console));
 			}
