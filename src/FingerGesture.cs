@@ -179,6 +179,10 @@ public class FingerGesture : MonoBehaviour
 
     void OnTriggerExit(Collider other)
     {
+        // Only the tracked finger leaving counts; Update passes null to end it when it is disabled.
+        if (other != null && other != finger)
+            return;
+
         finger = null;
         canTrigger = false;
         

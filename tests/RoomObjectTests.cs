@@ -84,6 +84,38 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A power button (a FingerGesture) put on the room's TV: a finger touches it, a second finger
+		// touches it and leaves, then the first pushes it in, which turns the TV on.
+		[Fact]
+		public void FingerPushingTvButtonTurnsItOnThoughAnotherFingerLeft ()
+		{
+			using (new Game())
+			{
+				ScreenController tv = Object.FindObjectOfType<ScreenController>();
+				var button = new GameObject("power_button", typeof(BoxCollider), typeof(FingerGesture));
+				button.transform.SetParent(tv.transform, false);
+				button.transform.localPosition = new Vector3(0f, 1f, 0f);
+				button.GetComponent<BoxCollider>().size = Vector3.one * 0.1f;
+				button.GetComponent<FingerGesture>().actionType = GestureActionType.TogglePower;
+				GameObject Finger (float z)
+				{
+					var finger = new GameObject("finger", typeof(SphereCollider));
+					finger.GetComponent<SphereCollider>().radius = 0.005f;
+					finger.transform.position = button.transform.TransformPoint(new Vector3(0f, 0f, z));
+					return finger;
+				}
+				Game.Frames(1);
+				GameObject first = Finger(-0.02f);
+				Game.PacedFramesUntil(() => false, 0.1f);
+				GameObject second = Finger(-0.01f);
+				Game.PacedFramesUntil(() => false, 0.1f);
+				second.transform.position += Vector3.up;
+				Game.PacedFramesUntil(() => false, 0.1f);
+				first.transform.position = button.transform.TransformPoint(new Vector3(0f, 0f, 0.02f));
+				Assert.True(Game.PacedFramesUntil(() => tv.tvOn, 1f));
+			}
+		}
+
 		// The start's skateboard, taken with X, turned with the view to face ahead and thrown with Z
 		// (along the view, so along its length), lands and rolls on along the floor, its wheels
 		// turning as it goes.
