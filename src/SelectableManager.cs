@@ -78,12 +78,12 @@ public class SelectableManager : MonoBehaviour
         get { return _selectedObject; }
         set {
             // Clearing the selection while an object is carried keeps the previous selectable, so
-            // button presses still reach the carried object; this reads the old _selectedObject
-            // and relies on it being set.
+            // button presses still reach the carried object: the old _selectedObject's, or the one
+            // kept then if the selection was already cleared.
             if (value)
                 currentSelectable = value.GetComponent<Selectable>();
             else if (ObjectGrabber.carriedObject)
-                currentSelectable = _selectedObject.GetComponent<Selectable>();
+                currentSelectable = _selectedObject ? _selectedObject.GetComponent<Selectable>() : currentSelectable;
             else
                 currentSelectable = null;
            

@@ -120,6 +120,30 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// The skateboard taken from the inventory is carried; the view then clears the selection,
+		// and clearing it again keeps the carried board's selectable.
+		[Fact]
+		public void ClearingSelectionTwiceWhileCarryingKeepsTheCarriedSelectable ()
+		{
+			using (new Game())
+			{
+				GameObject board = Object.FindObjectOfType<Skateboard>().gameObject;
+				Assert.True(Game.FramesUntil(() => Time.unscaledTime > 0.2f));
+				ObjectGrabber.Instance.Grab(false, false, board);
+				try
+				{
+					Game.Frames(1);
+					Assert.Null(SelectableManager.SelectedObject);
+					SelectableManager.Clear();
+					Assert.True(SelectableManager.SelectedIsGrabbable);
+				}
+				finally
+				{
+					ObjectGrabber.carriedObject = null;
+				}
+			}
+		}
+
 		[Fact]
 		public void NetworkLogReachesOnlyThePlayersItNames ()
 		{
