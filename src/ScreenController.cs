@@ -191,7 +191,7 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 	{
 		get
 		{
-			return this.overscan * this.overscan;
+			return this.overscan * this.aspectRatioMultiplier;
 		}
 	}
 	public bool IsRenderingNoise

@@ -183,13 +183,14 @@ namespace MelreRa.Tests
 		}
 
 		// With a light-gun game running and taken control of (a second short Space), the desktop
-		// gun's shot (left button) with the view on the TV's screen sends the emulator the screen
-		// point the gun (held beside the view) hits, inside 0..1; a shot beside the screen sends
-		// the reload point.
+		// gun's shot (left button) with the view on the TV's screen sends the emulator the point
+		// of the game's picture that the gun (held beside the view) hits: the 2:1 picture shows
+		// 1.5 times shorter than the 4:3 screen, and 1.02 smaller for its bezel. A shot beside the
+		// screen sends the reload point.
 		[Fact]
 		public void DesktopGunShotAtTheTvReachesTheEmulator ()
 		{
-			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\nlightgun = \"1\"\n", out GameSystem console))
+			using (StartWithSpawnedConsole("core = \"fceumm_libretro\"\nlightgun = \"1\"\naspect = \"2\"\n", out GameSystem console))
 			{
 				RunAndTakeControl(console);
 				try
@@ -201,11 +202,14 @@ namespace MelreRa.Tests
 					Transform screen = console.Screen.transform.Find("screen_mesh");
 					Transform view = Camera.main.transform;
 					Assert.True(Game.Steer(() => screen.position, () => Vector3.Dot(view.forward, (screen.position - view.position).normalized) > 0.9999f));
+					Assert.True(Game.PacedFramesUntil(() => console.Screen.GetComponent<ScreenController>().receivingTexture, 5f));
+					Transform aim = UnityEngine.Object.FindObjectsOfType<Lightgun>().Single(gun => gun.gameObject.activeInHierarchy).aim;
+					Assert.True(Physics.Raycast(aim.position, aim.forward, out RaycastHit hit, 30f, LayerDatabase.Instance.LightGunTarget, QueryTriggerInteraction.Ignore));
 					Hold(KeyCode.Mouse0, 0.05f);
 					Match shot = null;
 					Assert.True(Game.PacedFramesUntil(() => (shot = Regex.Match(EmulatorOutput(), @"VRCMD GUN ([\d.]+) ([\d.]+)\r?\n")).Success, 5f));
-					Assert.InRange(float.Parse(shot.Groups[1].Value, CultureInfo.InvariantCulture), 0f, 1f);
-					Assert.InRange(float.Parse(shot.Groups[2].Value, CultureInfo.InvariantCulture), 0f, 1f);
+					Assert.Equal(0.5f + (hit.textureCoord.x - 0.5f) * 1.02f, float.Parse(shot.Groups[1].Value, CultureInfo.InvariantCulture), 0.001f);
+					Assert.Equal(0.5f + (0.5f - hit.textureCoord.y) * 1.02f * 1.5f, float.Parse(shot.Groups[2].Value, CultureInfo.InvariantCulture), 0.001f);
 				}
 				finally
 				{
