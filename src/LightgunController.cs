@@ -344,8 +344,8 @@ public class LightgunController : MonoBehaviour
 					triggerUp = true;
 			}
 
-			// Rapid fire runs on a 0.1333 s cycle: about 0.0666 s released, then about 0.0666 s
-			// pressed, giving roughly 7.5 synthetic shots per second while the trigger is held. A
+			// Rapid fire runs on a 0.1333 s cycle: about 0.0666 s pressed, then about 0.0666 s
+			// released, giving roughly 7.5 synthetic shots per second while the trigger is held. A
 			// real press restarts the cycle.
 			if (rapidFireMode)
 			{
@@ -361,7 +361,7 @@ public class LightgunController : MonoBehaviour
 
 				if (triggerPressed)
 				{
-					bool isRapidFireDown = Time.realtimeSinceStartup - lastRapidFireTriggerTime > 0.0666;
+					bool isRapidFireDown = Time.realtimeSinceStartup - lastRapidFireTriggerTime < 0.0666;
 					if (rapidFireTriggerWasDown != isRapidFireDown)
 					{
 						rapidFireTriggerWasDown = isRapidFireDown;
