@@ -568,7 +568,8 @@ public class LightgunController : MonoBehaviour
 						{
 							downButton = Button.Start;
 						}
-						else if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch))
+
+						if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch))
 						{
 							upButton = Button.AuxA;
 						}
