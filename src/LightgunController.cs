@@ -908,8 +908,8 @@ public class LightgunController : MonoBehaviour
 					(Input.GetKey(KeyCode.Q) && Input.GetKey(KeyCode.W)) || // W to the left of Q on azerty, to the right on qwerty
 					(XInput.Get(XInput.Button.LShoulder) && XInput.Get(XInput.Button.RShoulder)) ||
 					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus && OVRInput.Get(OVRInput.RawButton.LThumbstickUp, OVRInput.Controller.Touch) && OVRInput.Get(OVRInput.RawButton.RThumbstickUp, OVRInput.Controller.Touch)) ||
-					(SteamVRInput.TouchMode && SteamVRInput.GetDown(SteamVRInput.TouchButton.LDpadUp) && SteamVRInput.GetDown(SteamVRInput.TouchButton.RDpadUp)) ||
-					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && SteamVRInput.GetDown(SteamVRInput.Button.LMenu) && SteamVRInput.GetDown(SteamVRInput.Button.RMenu))
+					(SteamVRInput.TouchMode && SteamVRInput.Get(SteamVRInput.TouchButton.LDpadUp) && SteamVRInput.Get(SteamVRInput.TouchButton.RDpadUp)) ||
+					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && SteamVRInput.Get(SteamVRInput.Button.LMenu) && SteamVRInput.Get(SteamVRInput.Button.RMenu))
 				)
 				{
 					// The chord must be held for over 1 s; jumping to 10 latches it so one long
