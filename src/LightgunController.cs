@@ -611,7 +611,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch))
+
+							if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch))
 							{
 								upButton = Button.DpadLeft;
 							}
@@ -691,7 +692,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.TouchButton.LDpadLeft : SteamVRInput.TouchButton.RDpadLeft))
+
+							if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.TouchButton.LDpadLeft : SteamVRInput.TouchButton.RDpadLeft))
 							{
 								upButton = Button.DpadLeft;
 							}
@@ -771,7 +773,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.Button.JSButton : SteamVRInput.Button.RJSButton))
+
+							if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.Button.JSButton : SteamVRInput.Button.RJSButton))
 							{
 								upButton = Button.DpadLeft;
 							}
