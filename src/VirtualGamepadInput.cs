@@ -272,7 +272,7 @@ public class VirtualGamepadInput : MonoBehaviour
 			}
 
 
-			if (PlayerVRSetup.VREnabled && retroarch.game.lightgun <= 0)
+			if (PlayerVRSetup.VREnabled && vrMode != VRMode.None && retroarch.game.lightgun <= 0)
 			{
 				int index = (int)vrMode;
 
