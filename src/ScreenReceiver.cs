@@ -25,6 +25,7 @@ public class ScreenReceiver : MonoBehaviour
     private string _sharingName = "Empty Dummy MelreRa";
     private IntPtr receiver;
     private Texture2D _texture;
+    private Texture2D externalTexture;
 
     public Texture2D Texture
     {
@@ -100,8 +101,9 @@ public class ScreenReceiver : MonoBehaviour
         {
             IntPtr ptr = PluginEntry.GetTexturePointer(receiver);
             // receiving stays true until the sender is lost or reset, so the external texture is
-            // created only once per connection.
-            if (ptr != IntPtr.Zero && !receiving)
+            // created once per connection, and again when the sender's texture changes (resized or
+            // recreated).
+            if (ptr != IntPtr.Zero && (!receiving || ptr != externalTexture.GetNativeTexturePtr()))
             {
                 receiving = true;
                 CreateNewTexture(ptr);
@@ -117,7 +119,8 @@ public class ScreenReceiver : MonoBehaviour
         if (ptr != IntPtr.Zero)
         {
             screenController.OnTextureShareStart();
-            Texture = Texture2D.CreateExternalTexture(
+            Destroy(externalTexture);
+            Texture = externalTexture = Texture2D.CreateExternalTexture(
                 PluginEntry.GetTextureWidth(receiver),
                 PluginEntry.GetTextureHeight(receiver),
                 TextureFormat.RGBA32, false, true, ptr

@@ -149,6 +149,8 @@ namespace UnityEngine
 			return texture;
 		}
 
+		public IntPtr GetNativeTexturePtr () { return m_NativeTexture; }
+
 		public static Texture2D whiteTexture { get { if (s_White == null) s_White = Filled(Color.white); return s_White; } }
 
 		public static Texture2D blackTexture { get { if (s_Black == null) s_Black = Filled(new Color(0f, 0f, 0f, 0f)); return s_Black; } }
