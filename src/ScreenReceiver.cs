@@ -179,5 +179,7 @@ public class ScreenReceiver : MonoBehaviour
             Destroy(renderTexture);
             renderTexture = null;
         }
+        Destroy(renderTexturePoint);
+        Destroy(externalTexture);
     }
 }
