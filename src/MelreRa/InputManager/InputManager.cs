@@ -96,7 +96,7 @@ namespace MelreRa.InputManager
 						stickVector = CalculateAbsMax(stickVector, OVRInput.Get(OVRInput.RawAxis2D.RThumbstick, OVRInput.Controller.Touch));
 					else if (SteamVRInput.TouchMode)
 						stickVector = CalculateAbsMax(stickVector, SteamVRInput.GetAnalog(HandType.Right));
-					else if (PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR)
+					else if (PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && !SteamVRInput.Get(SteamVRInput.Button.LMenu))
 						stickVector = CalculateAbsMax(stickVector, SteamVRInput.GetViveTouchpadAxis(HandType.Right));
 					return stickVector;
 				case Analog.RotateObjectMouse:
