@@ -470,7 +470,7 @@ public class PlayerController : MonoBehaviour {
             if (locked) {
                 autoLocked = !isCursorLocked;
             } else {
-                locked = !autoLocked;
+                locked = !autoLocked && isCursorLocked;
                 autoLocked = false;
             }
         } else {
