@@ -86,10 +86,10 @@ public class VCRDisplay : MonoBehaviour
                 if (_12HoursMode)
                 {
                     // Adding the span to the default DateTime gives a time of day that "hh"/"tt"
-                    // can format; "tt" depends on the current culture.
+                    // can format; "tt" is read in the invariant culture, whose designator is "AM".
                     var time = new System.DateTime().Add(TimeManager.TimeSpan);
                     hoursText.text = time.ToString("hh");
-                    bool setAM = time.ToString("tt").Equals("AM");
+                    bool setAM = time.ToString("tt", System.Globalization.CultureInfo.InvariantCulture).Equals("AM");
                     am.SetActive(setAM);
                     pm.SetActive(!setAM);
                 }
