@@ -344,8 +344,8 @@ public class LightgunController : MonoBehaviour
 					triggerUp = true;
 			}
 
-			// Rapid fire runs on a 0.1333 s cycle: about 0.0666 s released, then about 0.0666 s
-			// pressed, giving roughly 7.5 synthetic shots per second while the trigger is held. A
+			// Rapid fire runs on a 0.1333 s cycle: about 0.0666 s pressed, then about 0.0666 s
+			// released, giving roughly 7.5 synthetic shots per second while the trigger is held. A
 			// real press restarts the cycle.
 			if (rapidFireMode)
 			{
@@ -361,7 +361,7 @@ public class LightgunController : MonoBehaviour
 
 				if (triggerPressed)
 				{
-					bool isRapidFireDown = Time.realtimeSinceStartup - lastRapidFireTriggerTime > 0.0666;
+					bool isRapidFireDown = Time.realtimeSinceStartup - lastRapidFireTriggerTime < 0.0666;
 					if (rapidFireTriggerWasDown != isRapidFireDown)
 					{
 						rapidFireTriggerWasDown = isRapidFireDown;
@@ -568,7 +568,8 @@ public class LightgunController : MonoBehaviour
 						{
 							downButton = Button.Start;
 						}
-						else if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch))
+
+						if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.X : OVRInput.RawButton.A, OVRInput.Controller.Touch))
 						{
 							upButton = Button.AuxA;
 						}
@@ -610,7 +611,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch))
+
+							if (OVRInput.GetUp(this.IsLeftHand ? OVRInput.RawButton.LThumbstickLeft : OVRInput.RawButton.RThumbstickLeft, OVRInput.Controller.Touch))
 							{
 								upButton = Button.DpadLeft;
 							}
@@ -690,7 +692,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.TouchButton.LDpadLeft : SteamVRInput.TouchButton.RDpadLeft))
+
+							if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.TouchButton.LDpadLeft : SteamVRInput.TouchButton.RDpadLeft))
 							{
 								upButton = Button.DpadLeft;
 							}
@@ -770,7 +773,8 @@ public class LightgunController : MonoBehaviour
 							{
 								downButton = Button.DpadDown;
 							}
-							else if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.Button.JSButton : SteamVRInput.Button.RJSButton))
+
+							if (SteamVRInput.GetUp(this.IsLeftHand ? SteamVRInput.Button.JSButton : SteamVRInput.Button.RJSButton))
 							{
 								upButton = Button.DpadLeft;
 							}
@@ -907,8 +911,8 @@ public class LightgunController : MonoBehaviour
 					(Input.GetKey(KeyCode.Q) && Input.GetKey(KeyCode.W)) || // W to the left of Q on azerty, to the right on qwerty
 					(XInput.Get(XInput.Button.LShoulder) && XInput.Get(XInput.Button.RShoulder)) ||
 					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.Oculus && OVRInput.Get(OVRInput.RawButton.LThumbstickUp, OVRInput.Controller.Touch) && OVRInput.Get(OVRInput.RawButton.RThumbstickUp, OVRInput.Controller.Touch)) ||
-					(SteamVRInput.TouchMode && SteamVRInput.GetDown(SteamVRInput.TouchButton.LDpadUp) && SteamVRInput.GetDown(SteamVRInput.TouchButton.RDpadUp)) ||
-					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && SteamVRInput.GetDown(SteamVRInput.Button.LMenu) && SteamVRInput.GetDown(SteamVRInput.Button.RMenu))
+					(SteamVRInput.TouchMode && SteamVRInput.Get(SteamVRInput.TouchButton.LDpadUp) && SteamVRInput.Get(SteamVRInput.TouchButton.RDpadUp)) ||
+					(PlayerVRSetup.VRMode == PlayerVRSetup.VRSDK.OpenVR && SteamVRInput.Get(SteamVRInput.Button.LMenu) && SteamVRInput.Get(SteamVRInput.Button.RMenu))
 				)
 				{
 					// The chord must be held for over 1 s; jumping to 10 latches it so one long
