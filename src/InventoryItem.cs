@@ -401,16 +401,16 @@ public class InventoryItem : MonoBehaviour
             {
                 shouldInitGame = false;
                 
-                // A pooled preview is preferred; otherwise the template's stripped asset is
-                // cloned.
+                // A pooled preview is preferred; otherwise the template's stripped asset (the
+                // template tile's own, once another tile took it from the pool) is cloned.
                 if (mediaPool[prefab].Count > 0)
                 {
                     asset = mediaPool[prefab].Dequeue();
                     asset.transform.SetParent(itemPanel);
                 }
-                else if (template)
+                else if (template || !asset)
                 {
-                    asset = Instantiate(template.templateAsset, itemPanel);
+                    asset = Instantiate(template ? template.templateAsset : templateAsset, itemPanel);
                 }
                 lastRectSize = new Vector2(-1, -1);
                 

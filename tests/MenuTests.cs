@@ -180,6 +180,59 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A page of games dragged down and back up: the first tile, whose preview another tile
+		// took while it was out of view, shows a preview again with no exception logged.
+		[Fact]
+		public void FirstGameTileScrolledBackShowsAPreviewAgain ()
+		{
+			using (new Game(folder =>
+			{
+				for (int i = 0; i < 40; i++) GamesTests.WriteGame("Games/NES/G" + i.ToString("00") + ".nes", "g" + i, null);
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => GamesManager.IsReady));
+				Press(KeyCode.Tab);
+				Transform nes = null;
+				Assert.True(Game.FramesUntil(() => (nes = Menu("InventoryMenu/content").Cast<Transform>().FirstOrDefault(b => b.GetComponent<InventoryMenuButton>().medium == "NES")) != null));
+				PointAt(nes.position);
+				Press(KeyCode.Mouse0);
+				Transform tiles = null;
+				Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == 40));
+				Game.Frames(2);
+				var errors = Exceptions(() =>
+				{
+					Drag(tiles.GetChild(12).position, tiles.GetChild(0).position);
+					// Back in one move, so the first row comes into view as the last rows leave it.
+					PointAt(tiles.GetChild(13).position);
+					InputState.SetKey(KeyCode.Mouse0, true);
+					Game.Frames(2);
+					PointAt(tiles.GetChild(14).position);
+					PointAt(tiles.GetChild(26).position);
+					InputState.SetKey(KeyCode.Mouse0, false);
+					Game.Frames(2);
+				});
+				Assert.Empty(errors);
+				Assert.NotNull(tiles.GetChild(0).GetComponent<InventoryItem>().asset);
+			}
+		}
+
+		// The exceptions logged while the action runs.
+		static List<string> Exceptions (System.Action action)
+		{
+			var errors = new List<string>();
+			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
+			Application.logMessageReceived += log;
+			try
+			{
+				action();
+			}
+			finally
+			{
+				Application.logMessageReceived -= log;
+			}
+			return errors;
+		}
+
 		// The mouse on the save list's first row (the default room) shows that row's buttons.
 		[Fact]
 		public void PointingAtTheFirstSaveRowShowsItsButtons ()
@@ -308,5 +361,6 @@ namespace MelreRa.Tests
 				Assert.Empty(errors);
 			}
 		}
+
 	}
 }
