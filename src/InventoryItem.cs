@@ -328,11 +328,15 @@ public class InventoryItem : MonoBehaviour
                 // margin.
                 float scaleDiameter = Mathf.Min(itemPanel.rect.size.x, itemPanel.rect.size.y) / 100; 
                 float scale = scaleDiameter * assetScale;
-                asset.transform.localScale = prefab.transform.localScale * scaleMultiplier * scale;
-                
-                asset.transform.localRotation = assetRotation;
-                // Z of 25 pushes the preview behind the panel face.
-                asset.transform.localPosition = assetOffset * scale + new Vector3(0,0,25);
+                // A plain tile without a prefab has no asset to place.
+                if (asset)
+                {
+                    asset.transform.localScale = prefab.transform.localScale * scaleMultiplier * scale;
+                    
+                    asset.transform.localRotation = assetRotation;
+                    // Z of 25 pushes the preview behind the panel face.
+                    asset.transform.localPosition = assetOffset * scale + new Vector3(0,0,25);
+                }
             }
         }
 
@@ -342,7 +346,7 @@ public class InventoryItem : MonoBehaviour
         {
             if (selected)
             {
-                int polycount = asset.GetComponent(out UGCInfo ugcInfo) ? ugcInfo.polycount : 0;
+                int polycount = asset && asset.GetComponent(out UGCInfo ugcInfo) ? ugcInfo.polycount : 0;
                 if (polycount > 0)
                 {
                     var gameMedium = asset.GetComponent<GameMedium>();

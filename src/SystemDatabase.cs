@@ -213,10 +213,10 @@ public class SystemDatabase : ScriptableObject
             return null;
 
         // Matches system as a whole '|'-separated token of the prefab's systemName, e.g. "NES"
-        // matches "NES|Famicom" but not "SNES". Every entry needs a Prefab with a GameSystem
-        // component.
+        // matches "NES|Famicom" but not "SNES". Entries without a Prefab with a GameSystem
+        // component are passed over.
         List<SystemData> systemDataList =
-            SystemDataList.FindAll(systemData => Regex.IsMatch(systemData.Prefab.GetComponent<GameSystem>().systemName, @"(^|\|)" + Regex.Escape(system) + @"($|\|)"));
+            SystemDataList.FindAll(systemData => systemData.Prefab && systemData.Prefab.GetComponent(out GameSystem gameSystem) && Regex.IsMatch(gameSystem.systemName, @"(^|\|)" + Regex.Escape(system) + @"($|\|)"));
 
         if (systemDataList.Count > 0)
         {

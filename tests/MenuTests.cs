@@ -362,5 +362,36 @@ namespace MelreRa.Tests
 			}
 		}
 
+		// A Generic system entry that leaves its prefab to the template (none) is passed over in
+		// the search for a medium's systems; the Systems page shows its fallback tile, empty, with
+		// no exception logged.
+		[Fact]
+		public void SystemsPageWithAGenericEntryWithoutPrefabLogsNoException ()
+		{
+			using (new Game(folder =>
+			{
+				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
+			}))
+			{
+				Assert.True(Game.FramesUntil(() => GamesManager.IsReady && NetworkPlayer.HostPlayer != null));
+				Game.Frames(2);
+				SystemData generic = SystemDatabase.FindName("Generic");
+				generic.prefab_overridden = false;
+				try
+				{
+					var errors = Exceptions(() =>
+					{
+						Press(KeyCode.Tab);
+						Assert.True(Game.FramesUntil(() => Menu("InventoryMenu/targetContainer/Systems/viewport/content")?.GetComponentInChildren<InventoryItem>()?.medium == "NES"));
+						Game.Frames(5);
+					});
+					Assert.Empty(errors);
+				}
+				finally
+				{
+					generic.prefab_overridden = true;
+				}
+			}
+		}
 	}
 }
