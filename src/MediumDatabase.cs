@@ -9,7 +9,7 @@ public class MediumData
     [HideInInspector] public string name;
 
     [HideInInspector] public string baseMediumDataName;
-    public MediumData _baseMediumData;
+    [NonSerialized] public MediumData _baseMediumData;
     public MediumData BaseMediumData
     {
         get

@@ -10,7 +10,7 @@ public class SystemData
     [HideInInspector] public string name;
 
     [HideInInspector] public string baseSystemDataName;
-    public SystemData _baseSystemData;
+    [NonSerialized] public SystemData _baseSystemData;
     public SystemData BaseSystemData
     {
         get
