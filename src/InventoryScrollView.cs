@@ -104,6 +104,8 @@ public class InventoryScrollView : MonoBehaviour
         {
             foreach (var prefab in wantedList)
             {
+                // A list that a menu rebuild destroyed is not filled further.
+                if (this == null) yield break;
                 var inventoryItem = Instantiate(InventoryItemPrefab, content).GetComponent<InventoryItem>();
                 inventoryItem.prefab = prefab;
                 // New tiles start tiny and hidden; LateUpdate grows those in view.
@@ -128,6 +130,7 @@ public class InventoryScrollView : MonoBehaviour
                 // Get all systems corresponding to medium.
                 foreach (var systemData in SystemDatabase.FindCompatibleSystems(mediumType))
                 {
+                    if (this == null) yield break;
                     // Skip the system if we've already encountered it.
                     bool isGeneric = systemData.System == "Generic";
                     // Generic systems get one tile per medium; other systems are listed only once
@@ -171,8 +174,9 @@ public class InventoryScrollView : MonoBehaviour
             delayLabels = games.Count() > Settings.LabelsDelayThreshold;
             foreach (var game in matchingGamesPriority)
             {
-                // Stops filling a hidden list that has been flagged again; OnEnable rebuilds it.
-                if (Settings.SortMatchingGames && shouldRepopulateGames && !content.gameObject.activeInHierarchy)
+                // Stops filling a list that a menu rebuild destroyed, or a hidden list that has been
+                // flagged again (OnEnable rebuilds that one).
+                if (this == null || Settings.SortMatchingGames && shouldRepopulateGames && !content.gameObject.activeInHierarchy)
                 {
                     break;
                 }
