@@ -78,9 +78,9 @@ public class LabelTextRendererManager : MonoBehaviour {
                 // Steps the size down by 0.3 from the maximum until the text fits, stopping at the
                 // minimum or after 300 tries.
                 for (int i = 0; i < 300; i++) {
-                    tmp.fontSize -= 0.3f;
                     tmp.ForceMeshUpdate();
                     if (! tmp.isTextOverflowing && ! tmp.isTextTruncated) { break; }
+                    tmp.fontSize -= 0.3f;
                     if (tmp.fontSize < tmp.fontSizeMin) { tmp.fontSize = tmp.fontSizeMin; break; }
                 }
             }
