@@ -239,7 +239,7 @@ public class SaveSlot : MonoBehaviour
         Settings.AutoLoadLevel = slotIndex;
         LevelSerializer.Instance.Save(slotIndex);
 
-        ShowThumbnail(true);
+        ShowThumbnail(slotIndex > 0);
         RefreshSlot(true);
     }
 
