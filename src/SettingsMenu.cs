@@ -168,7 +168,7 @@ private void Start()
         // A signed alignment is split into a direction and a magnitude. For example, -1.5 becomes
         // direction 1 and a slider value of 1.5.
         gunAlignmentDirection.value = Settings.GunAlignment >= 0 ? 0 : 1;
-        gunAlignment.maxValue = Mathf.Max(gunAlignment.maxValue, Settings.GunAlignment);
+        gunAlignment.maxValue = Mathf.Max(gunAlignment.maxValue, Mathf.Abs(Settings.GunAlignment));
         gunAlignment.value = Mathf.Abs(Settings.GunAlignment);
         gunAlignmentText.text = Mathf.Abs(Settings.GunAlignment).ToString("f1");
         gunGripTrigger.value = Settings.GunGripTrigger;
