@@ -274,6 +274,7 @@ public class InventoryItem : MonoBehaviour
             
             asset.transform.SetParent(itemPanel);
 
+            asset.GetComponentsInChildren(true, renderers);
             foreach (var renderer in renderers)
             {
                 renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
