@@ -82,6 +82,7 @@ public class LabelData {
         // CopyTexture with no mip argument copies every mip level, which is why the render texture
         // generates mips first.
         Graphics.CopyTexture(rt, 0, textureArrays[resIndex], 0);
+        UnityEngine.Object.DestroyImmediate(rt);
 
         labels[resIndex].Add("loading", 0);
     }
@@ -246,10 +247,8 @@ public class LabelData {
                         idList[res][pair.Value].Remove(pair.Key);
                         if (idList[res][pair.Value].Count == 0) {
                             prunedList[res].Add(pair.Value);
-                            // The dead renderer is removed from rendererList only when its id has
-                            // no renderers left.
-                            pruningList.Add(pair.Key);
                         }
+                        pruningList.Add(pair.Key);
                     }
                 }
 
