@@ -274,6 +274,7 @@ public class InventoryItem : MonoBehaviour
             
             asset.transform.SetParent(itemPanel);
 
+            asset.GetComponentsInChildren(true, renderers);
             foreach (var renderer in renderers)
             {
                 renderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
@@ -328,11 +329,15 @@ public class InventoryItem : MonoBehaviour
                 // margin.
                 float scaleDiameter = Mathf.Min(itemPanel.rect.size.x, itemPanel.rect.size.y) / 100; 
                 float scale = scaleDiameter * assetScale;
-                asset.transform.localScale = prefab.transform.localScale * scaleMultiplier * scale;
-                
-                asset.transform.localRotation = assetRotation;
-                // Z of 25 pushes the preview behind the panel face.
-                asset.transform.localPosition = assetOffset * scale + new Vector3(0,0,25);
+                // A plain tile without a prefab has no asset to place.
+                if (asset)
+                {
+                    asset.transform.localScale = prefab.transform.localScale * scaleMultiplier * scale;
+                    
+                    asset.transform.localRotation = assetRotation;
+                    // Z of 25 pushes the preview behind the panel face.
+                    asset.transform.localPosition = assetOffset * scale + new Vector3(0,0,25);
+                }
             }
         }
 
@@ -342,7 +347,7 @@ public class InventoryItem : MonoBehaviour
         {
             if (selected)
             {
-                int polycount = asset.GetComponent(out UGCInfo ugcInfo) ? ugcInfo.polycount : 0;
+                int polycount = asset && asset.GetComponent(out UGCInfo ugcInfo) ? ugcInfo.polycount : 0;
                 if (polycount > 0)
                 {
                     var gameMedium = asset.GetComponent<GameMedium>();
@@ -401,16 +406,16 @@ public class InventoryItem : MonoBehaviour
             {
                 shouldInitGame = false;
                 
-                // A pooled preview is preferred; otherwise the template's stripped asset is
-                // cloned.
+                // A pooled preview is preferred; otherwise the template's stripped asset (the
+                // template tile's own, once another tile took it from the pool) is cloned.
                 if (mediaPool[prefab].Count > 0)
                 {
                     asset = mediaPool[prefab].Dequeue();
                     asset.transform.SetParent(itemPanel);
                 }
-                else if (template)
+                else if (template || !asset)
                 {
-                    asset = Instantiate(template.templateAsset, itemPanel);
+                    asset = Instantiate(template ? template.templateAsset : templateAsset, itemPanel);
                 }
                 lastRectSize = new Vector2(-1, -1);
                 
