@@ -159,9 +159,11 @@ public class GameSystem : NetworkBehaviour {
         sharingName = Guid.NewGuid().ToString().Substring(0, 5);
         retroarch = gameObject.AddComponent<Retroarch>();
         retroarch.sharingName = sharingName;
-        selectable = GetComponent<Selectable>() ?? GetComponentInChildren<Selectable>();
+        selectable = GetComponent<Selectable>();
+        if (selectable == null) selectable = GetComponentInChildren<Selectable>();
         longPressControl = new LongPressControl(this);
-        SystemState = GetComponent<GameSystemState>() ?? gameObject.AddComponent<GameSystemState>();
+        SystemState = GetComponent<GameSystemState>();
+        if (SystemState == null) SystemState = gameObject.AddComponent<GameSystemState>();
         SystemState.gameSystem = this;
 
         embeddedScreenController = this.GetComponent<ScreenController>();

@@ -140,7 +140,8 @@ public class GameSystemState : NetworkBehaviour
 			initialSpindleRotation = discSpindle.transform.localRotation;
 		}
 
-		gameSystemSFX = GetComponent<GameSystemSFX>() ?? gameObject.AddComponent<GameSystemSFX>();
+		gameSystemSFX = GetComponent<GameSystemSFX>();
+		if (gameSystemSFX == null) gameSystemSFX = gameObject.AddComponent<GameSystemSFX>();
 
 		// Fixes NetworkBehaviour start-up bug
 		gameObject.SetActive(false);
