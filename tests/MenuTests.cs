@@ -217,7 +217,7 @@ namespace MelreRa.Tests
 		}
 
 		// The exceptions logged while the action runs.
-		static List<string> Exceptions (System.Action action)
+		internal static List<string> Exceptions (System.Action action)
 		{
 			var errors = new List<string>();
 			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
@@ -339,25 +339,18 @@ namespace MelreRa.Tests
 		[Fact]
 		public void SystemsPageShowsAConsoleTileWithoutException ()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
 			using (new Game(folder =>
 			{
 				GamesTests.WriteGame("Games/NES/Alpha.nes", "alpha", null);
 			}))
 			{
 				Assert.True(Game.FramesUntil(() => GamesManager.IsReady));
-				Application.logMessageReceived += log;
-				try
+				var errors = Exceptions(() =>
 				{
 					Press(KeyCode.Tab);
 					Assert.True(Game.FramesUntil(() => Menu("InventoryMenu/targetContainer").GetComponentsInChildren<InventoryItem>().Any(tile => tile.GetComponentInChildren<GameSystem>(true) != null || tile.title.text == "NES")));
 					Game.Frames(5);
-				}
-				finally
-				{
-					Application.logMessageReceived -= log;
-				}
+				});
 				Assert.Empty(errors);
 			}
 		}

@@ -142,8 +142,6 @@ namespace MelreRa.Tests
 		[Fact]
 		public void TypedRoomCodeConnectsToTheAddressItWasMadeFrom ()
 		{
-			var errors = new List<string>();
-			Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) errors.Add(message + stack); };
 			using (new HostedGame())
 			{
 				string code = NetplayMenu.IpToCode("203.0.113.45");
@@ -152,17 +150,12 @@ namespace MelreRa.Tests
 				MenuControl<InputField>("connectAddress").text = code.ToLower() + ":4711";
 				MenuTests.Click(NetplayMenu.Instance.transform, "connect");
 				Assert.True(Game.FramesUntil(() => NetworkClient.active && !NetworkClient.isLocalClient));
-				Application.logMessageReceived += log;
-				try
+				var errors = MenuTests.Exceptions(() =>
 				{
 					MenuTests.OpenPage("netplayTab");
 					MenuTests.Click(NetplayMenu.Instance.transform, "voiceSettingsButton");
 					Game.Frames(2);
-				}
-				finally
-				{
-					Application.logMessageReceived -= log;
-				}
+				});
 				Assert.True(NetworkPlayer.Instance == null);
 				Assert.Empty(errors);
 				Assert.Equal("203.0.113.45", NetworkManager.Address);
