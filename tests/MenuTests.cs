@@ -160,13 +160,7 @@ namespace MelreRa.Tests
 				Press(KeyCode.Tab);
 				try
 				{
-					Transform nes = null;
-					Assert.True(Game.FramesUntil(() => (nes = Menu("InventoryMenu/content").Cast<Transform>().FirstOrDefault(b => b.GetComponent<InventoryMenuButton>().medium == "NES")) != null));
-					PointAt(nes.position);
-					Press(KeyCode.Mouse0);
-					Transform tiles = null;
-					Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == 16));
-					Game.Frames(2);
+					Transform tiles = OpenNesPage(16);
 					Drag(tiles.GetChild(8).position, tiles.GetChild(0).position);
 					var last = tiles.GetChild(15).GetComponent<InventoryItem>();
 					PointAt(last.transform.position);
@@ -178,6 +172,19 @@ namespace MelreRa.Tests
 					ObjectGrabber.carriedObject = null;
 				}
 			}
+		}
+
+		// A click on the menu's NES button opens its page of games; its tiles once all are there.
+		static Transform OpenNesPage (int count)
+		{
+			Transform nes = null;
+			Assert.True(Game.FramesUntil(() => (nes = Menu("InventoryMenu/content").Cast<Transform>().FirstOrDefault(b => b.GetComponent<InventoryMenuButton>().medium == "NES")) != null));
+			PointAt(nes.position);
+			Press(KeyCode.Mouse0);
+			Transform tiles = null;
+			Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == count));
+			Game.Frames(2);
+			return tiles;
 		}
 
 		// A page of games dragged down and back up: the first tile, whose preview another tile
@@ -192,13 +199,7 @@ namespace MelreRa.Tests
 			{
 				Assert.True(Game.FramesUntil(() => GamesManager.IsReady));
 				Press(KeyCode.Tab);
-				Transform nes = null;
-				Assert.True(Game.FramesUntil(() => (nes = Menu("InventoryMenu/content").Cast<Transform>().FirstOrDefault(b => b.GetComponent<InventoryMenuButton>().medium == "NES")) != null));
-				PointAt(nes.position);
-				Press(KeyCode.Mouse0);
-				Transform tiles = null;
-				Assert.True(Game.FramesUntil(() => (tiles = Menu("InventoryMenu/targetContainer/NES/viewport/content")) != null && tiles.childCount == 40));
-				Game.Frames(2);
+				Transform tiles = OpenNesPage(40);
 				var errors = Exceptions(() =>
 				{
 					Drag(tiles.GetChild(12).position, tiles.GetChild(0).position);
