@@ -210,16 +210,16 @@ public class HeadlessManager : MonoBehaviour
 			Console.CursorLeft = inputString.Length + cursorOffset;
 		} else if (input.Key == ConsoleKey.LeftArrow || input.Key == ConsoleKey.RightArrow) {
 			if (!string.IsNullOrEmpty(inputString)) {
-				int cursorOffset = input.Key == ConsoleKey.LeftArrow ? -1 : 1;
-				Console.CursorLeft = Math.Min(inputString.Length + HeadlessManager.cursorOffset, Math.Max(Console.CursorLeft + cursorOffset, HeadlessManager.cursorOffset));
+				int step = input.Key == ConsoleKey.LeftArrow ? -1 : 1;
+				Console.CursorLeft = Math.Min(inputString.Length + cursorOffset, Math.Max(Console.CursorLeft + step, cursorOffset));
 			}
 		} else if (input.Key == ConsoleKey.UpArrow || input.Key == ConsoleKey.DownArrow) {
 			if (inputBuffer.Count > 0) {
-				int cursorOffset = input.Key == ConsoleKey.UpArrow ? -1 : 1;
-				inputBufferIndex = Math.Min(inputBuffer.Count - 1, Math.Max(inputBufferIndex + cursorOffset, 0));
+				int step = input.Key == ConsoleKey.UpArrow ? -1 : 1;
+				inputBufferIndex = Math.Min(inputBuffer.Count - 1, Math.Max(inputBufferIndex + step, 0));
 				inputString = inputBuffer[inputBufferIndex];
 				RedrawInputLine();
-				Console.CursorLeft = inputString.Length + HeadlessManager.cursorOffset;
+				Console.CursorLeft = inputString.Length + cursorOffset;
 			}
 		} else {
 			if (input.KeyChar == '\0') {
