@@ -574,7 +574,7 @@ public class HeadlessManager : MonoBehaviour
 			string[] timeSplit = time.Split(':');
 			int h, m;
 			if (timeSplit.Length == 2 && int.TryParse(timeSplit[0], out h) && h < 24 && int.TryParse(timeSplit[1], out m) && m < 60) {
-				value = ((float)(h % 24) / 24f + (float)(m % 60) / 60f / 24f);
+				value = (h % 24) / 24f + (m % 60) / 60f / 24f;
 			}
 		}
 
