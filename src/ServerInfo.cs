@@ -111,11 +111,11 @@ public class ServerInfo
             TimeSpan time = TimeSpan.FromDays(TimeManager.Time);
             time_of_day = time.Hours.ToString("00") + ":" + time.Minutes.ToString("00");
 
-            long compareTicks = DateTime.Now.Ticks / TimeSpan.TicksPerSecond - (60 * 60 * 24 * 3);
+            long cutoffSeconds = DateTime.Now.Ticks / TimeSpan.TicksPerSecond - (60 * 60 * 24 * 3);
             recent_visitors_count = 0;
-            foreach ((string name, long lastVisitTicks) in visitors.Values)
+            foreach ((string name, long lastVisitSeconds) in visitors.Values)
             {
-                if (lastVisitTicks > compareTicks)
+                if (lastVisitSeconds > cutoffSeconds)
                 {
                     recent_visitors_count++;
                 }
@@ -204,12 +204,12 @@ public class ServerInfo
 
     public static string GetRecentVisitorsList()
     {
-        long compareTicks = DateTime.Now.Ticks / TimeSpan.TicksPerSecond - (60 * 60 * 24 * 3);
+        long cutoffSeconds = DateTime.Now.Ticks / TimeSpan.TicksPerSecond - (60 * 60 * 24 * 3);
         StringBuilder sb = new StringBuilder();
         recent_visitors_count = 0;
-        foreach ((string name, long lastVisitTicks) in visitors.Values)
+        foreach ((string name, long lastVisitSeconds) in visitors.Values)
         {
-            if (lastVisitTicks > compareTicks)
+            if (lastVisitSeconds > cutoffSeconds)
             {
                 sb.AppendLine(name);
                 recent_visitors_count++;
