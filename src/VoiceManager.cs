@@ -99,7 +99,7 @@ public class VoiceManager : MonoBehaviour
             GameObject gameObject = new GameObject("VoiceManager");
             Instance = gameObject.AddComponent<VoiceManager>();
             gameObject.AddComponent<DissonanceComms>();
-            MirrorIgnoranceCommsNetwork mirrorIgnoranceCommsNetwork = gameObject.AddComponent<MirrorIgnoranceCommsNetwork>();
+            gameObject.AddComponent<MirrorIgnoranceCommsNetwork>();
             DontDestroyOnLoad(gameObject);
             IsVoiceEnabled = Settings.VoiceEnabled;
             DissonanceComms.Instance.IsMuted = Settings.Muted;
@@ -112,10 +112,10 @@ public class VoiceManager : MonoBehaviour
                 VoiceVolume = 0.3f;
             }
 
-            string tempString = Settings.MutedPlayers;
-            if (!string.IsNullOrEmpty(tempString))
+            string savedMutedPlayers = Settings.MutedPlayers;
+            if (!string.IsNullOrEmpty(savedMutedPlayers))
             {
-                mutedPlayers = new List<string>(tempString.Split(','));
+                mutedPlayers = new List<string>(savedMutedPlayers.Split(','));
             }
 
             DissonanceComms.Instance.OnPlayerJoinedSession += ReloadVoiceFalloff;
