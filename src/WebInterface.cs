@@ -82,7 +82,7 @@ public class WebInterface
             html.AppendLine("</table>");
         }
 
-        int autoload = Settings.AutoLoadLevel;
+        int selected = Settings.AutoLoadLevel;
         dropdownBuilder.Clear();
         // "{0}" and "{1}" are left for string.Format: {0} becomes the select name and id, {1} goes
         // inside the Default Room option, so "disabled" keeps save targets off slot 0.
@@ -92,19 +92,19 @@ public class WebInterface
         // selected.
         for (int i = 1; i < 100; i++)
         {
-            dropdownBuilder.Append($"<option value=\"{i}\"{(i == autoload ? " selected" : "")}>{i.ToString("00")} {LevelSerializer.GetSlotDate(i)}</option>");
+            dropdownBuilder.Append($"<option value=\"{i}\"{(i == selected ? " selected" : "")}>{i.ToString("00")} {LevelSerializer.GetSlotDate(i)}</option>");
         }
         dropdownBuilder.Append("</select>");
         string slotsDropdown = dropdownBuilder.ToString();
         // The variable is reused to hold the saved season index, which matches positions in the
         // seasons list below.
-        autoload = SeasonManager.SavedSeason;
+        selected = SeasonManager.SavedSeason;
         List<string> seasons = new List<string> { "Auto", "Summer", "Fall", "Fall (Halloween)", "Winter", "Winter (Christmas)" };
         dropdownBuilder.Clear();
         dropdownBuilder.Append("<select style=\"width: 100%;\" name=\"season\" id=\"season\">");
         for (int i = 0; i < seasons.Count; i++)
         {
-            dropdownBuilder.Append($"<option value=\"{i}\"{(i == autoload ? " selected" : "")}>{seasons[i]}</option>");
+            dropdownBuilder.Append($"<option value=\"{i}\"{(i == selected ? " selected" : "")}>{seasons[i]}</option>");
         }
         dropdownBuilder.Append("</select>");
         string seasonDropdown = dropdownBuilder.ToString();
