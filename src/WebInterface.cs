@@ -77,7 +77,7 @@ public class WebInterface
             html.AppendLine("<tr><th style=\"padding: 0.2em 0.8em;\">System</th><th>Title</th><th>CRC</th><th style=\"padding: 0.2em 0.8em;\">Players With Game</th></tr>");
             foreach (ServerInfo.Game g in ServerInfo.playing_games)
             {
-                html.AppendLine(WriteRow(WebUtility.HtmlEncode(Convert.ToString(g.media)), WebUtility.HtmlEncode(Convert.ToString(g.title)), WebUtility.HtmlEncode(Convert.ToString(g.crc)), $"{GamesManager.PlayersWithGame(g.crc)} / {ServerInfo.sessionData.player_count}"));
+                html.AppendLine(WriteRow(WebUtility.HtmlEncode(g.media), WebUtility.HtmlEncode(g.title), WebUtility.HtmlEncode(g.crc), $"{GamesManager.PlayersWithGame(g.crc)} / {ServerInfo.sessionData.player_count}"));
             }
             html.AppendLine("</table>");
         }
