@@ -634,10 +634,10 @@ public class NetplayMenu : MonoBehaviour {
 	}
 
 	public void ToggleVoiceChatSettings () {
-		bool enabled = !voiceSettingsPanel.gameObject.activeSelf;
-		voiceSettingsPanel.gameObject.SetActive(enabled);
-		quickVoiceSettings.gameObject.SetActive(!enabled);
-		logPanel.gameObject.SetActive(!enabled);
+		bool showVoiceSettings = !voiceSettingsPanel.gameObject.activeSelf;
+		voiceSettingsPanel.gameObject.SetActive(showVoiceSettings);
+		quickVoiceSettings.gameObject.SetActive(!showVoiceSettings);
+		logPanel.gameObject.SetActive(!showVoiceSettings);
 		// Reuses OnEnable to re-scroll the log and refresh the microphone list after the panels
 		// swap.
 		OnEnable();
