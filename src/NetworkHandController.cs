@@ -173,9 +173,9 @@ public class NetworkHandController : NetworkBehaviour
     /// <summary>
     /// A non-VR player has no tracked hand, so the physics body and syncing are removed for good.
     /// </summary>
-    void OnVREnabledChanged(bool oldValue, bool enabled)
+    void OnVREnabledChanged(bool oldValue, bool vrEnabled)
     {
-        if (!enabled)
+        if (!vrEnabled)
         {
             Destroy(collidersRigidbody);
             networkAnimator.enabled = false;
