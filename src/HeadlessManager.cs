@@ -210,16 +210,16 @@ public class HeadlessManager : MonoBehaviour
 			Console.CursorLeft = inputString.Length + cursorOffset;
 		} else if (input.Key == ConsoleKey.LeftArrow || input.Key == ConsoleKey.RightArrow) {
 			if (!string.IsNullOrEmpty(inputString)) {
-				int cursorOffset = input.Key == ConsoleKey.LeftArrow ? -1 : 1;
-				Console.CursorLeft = Math.Min(inputString.Length + HeadlessManager.cursorOffset, Math.Max(Console.CursorLeft + cursorOffset, HeadlessManager.cursorOffset));
+				int step = input.Key == ConsoleKey.LeftArrow ? -1 : 1;
+				Console.CursorLeft = Math.Min(inputString.Length + cursorOffset, Math.Max(Console.CursorLeft + step, cursorOffset));
 			}
 		} else if (input.Key == ConsoleKey.UpArrow || input.Key == ConsoleKey.DownArrow) {
 			if (inputBuffer.Count > 0) {
-				int cursorOffset = input.Key == ConsoleKey.UpArrow ? -1 : 1;
-				inputBufferIndex = Math.Min(inputBuffer.Count - 1, Math.Max(inputBufferIndex + cursorOffset, 0));
+				int step = input.Key == ConsoleKey.UpArrow ? -1 : 1;
+				inputBufferIndex = Math.Min(inputBuffer.Count - 1, Math.Max(inputBufferIndex + step, 0));
 				inputString = inputBuffer[inputBufferIndex];
 				RedrawInputLine();
-				Console.CursorLeft = inputString.Length + HeadlessManager.cursorOffset;
+				Console.CursorLeft = inputString.Length + cursorOffset;
 			}
 		} else {
 			if (input.KeyChar == '\0') {
@@ -574,7 +574,7 @@ public class HeadlessManager : MonoBehaviour
 			string[] timeSplit = time.Split(':');
 			int h, m;
 			if (timeSplit.Length == 2 && int.TryParse(timeSplit[0], out h) && h < 24 && int.TryParse(timeSplit[1], out m) && m < 60) {
-				value = ((float)(h % 24) / 24f + (float)(m % 60) / 60f / 24f);
+				value = (h % 24) / 24f + (m % 60) / 60f / 24f;
 			}
 		}
 
