@@ -85,18 +85,18 @@ public class Cable : MonoBehaviour
 
     private IEnumerator ResetCable()
     {
-        var start = rope.transform.InverseTransformPoint(startPoint.position);
+        var localStart = rope.transform.InverseTransformPoint(startPoint.position);
         var localEnd = rope.transform.InverseTransformPoint(endPoint.position);
 
         // A 2 cm stub at each end, pointing toward the other end, sets the direction in which the
         // curve leaves each plug.
-        Vector3 direction = (localEnd - start).normalized * 0.02f;
+        Vector3 direction = (localEnd - localStart).normalized * 0.02f;
 
         path.controlPoints.Clear();
-        AddControlPoint(start);
-        AddControlPoint(start + direction);
+        AddControlPoint(localStart);
+        AddControlPoint(localStart + direction);
 
-        Vector3 newPosition;
+        Vector3 principalRadii;
 
         if (manual)
         {
@@ -123,7 +123,7 @@ public class Cable : MonoBehaviour
         else
         {
             // Two points offset by ±2 cm on every axis give the curve distinct interior points.
-            Vector3 middle = (start + localEnd) / 2;
+            Vector3 middle = (localStart + localEnd) / 2;
             AddControlPoint(middle + Vector3.one * 0.02f);
             AddControlPoint(middle - Vector3.one * 0.02f);
         }
@@ -168,12 +168,12 @@ public class Cable : MonoBehaviour
         }
 
         ++phase;
-        newPosition = Vector3.one * thickness;
+        principalRadii = Vector3.one * thickness;
 
         // Set thickness and phase for new particles
         for (int i = 0; i < rope.principalRadii.Length; i++)
         {
-            rope.principalRadii[i] = newPosition;
+            rope.principalRadii[i] = principalRadii;
             rope.phases[i] = phase;
         }
 
@@ -391,25 +391,25 @@ public class Cable : MonoBehaviour
                                         {
                                             var points = new Vector3[] { newPosition, cellB };
                                             var axes = new int[] { axis, axisB };
-                                            var path = new List<Vector3>();
+                                            var pathPoints = new List<Vector3>();
 
                                             foreach (var node in nodes[0][axes[0]])
                                             {
-                                                path.Add(node);
+                                                pathPoints.Add(node);
                                             }
                                             // Stacks enumerate newest first, so reversing runs the
                                             // start nodes outward from the plug, and the end
                                             // nodes, taken newest first, lead back toward the end
                                             // plug.
-                                            path.Reverse();
-                                            path.Add(points[0]);
-                                            path.Add(points[1]);
+                                            pathPoints.Reverse();
+                                            pathPoints.Add(points[0]);
+                                            pathPoints.Add(points[1]);
                                             foreach (var node in nodes[1][axes[1]])
                                             {
-                                                path.Add(node);
+                                                pathPoints.Add(node);
                                             }
 
-                                            manualPath = path.ToArray();
+                                            manualPath = pathPoints.ToArray();
                                             yield break;
                                         }
                                     }
