@@ -158,10 +158,10 @@ public class CablePlug : MonoBehaviour
                     {
                         // Item1 is the selected plug whose type fits the target. Connecting is
                         // skipped when those two are already joined.
-                        CablePlug plugInBufferA = MatchPlugs(ManualSelectedPlugs, new[] { ManualMatchingPlug }).Item1;
-                        if (ManualMatchingPlug != plugInBufferA.connectedPlug)
+                        CablePlug selectedPlug = MatchPlugs(ManualSelectedPlugs, new[] { ManualMatchingPlug }).Item1;
+                        if (ManualMatchingPlug != selectedPlug.connectedPlug)
                         {
-                            NetworkPlayer.ConnectPlug(plugInBufferA, ManualMatchingPlug, true, false);
+                            NetworkPlayer.ConnectPlug(selectedPlug, ManualMatchingPlug, true, false);
                         }
 
                         ManualSelectedPlugs = null;
