@@ -59,8 +59,7 @@ public class NetworkCable : NetworkBehaviour
         }
         else
         {
-            GameObject gameObject = Instantiate(Prefab);
-            NetworkCable networkCable = gameObject.GetComponent<NetworkCable>();
+            NetworkCable networkCable = Instantiate(Prefab).GetComponent<NetworkCable>();
             networkCable.startPlug = startPlug;
             networkCable.endPlug = startPlug.OtherPlug;  
             
@@ -146,13 +145,13 @@ public class NetworkCable : NetworkBehaviour
     /// </summary>
     public Vector3 GetPathPoint(float t)
     {
-        float dt = 1f - t;
-        float dt2 = dt * dt * dt;
-        float t2 = 3f * t * dt * dt;
-        float t3 = 3f * t * t * dt;
-        float t4 = t * t * t;
+        float u = 1f - t;
+        float b1 = u * u * u;
+        float b2 = 3f * t * u * u;
+        float b3 = 3f * t * t * u;
+        float b4 = t * t * t;
 
-        return hintControlPoints[0] * dt2 + hintControlPoints[1] * t2 + hintControlPoints[2] * t3 + hintControlPoints[3] * t4;
+        return hintControlPoints[0] * b1 + hintControlPoints[1] * b2 + hintControlPoints[2] * b3 + hintControlPoints[3] * b4;
     }
 
     void OnHueChanged(float oldHue, float hue)
