@@ -53,10 +53,10 @@ public class Candle : LightEmitter, ISelectableMessage, ISwitchable
 	{
 		direction = Vector3.SmoothDamp(direction, flame.position, ref velocity, 0.3f);
 		flame.rotation = Quaternion.LookRotation(direction - flame.position - new Vector3(0f, -0.2f, 0f));
-		float freq = Vector3.Dot(flame.forward, transform.up) * 0.5f + 0.5f;
-		float xy = scaleCurve.Evaluate(freq);
-		float pct = (1f + xy) * 0.5f;
-		flame.localScale = new Vector3(pct, pct, xy);
+		float uprightness = Vector3.Dot(flame.forward, transform.up) * 0.5f + 0.5f;
+		float length = scaleCurve.Evaluate(uprightness);
+		float width = (1f + length) * 0.5f;
+		flame.localScale = new Vector3(width, width, length);
 	}
 
 	[Command(ignoreAuthority = true)]
