@@ -80,15 +80,15 @@ public class Clock : NetworkBehaviour, ISelectableMessage
 		minute = TimeManager.TimeSpan.Minutes + TimeManager.TimeSpan.Seconds / 60f;
 		hour = TimeManager.TimeSpan.Hours;
 
-		float mSecond = 6f * second;
-		float mMinute = 6f * minute;
+		float secondAngle = 6f * second;
+		float minuteAngle = 6f * minute;
 		// 6 degrees per second or minute, and 30 per hour plus the minute share. For example, 3:30
 		// gives 90 + 15 = 105.
-		float mHour = 30f * hour + mMinute / 12f;
+		float hourAngle = 30f * hour + minuteAngle / 12f;
 
-		pointerSeconds.transform.localEulerAngles = new Vector3(0, 0, mSecond);
-		pointerMinutes.transform.localEulerAngles = new Vector3(0, 0, mMinute);
-		pointerHours.transform.localEulerAngles = new Vector3(0, 0, mHour);
+		pointerSeconds.transform.localEulerAngles = new Vector3(0, 0, secondAngle);
+		pointerMinutes.transform.localEulerAngles = new Vector3(0, 0, minuteAngle);
+		pointerHours.transform.localEulerAngles = new Vector3(0, 0, hourAngle);
 
 		// Selector pos animation
 		if (MainInstance == this && SelectableManager.SelectedObject == gameObject)
