@@ -78,7 +78,7 @@ public class ObjectDestroyer : MonoBehaviour
             // frame it is removed.
             if (colliderFlickerIndex < 2)
             {
-                if ((collider as MeshCollider) is MeshCollider meshCollider)
+                if (collider is MeshCollider meshCollider)
                 {
                     //step 1 (off): avoid is-convex error when shrinking concave
                     meshCollider.convex = true;
