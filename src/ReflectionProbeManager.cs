@@ -112,7 +112,7 @@ public class ReflectionProbeManager : MonoBehaviour
 			ScreenController.DisableLights();
 			LightEmitter.SaveAndDisableLights();
 		}
-		if ((bool)instance && (bool)instance.reflectionProbe)
+		if (instance && instance.reflectionProbe)
 		{
 			instance.reflectionProbe.RenderProbe();
 		}
