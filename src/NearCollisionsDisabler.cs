@@ -41,10 +41,10 @@ public class NearCollisionsDisabler : MonoBehaviour
         var targetRigidbody = target.GetComponent<Rigidbody>();
         if (targetRigidbody)
         {
-            foreach (var component in targetRigidbody.GetComponents<NearCollisionsDisabler>())
+            foreach (var disabler in targetRigidbody.GetComponents<NearCollisionsDisabler>())
             {
                 //terminate initializing even if not initialized yet
-                component.initTime = 0;
+                disabler.initTime = 0;
             }
         }
     }
@@ -71,16 +71,16 @@ public class NearCollisionsDisabler : MonoBehaviour
             }
         }
 
-        foreach (var c1 in ownColliders)
-            foreach (var c2 in otherColliders)
-                Physics.IgnoreCollision(c1, c2);
+        foreach (var ownCollider in ownColliders)
+            foreach (var otherCollider in otherColliders)
+                Physics.IgnoreCollision(ownCollider, otherCollider);
     }
 
     private void EnableColliders()
     {
-        foreach (var c1 in ownColliders)
-            foreach (var c2 in otherColliders)
-                if (c1 != null && c2 != null)
-                    Physics.IgnoreCollision(c1, c2, false);
+        foreach (var ownCollider in ownColliders)
+            foreach (var otherCollider in otherColliders)
+                if (ownCollider != null && otherCollider != null)
+                    Physics.IgnoreCollision(ownCollider, otherCollider, false);
     }
 }
