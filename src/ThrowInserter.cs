@@ -28,11 +28,11 @@ public class ThrowInserter : MonoBehaviour
     void OnCollisionEnter(Collision collision)
     {
         collisions++;
-        Socket s = collision.gameObject.GetComponent<GameSystem>()?.GameSocket;
+        Socket systemSocket = collision.gameObject.GetComponent<GameSystem>()?.GameSocket;
         // Socket type lists are '|' separated; a type such as "a" matches "a", "x|a" or "a|y" but
         // not "ab".
-        if (s && s.IsAvailable && s.gameSystem.SystemState.IsSocketAvailable && Regex.IsMatch(s.typeData, @"(^|\|)" + Regex.Escape(socket.typeData) + @"($|\|)")) {
-            NetworkPlayer.AttachMedium(s.OwnerObject, socket.OwnerObject, true);
+        if (systemSocket && systemSocket.IsAvailable && systemSocket.gameSystem.SystemState.IsSocketAvailable && Regex.IsMatch(systemSocket.typeData, @"(^|\|)" + Regex.Escape(socket.typeData) + @"($|\|)")) {
+            NetworkPlayer.AttachMedium(systemSocket.OwnerObject, socket.OwnerObject, true);
             Destroy(this);
         }
     }
