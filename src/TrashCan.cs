@@ -28,28 +28,28 @@ public class TrashCan : MonoBehaviour
             return;
 
         trashableObjects.Clear();
-        foreach (var obj in intersectingObjects)
+        foreach (var intersectingObject in intersectingObjects)
         {
             // An object destroyed since the last physics step is still listed until the next one.
-            if (obj == null || notSelectableObjects.Contains(obj))
+            if (intersectingObject == null || notSelectableObjects.Contains(intersectingObject))
                 continue;
-            if (ObjectGrabber.carriedObject == obj)
+            if (ObjectGrabber.carriedObject == intersectingObject)
                 continue;
-            if (HandGrabber.IsGrabbed(obj) || NetworkPlayer.IsGrabbed(obj))
+            if (HandGrabber.IsGrabbed(intersectingObject) || NetworkPlayer.IsGrabbed(intersectingObject))
                 continue;
-            if (obj.GetComponent<Selectable>(out var selectable))
+            if (intersectingObject.GetComponent<Selectable>(out var selectable))
             {
                 if (selectable.CanGrab)
                 {
-                    trashableObjects.Add(obj);
+                    trashableObjects.Add(intersectingObject);
                     // Time accumulates only while the object is untouched and grabbable; any frame
                     // it is not, its entry is dropped below and the count restarts.
-                    intersectionTimes[obj] = (intersectionTimes.ContainsKey(obj) ? intersectionTimes[obj] : 0f) + Time.deltaTime;
+                    intersectionTimes[intersectingObject] = (intersectionTimes.ContainsKey(intersectingObject) ? intersectionTimes[intersectingObject] : 0f) + Time.deltaTime;
                 }
             }
             else
             {
-                notSelectableObjects.Add(obj);
+                notSelectableObjects.Add(intersectingObject);
             }
         }
 
