@@ -63,8 +63,8 @@ public class TrashItemButton : MonoBehaviour
             scaleTime += Time.unscaledDeltaTime;
             // Pulse runs at 8 rad/s on unscaled time, so it keeps going while the game is paused;
             // scale swings between 1 and 1.3.
-            float scalation = Mathf.Sin(scaleTime * 8) * 0.5f + 0.5f;
-            hover.localScale = Vector3.one * Mathf.Lerp(1f, 1.3f, scalation);
+            float pulse = Mathf.Sin(scaleTime * 8) * 0.5f + 0.5f;
+            hover.localScale = Vector3.one * Mathf.Lerp(1f, 1.3f, pulse);
         }
     }
 
