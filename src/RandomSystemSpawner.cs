@@ -105,23 +105,23 @@ public class RandomSystemSpawner : NetworkBehaviour {
         }
 
         if (system) {
-            var system = Instantiate(SystemDatabase.FindCompatibleSystems(medium.Key)[0].Prefab).GetComponent<GameSystem>();
-            var systemSelectable = system.GetComponent<Selectable>();
+            var gameSystem = Instantiate(SystemDatabase.FindCompatibleSystems(medium.Key)[0].Prefab).GetComponent<GameSystem>();
+            var systemSelectable = gameSystem.GetComponent<Selectable>();
             if (gameCount >= 0 && medium.Value.Count > 0) {
                 var item = medium.Value.Last();
                 medium.Value.Remove(item);
                 if (medium.Value.Count <= 0) { games.Remove(medium.Key); }
-                system.SetStartingGame(item);
+                gameSystem.SetStartingGame(item);
             }
-            if (system.GetComponent<GenericSystem>()) {
-                system.systemName = medium.Key;
+            if (gameSystem.GetComponent<GenericSystem>()) {
+                gameSystem.systemName = medium.Key;
             }
-            if (connectedScreen != null && system.HasAvCableSocket) {
-                system.Screen = connectedScreen;
+            if (connectedScreen != null && gameSystem.HasAvCableSocket) {
+                gameSystem.Screen = connectedScreen;
             }
-            system.transform.position = transform.position;
-            system.transform.rotation = transform.rotation * Quaternion.Inverse(Quaternion.Euler(systemSelectable.grabRotation));
-            NetworkServer.Spawn(system.gameObject);
+            gameSystem.transform.position = transform.position;
+            gameSystem.transform.rotation = transform.rotation * Quaternion.Inverse(Quaternion.Euler(systemSelectable.grabRotation));
+            NetworkServer.Spawn(gameSystem.gameObject);
         }
 
         if (spawnSettings < 3) { yield break; }
