@@ -53,7 +53,7 @@ public class GameSystemSFX : MonoBehaviour
 		if (audioSource == null)
 		{
 			audioSource = gameObject.AddComponent<AudioSource>();
-			audioSource.spatialBlend = MIN_VOLUME;
+			audioSource.spatialBlend = 0.9f;
 		}
 
 		audioSource.playOnAwake = false;
