@@ -68,7 +68,7 @@ public class GameSystem : NetworkBehaviour {
             if (_screen == value) return;
             _screen = value;
             if (isServer) {
-                screenNetId = _screen && _screen.GetComponent<NetworkIdentity>(out var screenSync) ? screenSync.netId : 0;
+                screenNetId = _screen && _screen.GetComponent<NetworkIdentity>(out var screenIdentity) ? screenIdentity.netId : 0;
             }
             if (Application.isPlaying) ConnectScreen();
         }
@@ -187,10 +187,10 @@ public class GameSystem : NetworkBehaviour {
     void Start() {
         if (isServer) {
             if (!string.IsNullOrEmpty(gamePath)) {
-                GameMedium game = GamesManager.GetMedium(gamePath);
-                if (game) {
-                    NetworkServer.Spawn(game.gameObject);
-                    NetworkPlayer.AttachMediumLocal(gameObject, game.gameObject, true);
+                GameMedium medium = GamesManager.GetMedium(gamePath);
+                if (medium) {
+                    NetworkServer.Spawn(medium.gameObject);
+                    NetworkPlayer.AttachMediumLocal(gameObject, medium.gameObject, true);
                 }
             }
 
