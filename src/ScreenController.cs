@@ -71,7 +71,7 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 	private float lightScale = 1f;
 	private bool isNoiseTexture;
 	private bool tempDisabling;
-	private Texture2D Texture;
+	private Texture2D screenTexture;
 	private WaitForSecondsRealtime soundUpdateWait = new WaitForSecondsRealtime(0.05f);
 	private WaitForSecondsRealtime lightScaleUpdateWait = new WaitForSecondsRealtime(0.16f);
 	private Transform playerHead;
@@ -208,23 +208,23 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 	}
 	public void SetupScreenMaterial()
 	{
-		List<MeshRenderer> list = new List<MeshRenderer>();
-		MeshRenderer[] componentsInChildren = base.GetComponentsInChildren<MeshRenderer>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		List<MeshRenderer> screenRenderers = new List<MeshRenderer>();
+		MeshRenderer[] meshRenderers = base.GetComponentsInChildren<MeshRenderer>();
+		for (int i = 0; i < meshRenderers.Length; i++)
 		{
-			MeshRenderer meshRenderer = componentsInChildren[i];
+			MeshRenderer meshRenderer = meshRenderers[i];
 			// Only meshes named screen_mesh whose shared mesh is CPU-readable count as screens.
 			if (meshRenderer.name.ToLower().StartsWith("screen_mesh") && meshRenderer.GetComponent<MeshFilter>()?.sharedMesh?.isReadable == true)
 			{
 				this.screens.Add(meshRenderer.gameObject);
-				list.Add(meshRenderer);
+				screenRenderers.Add(meshRenderer);
 			}
 			if (this.bezelMesh == null && meshRenderer.name.ToLower() == "bezel_mesh")
 			{
 				this.bezelMesh = meshRenderer.gameObject;
 			}
 		}
-		if (list.Count > 0)
+		if (screenRenderers.Count > 0)
 		{
 			if (mainScreenMaterial == null)
 			{
@@ -233,9 +233,9 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 			// Each TV gets its own copy of the shared screen material, so keywords and textures
 			// set here do not spill onto other TVs.
 			this.screenMaterial = new Material(mainScreenMaterial);
-			foreach (MeshRenderer meshRenderer2 in list)
+			foreach (MeshRenderer screenRenderer in screenRenderers)
 			{
-				meshRenderer2.sharedMaterial = this.screenMaterial;
+				screenRenderer.sharedMaterial = this.screenMaterial;
 			}
 			this.overscan = (this.enableBezel ? new Vector2(1.02f, 1.02f) : new Vector2(1.005f, 1.005f));
 			this.screenMaterial.SetFloat("_ScreenSmoothness", 1f - Mathf.Clamp(this.maxScratches, 0.1f, 1f));
@@ -302,9 +302,9 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 		this.playerHead = PlayerVRSetup.PlayerCamera.transform;
 		this.soundMaxVolume = (PlayerVRSetup.VREnabled ? 0.2f : this.soundMaxVolume);
 		this.speakers = new Transform[2];
-		Transform transform = (this.HasScreen ? this.screens[0].transform : base.transform);
-		this.speakers[0] = (transform.Find("left_speaker") ?? transform);
-		this.speakers[1] = (transform.Find("right_speaker") ?? transform);
+		Transform speakerParent = (this.HasScreen ? this.screens[0].transform : base.transform);
+		this.speakers[0] = (speakerParent.Find("left_speaker") ?? speakerParent);
+		this.speakers[1] = (speakerParent.Find("right_speaker") ?? speakerParent);
 		if (!GameManager.isHeadless)
 		{
 			base.StartCoroutine(UpdateSoundPosition());
@@ -394,8 +394,8 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 			if (this.isNoiseTexture)
 			{
 				// Random offsets each frame make the noise texture appear to flicker.
-				Vector4 v = new Vector2(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
-				this.screenMaterial?.SetTextureOffset("_EmissionMap", v);
+				Vector2 noiseOffset = new Vector2(UnityEngine.Random.Range(0f, 1f), UnityEngine.Random.Range(0f, 1f));
+				this.screenMaterial?.SetTextureOffset("_EmissionMap", noiseOffset);
 			}
 			this.LightColor = this.offColor;
 		}
@@ -556,8 +556,8 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 
 	public void OnTextureShareChange(Texture2D texture)
 	{
-		this.Texture = texture;
-		float num = (float) Texture.width / Texture.height;
+		this.screenTexture = texture;
+		float textureAspectRatio = (float) screenTexture.width / screenTexture.height;
 		float aspectRatioMultiplierY = 1f;
 		// A game aspect of -1 means automatic, 0 follows the texture's own ratio, a positive value
 		// is a fixed ratio, and any other negative value is handled below.
@@ -566,7 +566,7 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 		{
 			if (gameAspect == 0f)
 			{
-				aspectRatioMultiplierY = num / screenAspectRatio;
+				aspectRatioMultiplierY = textureAspectRatio / screenAspectRatio;
 			}
 			else
 			{
@@ -574,13 +574,13 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 			}
 		}
 		// Automatic mode
-		else if (Mathf.Abs(num - screenAspectRatio) > 0.1f)
+		else if (Mathf.Abs(textureAspectRatio - screenAspectRatio) > 0.1f)
 		{
 			// The game's aspect ratio is different from the screen's,
 			// so we need to adjust the screen's aspect ratio to match the game's
-			if (num >= 1.5f && connectedGameSystem?.Game?.core == "ffmpeg_libretro" || (screenAspectRatio >= 1.5f || screenAspectRatio < 0.9f))
+			if (textureAspectRatio >= 1.5f && connectedGameSystem?.Game?.core == "ffmpeg_libretro" || (screenAspectRatio >= 1.5f || screenAspectRatio < 0.9f))
 			{
-				aspectRatioMultiplierY = num / screenAspectRatio;
+				aspectRatioMultiplierY = textureAspectRatio / screenAspectRatio;
 			}
 		}
 		// The ratio is split so that one axis is always 1 and the other is at least 1. For
@@ -690,14 +690,14 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 		// The source is halved until a level is 20 pixels wide or less, and each intermediate is
 		// released once blitted into the next. The caller receives the last temporary texture and
 		// must release it. Example: 640 wide gives 320, 160, 80, 40, 20.
-		screenRT[rtLayer] = RenderTexture.GetTemporary(Texture.width / 2, Texture.height / 2, 0, RenderTextureFormat.ARGB32);
+		screenRT[rtLayer] = RenderTexture.GetTemporary(screenTexture.width / 2, screenTexture.height / 2, 0, RenderTextureFormat.ARGB32);
 		while (rtLayer < screenRT.Length - 1 && screenRT[rtLayer].width > 20)
 		{
 			rtLayer++;
 			screenRT[rtLayer] = RenderTexture.GetTemporary(screenRT[rtLayer - 1].width / 2, screenRT[rtLayer - 1].height / 2, 0, RenderTextureFormat.ARGB32);
 		}
 
-		Graphics.Blit(Texture, screenRT[0]);
+		Graphics.Blit(screenTexture, screenRT[0]);
 		for (int i = 0; i < rtLayer; i++)
 		{
 			Graphics.Blit(screenRT[i], screenRT[i + 1]);
@@ -883,26 +883,26 @@ public class ScreenController : NetworkBehaviour, ISwitchable
 
 	private void CreateScreenLights()
 	{
-		GameObject original = Resources.Load<GameObject>("Prefabs/screen_light");
-		GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(original, this.screens[0].transform).transform.gameObject;
-		gameObject.transform.localPosition = this.screenUV.data.screenCenter;
-		gameObject.transform.localRotation = Quaternion.LookRotation(this.screenUV.data.screenForward, this.screenUV.data.screenUp);
-		Light[] componentsInChildren = gameObject.GetComponentsInChildren<Light>();
+		GameObject prefab = Resources.Load<GameObject>("Prefabs/screen_light");
+		GameObject screenLightObject = UnityEngine.Object.Instantiate<GameObject>(prefab, this.screens[0].transform);
+		screenLightObject.transform.localPosition = this.screenUV.data.screenCenter;
+		screenLightObject.transform.localRotation = Quaternion.LookRotation(this.screenUV.data.screenForward, this.screenUV.data.screenUp);
+		Light[] lights = screenLightObject.GetComponentsInChildren<Light>();
 		// The order matters: the screen_light prefab must have the screen light as its first Light
 		// and the ambient light as its second.
-		this.screenLight = componentsInChildren[0];
-		this.ambientLight = componentsInChildren[1];
+		this.screenLight = lights[0];
+		this.ambientLight = lights[1];
 		BezelLight bezelLight = base.GetComponentInChildren<BezelLight>();
 		if (this.bezelMesh || bezelLight)
 		{
 			if (!bezelLight)
 			{
-				original = Resources.Load<GameObject>("Prefabs/bezel_light");
-				bezelLight = UnityEngine.Object.Instantiate<GameObject>(original, this.screens[0].transform).GetComponent<BezelLight>();
+				prefab = Resources.Load<GameObject>("Prefabs/bezel_light");
+				bezelLight = UnityEngine.Object.Instantiate<GameObject>(prefab, this.screens[0].transform).GetComponent<BezelLight>();
 			}
 			if (this.bezelMesh)
 			{
-				bezelLight.Align(this.bezelMesh, gameObject.transform);
+				bezelLight.Align(this.bezelMesh, screenLightObject.transform);
 				this.bezelMesh.gameObject.layer = LayerDatabase.Instance.Bezel;
 			}
 			this.bezelLight = bezelLight.light;
