@@ -144,11 +144,11 @@ public class ScreenLightManager : MonoBehaviour
         }
         else
         {
-            RenderTexture rt = RenderTexture.active;
+            RenderTexture previousActive = RenderTexture.active;
             RenderTexture.active = swap[swp];
             var tex = new Texture2D(swap[swp].width, swap[swp].height, TextureFormat.ARGB32, false);
             tex.ReadPixels(new Rect(0, 0, tex.width, tex.height), 0, 0);
-            RenderTexture.active = rt;
+            RenderTexture.active = previousActive;
             colors = tex.GetPixels32();
             Object.DestroyImmediate(tex);
         }
