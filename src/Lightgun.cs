@@ -21,10 +21,10 @@ public class Lightgun : MonoBehaviour
         {
             id = 1;
         }
-        var obj = Instantiate(InventoryDatabase.Instance.Guns[id], parent);
-        var lgt = obj.GetComponent<Lightgun>();
-        lgt.id = id;
-        return lgt;
+        var gunObject = Instantiate(InventoryDatabase.Instance.Guns[id], parent);
+        var lightgun = gunObject.GetComponent<Lightgun>();
+        lightgun.id = id;
+        return lightgun;
     }
 
     public void SnapGrip(Transform target)
