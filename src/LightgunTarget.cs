@@ -29,21 +29,21 @@ public class LightgunTarget : MonoBehaviour
     {
         // A separate child carries the collider so it sits on the Bezel layer without changing
         // this object's layer.
-        var meshMover = new GameObject("screen_collider").transform;
-        meshMover.parent = transform;
-        meshMover.localPosition = Vector3.zero;
-        meshMover.localRotation = Quaternion.identity;
-        meshMover.localScale = Vector3.one;
-        meshMover.gameObject.layer = LayerMask.NameToLayer("Bezel");
+        var colliderTransform = new GameObject("screen_collider").transform;
+        colliderTransform.parent = transform;
+        colliderTransform.localPosition = Vector3.zero;
+        colliderTransform.localRotation = Quaternion.identity;
+        colliderTransform.localScale = Vector3.one;
+        colliderTransform.gameObject.layer = LayerMask.NameToLayer("Bezel");
 
-        var rigidbody = meshMover.gameObject.AddComponent<Rigidbody>();
+        var rigidbody = colliderTransform.gameObject.AddComponent<Rigidbody>();
         // Kinematic, gravity-free body keeps the collider from being pushed by physics; the mesh
         // collider can be non-convex only because the body is kinematic.
         rigidbody.isKinematic = true;
         rigidbody.mass = 0.0001f;
         rigidbody.useGravity = false;
 
-        var collider = meshMover.gameObject.AddComponent<MeshCollider>();
+        var collider = colliderTransform.gameObject.AddComponent<MeshCollider>();
         collider.convex = false;
         collider.sharedMesh = GetComponent<MeshFilter>().sharedMesh;
     }
