@@ -400,7 +400,7 @@ public class LightgunController : MonoBehaviour
 				}
 
 				RaycastHit hit;
-				if (Physics.Raycast(this.aim.position, this.aim.TransformDirection(Vector3.forward), out hit, 30f, (int)LayerDatabase.Instance.LightGunTarget, QueryTriggerInteraction.Ignore))
+				if (Physics.Raycast(this.aim.position, this.aim.TransformDirection(Vector3.forward), out hit, 30f, LayerDatabase.Instance.LightGunTarget, QueryTriggerInteraction.Ignore))
 				{
 					// This path sets cheatTrigger only for the fceumm core when the shot lands on
 					// a target whose parent has a FanController with its light on.
@@ -446,10 +446,10 @@ public class LightgunController : MonoBehaviour
 							// screen centre: u = 0.86 becomes 0.36 + 0.5 * 0.95 = 0.835. The Y
 							// factor is 1 for mednafen and 0.88 for the duckstation and
 							// swanstation cores.
-							var duckstation_sight = new Vector2(0.36f, 0.50f);
-							uv -= duckstation_sight;
+							var playStationScaleCenter = new Vector2(0.36f, 0.50f);
+							uv -= playStationScaleCenter;
 							uv *= new Vector2(0.95f, isPlayStation ? 1f : 0.88f);
-							uv += duckstation_sight;
+							uv += playStationScaleCenter;
 						}
 
 						if (triggerDown)
@@ -1014,7 +1014,7 @@ public class LightgunController : MonoBehaviour
 			{
 				bool shouldShowCrosshair = false;
 				RaycastHit hit;
-				if (Physics.Raycast(this.aim.position, this.aim.TransformDirection(Vector3.forward), out hit, 30f, (int)LayerDatabase.Instance.LightGunTarget, QueryTriggerInteraction.Ignore))
+				if (Physics.Raycast(this.aim.position, this.aim.TransformDirection(Vector3.forward), out hit, 30f, LayerDatabase.Instance.LightGunTarget, QueryTriggerInteraction.Ignore))
 				{
 					LightgunTarget shotTarget = hit.transform.parent.GetComponent<LightgunTarget>();
 					if (shotTarget?.retroarch != null && shotTarget.retroarch.HasLightgunGame)
@@ -1316,29 +1316,29 @@ public class LightgunController : MonoBehaviour
 	{
 		bool active = false;
 
-		VirtualButton vbutton = null;
+		VirtualButton virtualButton = null;
 		for (int i = 0; i < 3; i++)
 		{
 			if (this.virtualButtons[i].button == button)
 			{
-				vbutton = this.virtualButtons[i];
+				virtualButton = this.virtualButtons[i];
 				break;
 			}
 		}
 
-		if (vbutton != null)
+		if (virtualButton != null)
 		{
 			if (mode == 0)
 			{
-				active = vbutton.isDown;
+				active = virtualButton.isDown;
 			}
 			else if (mode == 1)
 			{
-				active = vbutton.isUp;
+				active = virtualButton.isUp;
 			}
 			else if (mode == 2)
 			{
-				active = vbutton.isPressed;
+				active = virtualButton.isPressed;
 			}
 		}
 
