@@ -261,14 +261,14 @@ public class VirtualGamepadInput : MonoBehaviour
 			// Keyboard
 			for (int i = 0; i < keyCodes.Length; i++)
 			{
-				KeyCode kc = keyCodes[i];
-				int intKey = (int)kc;
+				KeyCode keyCode = keyCodes[i];
+				int intKey = (int)keyCode;
 
 								// Don't include joystick keycodes
 				if (intKey >= 330) continue;
 
-				if (Input.GetKeyDown(kc)) retroarch.SendCommand("KEYINPUT DOWN " + intKey);
-				if (Input.GetKeyUp(kc)) retroarch.SendCommand("KEYINPUT UP " + intKey);
+				if (Input.GetKeyDown(keyCode)) retroarch.SendCommand("KEYINPUT DOWN " + intKey);
+				if (Input.GetKeyUp(keyCode)) retroarch.SendCommand("KEYINPUT UP " + intKey);
 			}
 
 
@@ -278,8 +278,8 @@ public class VirtualGamepadInput : MonoBehaviour
 
 				// This reads the modifier state from the previous frame, because the loop below
 				// updates it. While a mapped modifier is released, the d-pad entries are forced
-				// off and the left stick is not read.
-				bool noDpadMod = map.values[index][(int)Button.DpadModifier] < 0 || isPressed[(int)Button.DpadModifier];
+				// off; only then is the left stick read.
+				bool dpadEnabled = map.values[index][(int)Button.DpadModifier] < 0 || isPressed[(int)Button.DpadModifier];
 
 				// Buttons
 				for (int i = 0; i < BUTTON_COUNT; i++)
@@ -301,7 +301,7 @@ public class VirtualGamepadInput : MonoBehaviour
 							isPressed[i] = SteamVRInput.Get((SteamVRInput.Button)rawButton);
 						}
 
-						if (!noDpadMod && i >= DPAD_BEGIN && i < DPAD_END)
+						if (!dpadEnabled && i >= DPAD_BEGIN && i < DPAD_END)
 							isPressed[i] = false;
 
 						isDown[i] = false;
@@ -333,7 +333,7 @@ public class VirtualGamepadInput : MonoBehaviour
 				int lAxis = map.values[index][L_ANALOG_INDEX];
 				int rAxis = map.values[index][R_ANALOG_INDEX];
 
-				if (lAxis >= 0 && !noDpadMod)
+				if (lAxis >= 0 && !dpadEnabled)
 				{
 					if (vrMode == VRMode.Oculus)
 					{
@@ -358,7 +358,7 @@ public class VirtualGamepadInput : MonoBehaviour
 					{
 						rightAnalog = SteamVRInput.GetAnalog((HandType)rAxis);
 					}
-					else if (vrMode == VRMode.Vive && noDpadMod)
+					else if (vrMode == VRMode.Vive && dpadEnabled)
 					{
 						rightAnalog = SteamVRInput.GetTouchpadAxis((HandType)rAxis);
 					}
