@@ -49,25 +49,25 @@ public class HandPointer : MonoBehaviour
 
 	private void Update()
 	{
-		bool flag = false;
+		bool uiHit = false;
 		if (ActiveInputManager.IsHandActive)
 		{
 			if (this.handGrabber.GrabbedObject == null && !this.handGrabber.IsHoveringObject)
 			{
 				// The UI ray only counts when its first hit within 10 units is on the single
 				// raycastMask layer; hits on other collisionMask layers block it.
-				flag = (Physics.Raycast(this.lineRendererUI.transform.position, this.lineRendererUI.transform.TransformDirection(Vector3.forward), out this.hitInfo, 10f, this.collisionMask) && this.hitInfo.collider.gameObject.layer == this.raycastMask);
+				uiHit = (Physics.Raycast(this.lineRendererUI.transform.position, this.lineRendererUI.transform.TransformDirection(Vector3.forward), out this.hitInfo, 10f, this.collisionMask) && this.hitInfo.collider.gameObject.layer == this.raycastMask);
 			}
 		}
-		if (flag)
+		if (uiHit)
 		{
 			// Hit distance is in world units; dividing by the lossy z scale converts it to the
 			// line's local length, e.g. distance 2 at scale 0.5 gives 4, and the line stops 0.025
 			// short of the cursor.
-			float num = this.hitInfo.distance / base.transform.lossyScale.z;
-			this.lineRendererUI.transform.localScale = new Vector3(1f, 1f, num - 0.025f);
-			this.cursor.transform.localPosition = new Vector3(0f, 0f, num + this.lineRendererUI.transform.localPosition.z);
-			if (this.raycasting != flag || this.GetMenuOKDown() || this.GetGrabObjectDown())
+			float uiLineLength = this.hitInfo.distance / base.transform.lossyScale.z;
+			this.lineRendererUI.transform.localScale = new Vector3(1f, 1f, uiLineLength - 0.025f);
+			this.cursor.transform.localPosition = new Vector3(0f, 0f, uiLineLength + this.lineRendererUI.transform.localPosition.z);
+			if (this.raycasting != uiHit || this.GetMenuOKDown() || this.GetGrabObjectDown())
 			{
 				// A newly raycasting hand does not take over while the other hand is already
 				// raycasting and holding menu OK, so one press never switches hands mid-click.
@@ -88,9 +88,9 @@ public class HandPointer : MonoBehaviour
 			{
 				this.cursor.enabled = true;
 			}
-			this.raycasting = flag;
+			this.raycasting = uiHit;
 		}
-		else if (this.raycasting != flag && (!this.GetMenuOK() || this.GetGrabObject()))
+		else if (this.raycasting != uiHit && (!this.GetMenuOK() || this.GetGrabObject()))
 		{
 			// Hands the UI line to the other hand if it is still over a menu.
 			if (this.otherHandPointer.raycasting)
@@ -109,7 +109,7 @@ public class HandPointer : MonoBehaviour
 			{
 				this.cursor.enabled = false;
 			}
-			this.raycasting = flag;
+			this.raycasting = uiHit;
 		}
 		if (this.GetGrabObject())
 		{
@@ -121,8 +121,8 @@ public class HandPointer : MonoBehaviour
 		}
 		// The free pointer needs its button held with no grab held beyond 0.03 s, an empty hand,
 		// nothing hovered and no game system in control.
-		bool flag2 = this.GetPointerModifier() && this.grabPressedTime < 0.03f && this.handGrabber.GrabbedObject == null && !this.handGrabber.IsHoveringObject && GameSystem.ControlledSystem == null;
-		if (flag2)
+		bool pointerOn = this.GetPointerModifier() && this.grabPressedTime < 0.03f && this.handGrabber.GrabbedObject == null && !this.handGrabber.IsHoveringObject && GameSystem.ControlledSystem == null;
+		if (pointerOn)
 		{
 			this.pointerPressedTime += Time.deltaTime;
 		}
@@ -134,48 +134,48 @@ public class HandPointer : MonoBehaviour
 		// ray.
 		if (this.pointerPressedTime < 0.08f)
 		{
-			flag2 = false;
+			pointerOn = false;
 		}
-		if (this.pointerTrigger != flag2)
+		if (this.pointerTrigger != pointerOn)
 		{
 			// If both hands hold the pointer button, neither hand's free pointer turns on.
 			if (this.otherHandPointer.GetPointerModifier())
 			{
-				flag2 = false;
+				pointerOn = false;
 			}
-			if (this.pointerTrigger != flag2)
+			if (this.pointerTrigger != pointerOn)
 			{
 				// Releasing the pointer clears the global selection only if a pointer had set it.
-				if (!flag2 && HandPointer.PointerSelected != null)
+				if (!pointerOn && HandPointer.PointerSelected != null)
 				{
 					HandPointer.PointerSelected = null;
 					SelectableManager.SelectedObject = null;
 				}
-				if (flag2)
+				if (pointerOn)
 				{
 					HandPointer.LastPointingHand = this;
 				}
-				this.pointerTrigger = flag2;
+				this.pointerTrigger = pointerOn;
 			}
 		}
 		if (this.pointerTrigger && this.handGrabber.GrabbedObject == null && !this.handGrabber.IsHoveringObject && Physics.Raycast(this.lineRenderer.transform.position, this.lineRenderer.transform.TransformDirection(Vector3.forward), out this.hitInfo, 20f, this.collisionMask))
 		{
-			float num2 = this.hitInfo.distance / base.transform.lossyScale.z;
-			this.lineRenderer.transform.localScale = new Vector3(1f, 1f, num2 - 0.025f);
+			float pointerLength = this.hitInfo.distance / base.transform.lossyScale.z;
+			this.lineRenderer.transform.localScale = new Vector3(1f, 1f, pointerLength - 0.025f);
 			// A UI hit takes priority: the free pointer switches off and selects nothing while
 			// this hand is raycasting.
 			this.pointerTrigger = !this.raycasting;
-			GameObject gameObject = null;
+			GameObject pointedObject = null;
 			// Only colliders with an attached Rigidbody become selectable; a miss on static
 			// geometry clears the selection.
 			if (this.hitInfo.collider.attachedRigidbody != null && !this.raycasting)
 			{
-				gameObject = this.hitInfo.collider.attachedRigidbody.gameObject;
+				pointedObject = this.hitInfo.collider.attachedRigidbody.gameObject;
 			}
-			if (SelectableManager.SelectedObject != gameObject)
+			if (SelectableManager.SelectedObject != pointedObject)
 			{
-				HandPointer.PointerSelected = gameObject;
-				SelectableManager.SelectedObject = gameObject;
+				HandPointer.PointerSelected = pointedObject;
+				SelectableManager.SelectedObject = pointedObject;
 			}
 		}
 		if (this.lineRenderer.enabled != this.pointerTrigger)
