@@ -97,13 +97,13 @@ public class ObjectGrabber : MonoBehaviour
 				if (this.longPressControl.GetLongPress(Button.ChangeCable, LongPressMode.Triggered, 1f))
 				{
 					// Uses the carried item, else the hand grabber's item.
-					Transform transform = carriedObject?.transform;
-					if (transform == null)
+					Transform heldTransform = carriedObject?.transform;
+					if (heldTransform == null)
 					{
-						transform = HandGrabber.HandGrabbers[1]?.GrabbedObject?.transform;
+						heldTransform = HandGrabber.HandGrabbers[1]?.GrabbedObject?.transform;
 					}
 					FlexNetworkTransform flexNetworkTransform;
-					if (FlexNetworkTransform.FindFlex(transform, out flexNetworkTransform) && flexNetworkTransform.enabled)
+					if (FlexNetworkTransform.FindFlex(heldTransform, out flexNetworkTransform) && flexNetworkTransform.enabled)
 					{
 						flexNetworkTransform.CmdFreeze(!flexNetworkTransform.frozen);
 					}
@@ -122,7 +122,7 @@ public class ObjectGrabber : MonoBehaviour
 		}
 	}
 
-	public void Grab(bool keepRotation = false, bool forceDisableColliders = false, GameObject obj = null)
+	public void Grab(bool keepRotation = false, bool forceDisableColliders = false, GameObject target = null)
 	{
 		// Grabs within 0.2 s of the last attempt are ignored. The time is stored before the null
 		// check, so a failed attempt also restarts the wait.
@@ -131,7 +131,7 @@ public class ObjectGrabber : MonoBehaviour
 			return;
 		}
 		this.lastGrabTime = Time.unscaledTime;
-		carriedObject = (obj ?? SelectableManager.SelectedObject);
+		carriedObject = (target ?? SelectableManager.SelectedObject);
 		if (carriedObject == null)
 		{
 			return;
@@ -151,23 +151,23 @@ public class ObjectGrabber : MonoBehaviour
 				return;
 			}
 		}
-		if (obj)
+		if (target)
 		{
-			SelectableManager.SelectedObject = obj;
+			SelectableManager.SelectedObject = target;
 		}
 		carriedRigidbody = carriedObject.GetComponent<Rigidbody>();
 		SetupCarriedRigidbody(carriedRigidbody, true);
 		faceCameraY = carriedObject.GetComponent<Selectable>().faceCameraY;
-		Quaternion quaternion = Quaternion.LookRotation(playerCameraTransform.position - carriedRigidbody.worldCenterOfMass);
+		Quaternion towardCamera = Quaternion.LookRotation(playerCameraTransform.position - carriedRigidbody.worldCenterOfMass);
 		if (keepRotation)
 		{
 			if (faceCameraY)
 			{
-				rotation = Quaternion.Inverse(quaternion) * carriedRigidbody.rotation;
+				rotation = Quaternion.Inverse(towardCamera) * carriedRigidbody.rotation;
 			}
 			else
 			{
-				rotation = Quaternion.Euler(0f, -quaternion.eulerAngles.y, -quaternion.eulerAngles.z) * carriedRigidbody.rotation;
+				rotation = Quaternion.Euler(0f, -towardCamera.eulerAngles.y, -towardCamera.eulerAngles.z) * carriedRigidbody.rotation;
 			}
 			HandDistance = Vector3.Distance(carriedRigidbody.worldCenterOfMass, playerCameraTransform.position);
 		}
@@ -175,30 +175,30 @@ public class ObjectGrabber : MonoBehaviour
 		{
 			ResetRotation();
 			UpdateBounds(true, false);
-			float num = 0.8f;
+			float viewFill = 0.8f;
 			// Distance at which a height fills 80% of the vertical view: 0.5 / tan(fov/2) / 0.8.
 			// At fov 60 this is 0.5 / 0.577 / 0.8 ≈ 1.08, so an item 0.3 high sits about 0.33 past
 			// its front face.
-			float num2 = 0.5f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * 0.017453292f) / num;
-			Vector2 vector;
-			vector.y = grabBounds.height * num2;
+			float distancePerHeight = 0.5f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * 0.017453292f) / viewFill;
+			Vector2 fitDistance;
+			fitDistance.y = grabBounds.height * distancePerHeight;
 			// Dividing width by aspect turns it into an equivalent height, so the larger of the
 			// two limits the distance.
-			vector.x = grabBounds.width / Camera.main.aspect * num2;
-			HandDistance = Mathf.Max(vector.y, vector.x) + grabBounds.front;
+			fitDistance.x = grabBounds.width / Camera.main.aspect * distancePerHeight;
+			HandDistance = Mathf.Max(fitDistance.y, fitDistance.x) + grabBounds.front;
 			// Never farther than the item already is, so grabbing does not push it away.
 			HandDistance = Mathf.Min(HandDistance, Vector3.Distance(carriedRigidbody.worldCenterOfMass, playerCameraTransform.position));
 		}
 		Socket.OnGrabbedMessage(carriedObject, (HandType)(-1));
 		Bounds colliderBounds = Utils.GetColliderBounds(carriedRigidbody);
-		float magnitude = colliderBounds.extents.magnitude;
-		Vector3 vector2 = hand.position - carriedRigidbody.worldCenterOfMass;
-		float z = (Quaternion.Inverse(quaternion) * vector2).z;
+		float extent = colliderBounds.extents.magnitude;
+		Vector3 handOffset = hand.position - carriedRigidbody.worldCenterOfMass;
+		float z = (Quaternion.Inverse(towardCamera) * handOffset).z;
 		// Nearby collisions are only disabled for small items (extent < 0.2) whose hand point lies
 		// more than 0.1 toward the camera, or when forced. The radius is four times the extent.
-		if (forceDisableColliders || (!keepRotation && z > 0.1f && magnitude < 0.2f))
+		if (forceDisableColliders || (!keepRotation && z > 0.1f && extent < 0.2f))
 		{
-			NetworkPlayer.DisableCloseCollision(carriedObject, colliderBounds.center, magnitude * 4f);
+			NetworkPlayer.DisableCloseCollision(carriedObject, colliderBounds.center, extent * 4f);
 		}
 		StartCoroutine(CreateSocketHelper());
 		if (NetworkPlayer.IsClientOnly)
@@ -281,21 +281,21 @@ public class ObjectGrabber : MonoBehaviour
 		}
 		Bounds colliderBounds = Utils.GetColliderBounds(carriedRigidbody);
 		socketHelperList.Clear();
-		Socket[] componentsInChildren = carriedObject.GetComponentsInChildren<Socket>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		Socket[] sockets = carriedObject.GetComponentsInChildren<Socket>();
+		for (int i = 0; i < sockets.Length; i++)
 		{
-			if (!componentsInChildren[i].isFemale)
+			if (!sockets[i].isFemale)
 			{
-				GameObject gameObject = new GameObject("socket_helper");
-				gameObject.transform.SetParent(componentsInChildren[i].transform);
-				gameObject.transform.position = colliderBounds.center;
-				gameObject.transform.localScale = Vector3.one;
-				gameObject.layer = componentsInChildren[i].gameObject.layer;
-				SphereCollider sphereCollider = gameObject.gameObject.AddComponent<SphereCollider>();
+				GameObject socketHelper = new GameObject("socket_helper");
+				socketHelper.transform.SetParent(sockets[i].transform);
+				socketHelper.transform.position = colliderBounds.center;
+				socketHelper.transform.localScale = Vector3.one;
+				socketHelper.layer = sockets[i].gameObject.layer;
+				SphereCollider sphereCollider = socketHelper.gameObject.AddComponent<SphereCollider>();
 				sphereCollider.isTrigger = true;
 				// The trigger just encloses the collider bounds, 0.01 larger.
 				sphereCollider.radius = colliderBounds.extents.magnitude + 0.01f;
-				this.socketHelperList.Add(gameObject);
+				this.socketHelperList.Add(socketHelper);
 			}
 		}
 		yield break;
@@ -350,65 +350,65 @@ public class ObjectGrabber : MonoBehaviour
 		{
 			Vector3 worldCenterOfMass = carriedRigidbody.worldCenterOfMass;
 			// A pure client faces the hand point instead of the centre of mass.
-			Quaternion quaternion = Quaternion.LookRotation(playerCameraTransform.position - (NetworkPlayer.IsClientOnly ? this.hand.position : worldCenterOfMass));
-			Quaternion rotation = this.rotation;
-			Vector2 zero = Vector2.zero;
+			Quaternion towardCamera = Quaternion.LookRotation(playerCameraTransform.position - (NetworkPlayer.IsClientOnly ? this.hand.position : worldCenterOfMass));
+			Quaternion previousRotation = this.rotation;
+			Vector2 rotationInput = Vector2.zero;
 			// Input is applied in a camera-relative frame and converted back after.
-			this.rotation *= quaternion;
-			bool flag = InputManager.GetButton(Button.RotateObjectModifierB) && !InputManager.GetButton(Button.RotateObjectModifierA);
-			if (flag)
+			this.rotation *= towardCamera;
+			bool rollOnly = InputManager.GetButton(Button.RotateObjectModifierB) && !InputManager.GetButton(Button.RotateObjectModifierA);
+			if (rollOnly)
 			{
-				zero.x += InputManager.GetAnalog(Analog.RotateObjectMouse).x;
+				rotationInput.x += InputManager.GetAnalog(Analog.RotateObjectMouse).x;
 			}
 			else if (InputManager.GetButton(Button.RotateObjectModifierA) || PlayerVRSetup.VREnabled)
 			{
-				zero += InputManager.GetAnalog(Analog.RotateObjectMouse);
+				rotationInput += InputManager.GetAnalog(Analog.RotateObjectMouse);
 			}
 			if (!GameSystem.ControlledSystem)
 			{
-				if (flag)
+				if (rollOnly)
 				{
 					// Scaled so one step at 60 fps uses the raw stick value.
-					Vector2 a = InputManager.GetAnalog(Analog.RotateObjectController) * Time.deltaTime * 60f;
+					Vector2 stickInput = InputManager.GetAnalog(Analog.RotateObjectController) * Time.deltaTime * 60f;
 					// With modifier B alone, the stick's dominant axis chooses between rolling and
 					// moving the item nearer or farther.
-					if (Mathf.Abs(a.x) > Mathf.Abs(a.y))
+					if (Mathf.Abs(stickInput.x) > Mathf.Abs(stickInput.y))
 					{
-						zero.x += a.x;
+						rotationInput.x += stickInput.x;
 					}
 					else
 					{
-						this.HandDistance += a.y * 0.02f;
+						this.HandDistance += stickInput.y * 0.02f;
 					}
 				}
 				else if ((PlayerVRSetup.VREnabled && !Settings.SmoothRotation && !InputManager.GetButton(Button.UberModifier)) || (InputManager.GetButton(Button.RotateObjectModifierB) && InputManager.GetButton(Button.RotateObjectModifierA)))
 				{
-					zero += InputManager.GetAnalog(Analog.RotateObjectController) * Time.deltaTime * 60f;
+					rotationInput += InputManager.GetAnalog(Analog.RotateObjectController) * Time.deltaTime * 60f;
 				}
 			}
-			if (flag)
+			if (rollOnly)
 			{
-				this.rotation = Quaternion.Euler(0f, 0f, zero.x * 10f) * this.rotation;
+				this.rotation = Quaternion.Euler(0f, 0f, rotationInput.x * 10f) * this.rotation;
 			}
 			else
 			{
-				this.rotation = Quaternion.Euler(-zero.y * 10f, -zero.x * 10f, 0f) * this.rotation;
+				this.rotation = Quaternion.Euler(-rotationInput.y * 10f, -rotationInput.x * 10f, 0f) * this.rotation;
 			}
-			this.rotation *= Quaternion.Inverse(quaternion);
+			this.rotation *= Quaternion.Inverse(towardCamera);
 			if (faceCameraY)
 			{
-				this.rotateTo = quaternion * this.rotation;
+				this.rotateTo = towardCamera * this.rotation;
 			}
 			else
 			{
-				this.rotateTo = Quaternion.Euler(0f, quaternion.eulerAngles.y, 0f) * this.rotation;
+				this.rotateTo = Quaternion.Euler(0f, towardCamera.eulerAngles.y, 0f) * this.rotation;
 			}
 			if (rotationOverride != null)
 			{
 				this.rotateTo = rotationOverride.Value;
 				// While an override holds, input changes are discarded so they do not pile up. The
 				// override lapses 0.15 s after its last set.
-				this.rotation = rotation;
+				this.rotation = previousRotation;
 				if (Time.realtimeSinceStartup > ObjectGrabber.lastRotationOverrideTime + 0.15f)
 				{
 					rotationOverride = null;
@@ -423,10 +423,10 @@ public class ObjectGrabber : MonoBehaviour
 			// it was before the rotation step.
 			carriedRigidbody.MovePosition(carriedRigidbody.position + worldCenterOfMass - carriedRigidbody.worldCenterOfMass);
 			this.LimitHandDistance();
-			Vector3 vector = this.hand.position - carriedRigidbody.worldCenterOfMass;
+			Vector3 gap = this.hand.position - carriedRigidbody.worldCenterOfMass;
 			// Each step covers 20% of the gap, or 15% on a pure client. A 0.1 m gap at 0.02 s
 			// steps gives 5 m/s * 0.2 = 1 m/s.
-			carriedRigidbody.velocity = vector / Time.fixedDeltaTime * (NetworkPlayer.IsClientOnly ? 0.15f : 0.2f);
+			carriedRigidbody.velocity = gap / Time.fixedDeltaTime * (NetworkPlayer.IsClientOnly ? 0.15f : 0.2f);
 			if (!NetworkPlayer.IsClientOnly)
 			{
 				// Adds the player's own motion so a walking player does not trail the item.
@@ -434,7 +434,7 @@ public class ObjectGrabber : MonoBehaviour
 			}
 			// The gap must stay above 1.3 m for more than 0.3 s in a row. Any shorter step resets
 			// the timer.
-			if (vector.magnitude > 1.3f)
+			if (gap.magnitude > 1.3f)
 			{
 				this.stuckTimer += Time.fixedDeltaTime;
 				if (this.stuckTimer > 0.3f)
@@ -457,11 +457,11 @@ public class ObjectGrabber : MonoBehaviour
 
 	private void LimitHandDistance()
 	{
-		float num = Vector3.Distance(playerCameraTransform.position, carriedRigidbody.worldCenterOfMass);
+		float itemDistance = Vector3.Distance(playerCameraTransform.position, carriedRigidbody.worldCenterOfMass);
 		// A hand more than 0.25 beyond the item is pulled back to 0.1 past it.
-		if (this.HandDistance - num > 0.25f)
+		if (this.HandDistance - itemDistance > 0.25f)
 		{
-			this.HandDistance = num + 0.1f;
+			this.HandDistance = itemDistance + 0.1f;
 		}
 		if (this.HandDistance > 1.62f)
 		{
