@@ -91,7 +91,7 @@ public class ObjectGrabber : MonoBehaviour
 				carriedRigidbody.velocity += playerCameraTransform.rotation * Vector3.forward * 5f;
 				Release();
 			}
-			if (carriedObject || (bool)HandGrabber.HandGrabbers[1]?.GrabbedObject)
+			if (carriedObject || HandGrabber.HandGrabbers[1]?.GrabbedObject)
 			{
 				this.longPressControl.GetLongPress(Button.ChangeCable, LongPressMode.BeginAndStartTimer, 0.5f);
 				if (this.longPressControl.GetLongPress(Button.ChangeCable, LongPressMode.Triggered, 1f))
@@ -114,7 +114,7 @@ public class ObjectGrabber : MonoBehaviour
 		{
 			float y = InputManager.GetAnalog(Analog.ApproximateObject).y;
 			// The wheel only counts while the pointer is inside the window, at 0.75 per unit.
-			if (y != 0f && Input.mousePosition.x >= 0f && Input.mousePosition.x <= (float)Screen.width && Input.mousePosition.y >= 0f && Input.mousePosition.y <= (float)Screen.height)
+			if (y != 0f && Input.mousePosition.x >= 0f && Input.mousePosition.x <= Screen.width && Input.mousePosition.y >= 0f && Input.mousePosition.y <= Screen.height)
 			{
 				this.HandDistance += y * 0.75f;
 			}
@@ -250,16 +250,12 @@ public class ObjectGrabber : MonoBehaviour
 			// and only the latest item's materials are restored.
 			ObjectGrabber.physicMaterialsBackup.Clear();
 			carriedRigidbody.GetComponentsInChildren<Collider>(ObjectGrabber.grabbedColliders);
-			using (List<Collider>.Enumerator enumerator = ObjectGrabber.grabbedColliders.GetEnumerator())
+			foreach (Collider collider in ObjectGrabber.grabbedColliders)
 			{
-				while (enumerator.MoveNext())
-				{
-					Collider collider = enumerator.Current;
-					ObjectGrabber.physicMaterialsBackup.Add(collider, collider.sharedMaterial);
-					collider.sharedMaterial = ObjectGrabber.noBounceMaterial;
-				}
-				return;
+				ObjectGrabber.physicMaterialsBackup.Add(collider, collider.sharedMaterial);
+				collider.sharedMaterial = ObjectGrabber.noBounceMaterial;
 			}
+			return;
 		}
 		foreach (KeyValuePair<Collider, PhysicMaterial> keyValuePair in ObjectGrabber.physicMaterialsBackup)
 		{
@@ -291,7 +287,7 @@ public class ObjectGrabber : MonoBehaviour
 				socketHelper.transform.position = colliderBounds.center;
 				socketHelper.transform.localScale = Vector3.one;
 				socketHelper.layer = sockets[i].gameObject.layer;
-				SphereCollider sphereCollider = socketHelper.gameObject.AddComponent<SphereCollider>();
+				SphereCollider sphereCollider = socketHelper.AddComponent<SphereCollider>();
 				sphereCollider.isTrigger = true;
 				// The trigger just encloses the collider bounds, 0.01 larger.
 				sphereCollider.radius = colliderBounds.extents.magnitude + 0.01f;
@@ -303,13 +299,9 @@ public class ObjectGrabber : MonoBehaviour
 
 	public void Release()
 	{
-		using (List<GameObject>.Enumerator enumerator = this.socketHelperList.GetEnumerator())
+		foreach (GameObject socketHelper in this.socketHelperList)
 		{
-			while (enumerator.MoveNext())
-			{
-				GameObject obj = enumerator.Current;
-				UnityEngine.Object.Destroy(obj);
-			}
+			UnityEngine.Object.Destroy(socketHelper);
 		}
 		this.socketHelperList.Clear();
 		// A trashed item skips the rigidbody restore and release messages.
@@ -340,7 +332,7 @@ public class ObjectGrabber : MonoBehaviour
 
 	public static void SetRotationOverrideOffset(Quaternion offset)
 	{
-		Instance.rotationOverride = new Quaternion?(offset * carriedRigidbody.rotation);
+		Instance.rotationOverride = offset * carriedRigidbody.rotation;
 		ObjectGrabber.lastRotationOverrideTime = Time.realtimeSinceStartup;
 	}
 
