@@ -99,10 +99,10 @@ public class CameraPointer : MonoBehaviour
                             if (CablePlug.lastPointedPlugs != CablePlug.currentPointedPlugs)
                             {
                                 CablePlug.lastPointedPlugs = CablePlug.currentPointedPlugs;
-                                var m = CablePlug.MatchPlugs(CablePlug.ManualSelectedPlugs, CablePlug.currentPointedPlugs);
-                                if (m.Item2 != null && m.Item2 != CablePlug.ManualSelectedPlugs[0])
+                                var match = CablePlug.MatchPlugs(CablePlug.ManualSelectedPlugs, CablePlug.currentPointedPlugs);
+                                if (match.Item2 != null && match.Item2 != CablePlug.ManualSelectedPlugs[0])
                                 {
-                                    CablePlug.ManualMatchingPlug = m.Item2;
+                                    CablePlug.ManualMatchingPlug = match.Item2;
                                 }
                             }  
                             
