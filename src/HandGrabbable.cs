@@ -84,7 +84,7 @@ public class HandGrabbable : MonoBehaviour
       EventHandler onGrabbed = this.OnGrabbed;
       if (onGrabbed != null)
       {
-        onGrabbed(this, (EventArgs) null);
+        onGrabbed(this, null);
       }
       foreach (FingerGesture fingerGesture in GetComponentsInChildren<FingerGesture>())
       {
@@ -122,7 +122,7 @@ public class HandGrabbable : MonoBehaviour
         EventHandler onReleased = this.OnReleased;
         if (onReleased != null)
         {
-          onReleased(this, (EventArgs) null);
+          onReleased(this, null);
         }
       }
       // Cleared only after the listeners run, so they can still read GrabbedBy.
