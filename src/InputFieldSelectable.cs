@@ -20,9 +20,9 @@ public class InputFieldSelectable : InputField
 		}
 		else
 		{
-			Vector2 vector;
-			RectTransformUtility.ScreenPointToLocalPointInRectangle(this.textComponent.rectTransform, eventData.position, eventData.pressEventCamera, out vector);
-			this.selectionStart = base.GetCharacterIndexFromPosition(vector) + drawStart;
+			Vector2 localPoint;
+			RectTransformUtility.ScreenPointToLocalPointInRectangle(this.textComponent.rectTransform, eventData.position, eventData.pressEventCamera, out localPoint);
+			this.selectionStart = base.GetCharacterIndexFromPosition(localPoint) + drawStart;
 			this.selectionEnd = this.selectionStart;
 			this.lastSelectedTime = Time.realtimeSinceStartup;
 		}
