@@ -20,9 +20,9 @@ public class InteractableUIController : MonoBehaviour
 		}
 		foreach (Image image in this.images)
 		{
-			Color color2 = image.color;
-			color2.a = (interactable ? 1f : 0.35f);
-			image.color = color2;
+			Color color = image.color;
+			color.a = (interactable ? 1f : 0.35f);
+			image.color = color;
 		}
 	}
 
