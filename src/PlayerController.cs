@@ -76,9 +76,9 @@ public class PlayerController : MonoBehaviour {
             SetLockedCursor(!isCursorLocked);
         }
         if (!GameSystem.ControlledHasMouseInput) {
-            bool lock_button = InputManager.GetButton(Button.LockCursor);
-            if (lockButton != lock_button) {
-                lockButton = lock_button;
+            bool lockButtonHeld = InputManager.GetButton(Button.LockCursor);
+            if (lockButton != lockButtonHeld) {
+                lockButton = lockButtonHeld;
                 SetLockedCursor(lockButton, true);
             }
         }
@@ -297,7 +297,7 @@ public class PlayerController : MonoBehaviour {
                             rotation.x += mouseRotation.x * sensitivity;
                         }
                         if (!GameSystem.ControlledSystem && !InputManager.GetButton(Button.HeightModifier)) {
-                            // snapTurnKey was already set to zero at line 255, so this term is
+                            // snapTurnKey was already set to zero above, so this term is
                             // always zero here.
                             rotation.x += Time.deltaTime * snapTurnKey * 10f * sensitivity * Settings.SmoothRotationSpeed;
                         }
@@ -336,7 +336,7 @@ public class PlayerController : MonoBehaviour {
             velocity = direction;
         } else {
             // The current world velocity is turned into head-yaw space so it can be blended with
-            // the input direction, which is in the same space; line 340 turns it back.
+            // the input direction, which is in the same space; the move below turns it back.
             velocity = Quaternion.Euler(0f, -head.rotation.eulerAngles.y, 0f) * rigidbody.velocity;
             for (int i = 0; i < 3; i++) {
                 // Each axis eases toward its target by acceleration * deltaTime per step. With
