@@ -218,8 +218,8 @@ public class PlayerVRSetup : MonoBehaviour
             PlayerRig.localRotation = Quaternion.identity;
             PlayerRig.localScale = Vector3.one;
             PlayerRig.gameObject.SetActive(true);
-            var rt = headGroup.Find("ObstacleCollider");
-            if (rt) Destroy(rt.gameObject);
+            var obstacleCollider = headGroup.Find("ObstacleCollider");
+            if (obstacleCollider) Destroy(obstacleCollider.gameObject);
 
 			PlayerScale = Settings.PlayerScale * 0.8f;
 
@@ -270,10 +270,10 @@ public class PlayerVRSetup : MonoBehaviour
 					// Clamped ranges: the first is ±2 giving ±0.02, the second ±1 giving ±0.01,
 					// and scale is 0.5–1.5.
 					if (values.Length == 3) {
-						float x = Settings.ParseFloat(values[0], 0f, -2f, 2f) * 0.01f;
-						float y = Settings.ParseFloat(values[1], 0f, -1f, 1f) * 0.01f;
+						float up = Settings.ParseFloat(values[0], 0f, -2f, 2f) * 0.01f;
+						float forward = Settings.ParseFloat(values[1], 0f, -1f, 1f) * 0.01f;
 						float scale = Settings.ParseFloat(values[2], 1f, 0.5f, 1.5f);
-						nose.transform.Translate(0f, x, y, Space.Self);
+						nose.transform.Translate(0f, up, forward, Space.Self);
 						nose.transform.localScale *= scale;
 					}
 				}
