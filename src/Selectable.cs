@@ -66,9 +66,7 @@ public class Selectable : MonoBehaviour
             yield return infiniteFallKillWait;
 
             // Client-only peers skip the check, so only the server destroys out-of-bounds objects.
-            var networkClientObject = NetworkPlayer.IsClientOnly;
-
-            if (networkClientObject)
+            if (NetworkPlayer.IsClientOnly)
             {
                 continue;
             }
