@@ -252,9 +252,9 @@ public class SelectableManager : MonoBehaviour
         commandBuffer.SetRenderTarget(copyScreenID);
         commandBuffer.Blit(BuiltinRenderTextureType.CameraTarget, copyScreenID);
 
-        var copyTargetID1 = Shader.PropertyToID("_Test");
-        commandBuffer.GetTemporaryRT(copyTargetID1, -1, -1, 0, FilterMode.Bilinear);
-        commandBuffer.SetRenderTarget(copyTargetID1);
+        var silhouetteTargetID = Shader.PropertyToID("_Test");
+        commandBuffer.GetTemporaryRT(silhouetteTargetID, -1, -1, 0, FilterMode.Bilinear);
+        commandBuffer.SetRenderTarget(silhouetteTargetID);
         // Silhouettes are drawn onto black, so the outline shader can tell marked pixels from the
         // background.
         commandBuffer.ClearRenderTarget(false, true, Color.black);
@@ -329,10 +329,10 @@ public class SelectableManager : MonoBehaviour
         // over the camera target.
         commandBuffer.SetGlobalTexture("_SceneTex", copyScreenID);
         {
-            commandBuffer.Blit(copyTargetID1, BuiltinRenderTextureType.CameraTarget, outlineMaterial);
+            commandBuffer.Blit(silhouetteTargetID, BuiltinRenderTextureType.CameraTarget, outlineMaterial);
         }
         commandBuffer.ReleaseTemporaryRT(copyScreenID);
-        commandBuffer.ReleaseTemporaryRT(copyTargetID1);
+        commandBuffer.ReleaseTemporaryRT(silhouetteTargetID);
 
         playerCamera.AddCommandBuffer(cameraEvent, commandBuffer);
     }
