@@ -522,8 +522,7 @@ public class InventoryItem : MonoBehaviour
             }
             else
             {
-                var grubber = ObjectGrabber.Instance;
-                grubber.Grab(false, true, instance);
+                ObjectGrabber.Instance.Grab(false, true, instance);
                 // If the preview is under 90% of the real size, the instance grows from preview
                 // scale.
                 if (asset.transform.lossyScale.z / instance.transform.localScale.z < .9f)

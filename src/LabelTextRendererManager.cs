@@ -24,8 +24,8 @@ public class LabelTextRendererManager : MonoBehaviour {
 
     void Update () {
         while (labelRenderers.Count > 0) {
-            var lac = labelRenderers.Dequeue();
-            if (lac != null) { lac.LoadLabel(); }
+            var labelRenderer = labelRenderers.Dequeue();
+            if (labelRenderer != null) { labelRenderer.LoadLabel(); }
             // In VR only one label is built per frame, which spreads the rendering cost across
             // frames.
             if (PlayerVRSetup.VREnabled) { break; }
