@@ -38,9 +38,9 @@ public class ThumbnailCamera : MonoBehaviour
         {
             obj.SetActive(true);
         }
-        foreach (Renderer obj in renderersToHide)
+        foreach (Renderer rendererToHide in renderersToHide)
         {
-            obj.enabled = false;
+            rendererToHide.enabled = false;
         }
         if (!NetworkPlayer.SinglePlayer)
         {
@@ -86,21 +86,21 @@ public class ThumbnailCamera : MonoBehaviour
         {
             obj.SetActive(false);
         }
-        foreach (Renderer obj in renderersToHide)
+        foreach (Renderer rendererToHide in renderersToHide)
         {
-            obj.enabled = true;
+            rendererToHide.enabled = true;
         }
         if (!NetworkPlayer.SinglePlayer)
         {
             NetworkPlayer.Instance.ShowHead(false);
         }
-        foreach (GameObject obj in handMeshes)
+        foreach (GameObject handMesh in handMeshes)
         {
-            obj.SetActive(true);
+            handMesh.SetActive(true);
         }
-        foreach (LineRenderer obj in pointers)
+        foreach (LineRenderer pointer in pointers)
         {
-            obj.enabled = true;
+            pointer.enabled = true;
         }
         // The caller's shadow projection comes back only after the render.
         QualitySettings.shadowProjection = shadowProjSetting;
