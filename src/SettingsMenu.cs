@@ -290,13 +290,13 @@ private void Start()
         if (season.interactable != NetworkServer.active) {
             // altHandPhysics is locked for guests only in VR. Outside VR it is swapped for null,
             // and the loop skips it.
-            foreach (var o in new UnityEngine.UI.Selectable[]{season, randomEvents, gameSpawner, objectSpawner, hideClock, lightUnderDoor, hideBaseboard,  PlayerVRSetup.VREnabled ? altHandPhysics : null}) {
-                if (o == null)
+            foreach (var control in new UnityEngine.UI.Selectable[]{season, randomEvents, gameSpawner, objectSpawner, hideClock, lightUnderDoor, hideBaseboard,  PlayerVRSetup.VREnabled ? altHandPhysics : null}) {
+                if (control == null)
                     continue;
-                SetInteractable(o, NetworkServer.active);
+                SetInteractable(control, NetworkServer.active);
                 // Some tooltips sit under the control itself and others under its parent row, so
                 // both places are searched.
-                var tooltip = o.GetComponentInChildren<Tooltip>() ??    o.transform.parent.GetComponentInChildren<Tooltip>();
+                var tooltip = control.GetComponentInChildren<Tooltip>() ??    control.transform.parent.GetComponentInChildren<Tooltip>();
                 if (NetworkServer.active) {
                     tooltip.text.text = tooltip.text.text.Replace("\n\n<color=#ff5555>This can't be changed while you're\na guest in your friend's room.</color>", "");
                 }
