@@ -258,11 +258,10 @@ public class GraphicSettingsManager : MonoBehaviour
 
     public static void SetAOQuality(int quality)
     {
-        int qual = quality;
         var ao = PlayerVRSetup.PlayerCameraRenderer.GetComponent<AmplifyOcclusionEffect>();
         if(ao != null)
         {
-            switch(qual)
+            switch(quality)
             {
                 case 0:
                     ao.enabled = false;
@@ -385,8 +384,7 @@ public class GraphicSettingsManager : MonoBehaviour
         // VSync -1 always turns vsync off. Otherwise vsync is on at 62 Hz or below, in exclusive
         // fullscreen, or when VSync is 1. For example, a 144 Hz borderless screen with VSync 0
         // gets no vsync.
-        int vSync = (Screen.currentResolution.refreshRate <= 62 || exclusiveFullscreen || Settings.VSync == 1) && Settings.VSync != -1 ? 1 : 0;
-        QualitySettings.vSyncCount = vSync;
+        QualitySettings.vSyncCount = (Screen.currentResolution.refreshRate <= 62 || exclusiveFullscreen || Settings.VSync == 1) && Settings.VSync != -1 ? 1 : 0;
     }
 
     private void OnApplicationQuit()
