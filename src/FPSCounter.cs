@@ -54,8 +54,8 @@ public class FPSCounter : MonoBehaviour
         }
         // The 0.001 keeps the division finite before the first sample, when fps is 0; that case
         // reads 1,000,000 ms.
-        var MS = 1f / (fps + 0.001f) * 1000;
-        string text = string.Format("{0:0.} fps\n{1:0.0} ms", fps, MS);
+        var ms = 1f / (fps + 0.001f) * 1000;
+        string text = string.Format("{0:0.} fps\n{1:0.0} ms", fps, ms);
 
         // The black copy is drawn first, one pixel down-right, so the white text sits on top of
         // its shadow.
