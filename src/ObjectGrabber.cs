@@ -179,7 +179,7 @@ public class ObjectGrabber : MonoBehaviour
 			// Distance at which a height fills 80% of the vertical view: 0.5 / tan(fov/2) / 0.8.
 			// At fov 60 this is 0.5 / 0.577 / 0.8 ≈ 1.08, so an item 0.3 high sits about 0.33 past
 			// its front face.
-			float distancePerHeight = 0.5f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * 0.017453292f) / viewFill;
+			float distancePerHeight = 0.5f / Mathf.Tan(Camera.main.fieldOfView * 0.5f * Mathf.Deg2Rad) / viewFill;
 			Vector2 fitDistance;
 			fitDistance.y = grabBounds.height * distancePerHeight;
 			// Dividing width by aspect turns it into an equivalent height, so the larger of the

@@ -6,6 +6,7 @@ namespace UnityEngine
 	public static class Mathf
 	{
 		public const float PI = (float)Math.PI;
+		public const float Deg2Rad = PI * 2f / 360f;
 		public const float Infinity = float.PositiveInfinity;
 
 		public static float Abs (float f) { return Math.Abs(f); }
