@@ -28,12 +28,19 @@ namespace MelreRa.Tests
 		readonly string[] m_CommandLine = Engine.commandLine;
 		readonly HttpClient m_Http;
 
-		public HostedGame (string settings = "", bool headless = false, Action prepare = null)
+		// A loopback port that no one listens on now.
+		internal static int FreePort ()
 		{
 			var free = new TcpListener(IPAddress.Loopback, 0);
 			free.Start();
-			port = ((IPEndPoint)free.LocalEndpoint).Port;
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
+			return port;
+		}
+
+		public HostedGame (string settings = "", bool headless = false, Action prepare = null)
+		{
+			port = FreePort();
 			m_Http = new HttpClient(new HttpClientHandler { UseProxy = false }) { BaseAddress = new Uri("http://127.0.0.1:" + port), Timeout = TimeSpan.FromSeconds(5) };
 			if (headless) Engine.commandLine = new[] { "game", "-batchmode" };
 			try

@@ -2,7 +2,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using Mirror;
 using System.Text.Json;
 using Xunit;
@@ -98,10 +97,7 @@ namespace MelreRa.Tests
 		[Fact]
 		public void JoinWebhookCarriesNamesWithQuotesAsJson ()
 		{
-			var free = new TcpListener(IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
+			int port = HostedGame.FreePort();
 			using (var hook = new HttpListener())
 			using (var server = new HostedGame("headless_webhook = \"http://127.0.0.1:" + port + "/hook\"\r\nserver_name = \"Mel \\\"Q\\\" Room\"", headless: true))
 			{
